@@ -13,7 +13,6 @@ using DevExpress.LookAndFeel;
 using ParameterLoadingUtility.Communications;
 using ParameterLoadingUtility.Interfaces;
 using ParameterLoadingUtility.Forms;
-using ParameterLoadingUtility.Misc;
 using System.Reflection;
 
 namespace ParameterLoadingUtility.BrivilixUnits
@@ -72,7 +71,7 @@ protected AbstractFracUnit(MainForm ownerForm, SynchronizationContext uiContext)
 
     this.uiContext = uiContext;
 
-    SscpManager                 = new SscpManager();
+    SscpManager                 = SscpManager.Instance;
 
     // Sized to the receive buffer length defined for the SSCP controller.
     DataBufffer                 = new Byte[ControllerSscpSww.RXDBLEN];
@@ -126,6 +125,13 @@ public SlotStatData[] StwSlotStatistics                        { get { return Co
 public FiveMsTaskMisses Task5MsMisses                          { get { return Controller5MsTaskMisses; } }
 public String DisplayInfo                                      { get { return DisplayMessage; } }
 public String XmlFileName                                      { get; set; }
+public String IpAddressString
+    {
+    get
+        {
+        return String.Format("{0}.{1}.{2}.{3}", UnitIpAddress >> 24, (UnitIpAddress >> 16) & 0xFF, (UnitIpAddress >> 8) & 0xFF, UnitIpAddress & 0xFF);
+        }
+    }
 
 public String UnitTypeName                                     { get; set; }
 public String UnitSubTypeName                                  { get; set; }
@@ -224,27 +230,27 @@ public virtual bool UnitTypesMatch()
 
 public bool RequestStwIpAddress()
 {
-    return SendParameterPacket(SscpManager.UNETWORK, SscpManager.UIPADDR, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UNETWORK, SscpManager.UIPADDR, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public bool RequestStwIpConfig()
 {
-    return SendParameterPacket(SscpManager.UNETWORK, SscpManager.UIPCONFIG, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UNETWORK, SscpManager.UIPCONFIG, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public bool RequestStwMultiCanStatus()
 {
-    return SendParameterPacket(SscpManager.UNETWORK, SscpManager.UMULTICAN, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UNETWORK, SscpManager.UMULTICAN, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public bool RequestHmiIpAddresses()
 {
-    return SendParameterPacket(SscpManager.UNETWORK, SscpManager.UHMIADDR, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UNETWORK, SscpManager.UHMIADDR, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public bool RequestEb07VerStr()
 {
-    return SendParameterPacket(SscpManager.UMACHINE_INF, SscpManager.UPROGVER, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UMACHINE_INF, SscpManager.UPROGVER, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public virtual Boolean ProfilingEnabled()                      { return false; }
@@ -254,14 +260,14 @@ public virtual Boolean ProfilingGetTasksTimeEnabled()          { return false; }
 
 public bool RunProfiling()
 {
-    // The enable is sent through GetParameterPacket with PARM_SET and UENABLE, unlike the fetch
-    // requests, which use SendParameterPacket with PARM_REQ.
-    return GetParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_ENABLE, SscpManager.PARM_SET, SscpManager.UENABLE);
+    // The enable is sent through SendParameterPacket with PARM_SET and UENABLE, unlike the fetch
+    // requests, which use GetParameterPacket with PARM_REQ.
+    return SendParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_ENABLE, SscpManager.PARM_SET, SscpManager.UENABLE);
 }
 
 public bool RequestTaskesRunningTimes()
 {
-    return SendParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_FETCH_TASK, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_FETCH_TASK, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 /// <summary>
@@ -272,18 +278,18 @@ public bool Request5MsSlotsRunningTimes()
     // The top half is requested only if the bottom half succeeded, so a false result can mean the
     // first request failed and the second was never sent.
     return 
-        SendParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_FETCH_SLOT_BOT, SscpManager.PARM_REQ, SscpManager.FETCH) &&
-        SendParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_FETCH_SLOT_TOP, SscpManager.PARM_REQ, SscpManager.FETCH);
+        GetParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_FETCH_SLOT_BOT, SscpManager.PARM_REQ, SscpManager.FETCH) &&
+        GetParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_FETCH_SLOT_TOP, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public bool Request5MsTaskMissCount()
 {
-    return SendParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_MISS_5MS, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UCHEMCTLR, SscpManager.UPROF_MISS_5MS, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 
 public bool RequestStwOutChannelStatus(Byte channel)
 {
-    return SendParameterPacket(SscpManager.UOUTCHAN, channel, SscpManager.PARM_REQ, SscpManager.FETCH);
+    return GetParameterPacket(SscpManager.UOUTCHAN, channel, SscpManager.PARM_REQ, SscpManager.FETCH);
 }
 #endregion
 
@@ -301,10 +307,10 @@ protected String UnitTypeNameSaved                             { get; set; }
 protected SscpManager SscpManager                              { get; set; }
 
 protected MainForm Owner                                       { get; set; }
+protected String Description                                   { get; set; }
+protected String HmiLevel                                      { get; set; }
+protected Byte[] PumpId                                        { get; set; }
 
-/// <summary>
-/// <para>Used as the trace file name when saving task switching traces.</para>
-/// </summary>
 protected String DisplayMessage                                { get; set; }
 
 protected String[] ControllerTasksNames                        { get; set; }
@@ -402,7 +408,7 @@ protected void ReportProgress(short percent)
 
 public void SearchForConnectedFracUnit()
 {
-    switch (SscpManager.SearchConnectedDeviceType())
+    switch (SscpManager.SearchForFracUnit())
         {
     case UnitType.NullUnit:
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.NullUnit, false), Owner.uiContext);
@@ -485,7 +491,7 @@ public void SearchForConnectedFracUnit()
     if (SscpManager.FoundFracUnit())
         {
         Owner.IsSscpManagerAvailable.Set(true, Owner.uiContext);
-        SscpManager.ClearSscpManager();
+        SscpManager.ClearRxBuffer();
         }
     else
         {
@@ -500,7 +506,7 @@ protected bool RequestUnitEepromKey(CancellationToken token)
         {
         // Reset on each pass so a success after a Retry leaves the loop with OK.
         result = DialogResult.OK;
-        bool isSent = SendParameterPacket(SscpManager.UNETWORK, SscpManager.UEEKEY, SscpManager.PARM_REQ,
+        bool isSent = GetParameterPacket(SscpManager.UNETWORK, SscpManager.UEEKEY, SscpManager.PARM_REQ,
                                           SscpManager.FETCH);
         if (!isSent)
             {
@@ -544,7 +550,7 @@ public virtual Boolean ReleasePcanEnabled()
     }
 
 public virtual Boolean SearchFracUnitEnabled()                 { return false; }
-public virtual Boolean ParameterLoadingRetrievalEnabled()      { return false; }
+public virtual Boolean ParameterLoadingRetrievalEnabled()      { return SscpManager.FoundFracUnit(); }
 
 public virtual Boolean UseNewStyleIpAddressEditWindow()        { return false; }
 
@@ -650,9 +656,9 @@ public bool VersionNoOlderThan(string strVer)
 /// </summary>
 public virtual void SaveTaskesSwitchingTraceFile()
 {
-    // DisplayMessage is used as the output path here, and any existing file at that path is
+    // XmlFileName is used as the output path here, and any existing file at that path is
     // overwritten.
-    using (FileStream fileStream = new FileStream(DisplayMessage, FileMode.Create))
+    using (FileStream fileStream = new FileStream(XmlFileName, FileMode.Create))
         {
         using (StreamWriter writer = new StreamWriter(fileStream, Encoding.ASCII))
             {
@@ -785,7 +791,7 @@ private static void RemoveTrailingLetters(ref string strVer)
     }
 
 /// <summary>
-///  Get 
+///  Set
 /// </summary>
 /// <param name="pknum"></param>
 /// <param name="chnum"></param>
@@ -795,7 +801,7 @@ private static void RemoveTrailingLetters(ref string strVer)
 protected abstract Boolean SendParameterPacket(Byte pknum, Byte chnum, Byte elenum, Byte addr);
 
 /// <summary>
-///  Set
+///  Get
 /// </summary>
 /// <param name="pknum"></param>
 /// <param name="chnum"></param>

@@ -10,7 +10,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
     public NullObjectUnit(MainForm context, bool isPcanReady, SynchronizationContext uicontext)
       : base(context, uicontext)
     {
-      form = context;
+      Owner = context;
       Description = "9999";
       HmiLevel = "0";
       // This unit holds no pump id.
@@ -95,11 +95,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
     public override bool RequestTaskesSwitchingTrace(CancellationToken token)
     {
-      // Cancellation is checked first, so a cancelled token throws before the status changes.
-      // Otherwise the status is still set to the pfNonFused flag even though false is returned.
+      // Cancellation is checked first, so a cancelled token throws; otherwise false is returned.
       token.ThrowIfCancellationRequested();
-      PumpStatusController =
-        (short)pppStatus.flags.pfNonFused;
       return false;
 
     }

@@ -98,7 +98,7 @@ namespace ParameterLoadingUtility.Communications
         {
             if (!isIntitialized)
             {
-                return TPCANStatus.PCAN_ERROR_ILLCLIENT;
+                return TPCANStatus.PCAN_ERROR_OK;
             }
             
             TPCANStatus status = PCANBasic.Uninitialize(pcanHandle);
@@ -210,7 +210,7 @@ namespace ParameterLoadingUtility.Communications
                         byteCount++;
                     }
                 }
-            } while ((status & TPCANStatus.PCAN_ERROR_QRCVEMPTY) != TPCANStatus.PCAN_ERROR_QRCVEMPTY);
+            } while (status == TPCANStatus.PCAN_ERROR_OK);
         }
     }
 }

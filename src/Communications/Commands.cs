@@ -61,7 +61,40 @@ namespace ParameterLoadingUtility.Communications
         Daqpaq = 41,
         DoNotUse = 51,
         Mc120Mixer = 61,
-        TwinPumper = 52
+        TwinPumper = 52,
+        StgBlender = 71,
+        StgCommandCenter = 72,
+        Esx = 81,
+        UnitUnknown = 0xFF
+    }
+
+    /// <summary>
+    /// The unit families the search result is shown as; coarser than UnitType.
+    /// </summary>
+    public enum SscpType
+    {
+        NullUnit,
+        IpcDevice,
+        IpcDeviceEncrypted,
+        IpcElectric,
+        IpcUnicode,
+        IpcUnicodeEncrypted,
+        BlenderChem,
+        BlenderElectric,
+        HydratorChem,
+        HydratorElectric,
+        DasChem,
+        StgBlender,
+        StgComman,
+        Esx
+    }
+
+    public static class ControllerSscpSww
+    {
+        /// <summary>
+        /// Receive buffer length: the longest payload a reply's length byte can give, with room to spare.
+        /// </summary>
+        public const int RXDBLEN = 258;
     }
 
     // Lanrino configuration and control structures
@@ -349,6 +382,94 @@ namespace ParameterLoadingUtility.Communications
         public UInt32 GatewayIpAddr;
         public UInt32 Spare;
         public Byte UseDhcp;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Aio
+    {
+        public byte AioStatus;
+        public byte AvgCounts;
+        public float Coefficient0;
+        public float Coefficient1;
+        public float Coefficient2;
+        public float Coefficient3;
+        public float HighLimit;
+        public float LowLimit;
+        public float MaximumInEngUnit;
+        public float MinimumInEngUnit;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Fio
+    {
+        public byte FioStatus;
+        public byte AverageCounts;
+        public float KFactor;
+        public float HighLimit;
+        public float LowLimit;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Dio
+    {
+        public UInt16 DebounceCount;
+        public byte DioState;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Alarm
+    {
+        public float HighLimit;
+        public float LowLimit;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Chemical
+    {
+        public byte Type;
+        public sbyte BaseRate;
+        public float BulkDensity;
+        public float DeliverFactor;
+        public float LbsPerRevolution;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct AccStage
+    {
+        public float Loading;
+        public float Volume;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct HmiDisplayUnits
+    {
+        public short SuctionDischarge;
+        public short DensityOrMc120Mds;
+        public short Pressure;
+        public short LiquidChemical;
+        public short DryChemical;
+        public short ViscosityOrProppant;
+    }
+
+    // status of one output channel received from stw
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Esx3XlOutChannelStatus
+    {
+        public byte Channel;
+        public byte State;
+        public UInt16 Current;
+        public byte Error;
+    }
+
+    // 5 msec task miss counters received from stw
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct FiveMsTaskMisses
+    {
+        public UInt32 TotalMeasure;
+        public UInt32 MissCount;
+        public UInt32 MaxMissTime;
+        public UInt32 MinMissTime;
+        public float AvgMissTime;
     }
 
     // general task switching data structures

@@ -36,6 +36,31 @@ namespace ParameterLoadingUtility.Communications
         private const int MaxLen = 244;
         private const int BufSize = 258;
 
+        // Network and profiling packets the base unit requests (packet, channel, element, address).
+        public const byte UNETWORK = 0x30;
+        public const byte UMACHINE_INF = 0x31;
+        public const byte UCHEMCTLR = 0x32;
+        public const byte UOUTCHAN = 0x33;
+
+        public const byte UIPADDR = 0x01;
+        public const byte UIPCONFIG = 0x02;
+        public const byte UMULTICAN = 0x03;
+        public const byte UHMIADDR = 0x04;
+        public const byte UEEKEY = 0x05;
+        public const byte UPROGVER = 0x01;
+        public const byte UPROF_ENABLE = 0x01;
+        public const byte UPROF_FETCH_TASK = 0x02;
+        public const byte UPROF_FETCH_SLOT_BOT = 0x03;
+        public const byte UPROF_FETCH_SLOT_TOP = 0x04;
+        public const byte UPROF_MISS_5MS = 0x05;
+
+        public const byte PARM_REQ = 0x00;
+        public const byte PARM_SET = 0x01;
+        public const byte FETCH = 0x00;
+        public const byte UENABLE = 0x01;
+
+        public const ushort INVALID_UNIT = 0xFFFF;
+
         #endregion
 
         #region Static Members
@@ -144,6 +169,8 @@ namespace ParameterLoadingUtility.Communications
         private SscpBuffer sscpTxBuffer;
         private SscpBuffer sscpRxBuffer;
 
+        private UnitType foundUnit = UnitType.UnitUnknown;
+
         #endregion
 
         #region Construction
@@ -157,13 +184,20 @@ namespace ParameterLoadingUtility.Communications
             this.timeoutAck = new Timer(this.Ack_Timeout, null, Timeout.Infinite, Timeout.Infinite);
             // The CAN channel is opened at 250 kbit/s by default, and InitializePcan can pass a
             // different rate.
-            this.myCanManager = new CanManager(TPCANBaudrate.PCAN_BAUD_250K, 0);
+            this.myCanManager = new CanManager(TPCANBaudrate.PCAN_BAUD_250K);
         }
         #endregion
 
         public static SscpManager Instance => inst;
 
         public CanManager SscpCanManager => this.myCanManager;
+
+        /// <summary>
+        /// The unit type the last search found, UnitUnknown when it got no reply.
+        /// </summary>
+        public ushort UnitTypeId => (ushort)this.foundUnit;
+
+        public bool FoundFracUnit() => this.foundUnit != UnitType.UnitUnknown;
 
         public static byte[] StrToByteArray(string str)
         {
@@ -234,17 +268,17 @@ namespace ParameterLoadingUtility.Communications
 
         public TPCANStatus UninitializePcan()
         {
-            return this.myCanManager.UninitializeCan();
+            return this.myCanManager.UninitializePcan();
         }
 
         public TPCANStatus InitializePcan()
         {
-            return this.myCanManager.InitializeCan();
+            return this.myCanManager.InitializePcan();
         }
 
         public TPCANStatus InitializePcan(TPCANBaudrate bRate)
         {
-            return this.myCanManager.InitializeCan(bRate);
+            return this.myCanManager.InitializePcan(bRate);
         }
 
         public TPCANStatus GetPcanVersion(ref StringBuilder strVerApi, ref StringBuilder strVerChannelDriver)
@@ -260,9 +294,9 @@ namespace ParameterLoadingUtility.Communications
         {
             this.sscpRxBuffer.Count = 0;
 
-            if (this.myCanManager.GetMsgCount() > 0)
+            if (this.myCanManager.GetCount() > 0)
             {
-                this.myCanManager.FlushMsgBuffer();
+                this.myCanManager.ClearBuffer();
             }
         }
 
@@ -332,16 +366,17 @@ namespace ParameterLoadingUtility.Communications
             UnitType fracUnit = UnitType.UnitUnknown;
 
             // Queries packet 2, channel 0x80, element 7 at address 5. The unit type is taken from
-            // byte 8 of the reply when the status bits in byte 5 are zero.
+            // byte 8 of the reply when the status bits in byte 5 are zero and the reply carries data.
             if (this.SendSscpQuery(0x02, 0x80, 7, 5))
             {
                 byte isErr = (byte)(sscpRxBuffer.Buffer[5] & 0x3f);
-                if (isErr == 0)
+                if (isErr == 0 && sscpRxBuffer.Buffer[7] > 0)
                 {
                     fracUnit = (UnitType)sscpRxBuffer.Buffer[8];
                 }
             }
 
+            this.foundUnit = fracUnit;
             return fracUnit;
         }
 
@@ -351,15 +386,15 @@ namespace ParameterLoadingUtility.Communications
         /// </summary>
         public void GetQueryReplyPacket(out byte pknum, out byte chnum, out byte elnum, out byte addr, byte[] buffer, out byte len)
         {
-            pknum = (byte)(this.sscpRxBuffer.Buffer[5] & 0x3f);
+            pknum = (byte)(this.sscpRxBuffer.Buffer[4] & 0x3f);
             len = this.sscpRxBuffer.Buffer[7];
-            chnum = this.sscpRxBuffer.Buffer[8];
-            elnum = this.sscpRxBuffer.Buffer[9];
-            addr = this.sscpRxBuffer.Buffer[11];
+            chnum = this.sscpRxBuffer.Buffer[5];
+            elnum = this.sscpRxBuffer.Buffer[6];
+            addr = this.sscpRxBuffer.Buffer[3];
 
             for (var i = 0; i < len; i++)
             {
-                buffer[i] = this.sscpRxBuffer.Buffer[12 + i];
+                buffer[i] = this.sscpRxBuffer.Buffer[8 + i];
             }
         }
 
@@ -379,11 +414,8 @@ namespace ParameterLoadingUtility.Communications
 
             // The CRC is stored high byte first. A receiver that runs the same CRC over the data
             // plus these two bytes then ends at zero.
-            if (crc != 0)
-            {
-                buff[i++] = (byte)((crc >> 8) & 0xff);
-                buff[i] = (byte)(crc & 0xff);
-            }
+            buff[i++] = (byte)((crc >> 8) & 0xff);
+            buff[i] = (byte)(crc & 0xff);
         }
 
         private bool SendSscpTxBuffer(uint msgid)
@@ -392,7 +424,7 @@ namespace ParameterLoadingUtility.Communications
             // can match.
             this.ClearRxBuffer();
 
-            TPCANStatus status = this.myCanManager.WriteMsg(msgid, this.sscpTxBuffer.Buffer, this.sscpTxBuffer.Count);
+            TPCANStatus status = this.myCanManager.SendData(msgid, this.sscpTxBuffer.Buffer, this.sscpTxBuffer.Count);
 
             if (status != TPCANStatus.PCAN_ERROR_OK)
             {
@@ -408,7 +440,7 @@ namespace ParameterLoadingUtility.Communications
             // The kind bits and the packet number of the reply are compared against the request
             // that was just sent.
             byte txCmd = (byte)((this.sscpTxBuffer.Buffer[4] & 0xc0) >> 6);
-            byte rxCmd = (byte)((this.sscpRxBuffer.Buffer[4] & 0x40) >> 6);
+            byte rxCmd = (byte)((this.sscpRxBuffer.Buffer[4] & 0xc0) >> 6);
 
             switch (rxCmd)
             {
@@ -428,11 +460,11 @@ namespace ParameterLoadingUtility.Communications
                     break;
             }
 
-            // The reply's packet number is in byte 5 and its channel in byte 6, one position later
-            // than in the request.
-            bool pnPass = (bool)((uint)(sscpRxBuffer.Buffer[5] & 0x3f) == (uint)(sscpTxBuffer.Buffer[4] & 0x3f));
+            // The reply's packet number is in byte 4 and its channel in byte 5, one position earlier
+            // than in the request, whose reserved first byte is not stored.
+            bool pnPass = (bool)((uint)(sscpRxBuffer.Buffer[4] & 0x3f) == (uint)(sscpTxBuffer.Buffer[4] & 0x3f));
             var txChNum = this.sscpTxBuffer.Buffer[5];
-            var rxChNum = this.sscpRxBuffer.Buffer[6];
+            var rxChNum = this.sscpRxBuffer.Buffer[5];
             var chPass = (txChNum == rxChNum);
             var paramPass = pnPass && chPass;
 
@@ -463,9 +495,9 @@ namespace ParameterLoadingUtility.Communications
 
                 while (!finish && !this.sscpTimeout)
                 {
-                    if (this.myCanManager.GetMsgCount() > 0)
+                    if (this.myCanManager.GetCount() > 0)
                     {
-                        data = this.myCanManager.ReadData();
+                        data = this.myCanManager.GetByte();
 
                         // if it's the first byte initialize crc
                         if (this.sscpRxBuffer.Count == 0 && data != SscpSync)
@@ -478,16 +510,16 @@ namespace ParameterLoadingUtility.Communications
                         {
                             this.ClearRxBufferCount();
                         }
-                        else if (this.sscpRxBuffer.Count == 5 && (data & 0xc0) != (this.sscpTxBuffer.Buffer[4] & 0xc0))
+                        else if (this.sscpRxBuffer.Count == 4 && (data & 0xc0) != (this.sscpTxBuffer.Buffer[4] & 0xc0))
                         {
                             this.ClearRxBufferCount();
                         }
                         else
                         {
-                            // byte no 6 and 5 is message count msg = msg count + crc + sync
-                            if (this.sscpRxBuffer.Count == 6)
+                            // byte no 7 is message count msg = msg count + crc + sync
+                            if (this.sscpRxBuffer.Count == 7)
                             {
-                                // Byte 6 of the reply is the payload length, and adding the 10
+                                // Byte 7 of the reply is the payload length, and adding the 10
                                 // overhead bytes gives the full frame length. For example, a
                                 // length of 4 means the frame is complete at 14 bytes.
                                 this.msgcnt = (byte)(data + 10);

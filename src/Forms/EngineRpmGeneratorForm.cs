@@ -8,7 +8,6 @@ using DevExpress.XtraEditors;
 using Peak.Can.Basic;
 using ParameterLoadingUtility.Communications;
 using ParameterLoadingUtility.Properties;
-using ParameterLoadingUtility.Utilities;
 
 namespace ParameterLoadingUtility.Forms
 {
@@ -205,7 +204,7 @@ namespace ParameterLoadingUtility.Forms
             buttonStart.Name = "buttonStart";
             buttonStart.Size = new Size(85, 30);
             buttonStart.TabIndex = 1;
-            buttonStart.Text = "";
+            buttonStart.Text = "Start";
             buttonStart.Click += new EventHandler(ButtonStart_Click);
             // 
             // buttonStop
@@ -217,7 +216,7 @@ namespace ParameterLoadingUtility.Forms
             buttonStop.Name = "buttonStop";
             buttonStop.Size = new Size(85, 30);
             buttonStop.TabIndex = 2;
-            buttonStop.Text = "";
+            buttonStop.Text = "Stop";
             buttonStop.Click += new EventHandler(ButtonStop_Click);
             // 
             // textBoxTime
@@ -238,7 +237,7 @@ namespace ParameterLoadingUtility.Forms
             label1.Name = "label1";
             label1.Size = new Size(0, 16);
             label1.TabIndex = 1;
-            label1.Text = "";
+            label1.Text = "Frame rate";
             // 
             // label2
             // 
@@ -248,7 +247,7 @@ namespace ParameterLoadingUtility.Forms
             label2.Name = "label2";
             label2.Size = new Size(0, 16);
             label2.TabIndex = 2;
-            label2.Text = "";
+            label2.Text = "ms";
             // 
             // groupBox1
             // 
@@ -265,7 +264,7 @@ namespace ParameterLoadingUtility.Forms
             groupBox1.Size = new Size(276, 125);
             groupBox1.TabIndex = 0;
             groupBox1.TabStop = false;
-            groupBox1.Text = "";
+            groupBox1.Text = "Settings";
             // 
             // buttonUpdate
             // 
@@ -276,7 +275,7 @@ namespace ParameterLoadingUtility.Forms
             buttonUpdate.Name = "buttonUpdate";
             buttonUpdate.Size = new Size(110, 30);
             buttonUpdate.TabIndex = 6;
-            buttonUpdate.Text = "";
+            buttonUpdate.Text = "Update";
             buttonUpdate.Click += new EventHandler(ButtonUpdate_Click);
             // 
             // textBoxRpm
@@ -297,7 +296,7 @@ namespace ParameterLoadingUtility.Forms
             label4.Name = "label4";
             label4.Size = new Size(0, 16);
             label4.TabIndex = 5;
-            label4.Text = "";
+            label4.Text = "rpm";
             // 
             // label3
             // 
@@ -307,7 +306,7 @@ namespace ParameterLoadingUtility.Forms
             label3.Name = "label3";
             label3.Size = new Size(0, 16);
             label3.TabIndex = 4;
-            label3.Text = "";
+            label3.Text = "Engine speed";
             // 
             // ledStatus
             // 
@@ -329,7 +328,7 @@ namespace ParameterLoadingUtility.Forms
             groupBox2.Size = new Size(276, 80);
             groupBox2.TabIndex = 1;
             groupBox2.TabStop = false;
-            groupBox2.Text = "";
+            groupBox2.Text = "Sending";
             // 
             // timer1
             // 
@@ -345,7 +344,7 @@ namespace ParameterLoadingUtility.Forms
             buttonCancel.Name = "buttonCancel";
             buttonCancel.Size = new Size(100, 30);
             buttonCancel.TabIndex = 2;
-            buttonCancel.Text = "";
+            buttonCancel.Text = "Close";
             buttonCancel.Click += new EventHandler(ButtonCancel_Click);
             // 
             // EngineRpmGeneratorForm
@@ -363,7 +362,7 @@ namespace ParameterLoadingUtility.Forms
             ShowIcon = false;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
-            Text = "";
+            Text = "Engine RPM Generator";
             FormClosing += new FormClosingEventHandler(EngineRpmGeneratorForm_FormClosing);
             Load += new EventHandler(EngineRpmGeneratorForm_Load);
             groupBox1.ResumeLayout(false);

@@ -1,6 +1,5 @@
 namespace ParameterLoadingUtility.Forms
 {
-    using Atf;
     using DevExpress.LookAndFeel;
     using DevExpress.Utils;
     using DevExpress.Utils.Menu;
@@ -136,7 +135,7 @@ namespace ParameterLoadingUtility.Forms
         private string xmlParameterFile;
         private AboutBox aboutWindow;
         private string currFolder;
-        private SynchronizationContext uiContext;
+        internal SynchronizationContext uiContext;
         private CancellationTokenSource cancelTs;
         private readonly Font printFont = new Font("Courier New", 9F);
         private readonly ToolTip tt = new ToolTip();
@@ -145,6 +144,16 @@ namespace ParameterLoadingUtility.Forms
 
 
         #region Properties
+
+        /// <summary>
+        /// The search result text, set by the unit's search and shown on the UI thread.
+        /// </summary>
+        public UiValue<string> ConnectedDeviceTypeMsg { get; private set; }
+
+        /// <summary>
+        /// Set by the unit's search: true when it found a unit.
+        /// </summary>
+        public UiValue<bool> IsSscpManagerAvailable { get; private set; }
 
         public ParameterLoadingUtility.Interfaces.IBrivilixUnit State
         {
@@ -163,12 +172,12 @@ namespace ParameterLoadingUtility.Forms
                 // the progress bar.
                 if (this.fracUnit != null)
                 {
-                    fracUnit.ProgressChanged -= this.UpdateProgressBar;
+                    fracUnit.DetachProgressbarHandler(this.UpdateProgressBar);
                 }
 
                 this.fracUnit = value;
                 // The value must not be null, because the handler is attached to it right away.
-                fracUnit.ProgressChanged += this.UpdateProgressBar;
+                fracUnit.AttachProgressbarHandler(this.UpdateProgressBar);
                 // The menu state is refreshed for every new unit. EnableUiControls reads fracUnit,
                 // so it has to run after the assignment.
                 this.EnableUiControls();
@@ -182,6 +191,8 @@ namespace ParameterLoadingUtility.Forms
 
         public MainForm()
         {
+            this.ConnectedDeviceTypeMsg = new UiValue<string>(null);
+            this.IsSscpManagerAvailable = new UiValue<bool>(this.SscpManagerAvailableChanged);
             this.InitializeComponent();
             this.InitializeUserVariables();
         }
@@ -408,6 +419,7 @@ namespace ParameterLoadingUtility.Forms
             this.progressBar1.Location = new Point(3, 448);
             this.progressBar1.MenuManager = this.barManager1;
             this.progressBar1.Name = "progressBar1";
+            this.progressBar1.Properties.Maximum = 10000;
             this.progressBar1.Size = new Size(588, 20);
             this.progressBar1.TabIndex = 1;
             // 
@@ -1148,11 +1160,11 @@ namespace ParameterLoadingUtility.Forms
                 return;
             }
 
-            string strMessage = this.fracUnit.SearchFracUnitMessage();
+            string strMessage = this.ConnectedDeviceTypeMsg.Value;
             DialogResult dr = XtraMessageBox.Show(this.LookAndFeel, strMessage, "Search Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
             // The status bar shows the version name and falls back to the IP address string when
             // VersionName is null.
-            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
+            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
 
             // The message is split on CR and LF with empty entries removed, so CRLF pairs and
             // blank lines do not add empty rows.
@@ -1164,9 +1176,43 @@ namespace ParameterLoadingUtility.Forms
             }
 
             // The major version line is shown only when MajorVersion is not the empty string.
-            if (this.fracUnit.MajorVersion != string.Empty)
+            if (this.fracUnit.UnitFirmwareVersion != string.Empty)
             {
-                this.DisplayTextMessageLine("Controller " + this.fracUnit.IpAddressString + ": Major Version Number = " + this.fracUnit.MajorVersion);
+                this.DisplayTextMessageLine("Controller " + this.fracUnit.IpAddressString + ": Major Version Number = " + this.fracUnit.UnitFirmwareVersion);
+            }
+        }
+
+        public string DisplayConnectedDeviceType(SscpType type, bool found = true)
+        {
+            return found ? "Brivilix " + type + " controller found." : "No Brivilix controller found.";
+        }
+
+        public string DisplayConnectedDeviceType(SscpType type, int subType, int unitTypeId)
+        {
+            return this.DisplayConnectedDeviceType(type) + " Unit type: " + (UnitType)unitTypeId;
+        }
+
+        /// <summary>
+        /// A found unit becomes the form's State as the unit of its type; then the result is shown.
+        /// </summary>
+        private void SscpManagerAvailableChanged(bool available)
+        {
+            if (available)
+            {
+                this.State = this.CreateFoundUnit((UnitType)this.sscpManager.UnitTypeId);
+                this.fracUnit.UnitTypeName = ((UnitType)this.sscpManager.UnitTypeId).ToString();
+                this.fracUnit.RequestFirmwareVer();
+            }
+
+            this.DisplaySearchResultMessage();
+        }
+
+        private IBrivilixUnit CreateFoundUnit(UnitType unitType)
+        {
+            switch (unitType)
+            {
+                default:
+                    return new NullObjectUnit(this, true, this.uiContext);
             }
         }
 
@@ -1316,7 +1362,7 @@ namespace ParameterLoadingUtility.Forms
             this.listBox1.Items.Clear();
             this.DisplayTextMessageLine("Result Window");
 
-            result = this.sscpManager.CanInitializeBrivilixComm();
+            result = this.sscpManager.InitializePcan();
 
             if (result != TPCANStatus.PCAN_ERROR_OK)
             {
@@ -1324,7 +1370,7 @@ namespace ParameterLoadingUtility.Forms
                 this.DisplayPcanResetFailed();
                 // A unit created with false is still assigned, so fracUnit is never null once the
                 // form is shown, even when the CAN setup fails.
-                this.State = new BrivilixUnit(this, false, this.uiContext);
+                this.State = new NullObjectUnit(this, false, this.uiContext);
             }
             else
             {
@@ -1335,10 +1381,10 @@ namespace ParameterLoadingUtility.Forms
                 this.DisplayTextMessage("Searching for Brivilix Controller...");
                 this.ClearProgressBar();
 
-                this.State = new BrivilixUnit(this, true, this.uiContext);
+                this.State = new NullObjectUnit(this, true, this.uiContext);
                 // The first search runs on its own thread so the form stays responsive. Results
                 // come back through DisplaySearchResultMessage.
-                this.workerThread = new Thread(() => this.fracUnit.SearchFracUnit())
+                this.workerThread = new Thread(() => this.fracUnit.SearchForConnectedFracUnit())
                 {
                     IsBackground = true
                 };
@@ -1389,10 +1435,10 @@ namespace ParameterLoadingUtility.Forms
 
             if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                this.fracUnit.LoadXmlFiledir = this.openFileDialog1.FileName;
+                this.fracUnit.XmlFileName = this.openFileDialog1.FileName;
                 this.xmlParameterFile = this.openFileDialog1.FileName;
                 this.currFolder = Path.GetDirectoryName(this.xmlParameterFile);
-                this.DisplayTextMessage("Highest Major Version Number: " + this.fracUnit.LoadXmlFiledir);
+                this.DisplayTextMessage("Parameter file: " + this.fracUnit.XmlFileName);
             }
             else
             {
@@ -1400,7 +1446,7 @@ namespace ParameterLoadingUtility.Forms
                 return;
             }
 
-            bool xmlOpenOk = this.fracUnit.LoadXmlFile();
+            bool xmlOpenOk = this.fracUnit.ReadParameterFile();
             if (!xmlOpenOk)
             {
                 XtraMessageBox.Show(
@@ -1413,7 +1459,7 @@ namespace ParameterLoadingUtility.Forms
                 return;
             }
 
-            if (!this.fracUnit.IsVersionCompatible)
+            if (!this.fracUnit.UnitTypesMatch())
             {
                 DialogResult dr = XtraMessageBox.Show(
                     this.LookAndFeel,
@@ -1470,7 +1516,7 @@ namespace ParameterLoadingUtility.Forms
             }
             else if (antecedent.Result)
             {
-                this.SetFileNameLabel("Load successful: " + this.fracUnit.LoadXmlFiledir);
+                this.SetFileNameLabel("Load successful: " + this.fracUnit.XmlFileName);
                 this.progressBar1.EditValue = this.progressBar1.Properties.Maximum;
                 DialogResult dr = XtraMessageBox.Show(this.LookAndFeel, "Parameters successfully loaded to Brivilix Controller!\n\nWould you like to verify the parameters?", "Parameter Loader", MessageBoxButtons.YesNo, MessageBoxIcon.Information);
                 this.DisplayTextMessageLine("Parameters successfully loaded to Brivilix Controller.");
@@ -1542,13 +1588,13 @@ namespace ParameterLoadingUtility.Forms
 
             if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                this.fracUnit.LoadXmlFiledir = this.saveFileDialog1.FileName;
+                this.fracUnit.XmlFileName = this.saveFileDialog1.FileName;
                 this.xmlParameterFile = this.saveFileDialog1.FileName;
                 this.currFolder = Path.GetDirectoryName(this.xmlParameterFile);
                 // LoadXmlFiledir has to be set to the chosen path before SaveParameterFile runs.
                 this.fracUnit.SaveParameterFile();
                 XtraMessageBox.Show(this.LookAndFeel, "Parameter retrieval successful. File saved.", "Parameter Retriever", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.LoadXmlFiledir);
+                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.XmlFileName);
                 this.DisplayTextMessageLine("Data successfully retrieved from Brivilix Controller.");
             }
             else
@@ -1609,24 +1655,23 @@ namespace ParameterLoadingUtility.Forms
         {
             // These two items are enabled according to what the unit's calls return, so opening
             // the menu setup talks to fracUnit.
-            this.barButtonItemReleasePcan.Enabled = this.fracUnit.ReleasePcan();
-            this.barButtonItemPcanUsbVer.Enabled = this.fracUnit.GetBrivilixSwVersion();
+            this.barButtonItemReleasePcan.Enabled = this.fracUnit.ReleasePcanEnabled();
+            this.barButtonItemPcanUsbVer.Enabled = this.fracUnit.GetPcanInfoEnabled();
 
-            this.barButtonItemControllerIp.Enabled = true;
-            this.barButtonItemHmiIp.Enabled = true;
-            this.barButtonItemEb07Ver.Enabled = true;
-            this.barButtonItemCanStatus.Enabled = true;
-            this.barButtonItemRetrieveOutChannel.Enabled = true;
+            this.barButtonItemControllerIp.Enabled = this.fracUnit.ControllerIpAddressConfigEnabled();
+            this.barButtonItemHmiIp.Enabled = this.fracUnit.HmiIpAddressesRetrievalEnabled();
+            this.barButtonItemEb07Ver.Enabled = this.fracUnit.Eb07VersionRetrievalEnabled();
+            this.barButtonItemCanStatus.Enabled = this.fracUnit.CanBusStatusRetrievalEnabled();
+            this.barButtonItemRetrieveOutChannel.Enabled = this.fracUnit.StwOutChannelRetrievalEnabled();
 
-            // Only Run Profiling starts enabled. The other profiling items stay disabled after
-            // every refresh.
-            this.barButtonItemProfilingRun.Enabled = true;
-            this.barButtonItemProfilingTaskSwitching.Enabled = false;
-            this.barButtonItemProfilingTaskStat.Enabled = false;
-            this.barButtonItem5msSlotsTime.Enabled = false;
-            this.barButtonItem5msTaskMissCount.Enabled = false;
+            // The profiling items follow the unit's profiling switches.
+            this.barButtonItemProfilingRun.Enabled = this.fracUnit.ProfilingEnabled();
+            this.barButtonItemProfilingTaskSwitching.Enabled = this.fracUnit.ProfilingGetTaskSwitchingDataEnabled();
+            this.barButtonItemProfilingTaskStat.Enabled = this.fracUnit.ProfilingGetTasksTimeEnabled();
+            this.barButtonItem5msSlotsTime.Enabled = this.fracUnit.ProfilingGet5msSlotsTimeEnabled();
+            this.barButtonItem5msTaskMissCount.Enabled = this.fracUnit.ProfilingGet5msSlotsTimeEnabled();
 
-            this.groupBoxParameters.Enabled = false;
+            this.groupBoxParameters.Enabled = this.fracUnit.ParameterLoadingRetrievalEnabled();
             this.buttonSearch.Enabled = true;
             this.barButtonItemFind.Enabled = true;
         }
@@ -1640,12 +1685,12 @@ namespace ParameterLoadingUtility.Forms
             // marked false replaces the current one and no search is made.
             if (!this.ResetPcan(false))
             {
-                this.State = new BrivilixUnit(this, false, this.uiContext);
+                this.State = new NullObjectUnit(this, false, this.uiContext);
                 return;
             }
 
             // Unlike the first search in FormMain_Shown, this call runs on the UI thread.
-            this.fracUnit.SearchFracUnit();
+            this.fracUnit.SearchForConnectedFracUnit();
         }
 
         /// <summary>
@@ -1656,7 +1701,7 @@ namespace ParameterLoadingUtility.Forms
         {
             // The reset uninitializes before initializing. A failure at either step shows the PCAN
             // error and stops.
-            TPCANStatus result = this.sscpManager.CanUninitializeBrivilixComm();
+            TPCANStatus result = this.sscpManager.UninitializePcan();
             if (result != TPCANStatus.PCAN_ERROR_OK)
             {
                 DialogResult dr4 = XtraMessageBox.Show(this.LookAndFeel, GetCanFormatedError(result), "Uninitialize CAN", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1664,7 +1709,7 @@ namespace ParameterLoadingUtility.Forms
                 return false;
             }
 
-            result = this.sscpManager.CanInitializeBrivilixComm();
+            result = this.sscpManager.InitializePcan();
             if (result != TPCANStatus.PCAN_ERROR_OK)
             {
                 DialogResult dr5 = XtraMessageBox.Show(this.LookAndFeel, GetCanFormatedError(result), "PCAN USB Controls", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1682,16 +1727,16 @@ namespace ParameterLoadingUtility.Forms
 
         private void DisplayPcanResetFailed()
         {
-            this.State = new BrivilixUnit(this, false, this.uiContext);
-            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
+            this.State = new NullObjectUnit(this, false, this.uiContext);
+            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
             this.SetFileNameLabel(string.Empty);
             this.DisplayTextMessageLine("PCAN USB Controls failed to Initialize");
         }
 
         private void DisplayPcanResetSuccessful()
         {
-            this.State = new BrivilixUnit(this, true, this.uiContext);
-            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
+            this.State = new NullObjectUnit(this, true, this.uiContext);
+            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
             this.DisplayTextMessage("PCAN USB Controls successfully initialized");
             this.DisplayTextMessage("PCAN USB #1 intialized...");
             this.DisplayTextMessageLine("PCAN USB #2 intialized...");
@@ -1699,10 +1744,9 @@ namespace ParameterLoadingUtility.Forms
 
         private void DisplayReleasePcanSuccessful()
         {
-            this.State = new BrivilixUnit(this, false, this.uiContext);
-            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
-            this.DisplayTextMessage("Usage of PCAN USB Controls is successfully released");
-            this.DisplayTextMessageLine("Uninitialisation of CAN failed");
+            this.State = new NullObjectUnit(this, false, this.uiContext);
+            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
+            this.DisplayTextMessageLine("Usage of PCAN USB Controls is successfully released");
         }
 
         // Appends the text to the list box and selects the new entry unless the text is empty.
@@ -1759,7 +1803,7 @@ namespace ParameterLoadingUtility.Forms
 
         private void InitializeUserVariables()
         {
-            this.sscpManager = new SscpManager();
+            this.sscpManager = SscpManager.Instance;
             this.aboutWindow = new AboutBox();
             this.tt.AutoPopDelay = 30*60*60*10;
             this.tt.UseFading = true;
@@ -1771,13 +1815,13 @@ namespace ParameterLoadingUtility.Forms
         {
             // Runs on a thread-pool thread. The token lets the unit stop partway through the
             // transfer.
-            return this.fracUnit.LoadXmlToController(this.cancelTs.Token);
+            return this.fracUnit.SetStwParameters(this.cancelTs.Token);
         }
 
         // Runs on a separate thread so that the GUI is not blocked.
         private bool RetrieveWork()
         {
-            return this.fracUnit.LoadResponseToXmlfile(this.cancelTs.Token);
+            return this.fracUnit.RequestStwParameters(this.cancelTs.Token);
         }
 
         private void DisplayTaskTimeStruct(int taskIndex, TaskStatData taskStatStruct)
@@ -1792,7 +1836,7 @@ namespace ParameterLoadingUtility.Forms
 
             string strTaskInfo = string.Format(
                 strTemp,
-                this.fracUnit.TaskName[taskIndex],
+                this.fracUnit.StwTaskNames[taskIndex],
                 taskIndex,
                 taskStatStruct.MinTime,
                 taskStatStruct.MaxTime,
@@ -1896,9 +1940,15 @@ namespace ParameterLoadingUtility.Forms
 
         private void RunControllerSoftwareProfiling()
         {
-            bool boolResult = this.fracUnit.StartProfiling();
-            this.DisplayTextMessage("Run Controller Software Profiling initial start successfully");
-            this.DisplayTextMessageLine("ProfilingTiming cmd s27 cannot be sent");
+            bool boolResult = this.fracUnit.RunProfiling();
+            if (boolResult)
+            {
+                this.DisplayTextMessageLine("Run Controller Software Profiling initial start successfully");
+            }
+            else
+            {
+                this.DisplayTextMessageLine("ProfilingTiming cmd s27 cannot be sent");
+            }
         }
         #endregion
 
@@ -1912,18 +1962,18 @@ namespace ParameterLoadingUtility.Forms
 
             if (this.ResetPcan(true))
             {
-                this.State = new BrivilixUnit(this, true, this.uiContext);
+                this.State = new NullObjectUnit(this, true, this.uiContext);
                 this.DisplayTextMessageLine("PCAN USB Controls reset");
             }
             else
             {
-                this.State = new BrivilixUnit(this, false, this.uiContext);
+                this.State = new NullObjectUnit(this, false, this.uiContext);
             }
         }
 
         private void barButtonItemReleasePcan_ItemClick(object sender, ItemClickEventArgs e)
         {
-            TPCANStatus result = this.sscpManager.CanUninitializeBrivilixComm();
+            TPCANStatus result = this.sscpManager.UninitializePcan();
             if (result != TPCANStatus.PCAN_ERROR_OK)
             {
                 DialogResult dr2 = XtraMessageBox.Show(this.LookAndFeel, GetCanFormatedError(result), "Uninitialize CAN", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1937,7 +1987,7 @@ namespace ParameterLoadingUtility.Forms
         {
             StringBuilder sbFirmwareVersion = new StringBuilder(256);
             StringBuilder sbHardwareVersion = new StringBuilder(256);
-            TPCANStatus result = this.sscpManager.GetCanUsbHardwareSoftwareVersion(ref sbFirmwareVersion, ref sbHardwareVersion);
+            TPCANStatus result = this.sscpManager.GetPcanVersion(ref sbFirmwareVersion, ref sbHardwareVersion);
             if (result == TPCANStatus.PCAN_ERROR_OK)
             {
                 this.DisplayTextMessage("Running Core : " + sbFirmwareVersion);
@@ -1961,7 +2011,7 @@ namespace ParameterLoadingUtility.Forms
         private void barButtonItemControllerIp_ItemClick(object sender, ItemClickEventArgs e)
         {
             DialogResult dr;
-            if (this.fracUnit.IsIpAddressConfigurationEnabled())
+            if (this.fracUnit.UseNewStyleIpAddressEditWindow())
             {
                 var dialog = new IpConfigForm(this.fracUnit)
                 {
@@ -1982,8 +2032,8 @@ namespace ParameterLoadingUtility.Forms
 
             if (dr == DialogResult.OK)
             {
-                this.State = new BrivilixUnit(this, true, this.uiContext);
-                this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
+                this.State = new NullObjectUnit(this, true, this.uiContext);
+                this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
                 this.ClearProgressBar();
                 this.DisplayTextMessageLine("Controller IP Address successfully reconfigured");
             }
@@ -1994,37 +2044,37 @@ namespace ParameterLoadingUtility.Forms
             // The query runs on the UI thread. Clicks are filtered out while it blocks and are
             // allowed again right after.
             this.DisableMouseClicks();
-            bool boolResult = this.fracUnit.GetEthernetIpAddress();
+            bool boolResult = this.fracUnit.RequestHmiIpAddresses();
             this.EnableMouseClicks();
             if (boolResult)
             {
                 this.DisplayTextMessage("Query Ethernet Ip Address of: " + this.fracUnit.IpAddressString + " :");
-                byte[] varData = new byte[32];
+                byte[] varData = new byte[48];
                 int i = 0;
-                // IpAddress holds zero-terminated ASCII entries, each starting on a 32-byte
+                // IpAddress holds zero-terminated ASCII entries, each starting on a 48-byte
                 // boundary; each one is copied into varData and shown as its own line.
-                for (int j = 0; j < this.fracUnit.IpAddress.Length; j++)
+                for (int j = 0; j < this.fracUnit.HmiIpAddressesBytes.Length; j++)
                 {
-                    if (i == 0 && this.fracUnit.IpAddress[j] == 0)
+                    if (i == 0 && this.fracUnit.HmiIpAddressesBytes[j] == 0)
                     {
                         continue;
                     }
 
-                    varData[i] = this.fracUnit.IpAddress[j];
+                    varData[i] = this.fracUnit.HmiIpAddressesBytes[j];
                     i++;
                     // A zero byte ends the entry. j then jumps to the last index of the current
-                    // 32-byte block, and the loop's j++ lands on the next block. For example, a
-                    // terminator at j = 40 gives (40 / 32 + 1) * 32 - 1 = 63, so scanning resumes
-                    // at 64.
-                    if (this.fracUnit.IpAddress[j] == 0)
+                    // 48-byte block, and the loop's j++ lands on the next block. For example, a
+                    // terminator at j = 40 gives (40 / 48 + 1) * 48 - 1 = 47, so scanning resumes
+                    // at 48.
+                    if (this.fracUnit.HmiIpAddressesBytes[j] == 0)
                     {
-                        string temp = ByteArrayHelper.GetString(varData, varData.Length, System.Text.Encoding.ASCII);
+                        string temp = SscpManager.ByteArrayToStr(varData, varData.Length, System.Text.Encoding.ASCII);
                         temp = " " + temp;
                         this.DisplayTextMessage(temp);
                         // Resetting i makes the next entry write from varData[0] and turns the
                         // leading-zero skip back on.
                         i = 0;
-                        j = ((j / 32) + 1) * 32 - 1;
+                        j = ((j / 48) + 1) * 48 - 1;
                     }
                 }
 
@@ -2040,12 +2090,12 @@ namespace ParameterLoadingUtility.Forms
         private void barButtonItemEb07Ver_ItemClick(object sender, ItemClickEventArgs e)
         {
             this.DisableMouseClicks();
-            bool boolResult = this.fracUnit.QueryIsgVersion();
+            bool boolResult = this.fracUnit.RequestEb07VerStr();
             this.EnableMouseClicks();
             if (boolResult)
             {
                 this.DisplayTextMessage("Controller " + this.fracUnit.IpAddressString + " - EB07 Version queried");
-                string packedstr = ByteArrayHelper.GetString(this.fracUnit.ResponseMsgData, this.fracUnit.ResponseMsgData.Length, System.Text.Encoding.ASCII);
+                string packedstr = SscpManager.ByteArrayToStr(this.fracUnit.Eb07VerBytes, this.fracUnit.Eb07VerBytes.Length, System.Text.Encoding.ASCII);
                 // The '#' characters are removed first. The first ';'-separated field is then
                 // shown with its "Version=" and "STWAC00xE-" prefixes removed.
                 packedstr = packedstr.Replace("#", string.Empty);
@@ -2066,9 +2116,9 @@ namespace ParameterLoadingUtility.Forms
         {
             this.DisableMouseClicks();
 
-            if (this.fracUnit.ReadMultiCanStatus())
+            if (this.fracUnit.RequestStwMultiCanStatus())
             {
-                MultiCanStatus mcs = this.fracUnit.Mcs;
+                MultiCanStatus mcs = this.fracUnit.UnitMultiCanStatus;
                 // The total starts at 16 before the per-port counts are added.
                 uint listTotal = (uint)16;
 
@@ -2143,7 +2193,7 @@ namespace ParameterLoadingUtility.Forms
 
         private bool RetrieveTaskSwitchingRecord()
         {
-            return this.fracUnit.ReadTaskSwitchingTrace(this.cancelTs.Token);
+            return this.fracUnit.RequestTaskesSwitchingTrace(this.cancelTs.Token);
         }
 
         private void RetrievingSwitchingTraceWrapup(Task<bool> antecedent)
@@ -2181,9 +2231,9 @@ namespace ParameterLoadingUtility.Forms
             {
                 // The trace file path goes through LoadXmlFiledir, which
                 // SaveTaskSwitchingTraceRecord writes to.
-                this.fracUnit.LoadXmlFiledir = this.saveFileDialog1.FileName;
-                this.fracUnit.SaveTaskSwitchingTraceRecord();
-                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.LoadXmlFiledir);
+                this.fracUnit.XmlFileName = this.saveFileDialog1.FileName;
+                this.fracUnit.SaveTaskesSwitchingTraceFile();
+                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.XmlFileName);
                 this.DisplayTextMessageLine("Data successfully retrieved from Brivilix Controller.");
             }
             else
@@ -2197,13 +2247,13 @@ namespace ParameterLoadingUtility.Forms
 
         private void barButtonItemProfilingTaskStat_ItemClick(object sender, ItemClickEventArgs e)
         {
-            if (this.fracUnit.ReadTaskTimes())
+            if (this.fracUnit.RequestTaskesRunningTimes())
             {
                 string header = string.Format(TaskesDisplayHeaderFormat, "Function", "Tic", "Min", "Max", "Avg", "Measure");
                 this.DisplayTextMessage(header);
-                for (int i = 0; i < this.fracUnit.TaskStat1.Length; i += 1)
+                for (int i = 0; i < this.fracUnit.StwTaskStatistics.Length; i += 1)
                 {
-                    this.DisplayTaskTimeStruct(i, this.fracUnit.TaskStat1[i]);
+                    this.DisplayTaskTimeStruct(i, this.fracUnit.StwTaskStatistics[i]);
                 }
 
                 this.DisplayTextMessage(string.Empty);
@@ -2216,13 +2266,13 @@ namespace ParameterLoadingUtility.Forms
 
         private void barButtonItemProfiling5msSlotsTime_ItemClick(object sender, ItemClickEventArgs e)
         {
-            if (this.fracUnit.ReadSlotTimes())
+            if (this.fracUnit.Request5MsSlotsRunningTimes())
             {
                 string header = string.Format(SlotsDisplayHeaderFormat, "Slot", "Min", "Max", "Avg", "#Task miss", "Measure");
                 this.DisplayTextMessage(header);
-                for (int i = 0; i < this.fracUnit.SlotStat5Ms.Length; i += 1)
+                for (int i = 0; i < this.fracUnit.StwSlotStatistics.Length; i += 1)
                 {
-                    this.DisplaySlotTimeStruct(i, this.fracUnit.SlotStat5Ms[i]);
+                    this.DisplaySlotTimeStruct(i, this.fracUnit.StwSlotStatistics[i]);
                 }
 
                 this.DisplayTextMessage(string.Empty);
@@ -2235,16 +2285,16 @@ namespace ParameterLoadingUtility.Forms
 
         private void barButtonItemProfiling5msTaskMissCount_ItemClick(object sender, ItemClickEventArgs e)
         {
-            if (this.fracUnit.ReadFiveMsMissCounter())
+            if (this.fracUnit.Request5MsTaskMissCount())
             {
-                string strTotal = "\n5ms Task Total Cycles:            " + String.Format("{0,10}", this.fracUnit.FiveMsMisses.TotalMeasure);
+                string strTotal = "\n5ms Task Total Cycles:            " + String.Format("{0,10}", this.fracUnit.Task5MsMisses.TotalMeasure);
                 this.DisplayTextMessage(strTotal);
-                string strMiss = "5ms Task #Miss:                 " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.MissCount);
+                string strMiss = "5ms Task #Miss:                 " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.MissCount);
 
                 this.DisplayTextMessage(strMiss);
-                this.DisplayTextMessage("5ms Task Max Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.MaxMissTime));
-                this.DisplayTextMessage("5ms Task Min Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.MinMissTime));
-                this.DisplayTextMessageLine("5ms Task Avg Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.AvgMissTime));
+                this.DisplayTextMessage("5ms Task Max Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.MaxMissTime));
+                this.DisplayTextMessage("5ms Task Min Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.MinMissTime));
+                this.DisplayTextMessageLine("5ms Task Avg Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.AvgMissTime));
             }
             else
             {
@@ -2270,13 +2320,14 @@ namespace ParameterLoadingUtility.Forms
 
         private void barButtonItemEngineRpm_ItemClick(object sender, ItemClickEventArgs e)
         {
-            Program.EngineForm = new EngineForm(new SscpManager());
+            EngineRpmGeneratorForm.CanMan = this.sscpManager.SscpCanManager;
+            Program.EngineForm = EngineRpmGeneratorForm.Instance;
 
             DialogResult dr = Program.EngineForm.ShowDialog();
 
-            // After the engine dialog closes, a new SscpManager sets up the two channels at 500
+            // After the engine dialog closes, the SscpManager sets up the channel again at 500
             // kbit/s.
-            TPCANStatus result = new SscpManager().Setup2ChannelsForFastCanSscpMessages(TPCANBaudrate.PCAN_BAUD_500K);
+            TPCANStatus result = this.sscpManager.InitializePcan(TPCANBaudrate.PCAN_BAUD_500K);
         }
 
         private void barButtonItemHelpHelp_ItemClick(object sender, ItemClickEventArgs e)

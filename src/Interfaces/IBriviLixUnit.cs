@@ -32,6 +32,7 @@ namespace ParameterLoadingUtility.Interfaces
         // unit information
         string DisplayInfo { get; }
         string XmlFileName { get; set; }
+        string IpAddressString { get; }
         string UnitFirmwareVersion { get; }
         string UnitTypeName { get; set; }
         UInt32 UnitIpAddress { get; set; }

@@ -1,0 +1,24 @@
+using Peak.Can.Basic;
+
+namespace ParameterLoadingUtility
+{
+  /// <summary>
+  /// Fixed values of the program's tools.
+  /// </summary>
+  public static class Constants
+  {
+    // Engine rpm generator: limits, frame rate and the CAN frame that carries the rpm.
+    public const short DefaultEngineRpm = 1500;
+    public const short DefaultTestFrameRateMs = 100;
+    public const short TestFrameRateMsMin = 10;
+    public const short FifthGearMinRpm = 600;
+    public const short VehicleRevLimitStart = 2200;
+    public const int SinceLastReading = 8;        // 0.125 rpm per bit
+    public const int OneByte = 256;
+    public const int Increment = 1;
+    public const byte CanMaxLength = 8;
+    public const byte Data = 0;
+    public const uint Can29BitsFormat = 0x0CF00400;
+    public const TPCANBaudrate CanBaudRate = TPCANBaudrate.PCAN_BAUD_250K;
+  }
+}
