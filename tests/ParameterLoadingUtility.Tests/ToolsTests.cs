@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using NationalInstruments.UI.WindowsForms;
+using ParameterLoadingUtility.Forms;
+using Xunit;
+
+namespace ParameterLoadingUtility.Tests
+{
+    public class ToolsTests
+    {
+        private static T OpenFromMenu<T>(MainFormDriver driver, params string[] captions) where T : Form
+        {
+            driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click(captions))));
+            MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<T>().Any(f => f.Visible)));
+            return driver.Ui(() => Application.OpenForms.OfType<T>().First(f => f.Visible));
+        }
+
+        [Fact]
+        public void EngineRpmSendsFramesWhileStartedAndRefusesAnRpmOutOfRange()
+        {
+            using (var driver = new MainFormDriver("02 80 07 05: 0B"))
+            {
+                var form = OpenFromMenu<EngineRpmGeneratorForm>(driver, "Tools", "Engine RPM");
+                var led = driver.Ui(() => MainFormDriver.Find<Led>(form).Single());
+                Func<string, SimpleButton> button = text => driver.Ui(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == text));
+                Assert.NotNull(driver.Ui(() => form.Icon));
+
+                driver.Ui(() => button("Start").PerformClick());
+                MainFormDriver.WaitFor(() => driver.Ui(() => led.Value));
+                driver.Ui(() => button("Stop").PerformClick());
+                Assert.False(driver.Ui(() => led.Value));
+
+                driver.Ui(() =>
+                {
+                    MainFormDriver.Find<TextBox>(form).Single(t => t.Text == "1500").Text = "100";
+                    button("Update").PerformClick();
+                });
+                Assert.Equal(Properties.Resources.msgErrorEngineRpmRange, driver.LastMessage);
+
+                driver.Ui(() => button("Close").PerformClick());
+                MainFormDriver.WaitFor(() => !driver.Ui(() => form.Visible));
+            }
+        }
+
+        [Fact]
+        public void TreeViewShowsAParameterFileAndRefusesAnotherFile()
+        {
+            var file = Path.GetTempFileName();
+            using (var driver = new MainFormDriver("02 80 07 05: 0B"))
+            {
+                var form = OpenFromMenu<ChartFormTreeView>(driver, "Tools", "Parameter Tree View");
+                File.WriteAllText(file, "<BlenderParameterFile><AnalogIn><AnalogIn1><HighLimit>5000</HighLimit></AnalogIn1></AnalogIn></BlenderParameterFile>");
+                driver.Ui(() => form.LoadFile(file));
+                var tree = driver.Ui(() => MainFormDriver.Find<TreeView>(form).Single());
+                Assert.Equal("HighLimit = 5000", driver.Ui(() => tree.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text));
+
+                File.WriteAllText(file, "TimeStamp,TaskID");
+                driver.Ui(() => form.LoadFile(file));
+                Assert.StartsWith("Not a parameter file", driver.LastMessage);
+                driver.Ui(() => form.Close());
+            }
+
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void TaskSwitchingChartOpensATraceAndRefusesAnotherFile()
+        {
+            var file = Path.GetTempFileName();
+            using (var driver = new MainFormDriver("02 80 07 05: 0B"))
+            {
+                var form = OpenFromMenu<ChartFormTaskSwitching>(driver, "Tools", "Task Switching Chart");
+                File.WriteAllText(file, "TimeStamp,TaskID\n100,1\n250,3\n400,2\n");
+                var messages = driver.Messages.Count;
+                driver.Ui(() => form.LoadFile(file));
+                Assert.Equal(messages, driver.Messages.Count);
+                Assert.Equal(Path.GetDirectoryName(file), form.LoadXmlFiledir);
+
+                File.WriteAllText(file, "<BlenderParameterFile/>");
+                driver.Ui(() => form.LoadFile(file));
+                Assert.StartsWith("Not a task switching trace file", driver.LastMessage);
+                driver.Ui(() => form.Close());
+            }
+
+            File.Delete(file);
+        }
+    }
+}
