@@ -481,6 +481,10 @@ public void SearchForConnectedFracUnit()
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.Esx), Owner.uiContext);
         break;
 
+    case UnitType.TwinPumper:
+        Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.TwinPumper), Owner.uiContext);
+        break;
+
     default:
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.BlenderChem, false), Owner.uiContext);
         break;

@@ -9,6 +9,7 @@ using DevExpress.LookAndFeel;
 using System.Windows.Forms;
 using ParameterLoadingUtility.Forms;
 using ParameterLoadingUtility.Communications;
+using ParameterLoadingUtility.Properties;
 
 namespace ParameterLoadingUtility.BrivilixUnits
 {
@@ -100,9 +101,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         /// <summary>
         /// Holds the HMI display unit whether it comes from the XML (A1/IDA) or from packet 0x09,
-        /// and LoadBuffer serialises it for packet 2.
+        /// and LoadBuffer serialises it for packet 0x09.
         /// </summary>
         private short displayUint;
+
+        private readonly ushort unitType;
+
+        private readonly byte[] debugTrace = new byte[ControllerSscpSww.RXDBLEN];
 
         public TwinPumper(MainForm context, ushort unitType, SynchronizationContext uicontext)
             : base(context, uicontext)
@@ -118,7 +123,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // The element is written only when a display unit was read from a file or received
             // from the unit, so a file without one stays without one.
-            if (IsHmiDisplayUnitsExists)
+            if (DisplayUnitsAvailable)
             {
                 writer.WriteStartElement(Resources.HMIDISPLAYUNIT_ELEMENT_XML);
                 writer.WriteAttributeString(Resources.ATTR_NAME_XML, Resources.HMI_DISPLAY_UNIT_LABEL);
@@ -132,25 +137,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement(Resources.AIN_SETTING_XML);
             for (var ainchnum = 0; ainchnum < MaxTwinPumperAins; ainchnum++)
             {
-                // A set bit in aioExists means channel ainchnum holds data; channels whose bit is
-                // clear are left out of the file entirely, so the item numbers can have gaps. The
-                // mask with 0x3f stays in range of the 64-bit shift.
+                // A set bit in BitmapAnalogIns means channel ainchnum holds data; channels whose
+                // bit is clear are left out of the file entirely, so the item numbers can have
+                // gaps. The mask with 0x3f stays in range of the 64-bit shift.
                 var ainflag = (ulong)1 << (ainchnum & 0x3f);
-                if ((aioExists & ainflag) == 0)
+                if ((BitmapAnalogIns & ainflag) == 0)
                     continue;
                 // Item names are 1-based: channel 0 is written as the description item name
                 // followed by 1.
                 var itemname = Resources.DESCRIPTION_ITEM_XML + (ainchnum + 1);
                 writer.WriteStartElement(itemname);
                 writer.WriteAttributeString(Resources.ATTR_NAME_XML, AinDescriptions[ainchnum]);
-                writer.WriteElementString(Resources.AIO_TYPE_XML, aios[ainchnum].AioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.FILTER_ORDER_XML, aios[ainchnum].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.AIN_COEFF0_SETTING_XML, aios[ainchnum].Coefficient0.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.AIN_COEFF1_SETTING_XML, aios[ainchnum].Coefficient1.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.AIN_COEFF2_SETTING_XML, aios[ainchnum].Coefficient2.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.AIN_COEFF3_SETTING_XML, aios[ainchnum].Coefficient3.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, aios[ainchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, aios[ainchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIO_TYPE_XML, AnalogIns[ainchnum].AioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.FILTER_ORDER_XML, AnalogIns[ainchnum].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.AIN_COEFF0_SETTING_XML, AnalogIns[ainchnum].Coefficient0.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIN_COEFF1_SETTING_XML, AnalogIns[ainchnum].Coefficient1.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIN_COEFF2_SETTING_XML, AnalogIns[ainchnum].Coefficient2.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIN_COEFF3_SETTING_XML, AnalogIns[ainchnum].Coefficient3.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, AnalogIns[ainchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, AnalogIns[ainchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
                 writer.WriteEndElement();
             }
 
@@ -162,19 +167,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement(Resources.FREQUENCY_INPUT_SETTING_XML);
             for (var finchnum = 0; finchnum < MaxTwinPumperFins; finchnum++)
             {
-                // fioExists is 32 bits wide, so the shift is masked with 0x1f; bit n stands for
-                // frequency channel n.
+                // BitmapFrequencyIn is 32 bits wide, so the shift is masked with 0x1f; bit n stands
+                // for frequency channel n.
                 uint finflag = 0x00000001U << (finchnum & 0x1f);
-                if ((fioExists & finflag) == 0)
+                if ((BitmapFrequencyIn & finflag) == 0)
                     continue;
                 var itemname = Resources.DESCRIPTION_ITEM_XML + (finchnum + 1);
                 writer.WriteStartElement(itemname);
                 writer.WriteAttributeString(Resources.ATTR_NAME_XML, FinDescriptions[finchnum]);
-                writer.WriteElementString(Resources.AIO_TYPE_XML, fios[finchnum].FioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.FILTER_ORDER_XML, fios[finchnum].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.K_FACTOR_SETTING_XML, fios[finchnum].KFactor.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, fios[finchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, fios[finchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIO_TYPE_XML, FrequencyIns[finchnum].FioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.FILTER_ORDER_XML, FrequencyIns[finchnum].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.K_FACTOR_SETTING_XML, FrequencyIns[finchnum].KFactor.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, FrequencyIns[finchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, FrequencyIns[finchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
                 writer.WriteEndElement();
             }
 
@@ -187,7 +192,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (var pidchnum = 0; pidchnum < MaxTwinPumperPids; pidchnum++)
             {
                 uint pidflag = 0x00000001U << (pidchnum & 0x1f);
-                if ((pidExists & pidflag) == 0)
+                if ((BitmapPids & pidflag) == 0)
                     continue;
                 var itemname = Resources.DESCRIPTION_ITEM_XML + (pidchnum + 1);
                 writer.WriteStartElement(itemname);
@@ -227,7 +232,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // din uses a 64-bit mask in the same way as ain, and only 16 bits are ever used.
                 var dinflag = (ulong)1 << (dinchnum & 0x3f);
-                if ((dinExists & dinflag) == 0)
+                if ((BitmapDigitalIns & dinflag) == 0)
                     continue;
                 // Digital items are named with the DIN prefix, not with the description item
                 // prefix the other sections use.
@@ -248,7 +253,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var node = paraDoc.SelectSingleNode("A1/IDA");
             if (node != null)
             {
-                IsHmiDisplayUnitsExists = true;
+                DisplayUnitsAvailable = true;
                 // short.Parse uses the current culture and throws on text that is not a number;
                 // ReadParameterFile catches the exception and returns false.
                 displayUint = short.Parse(node.InnerText);
@@ -265,46 +270,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     continue;
                 // The channel is marked present as soon as its item node exists, even when every
                 // child is missing and falls back to its default.
-                aioExists |= (ulong)1 << (ainchnum & 0x3f);
+                BitmapAnalogIns |= (ulong)1 << (ainchnum & 0x3f);
 
                 var nodestring = itemstring + Resources.TYPE_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
-                aios[ainchnum].AioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
+                AnalogIns[ainchnum].AioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
 
                 nodestring = itemstring + Resources.IAOVC_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
                 // When the filter count is missing it defaults to 1, not 0, unlike the other
                 // fields.
-                aios[ainchnum].AvgCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
+                AnalogIns[ainchnum].AvgCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
 
                 nodestring = itemstring + Resources.AIN_COEFF0_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
                 // float.Parse uses the current culture here, while the save side formats with
                 // FLOAT_STRING_FORMAT; with a comma-decimal culture a file may not load back the
                 // way it was written.
-                aios[ainchnum].Coefficient0 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                AnalogIns[ainchnum].Coefficient0 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.AIN_COEFF1_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                aios[ainchnum].Coefficient1 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                AnalogIns[ainchnum].Coefficient1 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.AIN_COEFF2_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                aios[ainchnum].Coefficient2 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                AnalogIns[ainchnum].Coefficient2 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.AIN_COEFF3_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                aios[ainchnum].Coefficient3 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                AnalogIns[ainchnum].Coefficient3 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 // The reader uses the ANI_* limit names and the writer the FIO_* limit names, so
                 // both resources have to resolve to element paths that match.
                 nodestring = itemstring + Resources.ANI_HIGH_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                aios[ainchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                AnalogIns[ainchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.ANI_LOW_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                aios[ainchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                AnalogIns[ainchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
             }
         }
 
@@ -317,28 +322,28 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (node == null)
                     continue;
                 // Only bits are ever OR'd in; clearing the masks depends on
-                // ClearNonHmiSettingParameters running before the read.
-                fioExists |= (uint)1 << (finchnum & 0x1f);
+                // ClearBitmapsAndFlags running before the read.
+                BitmapFrequencyIn |= (uint)1 << (finchnum & 0x1f);
 
                 var nodestring = itemstring + Resources.TYPE_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
-                fios[finchnum].FioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
+                FrequencyIns[finchnum].FioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
 
                 nodestring = itemstring + Resources.IAOVC_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                fios[finchnum].AverageCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
+                FrequencyIns[finchnum].AverageCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
 
                 nodestring = itemstring + Resources.K_FACTOR_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                fios[finchnum].KFactor = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                FrequencyIns[finchnum].KFactor = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.ANI_HIGH_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                fios[finchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                FrequencyIns[finchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.ANI_LOW_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                fios[finchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                FrequencyIns[finchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
             }
         }
 
@@ -350,7 +355,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 var node = paraDoc.SelectSingleNode(itemstring);
                 if (node == null)
                     continue;
-                pidExists |= (uint)1 << (pidchnum & 0x1f);
+                BitmapPids |= (uint)1 << (pidchnum & 0x1f);
 
                 var nodestring = itemstring + Resources.PID_FEEDFORWARD_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
@@ -398,7 +403,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 var node = paraDoc.SelectSingleNode(itemstring);
                 if (node == null)
                     continue;
-                dinExists |= (ulong)1 << (dinchnum & 0x3f);
+                BitmapDigitalIns |= (ulong)1 << (dinchnum & 0x3f);
 
                 var nodestring = itemstring + Resources.IAOVC_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
@@ -408,9 +413,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Decodes one received record from migBuffer into the state for its packet. A zero length
-        /// leaves everything unchanged. A channel outside the range of its array is ignored, so a
-        /// stray reply cannot index past the end.
+        /// Decodes one received record from DataBufffer into the state for its packet. A zero
+        /// length leaves everything unchanged. A channel outside the range of its array is ignored,
+        /// so a stray reply cannot index past the end.
         /// </summary>
         private void UnloadBuffer(byte pknum, byte chnum, byte elenum, byte length)
         {
@@ -426,48 +431,47 @@ namespace ParameterLoadingUtility.BrivilixUnits
                             break;
                         // Each AIN reply fills channel chnum from offset 0 and sets that channel's
                         // exists bit, so a later save or send includes it.
-                        aios[chnum] = SscpManager.FromBytes<Aio>(migBuffer, 0);
-                        aioExists |= ((ulong)0x1 << (chnum & 0x3f));
+                        AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                        BitmapAnalogIns |= ((ulong)0x1 << (chnum & 0x3f));
                     }
                     break;
                 case 0x10:
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperFins)
                             break;
-                        fios[chnum] = SscpManager.FromBytes<Fio>(migBuffer, 0);
-                        fioExists |= (0x00000001U << (chnum & 0x1f));
+                        FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
+                        BitmapFrequencyIn |= (0x00000001U << (chnum & 0x1f));
                     }
                     break;
                 case 0x17:
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperPids)
                             break;
-                        twinPumperPids[chnum] = SscpManager.FromBytes<PidVersion2>(migBuffer, 0);
-                        pidExists |= (0x00000001U << (chnum & 0x1f));
+                        twinPumperPids[chnum] = SscpManager.FromBytes<PidVersion2>(DataBufffer, 0);
+                        BitmapPids |= (0x00000001U << (chnum & 0x1f));
                     }
                     break;
                 case 0x1a:
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperDins)
                             break;
-                        twinPumperDins[chnum] = SscpManager.FromBytes<Dio>(migBuffer, 0);
-                        dinExists |= ((ulong)0x1 << (chnum & 0x3f));
+                        twinPumperDins[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
+                        BitmapDigitalIns |= ((ulong)0x1 << (chnum & 0x3f));
                     }
                     break;
                 case 0x00:
                     {
                         // Task-switching data comes in blocks of 100 records, and the block index
                         // is chnum*2+elenum. Example: chnum 1, elenum 1 gives block 3, which is
-                        // slots 300..399. This guard tests chnum*100+elenum, which is a different
-                        // expression from the one used for the index.
-                        if (chnum * 100 + elenum >= 200)
+                        // slots 300..399. The guard keeps the block within the trace.
+                        if (chnum * 2 + elenum >= TraceLength / 100)
                             break;
-                        int taskdatasize = Marshal.SizeOf(taskSwitchingDatas[0]);
+                        int taskdatasize = Marshal.SizeOf(ControllerTaskSwitchTrace[0]);
                         for (i = 0; i < 100; i++)
                         {
                             // Records are laid out back to back, each
                             // Marshal.SizeOf(TaskSwitchingData) bytes long.
-                            taskSwitchingDatas[i + 100 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(migBuffer, i * taskdatasize);
+                            ControllerTaskSwitchTrace[i + 100 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, i * taskdatasize);
                         }
                     }
                     break;
@@ -477,10 +481,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         {
                             case 0:
                                 {
-                                    int taskstatsize = Marshal.SizeOf(taskStatDatas[0]);
+                                    int taskstatsize = Marshal.SizeOf(ControllerTasksStat[0]);
                                     for (int taskchnum = 0; taskchnum < 2; taskchnum++)
                                     {
-                                        taskStatDatas[taskchnum] = SscpManager.FromBytes<TaskStatData>(migBuffer, taskchnum * taskstatsize);
+                                        ControllerTasksStat[taskchnum] = SscpManager.FromBytes<TaskStatData>(DataBufffer, taskchnum * taskstatsize);
                                     }
                                 }
                                 break;
@@ -490,10 +494,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                                     // the block: elenum 1 fills slots 10..19.
                                     if (elenum >= 2)
                                         break;
-                                    int slotstatsize = Marshal.SizeOf(slotStatDatas[0]);
+                                    int slotstatsize = Marshal.SizeOf(ControllerSlotsStat[0]);
                                     for (int slotchnum = 0; slotchnum < 10; slotchnum++)
                                     {
-                                        slotStatDatas[slotchnum + 10 * elenum] = SscpManager.FromBytes<SlotStatData>(migBuffer, slotchnum * slotstatsize);
+                                        ControllerSlotsStat[slotchnum + 10 * elenum] = SscpManager.FromBytes<SlotStatData>(DataBufffer, slotchnum * slotstatsize);
                                     }
                                 }
                                 break;
@@ -502,12 +506,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
                 case 0x04:
                     {
-                        multiCanStatus = SscpManager.FromBytes<MultiCanStatus>(migBuffer, 0);
+                        UnitCanStatus = SscpManager.FromBytes<MultiCanStatus>(DataBufffer, 0);
                     }
                     break;
                 case 0x03:
                     {
-                        FracUnitCommands.StwIpAddress = SscpManager.FromBytes<StwIpConfig>(migBuffer, 0);
+                        UnitIpConfig = SscpManager.FromBytes<StwIpConfig>(DataBufffer, 0);
                     }
                     break;
                 case 0x05:
@@ -515,64 +519,66 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // Copies the raw bytes, as many as length; debugTrace has to hold at least
                         // length bytes, and length is at most 255.
                         for (i = 0; i < length; i++)
-                            debugTrace[i] = migBuffer[i];
+                            debugTrace[i] = DataBufffer[i];
                     }
                     break;
                 case 0x07:
                     {
-                        FirmwareVer = SscpManager.FromBytes<uint>(migBuffer, 0);
+                        var firmwareVer = SscpManager.FromBytes<uint>(DataBufffer, 0).ToString(CultureInfo.InvariantCulture);
+                        Array.Clear(FirmwareVer, 0, FirmwareVer.Length);
+                        Encoding.ASCII.GetBytes(firmwareVer, 0, firmwareVer.Length, FirmwareVer, 0);
                     }
                     break;
                 case 0x09:
                     {
-                        displayUint = SscpManager.FromBytes<short>(migBuffer, 0);
-                        IsHmiDisplayUnitsExists = true;
+                        displayUint = SscpManager.FromBytes<short>(DataBufffer, 0);
+                        DisplayUnitsAvailable = true;
                     }
                     break;
             }
         }
 
         /// <summary>
-        /// Serialises the outgoing record for a packet into migBuffer and returns its length. An
-        /// unknown packet, or a channel out of range, returns 0 and leaves migBuffer as it was.
+        /// Serialises the outgoing record for a packet into DataBufffer and returns its length. An
+        /// unknown packet, or a channel out of range, returns 0 and leaves DataBufffer as it was.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum)
         {
             var migBufferLen = 0;
             switch (pknum)
             {
-                case 0:     // packet 0, ip address, mask and gateway
+                case 0x03:  // packet 3, ip address, mask and gateway
                     {
-                        migBufferLen = SscpManager.GetBytes(FracUnitCommands.StwIpAddress, migBuffer);
+                        migBufferLen = SscpManager.GetBytes(UnitIpConfig, DataBufffer);
                     }
                     break;
-                case 2:     // packet 2, hmi display units
+                case 0x09:  // packet 9, hmi display units
                     {
-                        migBufferLen = SscpManager.GetBytes(displayUint,  migBuffer);
+                        migBufferLen = SscpManager.GetBytes(displayUint,  DataBufffer);
                     }
                     break;
                 case 0x0a:  // packet 10
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperAins) break;
-                        migBufferLen = SscpManager.GetBytes(aios[chnum], migBuffer);
+                        migBufferLen = SscpManager.GetBytes(AnalogIns[chnum], DataBufffer);
                     }
                     break;
                 case 0x10:  // packet 16
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperFins) break;
-                        migBufferLen = SscpManager.GetBytes(fios[chnum], migBuffer);
+                        migBufferLen = SscpManager.GetBytes(FrequencyIns[chnum], DataBufffer);
                     }
                     break;
                 case 0x17:  // packet 23
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperPids) break;
-                        migBufferLen = SscpManager.GetBytes(twinPumperPids[chnum], migBuffer);
+                        migBufferLen = SscpManager.GetBytes(twinPumperPids[chnum], DataBufffer);
                     }
                     break;
                 case 0x1a:  // packet 26
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperDins)break;
-                        migBufferLen = SscpManager.GetBytes(twinPumperDins[chnum], migBuffer);
+                        migBufferLen = SscpManager.GetBytes(twinPumperDins[chnum], DataBufffer);
                     }
                     break;
             }
@@ -609,13 +615,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var type = unitType;
             if (type == (ushort) NetApp.TwinPumperType)
             {
-                if (UnitsOnline == (ushort) NetApp.ExactafracType)
+                if (SscpManager.UnitTypeId == (ushort) NetApp.ExactafracType)
                     return true;
 
                 return false;
             }
 
-            if (UnitsOnline == (ushort) NetApp.TwinPumperType3)
+            if (SscpManager.UnitTypeId == (ushort) NetApp.TwinPumperType3)
                 return true;
 
             return false;
@@ -666,7 +672,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var paraDoc = new XmlDocument();
             try
             {
-                paraDoc.Load(fileName);
+                paraDoc.Load(XmlFileName);
             }
             catch (Exception e)
             {
@@ -677,11 +683,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // The file is parsed in full before anything is cleared, so a file that fails to load
             // leaves the current parameters untouched.
-            ClearNonHmiSettingParameters();
+            ClearBitmapsAndFlags();
 
             try
             {
-                ReadWtxTwinPumperXmlSettings(paraDoc);
+                ReadFracUnitInfo(paraDoc);
                 ReadTwinPumperHmiDisplayUnits(paraDoc);
                 ReadTwinPumperAnalogInSetting(paraDoc);
                 ReadTwinPumperFrequencyInSetting(paraDoc);
@@ -706,11 +712,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 NewLineHandling = NewLineHandling.Replace
             };
 
-            using (var writer = XmlWriter.Create(fileName, settings))
+            using (var writer = XmlWriter.Create(XmlFileName, settings))
             {
                 writer.WriteStartDocument();
 
-                SaveWtxTwinPumperXmlSettings(writer);
+                SaveAuthorInfoAndDate(writer);
 
                 // The twin pumper element is written after the WTX settings; the HMI, AIN, FIN,
                 // PID and DIN sections inside it follow the same order as the readers.
@@ -731,11 +737,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override bool RequestStwParameters(CancellationToken token)
         {
             // The steps are counted once for each packet request: 1 firmware, 1 HMI, 8 AIN, 8 FIN,
-            // 8 PID and 16 DIN, 42 in all. TotalStep has to be nonzero, or the progress division
+            // 8 PID and 16 DIN, 42 in all. PacketsTotal has to be nonzero, or the progress division
             // throws.
-            CurrentStep = CompletedStep = 0;
-            TotalStep = PcProgress.PC_TRANSFER_PROGRESS;
-            ClearNonHmiSettingParameters();
+            PacketsFinished = 0;
+            PacketsTotal = PcProgress.PC_TRANSFER_PROGRESS;
+            ClearBitmapsAndFlags();
             // Request firmware version for transfer file and present rx/tx packet versions
             if (!RequestTwinPumperFirmwareVersionPacket(token))
                 return false;
@@ -760,11 +766,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public override bool SetStwParameters(CancellationToken token)
         {
-            CurrentStep = CompletedStep = 0;
+            PacketsFinished = 0;
             // When sending, steps are counted only for channels whose exists bit is set, plus one
-            // HMI step that is counted even when no display unit is present, so TotalStep has to
+            // HMI step that is counted even when no display unit is present, so PacketsTotal has to
             // be computed the same way.
-            TotalStep = GetFracfitUnitProgressStep();
+            PacketsTotal = GetFracfitUnitProgressStep();
             // Set  display units
             if (!SendTwinPumperHmiDisplayUnitsPacket(token))
                 return false;
@@ -786,7 +792,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public override void SetStwIpConfig()
         {
-            SendParameterPacket(0x00, 0x00, 0x00, 0xf0);
+            SendParameterPacket(0x03, 0x00, 0x00, 0xf0);
+        }
+
+        /// <summary>
+        /// One step for each channel whose exists bit is set, plus the HMI step.
+        /// </summary>
+        private int GetFracfitUnitProgressStep()
+        {
+            var steps = 1;
+            for (var chnum = 0; chnum < MaxTwinPumperDins; chnum++)
+            {
+                var flag = (ulong)1 << chnum;
+                if (chnum < MaxTwinPumperAins && (BitmapAnalogIns & flag) != 0)
+                    steps++;
+                if (chnum < MaxTwinPumperFins && (BitmapFrequencyIn & flag) != 0)
+                    steps++;
+                if (chnum < MaxTwinPumperPids && (BitmapPids & flag) != 0)
+                    steps++;
+                if ((BitmapDigitalIns & flag) != 0)
+                    steps++;
+            }
+
+            return steps;
         }
 
         public override bool RequestFirmwareVer()
@@ -802,20 +830,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 for (var slotidx = 0; slotidx < 10; slotidx++)
                 {
                     progress += 10;
-                    // Each of the 20 slots asks for two packet ids, 10 apart: task 0, slot 0 asks
-                    // for 1 and 11, and task 1, slot 9 asks for 191 and 201. The ids stay within a
-                    // byte.
+                    // Each of the 20 slots asks packet 0x00 for two channels, 10 apart: task 0,
+                    // slot 0 asks for 1 and 11, and task 1, slot 9 asks for 191 and 201. The
+                    // channels stay within a byte.
                     var pk0 = (byte)(taskidx * 100 + slotidx * 10 + 1);
                     var pk1 = (byte)(taskidx * 100 + slotidx * 10 + 11);
-                    if (!FracUnitCommands.GetStwTaskParameters(0x00, pk0, (byte)(taskidx * 2), 0))
+                    if (!GetParameterPacket(0x00, pk0, (byte)(taskidx * 2), 0))
                         return false;
                     token.ThrowIfCancellationRequested();
-                    if (!FracUnitCommands.GetStwTaskParameters(0x00, pk1, (byte)(taskidx * 2 + 1), 0))
+                    if (!GetParameterPacket(0x00, pk1, (byte)(taskidx * 2 + 1), 0))
                         return false;
                     token.ThrowIfCancellationRequested();
                     // progress goes up by 10 each time through the loop and reaches 200 after 20
                     // slots, so the value runs 5, 10, … 100.
-                    ProgressValue = (short)(progress * 100 / 200);
+                    ReportProgress((short)(progress * 10000 / 200));
                 }
             }
 
@@ -826,18 +854,18 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {                                                                                       //dynamically modify packet max length
             // The length is looked up for the packet and channel, and the cast to byte truncates
             // anything above 255.
-            var length = (byte)GetPacketMaxLength(pknum, chnum);
-            return FracUnitCommands.SetStwParameters(packetVersion, pknum, chnum, elenum, addr, migBuffer, length);
+            var length = (byte)LoadBuffer(pknum, chnum);
+            return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, DataBufffer, length);
         }
 
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
         {
-            if (!FracUnitCommands.GetStwParameters(packetVersion, pknum, chnum, elenum, addr))
+            if (!SscpManager.SendSscpQuery(pknum, chnum, elenum, addr))
                 return false;
 
             byte recordlen;
-            FracUnitCommands.HandleResponseParameter(packetVersion, out pknum, out chnum, out elenum,
-                                      out addr, migBuffer, out recordlen);
+            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elenum,
+                                      out addr, DataBufffer, out recordlen);
             if (recordlen == 0)
             {
                 // An empty record on packet 0x08 or 0x0b counts as a failure; empty records on any
@@ -851,14 +879,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // Only replies addressed to 0xf0 are stored.
             if (addr == 0xf0)
             {
-                SaveMigBuffers(pknum, chnum, elenum, recordlen);
+                UnloadBuffer(pknum, chnum, elenum, recordlen);
             }
 
             return true;
         }
 
         /// <summary>
-        /// This overload has no cancellation token and does not update ProgressValue; it is used
+        /// This overload has no cancellation token and does not update the progress; it is used
         /// for a standalone firmware query.
         /// </summary>
         private bool RequestTwinPumperFirmwareVersionPacket()
@@ -869,17 +897,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // OK stands for success; the loop runs again only when the user answers Yes, and
                 // No ends the transfer.
                 isretry = DialogResult.OK;
-                bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, 0x07, 0x00, 0x00);
+                bool ispreqsuccs = GetParameterPacket(0x07, 0x00, 0x00, 0xf0);
                 if (!ispreqsuccs)
                 {
-                    var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 1);
+                    var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x07);
                     isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                   MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 }
             } while (isretry == DialogResult.Yes);
             if (isretry == DialogResult.No)
                 return false;
-            CurrentStep = ++CompletedStep;
+            ++PacketsFinished;
             return true;
         }
 
@@ -889,10 +917,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 isretry = DialogResult.OK;   // firmware version
-                bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, 0x07, 0x00, 0x00);
+                bool ispreqsuccs = GetParameterPacket(0x07, 0x00, 0x00, 0xf0);
                 if (!ispreqsuccs)
                 {
-                    var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 1);
+                    var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x07);
                     isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 }
@@ -900,8 +928,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             } while (isretry == DialogResult.Yes);
             if (isretry == DialogResult.No)
                 return false;
-            CurrentStep = ++CompletedStep;
-            ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+            ++PacketsFinished;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -911,12 +939,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 isretry = DialogResult.OK;   // display unit
-                bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, 0x09, 0x00, 0x00);
+                bool ispreqsuccs = GetParameterPacket(0x09, 0x00, 0x00, 0xf0);
                 if (!ispreqsuccs)
                 {
                     // The packet number shown to the user is 6, even though packet 0x09 is the one
                     // requested.
-                    var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 6);
+                    var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x09);
                     isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 }
@@ -924,8 +952,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             } while (isretry == DialogResult.Yes);
             if (isretry == DialogResult.No)
                 return false;
-            CurrentStep = ++CompletedStep;
-            ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+            ++PacketsFinished;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -937,13 +965,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     isretry = DialogResult.OK;   // ain
-                    // The AIN channels use consecutive packet ids from 0x0a, so channel 7 is 0x11.
-                    // The FIN range starts at 0x10, so AIN channels 6 and 7 share ids with FIN
-                    // channels 0 and 1, and UnloadBuffer sends 0x0a/0x10 by id, not by range.
-                    bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, (byte)(0x0a + aioidx), 0x00, 0x00);
+                    bool ispreqsuccs = GetParameterPacket(0x0a, aioidx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x0a + aioidx));
+                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x0a);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -951,8 +976,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -966,10 +991,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     isretry = DialogResult.OK;   // fin
-                    bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, (byte)(0x10 + finidx), 0x00, 0x00);
+                    bool ispreqsuccs = GetParameterPacket(0x10, finidx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x10 + finidx));
+                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x10);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -977,8 +1002,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -992,10 +1017,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     isretry = DialogResult.OK;   // pid
-                    bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, (byte)(0x17 + pididx), 0x00, 0x00);
+                    bool ispreqsuccs = GetParameterPacket(0x17, pididx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x17 + pididx));
+                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x17);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1003,8 +1028,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1012,17 +1037,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private bool RequestTwinPumperDinPackets(CancellationToken token)
         {
-            // DIN ids run from 0x1a to 0x29 for the 16 channels.
+            // DINs are packet 0x1a, channels 0 to 15.
             for (byte dioidx = 0; dioidx < TwinPumper.MaxTwinPumperDins; dioidx++)
             {
                 DialogResult isretry;
                 do
                 {
                     isretry = DialogResult.OK;   // din
-                    bool ispreqsuccs = FracUnitCommands.GetStwParameters((byte)0x03, (byte)(0x1a + dioidx), 0x00, 0x00);
+                    bool ispreqsuccs = GetParameterPacket(0x1a, dioidx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x1a + dioidx));
+                        var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x1a);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1030,8 +1055,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1039,19 +1064,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private bool SendTwinPumperHmiDisplayUnitsPacket(CancellationToken token)
         {
-            if (IsHmiDisplayUnitsExists)
+            if (DisplayUnitsAvailable)
             {
                 DialogResult isretry;
                 do
                 {
                     isretry = DialogResult.OK;   // display unit
-                    // The fixed lengths sent here (8 for HMI, 72 for AIN, 64 for FIN, 60 for PID,
-                    // 4 for DIN) have to agree with the record size the unit expects for each
-                    // packet.
-                    bool ispreqsuccs = FracUnitCommands.SetStwParameters((byte)0x03, 0x09, 0x0, 0x00, 0xf0, migBuffer, 0x8);
+                    bool ispreqsuccs = SendParameterPacket(0x09, 0x00, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 6);
+                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x09);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.RESPONSE_ERROR_TITLE,
                                         MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1060,8 +1082,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (isretry == DialogResult.No)
                     return false;
             }
-            CurrentStep = ++CompletedStep;
-            ProgressValue = (short) (CurrentStep*100/TotalStep);
+            ++PacketsFinished;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1070,18 +1092,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte aioidx = 0; aioidx < TwinPumper.MaxTwinPumperAins; aioidx++)
             {
                 var flag = (ulong)1 << (aioidx & 0x3f);
-                if ((aioExists & flag) == 0)
+                if ((BitmapAnalogIns & flag) == 0)
                     continue;
                 DialogResult isretry;
                 do
                 {
                     isretry = DialogResult.OK;   // ain
-                    // migBuffer is sent as it stands, and this method never calls LoadBuffer, so
-                    // the bytes are whatever the caller last put into it.
-                    bool ispreqsuccs = FracUnitCommands.SetStwParameters((byte)0x03, (byte)(0x0a + aioidx), 0x0, 0x00, 0xf0, migBuffer, 72);
+                    bool ispreqsuccs = SendParameterPacket(0x0a, aioidx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x0a + aioidx));
+                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x0a);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.RESPONSE_ERROR_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1089,8 +1109,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1100,16 +1120,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte finidx = 0; finidx < TwinPumper.MaxTwinPumperFins; finidx++)
             {
                 uint finflag = 0x00000001U << (finidx & 0x1f);
-                if ((fioExists & finflag) == 0)
+                if ((BitmapFrequencyIn & finflag) == 0)
                     continue;
                 DialogResult isretry;
                 do
                 {
                     isretry = DialogResult.OK;   // fin
-                    bool ispreqsuccs = FracUnitCommands.SetStwParameters((byte)0x03, (byte)(0x10 + finidx), 0x0, 0x00, 0xf0, migBuffer, 64);
+                    bool ispreqsuccs = SendParameterPacket(0x10, finidx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x10 + finidx));
+                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x10);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.RESPONSE_ERROR_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1117,30 +1137,30 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
 
         /// <summary>
-        /// Sends the PID packets from 0x17 upward for each loop whose exists bit is set.
+        /// Sends PID packet 0x17 for each loop whose exists bit is set.
         /// </summary>
         private bool SendCasMixerPackets(CancellationToken token)
         {
             for (byte pididx = 0; pididx < TwinPumper.MaxTwinPumperPids; pididx++)
             {
                 uint pidflag = 0x00000001U << (pididx & 0x1f);
-                if ((pidExists & pidflag) == 0)
+                if ((BitmapPids & pidflag) == 0)
                     continue;
                 DialogResult isretry;
                 do
                 {
                     isretry = DialogResult.OK;   // pid
-                    bool ispreqsuccs = FracUnitCommands.SetStwParameters((byte)0x03, (byte)(0x17 + pididx), 0x0, 0x00, 0xf0, migBuffer, 60);
+                    bool ispreqsuccs = SendParameterPacket(0x17, pididx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x17 + pididx));
+                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x17);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.RESPONSE_ERROR_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1148,8 +1168,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1159,16 +1179,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte dinidx = 0; dinidx < TwinPumper.MaxTwinPumperDins; dinidx++)
             {
                 var flag = (ulong)1 << (dinidx & 0x3f);
-                if ((dinExists & flag) == 0)
+                if ((BitmapDigitalIns & flag) == 0)
                     continue;
                 DialogResult isretry;
                 do
                 {
                     isretry = DialogResult.OK;   // din
-                    bool ispreqsuccs = FracUnitCommands.SetStwParameters((byte)0x03, (byte)(0x1a + dinidx), 0x0, 0x00, 0xf0, migBuffer, 4);
+                    bool ispreqsuccs = SendParameterPacket(0x1a, dinidx, 0x00, 0xf0);
                     if (!ispreqsuccs)
                     {
-                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, (0x1a + dinidx));
+                        var errorMsg = string.Format(loadErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x1a);
                         isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.RESPONSE_ERROR_TITLE,
                                                       MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     }
@@ -1176,8 +1196,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                CurrentStep = ++CompletedStep;
-                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }

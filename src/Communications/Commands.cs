@@ -86,7 +86,8 @@ namespace ParameterLoadingUtility.Communications
         DasChem,
         StgBlender,
         StgComman,
-        Esx
+        Esx,
+        TwinPumper
     }
 
     public static class ControllerSscpSww
@@ -470,6 +471,32 @@ namespace ParameterLoadingUtility.Communications
         public UInt32 MaxMissTime;
         public UInt32 MinMissTime;
         public float AvgMissTime;
+    }
+
+    // TwinPumper: the shared program name, the unit types its UnitTypesMatch compares and the
+    // number of packets one retrieval requests
+    public static class FracUnitCommands
+    {
+        public static string HmiProgramName { get; set; }
+    }
+
+    /// <summary>
+    /// A twin pumper is configured as, and reported online as, UnitType.TwinPumper; no search here
+    /// reports TwinPumperType3.
+    /// </summary>
+    public enum NetApp : ushort
+    {
+        TwinPumperType = (ushort)UnitType.TwinPumper,
+        ExactafracType = (ushort)UnitType.TwinPumper,
+        TwinPumperType3 = 53
+    }
+
+    public static class PcProgress
+    {
+        /// <summary>
+        /// 1 firmware + 1 HMI + 8 AIN + 8 FIN + 8 PID + 16 DIN packets.
+        /// </summary>
+        public const int PC_TRANSFER_PROGRESS = 42;
     }
 
     // general task switching data structures
