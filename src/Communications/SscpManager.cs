@@ -157,7 +157,7 @@ namespace ParameterLoadingUtility.Communications
         private bool sscpTimeout;
 
         // Architecture members
-        private byte msgcnt = 0x08;
+        private int msgcnt = 0x08;
 
         /// <summary>
         /// The running CRC over the reply bytes received so far. It is reset whenever the frame
@@ -522,7 +522,7 @@ namespace ParameterLoadingUtility.Communications
                                 // Byte 7 of the reply is the payload length, and adding the 10
                                 // overhead bytes gives the full frame length. For example, a
                                 // length of 4 means the frame is complete at 14 bytes.
-                                this.msgcnt = (byte)(data + 10);
+                                this.msgcnt = data + 10;
                             }
 
                             // add to the buffer and keep track of how many we have
