@@ -20,5 +20,13 @@ namespace ParameterLoadingUtility
     public const byte Data = 0;
     public const uint Can29BitsFormat = 0x0CF00400;
     public const TPCANBaudrate CanBaudRate = TPCANBaudrate.PCAN_BAUD_250K;
+
+    // Das: the device kinds and the unit types its constructor takes. DasUnit is the search's
+    // UnitType.Das; the search reports no WCU type, so the two WCU values only need to differ.
+    public const string Das = "DAS";
+    public const string Wcu = "WCU";
+    public const ushort DasUnit = 31;
+    public const ushort WcuUnit = 33;
+    public const ushort Wcu2Unit = 34;
   }
 }

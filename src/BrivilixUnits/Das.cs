@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using System.Windows.Forms;
-using ParameterLoadingUtility.NonVisual;
-using ParameterLoadingUtility.Share;
 using System.Xml;
 using ParameterLoadingUtility.Communications;
 using System.Threading;
@@ -34,6 +32,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
         uint bitmapDasChannels = 0x0000;
 
         /// <summary>
+        /// Constants.Das or Constants.Wcu, as the unit type given to the constructor says.
+        /// </summary>
+        string DeviceType { get; set; }
+
+        string EdpSelect { get; set; }
+
+        /// <summary>
+        /// Constants.DasUnit, Constants.WcuUnit or Constants.Wcu2Unit; the switches read it.
+        /// </summary>
+        ushort UnitType { get; set; }
+
+        byte UnitId { get; set; }
+
+        /// <summary>
         /// The UnitId in the status text is whatever the base constructor left there.
         /// </summary>
         public Das(MainForm context,SynchronizationContext uicontext)
@@ -42,7 +54,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             this.DeviceType = Constants.Das;
             this.UnitType = Constants.DasUnit;
             this.dasChannels = new DasChannel[MaxDasChannels];
-            context.ToolStripStatusLabel1.Text = "DAS-" + this.UnitId + " Online";
+            context.SetUnitFoundLabel("DAS-" + this.UnitId + " Online");
         }
 
         /// <param name="unitType">Constants.DasUnit, Constants.WcuUnit, Constants.Wcu2Unit</param>
@@ -51,7 +63,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             this.UnitType = unitType;
             this.dasChannels = new DasChannel[MaxDasChannels];
-            // Any unitType other than the two listed leaves DeviceType and EdpSelect as the base
+            // Any unitType other than the three listed leaves DeviceType and EdpSelect as the base
             // constructor set them.
             switch (unitType)
             {
@@ -60,11 +72,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     this.EdpSelect = null;
                     break;
                 case Constants.WcuUnit:
+                case Constants.Wcu2Unit:
                     this.DeviceType = Constants.Wcu;
                     this.EdpSelect = Constants.Wcu;
                     break;
             }
-            context.ToolStripStatusLabel1.Text = "DAS-" + this.UnitId + " Online";  
+            context.SetUnitFoundLabel("DAS-" + this.UnitId + " Online");  
         }
 
     #region public methods
@@ -90,6 +103,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return Settings.Default.DasDataunitEb07VersionRetrievalEnabled;
         }
 
+        /// <summary>
+        /// The IP configuration item edits the unit's StwIpConfig, which SetStwIpConfig sends.
+        /// </summary>
+        public override bool UseNewStyleIpAddressEditWindow()
+        {
+            return true;
+        }
+
         public override bool CanBusStatusRetrievalEnabled()
         {
             if (UnitType == Constants.WcuUnit || UnitType == Constants.Wcu2Unit)
@@ -105,7 +126,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             paraDoc.XmlResolver = null;
             try
             {
-                paraDoc.Load(this.FilenameString);
+                paraDoc.Load(this.XmlFileName);
             }
             catch (Exception e)
             {
@@ -120,7 +141,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // This runs only after the file has loaded, so an unreadable file leaves the current
             // settings untouched.
-            this.PrepareLoadingFracunitParameter();
+            this.ClearBitmapsAndFlags();
 
             // A malformed or out-of-range value throws from byte.Parse or Single.Parse and ends
             // here with false and no message. Groups read before the failure keep their new values
@@ -149,12 +170,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             setting.NewLineChars = "\r\n";
             setting.NewLineHandling = NewLineHandling.Replace;
             // XmlWriter.Create overwrites an existing file at this path.
-            XmlWriter writer = XmlWriter.Create(this.FilenameString, setting);
+            XmlWriter writer = XmlWriter.Create(this.XmlFileName, setting);
             using (writer)
             {
                 writer.WriteStartDocument();
-                // The firmware versions are written before the root element is opened.
-                this.CaptureFirmwareVersions(writer);
+                // The program version and the date are written as comments before the root element
+                // is opened.
+                this.SaveAuthorInfoAndDate(writer);
                 writer.WriteStartElement("DAS_FRAC_UNIT_PARAMETER");
                 // Each section holds only the indices whose bitmap bit is set, so an empty bitmap
                 // gives an empty section element.
@@ -175,11 +197,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            // The shared progress counters are reset so the bar starts from zero for this run.
-            SharedData.Instance.PacketAccumulator = 0;
-            SharedData.Instance.TotalNumberOfPacketsToSend = 0;
+            // The progress counters are reset so the bar starts from zero for this run. Each analog,
+            // frequency, channel and alarm index and the firmware version count one step.
+            this.PacketsFinished = 0;
+            this.PacketsTotal = 24 + 20 + 20 + 20 + 1;
 
-            this.PrepareLoadingFracunitParameter();
+            this.ClearBitmapsAndFlags();
 
             if (this.RequestDasAnalogInPackets(token) == false)
             {
@@ -206,12 +229,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            if (this.RequestStwIpConfigurationPacket(token) == false)
+            if (this.RequestStwIpConfig() == false)
             {
                 return false;
             }
 
-            if (this.RequestAllMultiCanStatusPacket(token) == false)
+            if (this.RequestStwMultiCanStatus() == false)
             {
                 return false;
             }
@@ -225,8 +248,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool SetStwParameters(CancellationToken token)
         {
-            SharedData.Instance.PacketAccumulator = 0;
-            SharedData.Instance.TotalNumberOfPacketsToSend = 0;
+            // Each send loop counts all 32 positions, sent or not.
+            this.PacketsFinished = 0;
+            this.PacketsTotal = 4 * 32;
 
             if (this.SendDasAnalogInPackets(token) == false)
             {
@@ -264,15 +288,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// No packets are exchanged. This only sets the per-unit virtual packet count used in the
-        /// progress arithmetic.
+        /// No packets are exchanged.
         /// </summary>
         public override bool RequestTaskesSwitchingTrace(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            // This value feeds the progress formula below. For example, 7 * 100 / 50 total packets
-            // gives 14 percent.
-            this.VirtualPacketsPerUnit = 7;
             return true;
         }
 
@@ -293,26 +313,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected override bool SendParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
         {
             byte length = (byte)this.LoadBuffer(pknum, chnum);
-            return SscpManager.SendParameterPacket(
-                this.hidDevice, 
+            return SscpManager.SendSscpCommand(
                 pknum, 
                 chnum, 
                 elenum,
                 addr,
-                this.bufferall,
+                this.DataBufffer,
                 length);
         }
 
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elnum, byte addr)
         {
             // A failed request returns false before any buffer is touched.
-            if (!SscpManager.GetParameterPacket(this.hidDevice, pknum, chnum, elnum, addr))
+            if (!SscpManager.SendSscpQuery(pknum, chnum, elnum, addr))
                 return false;
 
             byte length;
             // The reply's own packet and channel numbers overwrite the requested ones.
             // UnloadBuffer files the data under what the unit sent back.
-            SscpManager.UnpackSscpPacket(this.hidDevice, out pknum, out chnum, out elnum, out addr, this.bufferall, out length);
+            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elnum, out addr, this.DataBufffer, out length);
             // A reply with a non-zero address is rejected and the buffers are left as they were.
             if (addr != 0x00)
                 return false;
@@ -333,22 +352,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // The shift count is masked to 0 to 31. All 24 analog indices fit within that
                 // range.
                 ulong bit1 = (ulong)0x01 << (i & 0x1F);
-                if ((this.bitmapAio & bit1) != 0)
+                if ((this.BitmapAnalogIns & bit1) != 0)
                 {
                     writer.WriteStartElement("DAS_AIO_" + (i + 1).ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AIO_STATUS", this.BufferAio[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AIO_AVG_COUNTS", this.BufferAio[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AIO_STATUS", this.AnalogIns[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AIO_AVG_COUNTS", this.AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
                     // G9 gives nine significant digits, enough for a float to read back to the
                     // same value. The text uses the current culture, as does Single.Parse when
                     // reading.
-                    writer.WriteElementString("AIO_COEFFICIENT_0", this.BufferAio[i].Coefficient0.ToString("G9"));
-                    writer.WriteElementString("AIO_COEFFICIENT_1", this.BufferAio[i].Coefficient1.ToString("G9"));
-                    writer.WriteElementString("AIO_COEFFICIENT_2", this.BufferAio[i].Coefficient2.ToString("G9"));
-                    writer.WriteElementString("AIO_COEFFICIENT_3", this.BufferAio[i].Coefficient3.ToString("G9"));
-                    writer.WriteElementString("AIO_HIGH_LIMIT", this.BufferAio[i].HighLimit.ToString("G9"));
-                    writer.WriteElementString("AIO_LOW_LIMIT", this.BufferAio[i].LowLimit.ToString("G9"));
-                    writer.WriteElementString("AIO_MAX_ENG_UNIT", this.BufferAio[i].MaximumInEngUnit.ToString("G9"));
-                    writer.WriteElementString("AIO_MIN_ENG_UNIT", this.BufferAio[i].MinimumInEngUnit.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_0", this.AnalogIns[i].Coefficient0.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_1", this.AnalogIns[i].Coefficient1.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_2", this.AnalogIns[i].Coefficient2.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_3", this.AnalogIns[i].Coefficient3.ToString("G9"));
+                    writer.WriteElementString("AIO_HIGH_LIMIT", this.AnalogIns[i].HighLimit.ToString("G9"));
+                    writer.WriteElementString("AIO_LOW_LIMIT", this.AnalogIns[i].LowLimit.ToString("G9"));
+                    writer.WriteElementString("AIO_MAX_ENG_UNIT", this.AnalogIns[i].MaximumInEngUnit.ToString("G9"));
+                    writer.WriteElementString("AIO_MIN_ENG_UNIT", this.AnalogIns[i].MinimumInEngUnit.ToString("G9"));
                     writer.WriteEndElement();
                 }
             }
@@ -363,14 +382,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Frequency, alarm and channel groups use 32-bit bitmaps. Indices 0 to 19 are
                 // used.
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.bitmapFio & bit1) != 0)
+                if ((this.BitmapFrequencyIn & bit1) != 0)
                 {
                     writer.WriteStartElement("DAS_FIO_" + (i + 1).ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("FIO_STATUS", this.BufferFio[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("FIO_AVG_COUNTS", this.BufferFio[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("FIO_K_FACTOR", this.BufferFio[i].KFactor.ToString("G9"));
-                    writer.WriteElementString("FIO_HIGH_LIMIT", this.BufferFio[i].HighLimit.ToString("G9"));
-                    writer.WriteElementString("FIO_LOW_LIMIT", this.BufferFio[i].LowLimit.ToString("G9"));
+                    writer.WriteElementString("FIO_STATUS", this.FrequencyIns[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("FIO_AVG_COUNTS", this.FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("FIO_K_FACTOR", this.FrequencyIns[i].KFactor.ToString("G9"));
+                    writer.WriteElementString("FIO_HIGH_LIMIT", this.FrequencyIns[i].HighLimit.ToString("G9"));
+                    writer.WriteElementString("FIO_LOW_LIMIT", this.FrequencyIns[i].LowLimit.ToString("G9"));
                     writer.WriteEndElement();
                 }
             }
@@ -383,12 +402,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < 20; i++)
             {
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.bitmapAlarm & bit1) != 0)
+                if ((this.BitmapAlarms & bit1) != 0)
                 {
                     string st = "DAS_DIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
                     writer.WriteStartElement(st);
-                    writer.WriteElementString("ALARM_HIGH_LIMIT", this.BufferAlarm[i].HighLimit.ToString("G9"));
-                    writer.WriteElementString("ALARM_LOW_LIMIT", this.BufferAlarm[i].LowLimit.ToString("G9"));
+                    writer.WriteElementString("ALARM_HIGH_LIMIT", this.Alarms[i].HighLimit.ToString("G9"));
+                    writer.WriteElementString("ALARM_LOW_LIMIT", this.Alarms[i].LowLimit.ToString("G9"));
                     writer.WriteEndElement();
                 }
             }
@@ -418,60 +437,60 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private void ReadAinsSettings(XmlDocument paraDoc)
         {
-            // A missing DAS_AIO_n node leaves bit n clear and BufferAio[n] unchanged.
+            // A missing DAS_AIO_n node leaves bit n clear and AnalogIns[n] unchanged.
             for (byte i = 0; i < 24; i++)
             {
-                string nodeName = "DAS_AIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeName = "/DAS_FRAC_UNIT_PARAMETER/DAS_FRAC_UNIT_AIO_CONFIG/DAS_AIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode node = paraDoc.SelectSingleNode(nodeName);
                 if (node != null)
                 {
                     // The bit is set before the children are parsed. If a later parse throws, the
                     // bit stays set over a partly updated entry.
-                    this.bitmapAio |= (ulong)0x01 << (i & 0x1F);
+                    this.BitmapAnalogIns |= (ulong)0x01 << (i & 0x1F);
                     string xmlPath = nodeName + "/AIO_STATUS";
                     XmlNode childNode = paraDoc.SelectSingleNode(xmlPath);
                     // A missing child element yields 0. Text that is not a 0 to 255 integer throws
                     // FormatException or OverflowException, which ReadParameterFile turns into
                     // false.
-                    this.BufferAio[i].AioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.AnalogIns[i].AioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/AIO_AVG_COUNTS";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].AvgCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.AnalogIns[i].AvgCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_0";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
                     // Parsing uses the current culture, so the decimal separator must match the
                     // machine that saved the file.
-                    this.BufferAio[i].Coefficient0 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].Coefficient0 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_1";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].Coefficient1 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].Coefficient1 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_2";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].Coefficient2 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].Coefficient2 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_3";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].Coefficient3 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].Coefficient3 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_HIGH_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_LOW_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_MAX_ENG_UNIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].MaximumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].MaximumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_MIN_ENG_UNIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAio[i].MinimumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.AnalogIns[i].MinimumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
                 }
             }
         }
@@ -480,32 +499,32 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < 20; i++)
             {
-                string nodeName = "DAS_FIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeName = "/DAS_FRAC_UNIT_PARAMETER/DAS_FRAC_UNIT_FIO_CONFIG/DAS_FIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode node = paraDoc.SelectSingleNode(nodeName);
                 if (node != null)
                 {
                     // The bit marks FIO entry i as present even if none of its child elements
                     // exist. All such fields then read as 0.
-                    this.bitmapFio |= (uint)(0x01 << (i & 0x1F));
+                    this.BitmapFrequencyIn |= (uint)(0x01 << (i & 0x1F));
                     string xmlPath = nodeName + "/FIO_STATUS";
                     XmlNode childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferFio[i].FioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.FrequencyIns[i].FioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/FIO_AVG_COUNTS";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferFio[i].AverageCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.FrequencyIns[i].AverageCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/FIO_K_FACTOR";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferFio[i].KFactor = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.FrequencyIns[i].KFactor = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/FIO_HIGH_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferFio[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.FrequencyIns[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/FIO_LOW_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferFio[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.FrequencyIns[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
                 }
             }
         }
@@ -514,7 +533,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < 20; i++)
             {
-                string nodeName = "DAS_CH_" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeName = "/DAS_FRAC_UNIT_PARAMETER/DAS_CH_CONFIG/DAS_CH_" + (i + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode node = paraDoc.SelectSingleNode(nodeName);
                 if (node != null)
                 {
@@ -562,18 +581,18 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < 20; i++)
             {
-                string nodeName = "DAS_DIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeName = "/DAS_FRAC_UNIT_PARAMETER/DAS_FRAC_UNIT_DIO_CONFIG/DAS_DIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode node = paraDoc.SelectSingleNode(nodeName);
                 if (node != null)
                 {
-                    this.bitmapAlarm |= (uint)(0x01 << (i & 0x1F));
+                    this.BitmapAlarms |= (uint)(0x01 << (i & 0x1F));
                     string xmlPath = nodeName + "/ALARM_HIGH_LIMIT";
                     XmlNode childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAlarm[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.Alarms[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/ALARM_LOW_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.BufferAlarm[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.Alarms[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
                 }
             }
         }
@@ -588,7 +607,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                var bRes = this.GetParameterPacket(0x00, 0x00, 0x08, 0x00);
+                var bRes = this.GetParameterPacket(0x08, 0x00, 0x05, 0x00);
                 if (!bRes)
                 {
                     string str = string.Format("Failed to receive DAS version, \r\nretry ?" );
@@ -612,7 +631,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                var bRes = this.GetParameterPacket(0x00, 0x00, 0x08, 0x00);
+                var bRes = this.GetParameterPacket(0x08, 0x00, 0x05, 0x00);
                 if (!bRes)
                 {
                     string str = string.Format("Failed to receive DAS version, \r\nretry ?");
@@ -632,11 +651,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
 
             token.ThrowIfCancellationRequested();
-            // The accumulator is set, not incremented, and the percentage derives from
-            // VirtualPacketsPerUnit, not from this loop. TotalPackets must be non-zero or the
-            // division throws.
-            SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-            SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+            ++this.PacketsFinished;
+            this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
 
             return true;
         }
@@ -670,8 +686,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 // Cancellation is checked only between indices, never inside the retry loop.
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
                 
             }
             return true;
@@ -703,8 +719,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
 
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);            
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));            
             }
             return true;
         }
@@ -737,8 +753,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
 
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
 
             }
             return true;
@@ -770,8 +786,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
 
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
             }
             return true;
         }
@@ -783,7 +799,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte i = 0; i < 32; i++)
             {
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.bitmapAlarm & bit1) != 0)
+                if ((this.BitmapAlarms & bit1) != 0)
                 {
                     DialogResult result;
                     do
@@ -809,8 +825,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         return false;
                 }
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
             }
             return true;
         }
@@ -820,7 +836,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte i = 0; i < 32; i++)
             {
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.bitmapFio & bit1) != 0)
+                if ((this.BitmapFrequencyIn & bit1) != 0)
                 {
                     DialogResult result;
                     do
@@ -845,8 +861,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
             }
             return true;
         }
@@ -855,10 +871,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < 32; i++)
             {
-                // The shift is masked to 0 to 31, so only the low 32 bits of bitmapAio are ever
+                // The shift is masked to 0 to 31, so only the low 32 bits of BitmapAnalogIns are ever
                 // tested.
                 ulong bit1 = (ulong)0x01 << (i & 0x1F);
-                if ((this.bitmapAio & bit1) != 0)
+                if ((this.BitmapAnalogIns & bit1) != 0)
                 {
                     DialogResult result;
                     do
@@ -883,8 +899,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
             }
             return true;
         }
@@ -918,8 +934,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         return false;
                 }
                 token.ThrowIfCancellationRequested();
-                SharedData.Instance.PacketAccumulator = this.VirtualPacketsPerUnit + 1;
-                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
+                ++this.PacketsFinished;
+                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
             }
             return true;
         }
@@ -936,63 +952,66 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // An out-of-range channel number in a reply is ignored rather than indexed.
                     if (chnum < 24)
                     {
-                        // The payload starts at offset 6 of bufferall, after the packet header
-                        // bytes.
-                        this.BufferAio[chnum] = SscpManager.FromBytes<Aio>(this.bufferall, 6);
+                        // The payload starts at offset 0 of DataBufffer.
+                        this.AnalogIns[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
                         // The bit is set only after the struct is stored, so a set bit always
                         // matches filled data.
-                        this.bitmapAio |= (ulong)0x01 << (chnum & 0x1F);
+                        this.BitmapAnalogIns |= (ulong)0x01 << (chnum & 0x1F);
                     }
                     break;
                 case 0x03: // Read DAS FIO parameters
                     if (chnum < 20)
                     {
-                        this.BufferFio[chnum] = SscpManager.FromBytes<Fio>(this.bufferall, 6);
-                        this.bitmapFio |= (uint)(0x01 << (chnum & 0x1F));
+                        this.FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(this.DataBufffer, 0);
+                        this.BitmapFrequencyIn |= (uint)(0x01 << (chnum & 0x1F));
                     }
                     break;
                 case 0x05: // Read DAS Alarm parameters
                     if (chnum < 20)
                     {
-                        this.BufferAlarm[chnum] = SscpManager.FromBytes<Alarm>(this.bufferall, 6);
-                        this.bitmapAlarm |= (uint)(0x01 << (chnum & 0x1F));
+                        this.Alarms[chnum] = SscpManager.FromBytes<Alarm>(this.DataBufffer, 0);
+                        this.BitmapAlarms |= (uint)(0x01 << (chnum & 0x1F));
                     }
                     break;
                 case 0x04: // Read DAS channel ID's
                     if (chnum < 20)
                     {
-                        this.dasChannels[chnum] = SscpManager.FromBytes<DasChannel>(this.bufferall, 6);
+                        this.dasChannels[chnum] = SscpManager.FromBytes<DasChannel>(this.DataBufffer, 0);
                         this.bitmapDasChannels |= (uint)(0x01 << (chnum & 0x1F));
                     }
+                    break;
+
+                case SscpManager.UNETWORK: // The base's network requests name the record by channel
+                    if (chnum == SscpManager.UIPCONFIG)
+                        goto case 0x06;
+                    if (chnum == SscpManager.UMULTICAN)
+                        goto case 0x09;
                     break;
 
                 case 0x06: // Read the STW IP configuration
                     // The IP configuration, DAS firmware version and CAN status are single
                     // records, so the channel number is not used.
-                    this.StwIpConfig = SscpManager.FromBytes<StwIpConfig>(this.bufferall, 6);
+                    this.UnitIpConfig = SscpManager.FromBytes<StwIpConfig>(this.DataBufffer, 0);
                     break;
 
                 case 0x07: // Read the STW Firmware Version
-                    // The firmware bytes are copied raw from offset 0, header included. Other
-                    // cases start at offset 6.
-                    for (int i = 0; i < Constants.MaxNumberOfRegularBuffers; i++)
+                case 0x08: // Read the DAS Firmware Version
+                    // The firmware version text is copied raw from offset 0, like the other
+                    // cases.
+                    for (int i = 0; i < FirmWareVerLen; i++)
                     {
-                        this.FirmwareVersion[i] = this.bufferall[i];
+                        this.FirmwareVer[i] = this.DataBufffer[i];
                     }
                     break;
 
-                case 0x08: // Read the DAS Firmware Version
-                    this.DasFirmwareVersion = SscpManager.FromBytes<uint>(this.bufferall, 6);
-                    break;
-
                 case 0x09: // Read the Multi-Can Status
-                    this.MultiCanStatus = SscpManager.FromBytes<MultiCanStatus>(this.bufferall, 6);
+                    this.UnitCanStatus = SscpManager.FromBytes<MultiCanStatus>(this.DataBufffer, 0);
                     break;
             }
         }
 
         /// <summary>
-        /// This packs the selected record into bufferall and returns its byte length. It returns 0
+        /// This packs the selected record into DataBufffer and returns its byte length. It returns 0
         /// for unknown packet numbers or out-of-range channels.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum)
@@ -1004,33 +1023,33 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case 0x01: // Send DAS Analog In parameters
                     if (chnum < 24)
                     {
-                        length = SscpManager.GetBytes(this.BufferAio[chnum], this.bufferall);
+                        length = SscpManager.GetBytes(this.AnalogIns[chnum], this.DataBufffer);
                     }
                     break;
                 case 0x03: // Send DAS Frequency In parameters
                     if (chnum < 20)
                     {
-                        length = SscpManager.GetBytes(this.BufferFio[chnum], this.bufferall);
+                        length = SscpManager.GetBytes(this.FrequencyIns[chnum], this.DataBufffer);
                     }
                     break;
                 case 0x04: // Send DAS channel ID's
                     if (chnum < 20)
                     {
-                        length = SscpManager.GetBytes(this.dasChannels[chnum], this.bufferall);
+                        length = SscpManager.GetBytes(this.dasChannels[chnum], this.DataBufffer);
                     }
                     break;
                 case 0x05: // Send DAS Alarm parameters
                     if (chnum < 20)
                     {
-                        length = SscpManager.GetBytes(this.BufferAlarm[chnum], this.bufferall);
+                        length = SscpManager.GetBytes(this.Alarms[chnum], this.DataBufffer);
                     }
                     break;
 
                 case 0x06: // Send the STW IP configuration
-                    length = SscpManager.GetBytes(this.StwIpConfig, this.bufferall);
+                    length = SscpManager.GetBytes(this.UnitIpConfig, this.DataBufffer);
                     break;
 
-                // A one-byte length is reported without writing bufferall, so whatever the first
+                // A one-byte length is reported without writing DataBufffer, so whatever the first
                 // byte already holds is sent.
                 case 0x0B:
                     length = 1;

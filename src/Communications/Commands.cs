@@ -472,6 +472,17 @@ namespace ParameterLoadingUtility.Communications
         public float AvgMissTime;
     }
 
+    // Das: one channel of the channel map, sent and received as packet 0x04
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct DasChannel
+    {
+        public byte Type1;
+        public byte Chan1;
+        public byte Type2;
+        public byte Chan2;
+        public byte Operation;
+    }
+
     // general task switching data structures
     public struct TaskSwitchingData
     {

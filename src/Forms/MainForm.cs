@@ -1211,6 +1211,9 @@ namespace ParameterLoadingUtility.Forms
         {
             switch (unitType)
             {
+                case UnitType.Das:
+                case UnitType.DasSuitcase:
+                    return new Das(this, (ushort)unitType, this.uiContext);
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }
@@ -1868,7 +1871,7 @@ namespace ParameterLoadingUtility.Forms
             this.barStaticItemFile.Hint = text;
         }
 
-        private void SetUnitFoundLabel(string text)
+        internal void SetUnitFoundLabel(string text)
         {
             this.barStaticItemUnitFound.Caption = text;
             this.barStaticItemUnitFound.Hint = text;
