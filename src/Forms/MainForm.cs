@@ -1213,6 +1213,9 @@ namespace ParameterLoadingUtility.Forms
             {
                 case UnitType.TwinPumper:
                     return new TwinPumper(this, (ushort)unitType, this.uiContext);
+                case UnitType.Das:
+                case UnitType.DasSuitcase:
+                    return new Das(this, (ushort)unitType, this.uiContext);
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }
@@ -1870,7 +1873,7 @@ namespace ParameterLoadingUtility.Forms
             this.barStaticItemFile.Hint = text;
         }
 
-        private void SetUnitFoundLabel(string text)
+        internal void SetUnitFoundLabel(string text)
         {
             this.barStaticItemUnitFound.Caption = text;
             this.barStaticItemUnitFound.Hint = text;
