@@ -20,5 +20,18 @@ namespace ParameterLoadingUtility
     public const byte Data = 0;
     public const uint Can29BitsFormat = 0x0CF00400;
     public const TPCANBaudrate CanBaudRate = TPCANBaudrate.PCAN_BAUD_250K;
+
+    /// <summary>
+    /// Texts of the retry prompts (Yes retries, No skips the parameter, Cancel stops the job).
+    /// </summary>
+    public static class Text
+    {
+      public const string COMMUNICATIONS_FAILURE_RETRY_QUESTION = "A parameter could not be retrieved. This indicates a cabling problem, an incorrect cross-over cable or that the wrong software is being used.\n\nRetry? No skips to the next parameter, Cancel quits retrieving.";
+      public const string PARA_READ_RETRY_CONFIRM_CAPTION = "Parameter Retrieve Confirm";
+      public const string COMMUNICATIONS_FAILURE_CONFIRM = "A parameter could not be sent. This indicates a cabling problem, an incorrect cross-over cable or that the wrong software is being used.\n\nRetry? No skips to the next parameter, Cancel quits loading.";
+      public const string COMMUNICATIONS_FAILURE_CONFIRM_WITH_INDEX = "The parameters of channel {0} could not be sent.\n\nRetry? No skips to the next parameter, Cancel quits loading.";
+      public const string COMMUNICATIONS_FAILURE_CONFIRM_WITH_ID = "The job setup of task {0}, slot {1} could not be sent.\n\nRetry? No skips to the next parameter, Cancel quits loading.";
+      public const string COMMUNICATIONS_FAILURE_WITH_RETRY_CONFIRM = "The job setup of stages {0} and {1} could not be sent.\n\nRetry? No skips to the next parameter, Cancel quits loading.";
+    }
   }
 }

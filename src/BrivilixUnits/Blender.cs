@@ -35,6 +35,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private const int MaxBlenderAins = 24;
         private const int MaxBlenderAdcAlarm = 16;
         private const int MaxBlenderAccAlarm = 16;
+        private const int TaskSwitchingDatasPerPacket = 30;
 
         private readonly Auger[] augers;
         private readonly AdcStage[] adcJobStages;
@@ -115,22 +116,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             blenderDisplayUints = new HmiDisplayUnits();
 
             // Stage and auger tables are fixed-size arrays indexed by the channel numbers used in
-            // the packets. Readers and decoders guard every index against these sizes.
-            adcJobStages = new AdcStage[8];
+            // the packets. Readers and decoders guard every index against these sizes. The ADC
+            // job packets 0 to 7 each carry two stages, so packet 7 ends at stage 8.
+            adcJobStages = new AdcStage[9];
             augers = new Auger[3];
 
-            // The values below seed the base-class settings. "IP Address" and "255" act as initial
-            // display text until a unit or the operator provides real values.
-            this.InstanceName = "Blender";
-            this.unitType = unitType;
-            this.paraFileRootName = "BlenderParameterFile";
-            this["Eb07Ver"] = "n/a";
-            this["Address"] = "IP Address";
-            this["255"] = "255";	// Subnet Mask
-            this["LabelCh0"] = "Blender Discharge";
-            this["LabelCh1"] = "Blender Tub Volume";
-            this["LabelCh2"] = "Flush Tank";
-            this["LabelCh3"] = "Master Hydration Unit";
+            // The values below seed the base-class settings.
+            this.UnitTypeName = "Blender";
+            this.UnitTypeId = unitType;
         }
         #endregion
 
@@ -142,7 +135,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // Only the plain Blender top and bottom boards match. The Blender+ types checked in
             // UseNewStyleIpAddressEditWindow return false here.
-            switch (unitType)
+            switch (UnitTypeId)
             {
                 case SscpManager.BlenderTopHalf:
                 case SscpManager.BlenderBottomHalf:
@@ -155,32 +148,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public override bool ProfilingEnabled()
         {
-            // All four profiling queries read the same AcBlenderProfiling check box. The cast
-            // throws if its EditValue is not a bool.
-            return (bool)((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderProfiling.EditValue;
+            // All four profiling queries follow the main window's Profiling menu.
+            return this.Owner.AcBlenderProfiling.Enabled;
         }
 
         public override bool ProfilingGet5msSlotsTimeEnabled()
         {
-            return (bool)((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderProfiling.EditValue;
+            return this.Owner.AcBlenderProfiling.Enabled;
         }
 
         public override bool ProfilingGetTaskSwitchingDataEnabled()
         {
-            return (bool)((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderProfiling.EditValue;
+            return this.Owner.AcBlenderProfiling.Enabled;
         }
 
         public override bool ProfilingGetTasksTimeEnabled()
         {
-            return (bool)((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderProfiling.EditValue;
+            return this.Owner.AcBlenderProfiling.Enabled;
         }
         
 
         public override bool ControllerIpAddressConfigEnabled()
         {
             // IP configuration, EB07 version retrieval and CAN bus status all follow the enabled
-            // state of the same AcBlenderCfgIpAddress control.
-            return ((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderCfgIpAddress.Enabled;
+            // state of the main window's Controller menu.
+            return this.Owner.AcBlenderCfgIpAddress.Enabled;
         }
 
         public override bool HmiIpAddressesRetrievalEnabled()
@@ -194,11 +186,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <returns></returns>
         public override bool Eb07VersionRetrievalEnabled()
         {
-            return ((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderCfgIpAddress.Enabled;
+            return this.Owner.AcBlenderCfgIpAddress.Enabled;
         }
         public override bool CanBusStatusRetrievalEnabled()
         {
-            return ((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderCfgIpAddress.Enabled;
+            return this.Owner.AcBlenderCfgIpAddress.Enabled;
         }
 
         /// <summary>
@@ -216,7 +208,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // A load failure shows the parser message and returns before any parameter is
                 // cleared, so the current values are kept.
-                paraDoc.Load(this.filePathName);
+                paraDoc.Load(this.XmlFileName);
             }
             catch (Exception e)
             {
@@ -224,9 +216,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            // Every table and validity mask is cleared from here on. If a parse below throws, the
-            // method returns false with the set partly filled and isFileValid left unchanged.
-            this.ClearAllParameters();
+            // Every validity mask and flag is cleared from here on. If a parse below throws, the
+            // method returns false with the set partly filled.
+            this.ClearBitmapsAndFlags();
 
             // Each reader marks the channels it finds as valid. A channel absent from the file
             // stays unmarked and is neither sent nor saved.
@@ -264,8 +256,6 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            // Set only after every section has parsed without an exception.
-            isFileValid = true;
             return true;
         }
 
@@ -279,11 +269,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // Elements are written in the order below. Each Save method opens and closes its own
             // wrapper element.
-            using (XmlWriter writer = XmlWriter.Create(this.filePathName, settings))
+            using (XmlWriter writer = XmlWriter.Create(this.XmlFileName, settings))
             {
                 writer.WriteStartDocument();
                 // The creation-info block is written before the root element starts.
-                WriteParaFileCreateInfo(writer);
+                SaveAuthorInfoAndDate(writer);
                 writer.WriteStartElement("BlenderParameterFile");
 
                 SaveBlenderHmiDisplayUnit(writer);
@@ -325,14 +315,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override bool RequestStwParameters(CancellationToken token)
         {
 
-            BGWorkerJobTitle = "Uploading Firmware Update Parameters";
-            // The total is seeded at 38. Each request step then replaces it with
-            // maxJobProgessForUnit.
-            BGWorkerJobTotalProgress = 38;
+            // 452 packets are requested below, each counted once.
+            PacketsFinished = 0;
+            PacketsTotal = 452;
 
-            // Starts from empty tables and cleared masks, so only channels that answer set their
-            // valid bits.
-            ClearAllParameters();
+            // Starts from cleared masks and flags, so only channels that answer set their valid
+            // bits.
+            ClearBitmapsAndFlags();
 
             // The ADC and ACC groups are requested here, and most of those groups are requested
             // again below. Each later reply overwrites the earlier value for the same channel.
@@ -474,8 +463,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <returns>true = success, false = failure</returns>
         public override bool SetStwParameters(CancellationToken token)
         {
-            BGWorkerJobTitle = "Downloading Parameters to Unit";
-            BGWorkerJobTotalProgress = 38;
+            // 528 packet steps follow, each counted once, whether the packet is sent or skipped.
+            PacketsFinished = 0;
+            PacketsTotal = 528;
 
 			// The full ADC and ACC sets go first. Several groups are then sent a second time in
 			// the order below.
@@ -623,7 +613,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override void SetStwIpAddress()
         {
             // The send result is not checked, and no retry prompt is shown for the IP address.
-            bool result = senderFromHandler(SscpManager.BlenderImStwIpAddressView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
+            bool result = SendParameterPacket(SscpManager.BlenderImStwIpAddressView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
         }
 
         /// <summary>
@@ -632,7 +622,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override void SetStwIpConfig()
         {
             // The send result is not checked here either.
-            bool result = senderFromHandler(SscpManager.BlenderImStwIpConfigView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
+            bool result = SendParameterPacket(SscpManager.BlenderImStwIpConfigView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
         }
 
 
@@ -653,7 +643,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // Blender+ top and bottom boards get the new-style IP dialog. Every other unit type
             // gets the old one.
-            if(unitType == SscpManager.BlenderPlusTopHalf || unitType == SscpManager.BlenderPlusBottomHalf)
+            if(UnitTypeId == SscpManager.BlenderPlusTopHalf || UnitTypeId == SscpManager.BlenderPlusBottomHalf)
                 return true;
             else
                 return false;
@@ -673,15 +663,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 byte tskGrp = (byte)(task / SscpManager.MaxTasksInGrp);
                 byte tskInGrp = (byte)(task % SscpManager.MaxTasksInGrp);
 
-                if (!((ParameterLoadingUtility.Forms.MainForm)Context).SendBlnCuChSetupRequestTaskSwitchingDataPacket(
-                    (byte)SscpManager.MinSlotNum, (byte)tskGrp, (byte)tskInGrp))
+                if (!GetParameterPacket(SscpManager.BlenderTaskSwitchingDataView, tskGrp, tskInGrp, SscpManager.Pages512BytesBaseAddr))
                 {
                     return false;
                 }
 
                 // A cancel is honoured only after the current task's packet has been sent.
                 token.ThrowIfCancellationRequested();
-                BGWorkerProgrss = (int)(progInc * 100/233);
+                ReportProgress((short)(progInc * 100/233));
             }
 
             return true;
@@ -692,9 +681,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         protected override void ClearBitmapsAndFlags()
         {
-            // Clears the parameter tables, then the tub availability flags. Without that, a
+            // Clears the validity masks, then the tub availability flags. Without that, a
             // setpoint from an earlier file or unit read would still be sent.
-            ClearAllParameters();
+            base.ClearBitmapsAndFlags();
             this.isTubPaddleSetpointAvailable = false;
             this.isTubLevelSetpointAvailable = false;
         }
@@ -710,10 +699,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <returns>true for okay, false for failure</returns>
         protected override bool SendParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
         {
-            // LoadBuffer fills sscpBuffer before the send. Its int result is cast to byte, so a
+            // LoadBuffer fills DataBufffer before the send. Its int result is cast to byte, so a
             // length above 255 would wrap.
             byte length = (byte)LoadBuffer(pknum, chnum, elenum, addr);
-            return SscpManager.SendSscpPacket(this.sscpComm, pknum, chnum, elenum, addr, this.sscpBuffer, length);
+            return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, this.DataBufffer, length);
         }
 
         /// <summary>
@@ -727,13 +716,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <returns>true for okay, false for failure</returns>
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elnum, byte addr)
         {
-            if (!SscpManager.GetSscpPacket(this.sscpComm, pknum, chnum, elnum, addr))
+            if (!SscpManager.SendSscpQuery(pknum, chnum, elnum, addr))
             {
                 return false;
             }
 
             byte length;
-            SscpManager.RecvSscpPacket(this.sscpComm, out pknum, out chnum, out elnum, out addr, this.sscpBuffer, out length);
+            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elnum, out addr, this.DataBufffer, out length);
             // Only a decoded length of 0 reports failure. Any other value, including -1 for an
             // empty reply, is treated as received.
             return (UnloadBuffer(pknum, chnum, elnum, length, addr) == 0) ? false : true;
@@ -754,7 +743,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Every request below follows the same retry rule. result starts as No, so a
                 // successful exchange exits the loop at once. On failure the operator chooses: Yes
                 // repeats the same packet, No skips it and continues, Cancel aborts the whole job.
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderFirmwareVer
                     , (byte)0
                     , (byte)0
@@ -786,7 +775,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderFirmwareVer
                     , (byte)0
                     , (byte)0
@@ -810,12 +799,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                // Progress is published in three steps. The step counter moves first, then the
-                // total is set, then the percentage is sscpJobProgress × 100 /
-                // maxJobProgessForUnit. For example, 19 of 38 gives 50.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                // The step counter moves first, then the percentage is published in hundredths:
+                // PacketsFinished × 10000 / PacketsTotal. For example, 19 of 38 gives 5000.
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 return true;
             }
         }
@@ -915,11 +902,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderChemicalMaxCmd
                     , (byte)0
                     , (byte)0
-                    , SscpManager.Pages512BytesBaseAddr );
+                    , SscpManager.BlockBasedDataBaseAddr );
 
                 if (!answer)
                 {
@@ -940,9 +927,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 return true;
             }
 		}
@@ -963,11 +949,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderToHandler
+                        bool answer = GetParameterPacket
                             ( SscpManager.BlenderAccJobSetupView
                             , slotNum
                             , taskNum
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -988,9 +974,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                     else
                     {
-                        BGWorkerProgrss = sscpJobProgress + 1;
-                        BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                        BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                        ++PacketsFinished;
+                        ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                     }
                 }
 			}
@@ -1011,11 +996,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderChemicalNameView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1037,9 +1022,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // Here the cancel check runs after the prompt loop, so a cancel raised during
                     // retries is only seen once the loop finishes.
                     token.ThrowIfCancellationRequested();
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1057,11 +1041,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderChemicalView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1081,9 +1065,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1100,11 +1083,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccPidView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1124,9 +1107,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1143,11 +1125,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccDigitalOutView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1167,9 +1149,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1186,11 +1167,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccDigitalInView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1210,9 +1191,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1230,11 +1210,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccFrequencyInView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1254,9 +1234,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1274,11 +1253,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccAnalogOutView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1297,9 +1276,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1316,11 +1294,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccAnalogInView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1339,9 +1317,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1358,11 +1335,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAccAlarmView
                         , taskNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -1382,9 +1359,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1403,7 +1379,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcJobSetupView
                         , taskNum
                         , (byte)0
@@ -1427,9 +1403,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -1446,7 +1421,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcPidView
                         , taskNum
                         , (byte)0
@@ -1470,9 +1445,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1489,7 +1463,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcDigitalOutView
                         , taskNum
                         , (byte)0
@@ -1513,9 +1487,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1532,7 +1505,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcDigitalInView
                         , taskNum
                         , (byte)0
@@ -1556,9 +1529,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1575,7 +1547,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcFrequencyInView
                         , taskNum
                         , (byte)0
@@ -1599,9 +1571,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1618,7 +1589,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcAnalogOutView
                         , taskNum
                         , (byte)0
@@ -1641,9 +1612,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1660,7 +1630,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcAnalogInView
                         , taskNum
                         , (byte)0
@@ -1684,9 +1654,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1703,7 +1672,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAugerView
                         , taskNum
                         , (byte)0
@@ -1727,9 +1696,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -1742,7 +1710,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderTubLevelSetpointView
                     , (byte)0
                     , (byte)0
@@ -1768,8 +1736,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Unlike most requests, this one does not recompute the percentage. The bar only
                 // moves at the next packet that does.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                ++PacketsFinished;
                 return true;
             }
         }
@@ -1780,7 +1747,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderTubPaddleSetpointView
                     , (byte)0
                     , (byte)0
@@ -1806,8 +1773,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Same as the tub level request: the total is updated but the percentage is not
                 // recomputed here.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                ++PacketsFinished;
                 return true;
             }
 		}
@@ -1818,7 +1784,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderStageControlView
                     , (byte)0
                     , (byte)0
@@ -1844,8 +1810,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             else
             {
                 // The percentage is left for the next packet to refresh.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                ++PacketsFinished;
                 return true;
             }
 		}
@@ -1856,7 +1821,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderToHandler
+                bool answer = GetParameterPacket
                     ( SscpManager.BlenderHmiDisplayUnitView
                     , (byte)0
                     , (byte)0
@@ -1882,8 +1847,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             else
             {
                 // The total is updated but the percentage is not recomputed.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                ++PacketsFinished;
                 return true;
             }
 		}
@@ -1898,7 +1862,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderToHandler
+                    bool answer = GetParameterPacket
                         ( SscpManager.BlenderAdcAlarmView
                         , taskNum
                         , (byte)0
@@ -1922,9 +1886,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -2057,11 +2020,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderFromHandler
+                bool answer = SendParameterPacket
                     ( SscpManager.BlenderChemicalMaxCmd
                     , (byte)0
                     , (byte)0
-                    , SscpManager.Pages512BytesBaseAddr );
+                    , SscpManager.BlockBasedDataBaseAddr );
 
                 if (!answer)
                 {
@@ -2081,9 +2044,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 return true;
             }
 		}
@@ -2093,21 +2055,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			for (byte chNum = 0; chNum < 14; ++chNum)
 			{
 				// The send loop covers 14 channel slots, but only channels whose bit in
-				// lvalidChBitSet was set are sent. The bit is set when a chemical was read from
+				// BitmapChimicals was set are sent. The bit is set when a chemical was read from
 				// the file or the unit. For channel 3 the mask is 0x8.
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				if ((lvalidChBitSet & usedBitSet) != 0)
+				if ((BitmapChimicals & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderChemicalNameView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2129,9 +2091,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 // Progress advances for every slot, sent or skipped, so the bar measures slots
                 // visited rather than packets sent.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2143,17 +2104,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				if ((lvalidChBitSet & usedBitSet) != 0)
+				if ((BitmapChimicals & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderChemicalView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2174,9 +2135,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				}
 
                 // Progress moves for skipped channels too.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2195,11 +2155,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccJobSetupView
                             , slotNum
                             , taskNum
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2219,9 +2179,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                     else
                     {
-                        BGWorkerProgrss = sscpJobProgress + 1;
-                        BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                        BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                        ++PacketsFinished;
+                        ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                     }
 				}
 			}
@@ -2238,11 +2197,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderAccAlarmView
                         , chNum
                         , (byte)0
-                        , SscpManager.Pages512BytesBaseAddr );
+                        , SscpManager.BlockBasedDataBaseAddr );
 
                     if (!answer)
                     {
@@ -2262,9 +2221,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -2279,17 +2237,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				// loops are not written to the unit.
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				if ((avalidPidBitSet & usedBitSet) != 0)
+				if ((BitmapPidsAcc & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccPidView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2310,9 +2268,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				}
 
                 // Counts every loop index, including skipped ones.
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2324,19 +2281,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// advalidDoutBitSet is the mask filled by the ACC digital-out readers and decoder,
+				// BitmapDigitalOutsAcc is the mask filled by the ACC digital-out readers and decoder,
 				// despite its ad prefix.
-				if ((advalidDoutBitSet & usedBitSet) != 0)
+				if ((BitmapDigitalOutsAcc & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccDigitalOutView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2356,9 +2313,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2372,17 +2328,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				// channel 15 uses bit 15 and no index below 64 wraps.
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
-				if ((ladvalidDinBitSet & usedBitSet) != 0)
+				if ((BitmapDigitalInsAcc & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccDigitalInView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2402,9 +2358,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2416,19 +2371,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// Only frequency inputs flagged in lafvalidFinBitSet (ACC) are sent. The loop
+				// Only frequency inputs flagged in BitmapFrequencyInsAcc (ACC) are sent. The loop
 				// stops at 8 even though up to 12 channels can be flagged.
-				if ((lafvalidFinBitSet & usedBitSet) != 0)
+				if ((BitmapFrequencyInsAcc & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccFrequencyInView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2448,9 +2403,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2463,17 +2417,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
 				// Only ACC analog outputs flagged valid are sent, for channel indexes 0 to 7.
-				if ((laavalidAoutBitSet & usedBitSet) != 0)
+				if ((BitmapAnalogOutsAcc & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccAnalogOutView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2493,9 +2447,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2508,17 +2461,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
 				// Only ACC analog inputs flagged valid are sent, across all 24 channel indexes.
-				if ((laavalidAinBitSet & usedBitSet) != 0)
+				if ((BitmapAnalogInsAcc & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAccAnalogInView
                             , chNum
                             , (byte)0
-                            , SscpManager.Pages512BytesBaseAddr );
+                            , SscpManager.BlockBasedDataBaseAddr );
 
                         if (!answer)
                         {
@@ -2538,9 +2491,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2552,7 +2504,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderFromHandler
+                bool answer = SendParameterPacket
                     ( SscpManager.BlenderSaveToEepromCmd
                     , (byte)0
                     , (byte)0
@@ -2576,9 +2528,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
 			{
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 				return true;
 			}
 		}
@@ -2593,7 +2544,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderAdcJobSetupView
                         , taskNum
                         , (byte)0
@@ -2617,9 +2568,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
 
@@ -2632,14 +2582,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// ADC PID loops are sent only when their bit is set in dvalidPidBitSet.
-				if ((dvalidPidBitSet & usedBitSet) != 0)
+				// ADC PID loops are sent only when their bit is set in BitmapPids.
+				if ((BitmapPids & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAdcPidView
                             , chNum
                             , (byte)0
@@ -2663,9 +2613,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2677,14 +2626,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// ADC digital outputs are sent only when flagged in dvalidDoutBitSet.
-				if ((dvalidDoutBitSet & usedBitSet) != 0)
+				// ADC digital outputs are sent only when flagged in BitmapDigitalOuts.
+				if ((BitmapDigitalOuts & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAdcDigitalOutView
                             , chNum
                             , (byte)0
@@ -2708,9 +2657,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2722,14 +2670,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
-				// ADC digital inputs use the 64-bit mask ldvalidDinBitSet.
-				if ((ldvalidDinBitSet & usedBitSet) != 0)
+				// ADC digital inputs use the 64-bit mask BitmapDigitalIns.
+				if ((BitmapDigitalIns & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAdcDigitalInView
                             , chNum
                             , (byte)0
@@ -2753,9 +2701,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2767,15 +2714,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// ADC frequency inputs are sent only when flagged in ladfvalidFinBitSet, for
+				// ADC frequency inputs are sent only when flagged in BitmapFrequencyIn, for
 				// indexes 0 to 7.
-				if ((ladfvalidFinBitSet & usedBitSet) != 0)
+				if ((BitmapFrequencyIn & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAdcFrequencyInView
                             , chNum
                             , (byte)0
@@ -2799,9 +2746,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2813,14 +2759,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// This reads advalidAoutBitSet, the mask the ADC analog-out readers set.
-				if ((advalidAoutBitSet & usedBitSet) != 0)
+				// This reads BitmapAnalogOuts, the mask the ADC analog-out readers set.
+				if ((BitmapAnalogOuts & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAdcAnalogOutView
                             , chNum
                             , (byte)0
@@ -2844,9 +2790,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2858,14 +2803,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
-				// ADC analog inputs are sent only when flagged in lavalidAinBitSet.
-				if ((lavalidAinBitSet & usedBitSet) != 0)
+				// ADC analog inputs are sent only when flagged in BitmapAnalogIns.
+				if ((BitmapAnalogIns & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = senderFromHandler
+                        bool answer = SendParameterPacket
                             ( SscpManager.BlenderAdcAnalogInView
                             , chNum
                             , (byte)0
@@ -2889,9 +2834,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
 			}
 
             return true;
@@ -2910,7 +2854,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderAugerView
                         , taskNum
                         , (byte)0
@@ -2934,9 +2878,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -2953,7 +2896,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderTubLevelSetpointView
                         , (byte)0
                         , (byte)0
@@ -2977,9 +2920,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            BGWorkerProgrss = sscpJobProgress + 1;
-            BGWorkerJobTotalProgress = maxJobProgessForUnit;
-            BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+            ++PacketsFinished;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
 		}
 
@@ -2993,7 +2935,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderTubPaddleSetpointView
                         , (byte)0
                         , (byte)0
@@ -3017,9 +2959,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            BGWorkerProgrss = sscpJobProgress + 1;
-            BGWorkerJobTotalProgress = maxJobProgessForUnit;
-            BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+            ++PacketsFinished;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
 		}
 
@@ -3033,7 +2974,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = senderFromHandler
+                bool answer = SendParameterPacket
                     ( SscpManager.BlenderStageControlView
                     , (byte)0
                     , (byte)0
@@ -3057,9 +2998,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                BGWorkerProgrss = sscpJobProgress + 1;
-                BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                ++PacketsFinished;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 return true;
             }
 		}
@@ -3067,13 +3007,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private bool SendBlenderHmiUnitPacket(CancellationToken token)
 		{
             // The display-unit packet is sent only when IsHmiDisplayUnitsAvailable reports true.
-            if (IsHmiDisplayUnitsAvailable())
+            if (DisplayUnitsAvailable)
             {
                 DialogResult result;
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderHmiDisplayUnitView
                         , (byte)0
                         , (byte)0
@@ -3098,9 +3038,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            BGWorkerProgrss = sscpJobProgress + 1;
-            BGWorkerJobTotalProgress = maxJobProgessForUnit;
-            BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+            ++PacketsFinished;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
 		}
 
@@ -3113,7 +3052,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = senderFromHandler
+                    bool answer = SendParameterPacket
                         ( SscpManager.BlenderAdcAlarmView
                         , chNum
                         , (byte)0
@@ -3137,9 +3076,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    BGWorkerProgrss = sscpJobProgress + 1;
-                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
-                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
+                    ++PacketsFinished;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
 			}
 
@@ -3147,7 +3085,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Unload a buffer with the total length by copy the value from sscpBuffer[].
+        /// Unload a buffer with the total length by copy the value from DataBufffer[].
         /// </summary>
         /// <param name="pknum">packet number</param>
         /// <param name="chnum">channel index</param>
@@ -3186,41 +3124,98 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
 			{
 				case SscpManager.BlenderFirmwareVer:
-					this.vsmVer = SscpManager.FromBytes<uint>(this.sscpBuffer, 0);
+					Array.Copy(this.DataBufffer, this.FirmwareVer, Math.Min(length, FirmWareVerLen));
 					break;
 
 				case SscpManager.BlenderImStwIpConfigView:
-					ipcfgDisplayUnits.StwIpConfig = SscpManager.FromBytes<StwIpConfig>(this.sscpBuffer, 0);
+					UnitIpConfig = SscpManager.FromBytes<StwIpConfig>(this.DataBufffer, 0);
 					break;
 
-				// Receiving display units also sets calibrationPageCreated, the same flag a file
+				// The base unit's fetches are answered at block 0. Each reply goes into the base
+				// holder the main window reads; the IP configuration uses the decoding above.
+				case SscpManager.UNETWORK:
+					if (chnum == SscpManager.UIPCONFIG)
+					{
+						goto case SscpManager.BlenderImStwIpConfigView;
+					}
+					if (chnum == SscpManager.UIPADDR)
+					{
+						UnitIpAddress = SscpManager.FromBytes<uint>(this.DataBufffer, 0);
+					}
+					else if (chnum == SscpManager.UMULTICAN)
+					{
+						UnitCanStatus = SscpManager.FromBytes<MultiCanStatus>(this.DataBufffer, 0);
+					}
+					break;
+
+				case SscpManager.UMACHINE_INF:
+					this.Eb07VersionBytes = new byte[Eb07VerLen];
+					Array.Copy(this.DataBufffer, this.Eb07VersionBytes, Math.Min(length, Eb07VerLen));
+					break;
+
+				// Task times fill the task table. The slot times come in two halves, the bottom
+				// half for slots 0 to 9 and the top half for slots 10 to 19.
+				case SscpManager.UCHEMCTLR:
+					int statMemLen = Marshal.SizeOf(typeof(TaskStatData));
+					int firstSlot = (chnum == SscpManager.UPROF_FETCH_SLOT_TOP) ? MaxTaskSlots / 2 : 0;
+
+					for (int i = 0; i < length / statMemLen && i < MaxTasks; i++)
+					{
+						if (chnum == SscpManager.UPROF_FETCH_TASK)
+						{
+							ControllerTasksStat[i] = SscpManager.FromBytes<TaskStatData>(this.DataBufffer, i * statMemLen);
+						}
+						else if (chnum == SscpManager.UPROF_FETCH_SLOT_BOT || chnum == SscpManager.UPROF_FETCH_SLOT_TOP)
+						{
+							ControllerSlotsStat[firstSlot + i] = SscpManager.FromBytes<SlotStatData>(this.DataBufffer, i * statMemLen);
+						}
+					}
+					if (chnum == SscpManager.UPROF_MISS_5MS)
+					{
+						Controller5MsTaskMisses = SscpManager.FromBytes<FiveMsTaskMisses>(this.DataBufffer, 0);
+					}
+					break;
+
+				// Trace packet (group, task in group) holds the entries from
+				// (group × MaxTasksInGrp + task in group) × TaskSwitchingDatasPerPacket on.
+				case SscpManager.BlenderTaskSwitchingDataView:
+					int traceMemLen = Marshal.SizeOf(typeof(TaskSwitchingData));
+					int firstTrace = (chnum * SscpManager.MaxTasksInGrp + elenum) * TaskSwitchingDatasPerPacket;
+
+					for (int i = 0; i < length / traceMemLen; i++)
+					{
+						ControllerTaskSwitchTrace[firstTrace + i] = SscpManager.FromBytes<TaskSwitchingData>(this.DataBufffer, i * traceMemLen);
+					}
+					break;
+
+				// Receiving display units also sets DisplayUnitsAvailable, the same flag a file
 				// read sets when the display-unit element is present.
 				case SscpManager.BlenderHmiDisplayUnitView:
-                    blenderDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(this.sscpBuffer, 0);
-                    calibrationPageCreated = true;
+                    blenderDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(this.DataBufffer, 0);
+                    DisplayUnitsAvailable = true;
                     break;
 
                 case SscpManager.BlenderAugerView:
                     if (chnum < MaxAugers)
                     {
-                        augers[chnum] = SscpManager.FromBytes<Auger>(this.sscpBuffer, 0);
+                        augers[chnum] = SscpManager.FromBytes<Auger>(this.DataBufffer, 0);
                     }
                     break;
 
 				// A value received from the unit marks the setpoint available, so a later download
 				// will send it.
 				case SscpManager.BlenderTubLevelSetpointView:
-					tubLevelSetpoint = this.sscpBuffer[0];
+					tubLevelSetpoint = this.DataBufffer[0];
 					isTubLevelSetpointAvailable = true;
 					break;
 
 				case SscpManager.BlenderTubPaddleSetpointView:
-					tubPaddleSetpoint = this.sscpBuffer[0];
+					tubPaddleSetpoint = this.DataBufffer[0];
 					isTubPaddleSetpointAvailable = true;
 					break;
 
 				case SscpManager.BlenderStageControlView:
-					stageControl = this.sscpBuffer[0];
+					stageControl = this.DataBufffer[0];
 					break;
 
 				case SscpManager.BlenderAdcAnalogInView:
@@ -3228,50 +3223,50 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					// masks decide what is sent back and what is saved to XML.
 					if (chnum < MaxBlenderAins)
 					{
-						adcAios[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
+						AnalogIns[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
 						// Bits are only ever OR-ed in here. Clearing them is left to
-						// ClearAllParameters, which is called before each full read.
-						lavalidAinBitSet = lavalidAinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
+						// ClearBitmapsAndFlags, which is called before each full read.
+						BitmapAnalogIns = BitmapAnalogIns | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAdcAnalogOutView:
 					if (chnum < MaxBlenderAouts)
 					{
-						adcAous[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
-						advalidAoutBitSet = advalidAoutBitSet | (uint)(0x00000001 << (chnum % 64));
+						AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
+						BitmapAnalogOuts = BitmapAnalogOuts | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAdcFrequencyInView:
 					if (chnum < MaxBlenderFins)
 					{
-						adcFios[chnum] = SscpManager.FromBytes<Fio>(this.sscpBuffer, 0);
-						ladfvalidFinBitSet = ladfvalidFinBitSet | (uint)(0x00000001 << (chnum % 64));
+						FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(this.DataBufffer, 0);
+						BitmapFrequencyIn = BitmapFrequencyIn | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAdcDigitalInView:
 					if (chnum < MaxBlenderDins)
 					{
-						adcDios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
-						ldvalidDinBitSet = ldvalidDinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
+						DigitalIns[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
+						BitmapDigitalIns = BitmapDigitalIns | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAdcDigitalOutView:
 					if (chnum < MaxBlenderDouts)
 					{
-						adcOdios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
-						dvalidDoutBitSet = dvalidDoutBitSet | (uint)(0x00000001 << (chnum % 64));
+						DigitalOuts[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
+						BitmapDigitalOuts = BitmapDigitalOuts | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAdcPidView:
 					if (chnum < MaxBlenderPids)
 					{
-						adcPids[chnum] = SscpManager.FromBytes<Pid>(this.sscpBuffer, 0);
-						dvalidPidBitSet = dvalidPidBitSet | (uint)(0x00000001 << (chnum % 64));
+						Pids[chnum] = SscpManager.FromBytes<Pid>(this.DataBufffer, 0);
+						BitmapPids = BitmapPids | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
@@ -3286,7 +3281,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         for (int j = 0; j < 2; j += 1)
                         {
                             adcJobStages[chnum + j] = 
-                                SscpManager.FromBytes<AdcStage>(this.sscpBuffer, j * adcStageMemLen);
+                                SscpManager.FromBytes<AdcStage>(this.DataBufffer, j * adcStageMemLen);
                         }
                     }
                     break;
@@ -3294,8 +3289,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAdcAlarmView:
 					if (chnum < MaxBlenderAdcAlarm)
 					{
-						adcAlms[chnum] = SscpManager.FromBytes<Alarm>(this.sscpBuffer, 0);
-						dvalidAlarmBitSet = dvalidAlarmBitSet | (uint)(0x00000001 << (chnum % 64));
+						Alarms[chnum] = SscpManager.FromBytes<Alarm>(this.DataBufffer, 0);
+						BitmapAlarms = BitmapAlarms | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 			}
@@ -3310,84 +3305,84 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccAnalogInView:
 					if (chnum < MaxBlenderAins)
 					{
-						accAios[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
-						laavalidAinBitSet = laavalidAinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
+						AnologInsAcc[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
+						BitmapAnalogInsAcc = BitmapAnalogInsAcc | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAccAnalogOutView:
 					if (chnum < MaxBlenderAouts)
 					{
-						accAous[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
-						laavalidAoutBitSet = laavalidAoutBitSet | (uint)(0x00000001 << (chnum % 64));
+						AnalogOutsAcc[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
+						BitmapAnalogOutsAcc = BitmapAnalogOutsAcc | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAccFrequencyInView:
 					if (chnum < MaxBlenderFins)
 					{
-						accFios[chnum] = SscpManager.FromBytes<Fio>(this.sscpBuffer, 0);
-						lafvalidFinBitSet = lafvalidFinBitSet | (uint)(0x00000001 << (chnum % 64));
+						FrequencyInsAcc[chnum] = SscpManager.FromBytes<Fio>(this.DataBufffer, 0);
+						BitmapFrequencyInsAcc = BitmapFrequencyInsAcc | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAccDigitalInView:
 					if (chnum < MaxBlenderDins)
 					{
-						accDios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
-						ladvalidDinBitSet = ladvalidDinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
+						DigitalInsAcc[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
+						BitmapDigitalInsAcc = BitmapDigitalInsAcc | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAccDigitalOutView:
 					if (chnum < MaxBlenderDouts)
 					{
-						accOdios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
-						advalidDoutBitSet = advalidDoutBitSet | (uint)(0x00000001 << (chnum % 64));
+						DigitalOutsAcc[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
+						BitmapDigitalOutsAcc = BitmapDigitalOutsAcc | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAccPidView:
 					if (chnum < MaxBlenderAccPids)
 					{
-						accPids[chnum] = SscpManager.FromBytes<Pid>(this.sscpBuffer, 0);
-						avalidPidBitSet = avalidPidBitSet | (uint)(0x00000001 << (chnum % 64));
+						PidsAcc[chnum] = SscpManager.FromBytes<Pid>(this.DataBufffer, 0);
+						BitmapPidsAcc = BitmapPidsAcc | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
-				// An ACC job-setup reply carries several AccStage records for one chnum. Starting
-				// from elenum, each record goes to the element index three higher than the one
-				// before. For elenum 1 the records fill elements 1, 4, 7, and so on. The guard
-				// only checks the starting elenum (at most 15).
+				// An ACC job-setup reply carries several AccStage records for one chnum (the slot).
+				// Starting from elenum (the task), each record goes to the element index three
+				// higher than the one before. For elenum 1 the records fill elements 1, 4, 7, and
+				// so on. The guard checks the slot (at most 15) and the starting task (below 3).
 				case SscpManager.BlenderAccJobSetupView:
-					if (chnum < 3 && elenum <= 15)
+					if (chnum <= 15 && elenum < 3)
 					{
-						int adcStageMemLen = Marshal.SizeOf(this.accJobStages[chnum, elenum]);
+						int adcStageMemLen = Marshal.SizeOf(this.AccJobStages[chnum, elenum]);
 						int i = 0;
 
 						for (int j = 0; j < SscpManager.UDpBytesForAdcJobStage; j++)
 						{
-							accJobStages[chnum, elenum] = SscpManager.FromBytes<AccStage>(this.sscpBuffer, i);
+							AccJobStages[chnum, elenum] = SscpManager.FromBytes<AccStage>(this.DataBufffer, i);
 							i = i +  adcStageMemLen;
 							elenum = elenum + 3;
 						}
 					}
 					break;
 
-				// The name buffer is reallocated at its fixed size on every reply. Only even
-				// offsets are copied, and the copy is capped by the reply length, the buffer size
-				// and sscpBuffer, whichever is smallest.
+				// The name buffer is reallocated at its fixed size on every reply. The copy is
+				// capped by the reply length, the buffer size and DataBufffer, whichever is
+				// smallest.
 				case SscpManager.BlenderChemicalNameView:
 					if (chnum < MaxBlenderChems)
 					{
-						blenderChemicals[chnum] = new byte[SscpManager.UDpMaxBytesForChemicalName];
+						ChemicalNames[chnum] = new byte[SscpManager.UDpMaxBytesForChemicalName];
 						// For a 20-byte reply into a 32-byte buffer, nameLength is 20, and bytes
-						// 0, 2, … 18 are copied.
-						int nameLength = Math.Min(length, Math.Min(blenderChemicals[chnum].Length, this.sscpBuffer.Length));
+						// 0 to 19 are copied.
+						int nameLength = Math.Min(length, Math.Min(ChemicalNames[chnum].Length, this.DataBufffer.Length));
 
-						for (int i = 0; i < nameLength; i = i + 2)
+						for (int i = 0; i < nameLength; i = i + 1)
 						{
-							blenderChemicals[chnum][i] = this.sscpBuffer[i];
+							ChemicalNames[chnum][i] = this.DataBufffer[i];
 						}
 					} 
 					break;
@@ -3395,21 +3390,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderChemicalView:
 					if (chnum < MaxBlenderChems)
 					{
-						chemistryStages[chnum] = SscpManager.FromBytes<Chemical>(this.sscpBuffer, 0);
-						this.lvalidChBitSet = this.lvalidChBitSet | (uint)(0x00000001 << (chnum % 16));
+						Chemicals[chnum] = SscpManager.FromBytes<Chemical>(this.DataBufffer, 0);
+						this.BitmapChimicals = this.BitmapChimicals | (uint)(0x00000001 << (chnum % 16));
 					}
 					break;
 
                 // Reads max-command values from consecutive ushort-sized offsets. It stops as soon
                 // as the running offset equals the reply length, so a 24-byte reply with 2-byte
-                // values stops after 12 reads. Index j advances by 2 per value.
+                // values stops after 12 reads. j is the byte offset, so value j / 2 is stored.
                 case SscpManager.BlenderChemicalMaxCmd:
-					int delideryMemLen = Marshal.SizeOf(this.chemistryMaxCommands[0]);
+					int delideryMemLen = Marshal.SizeOf(this.MaxChemicalCommand[0]);
 					int t = 0;
 
 					for (int j = 0; j < SscpManager.TotalUDpBytesForBlenderChemMaxCmd; j = j + 2)
 					{
-						chemistryMaxCommands[j] = SscpManager.FromBytes<ushort>(this.sscpBuffer, t);
+						MaxChemicalCommand[j / 2] = SscpManager.FromBytes<ushort>(this.DataBufffer, t);
 						t = t + delideryMemLen;
 						if (t == length)
                         {
@@ -3422,8 +3417,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccAlarmView:
 					if (chnum < MaxBlenderAccAlarm)
 					{
-						accAlms[chnum] = SscpManager.FromBytes<Alarm>(this.sscpBuffer, 0);
-						avalidAlarmBitSet = avalidAlarmBitSet | (uint)(0x00000001 << (chnum % 64));
+						AlarmsAcc[chnum] = SscpManager.FromBytes<Alarm>(this.DataBufffer, 0);
+						BitmapAlarmsAcc = BitmapAlarmsAcc | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
@@ -3434,8 +3429,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private int LoadBuffer(int pknum, int chnum, int elenum, int addr)
         {
-            // Any page address other than the two known ones leaves length at -1.
-            int length = -1;
+            // Any page address other than the two known ones leaves length at 0, an empty payload.
+            int length = 0;
 
             if (addr == SscpManager.Pages512BytesBaseAddr)
             {
@@ -3455,87 +3450,90 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
             {
                 case SscpManager.BlenderFirmwareVer:
-                    length = SscpManager.GetBytes<uint>(this.vsmVer, this.sscpBuffer);
+                    length = FirmWareVerLen;
+                    Array.Copy(this.FirmwareVer, this.DataBufffer, length);
+                    break;
+
+                case SscpManager.BlenderImStwIpAddressView:
+                    length = SscpManager.GetBytes<uint>(UnitIpAddress, this.DataBufffer);
                     break;
 
                 case SscpManager.BlenderImStwIpConfigView:
-                    length = SscpManager.GetBytes<StwIpConfig>(ipcfgDisplayUnits.StwIpConfig, this.sscpBuffer);
+                    length = SscpManager.GetBytes<StwIpConfig>(UnitIpConfig, this.DataBufffer);
                     break;
 
                 case SscpManager.BlenderHmiDisplayUnitView:
-                    length = SscpManager.GetBytes<HmiDisplayUnits>(blenderDisplayUints, this.sscpBuffer);
+                    length = SscpManager.GetBytes<HmiDisplayUnits>(blenderDisplayUints, this.DataBufffer);
                     break;
 
                 case SscpManager.BlenderAugerView:
                     if (chnum < MaxAugers)
                     {
-                        length = SscpManager.GetBytes<Auger>(augers[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Auger>(augers[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderTubLevelSetpointView:
                     // Marshal.SizeOf on a boxed byte is 1, so exactly one byte goes out.
                     length = Marshal.SizeOf((object)tubLevelSetpoint);
-                    this.sscpBuffer[0] = tubLevelSetpoint;
+                    this.DataBufffer[0] = tubLevelSetpoint;
                     break;
 
                 case SscpManager.BlenderTubPaddleSetpointView:
                     length = Marshal.SizeOf((object)tubPaddleSetpoint);
-                    this.sscpBuffer[0] = tubPaddleSetpoint;
+                    this.DataBufffer[0] = tubPaddleSetpoint;
                     break;
 
                 case SscpManager.BlenderStageControlView:
                     length = Marshal.SizeOf((object)stageControl);
-                    this.sscpBuffer[0] = stageControl;
+                    this.DataBufffer[0] = stageControl;
                     break;
 
                 case SscpManager.BlenderAdcAnalogInView:
                     if (chnum < MaxBlenderAins)
                     {
-                        length = SscpManager.GetBytes<Aio>(adcAios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Aio>(AnalogIns[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcAnalogOutView:
                     if (chnum < MaxBlenderAouts)
                     {
-                        length = SscpManager.GetBytes<Aio>(adcAous[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Aio>(AnalogOuts[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcFrequencyInView:
                     if (chnum < MaxBlenderFins)
                     {
-                        length = SscpManager.GetBytes<Fio>(adcFios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Fio>(FrequencyIns[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcDigitalInView:
                     if (chnum < MaxBlenderDins)
                     {
-                        length = SscpManager.GetBytes<Dio>(adcDios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Dio>(DigitalIns[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcDigitalOutView:
                     if (chnum < MaxBlenderDouts)
                     {
-                        length = SscpManager.GetBytes<Dio>(adcOdios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Dio>(DigitalOuts[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcPidView:
                     if (chnum < MaxBlenderPids)
                     {
-                        length = SscpManager.GetBytes<Pid>(adcPids[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Pid>(Pids[chnum], this.DataBufffer);
                     }
                     break;
 
-                // Packs consecutive AdcStage records starting at slot chnum, advancing chnum once
-                // per record. Only every other byte of each marshalled record is copied (m steps
-                // by 2). With a 20-byte record, 10 bytes are copied per record. The returned
-                // length is the record size times SscpManager.UDpBytesForAdcJobStage, not the
-                // count of bytes copied.
+                // Packs SscpManager.UDpBytesForAdcJobStage consecutive AdcStage records starting
+                // at slot chnum, advancing chnum once per record, as the decoder unpacks them. The
+                // returned length is the record size times SscpManager.UDpBytesForAdcJobStage.
                 case SscpManager.BlenderAdcJobSetupView:
                     if (chnum <= 7)
                     {
@@ -3543,14 +3541,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         int j = 0;
                         length = Marshal.SizeOf(this.adcJobStages[chnum]) * SscpManager.UDpBytesForAdcJobStage;
 
-                        // The loop runs for i = 0, 2, … 16, so nine records are packed per packet.
-                        for (int i = 0; i < 18; i = i + 2)
+                        for (int i = 0; i < SscpManager.UDpBytesForAdcJobStage; i = i + 1)
                         {
                             int l = SscpManager.GetBytes<AdcStage>(adcJobStages[chnum], tempBuf);
 
-                            for (int m = 0; m < l; m = m + 2)
+                            for (int m = 0; m < l; m = m + 1)
                             {
-                                this.sscpBuffer[j++] = tempBuf[m];
+                                this.DataBufffer[j++] = tempBuf[m];
                             }
 
                             chnum = chnum + 1;
@@ -3561,7 +3558,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpManager.BlenderAdcAlarmView:
                     if (chnum < MaxBlenderAdcAlarm)
                     {
-                        length = SscpManager.GetBytes<Alarm>(adcAlms[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Alarm>(Alarms[chnum], this.DataBufffer);
                     }
                     break;
             }
@@ -3577,61 +3574,61 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpManager.BlenderAccAnalogInView:
                     if (chnum < MaxBlenderAins)
                     {
-                        length = SscpManager.GetBytes<Aio>(accAios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Aio>(AnologInsAcc[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccAnalogOutView:
                     if (chnum < MaxBlenderAouts)
                     {
-                        length = SscpManager.GetBytes<Aio>(accAous[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Aio>(AnalogOutsAcc[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccFrequencyInView:
                     if (chnum < MaxBlenderFins)
                     {
-                        length = SscpManager.GetBytes<Fio>(accFios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Fio>(FrequencyInsAcc[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccDigitalInView:
                     if (chnum < MaxBlenderDins)
                     {
-                        length = SscpManager.GetBytes<Dio>(accDios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Dio>(DigitalInsAcc[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccDigitalOutView:
                     if (chnum < MaxBlenderDouts)
                     {
-                        length = SscpManager.GetBytes<Dio>(accOdios[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Dio>(DigitalOutsAcc[chnum], this.DataBufffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccPidView:
                     if (chnum < MaxBlenderAccPids)
                     {
-                        length = SscpManager.GetBytes<Pid>(accPids[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Pid>(PidsAcc[chnum], this.DataBufffer);
                     }
                     break;
 
-                // Mirrors the ACC job-setup unpacking: nine records for one chnum, with elenum
-                // stepping by 3 each time and only even-offset bytes copied into the packet.
+                // Mirrors the ACC job-setup unpacking: SscpManager.UDpBytesForAdcJobStage records
+                // for one chnum (the slot), with elenum (the task) stepping by 3 each time.
                 case SscpManager.BlenderAccJobSetupView:
-                    if (chnum < 3 && elenum <= 15)
+                    if (chnum <= 15 && elenum < 3)
                     {
                         byte[] tempBuf = new byte[SscpManager.TotalUDpBytesForAccJobSetupView];
                         int j = 0;
-                        length = Marshal.SizeOf(this.accJobStages[chnum, elenum]) * SscpManager.UDpBytesForAdcJobStage;
+                        length = Marshal.SizeOf(this.AccJobStages[chnum, elenum]) * SscpManager.UDpBytesForAdcJobStage;
 
-                        for (int i = 0; i < 18; i = i + 2)
+                        for (int i = 0; i < SscpManager.UDpBytesForAdcJobStage; i = i + 1)
                         {
-                            int l = SscpManager.GetBytes<AccStage>(accJobStages[chnum, elenum], tempBuf);
+                            int l = SscpManager.GetBytes<AccStage>(AccJobStages[chnum, elenum], tempBuf);
 
-                            for (int m = 0; m < l; m = m + 2)
+                            for (int m = 0; m < l; m = m + 1)
                             {
-                                this.sscpBuffer[j++] = tempBuf[m];
+                                this.DataBufffer[j++] = tempBuf[m];
                             }
 
                             elenum = elenum + 3;
@@ -3642,13 +3639,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpManager.BlenderChemicalNameView:
                     if (chnum < MaxBlenderChems)
                     {
-                        // The whole name buffer length is reported even though only even offsets
-                        // are written into sscpBuffer.
-                        length = this.blenderChemicals[chnum].Length;
+                        // The whole name buffer is copied into DataBufffer.
+                        length = this.ChemicalNames[chnum].Length;
 
-                        for (int i = 0; i < length; i = i + 2)
+                        for (int i = 0; i < length; i = i + 1)
                         {
-                            this.sscpBuffer[i] = this.blenderChemicals[chnum][i];
+                            this.DataBufffer[i] = this.ChemicalNames[chnum][i];
                         }
                     }
                     break;
@@ -3656,25 +3652,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderChemicalView:
 					if (chnum < MaxBlenderChems)
 					{
-                        length = SscpManager.GetBytes<Chemical>(chemistryStages[chnum], this.sscpBuffer);
+                        length = SscpManager.GetBytes<Chemical>(Chemicals[chnum], this.DataBufffer);
 					}
 					break;
 
                 case SscpManager.BlenderChemicalMaxCmd:
-                    // Copies only even-offset bytes of each marshalled max-command value. The
-                    // returned length is the ushort size times
-                    // SscpManager.TotalUDpBytesForBlenderChemMaxCmd, whatever was copied.
+                    // Copies every byte of the 12 marshalled max-command values, the
+                    // SscpManager.TotalUDpBytesForBlenderChemMaxCmd bytes the decoder reads.
                     byte[] tempBufx = new byte[SscpManager.TotalUDpBytesForBlenderChemMaxCmd];
                     int jx = 0;
-                    length = Marshal.SizeOf(this.chemistryMaxCommands[0]) * SscpManager.TotalUDpBytesForBlenderChemMaxCmd;
+                    length = SscpManager.TotalUDpBytesForBlenderChemMaxCmd;
 
-					for (int i = 0; i < 12; i = i + 2)
+					for (int i = 0; i < 12; i = i + 1)
 					{
-						int l = SscpManager.GetBytes<ushort>(chemistryMaxCommands[i], tempBufx);
+						int l = SscpManager.GetBytes<ushort>(MaxChemicalCommand[i], tempBufx);
 
-						for (int m = 0; m < l; m = m + 2)
+						for (int m = 0; m < l; m = m + 1)
 						{
-							this.sscpBuffer[jx++] = tempBufx[m];
+							this.DataBufffer[jx++] = tempBufx[m];
 						}
 					}
 					break;
@@ -3682,7 +3677,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccAlarmView:
 					if (chnum < MaxBlenderAccAlarm)
 					{
-						length = SscpManager.GetBytes<Alarm>(accAlms[chnum], this.sscpBuffer);
+						length = SscpManager.GetBytes<Alarm>(AlarmsAcc[chnum], this.DataBufffer);
 					}
 					break;
 			}
@@ -3694,10 +3689,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			XmlNode paraNode = paraDoc.SelectSingleNode("/BlenderParameterFile/DispHmiDisplayUnit");
 
             // The display-unit block is optional. When it is absent, blenderDisplayUints keeps its
-            // current values and calibrationPageCreated is left unchanged.
+            // current values and DisplayUnitsAvailable is left unchanged.
             if (paraNode != null)
             {
-                this.calibrationPageCreated = true;
+                this.DisplayUnitsAvailable = true;
 
                 XmlNode unitNode = paraDoc.SelectSingleNode("/BlenderParameterFile/DispHmiDisplayUnit/SuctionDischarge");
                 blenderDisplayUints.SuctionDischarge = (unitNode != null) ? short.Parse(unitNode.InnerText) : (short)0;
@@ -3725,7 +3720,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			// Reads AugerController1 to AugerController3. Any missing field defaults to 0.
 			for (int augerLpNum = 0; augerLpNum < MaxAugers; augerLpNum = augerLpNum + 1)
 			{
-                string augerNodePath1 = "/BlenderParameterFile/AugerController" + (augerLpNum + 1).ToString(CultureInfo.InvariantCulture);
+                string augerNodePath1 = "/BlenderParameterFile/AugerController/Auger" + (augerLpNum + 1).ToString(CultureInfo.InvariantCulture);
                 string augerNodePath2 = augerNodePath1 + "/AugFunction";
 				XmlNode adcNode = paraDoc.SelectSingleNode(augerNodePath2);
 				augers[augerLpNum].Funct = (sbyte)((adcNode != null) ? sbyte.Parse(adcNode.InnerText) : (sbyte)0);
@@ -3753,7 +3748,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         
 		private void ReadBlenderTubSetting(XmlDocument paraDoc)
 		{
-		    XmlNode adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/TubLevelSetpoint");
+		    XmlNode adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/TubSetting/TubLevelSetpoint");
 				    
 		    // Only a present element marks the setpoint available. Otherwise the minimum constant
 		    // is stored but stays unsent and unsaved.
@@ -3767,7 +3762,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			    this.tubLevelSetpoint = SscpManager.MinTubLevelSetpoint;
 		    }
 
-		    adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/TubPaddleSetpoint");
+		    adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/TubSetting/TubPaddleSetpoint");
 				    
 		    if (adcNode != null)
 		    {
@@ -3784,53 +3779,53 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAins; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AdcAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AdcAnalogInSetting/AdcAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				// A channel counts as present when its element exists, even if it has no children.
 				// Its missing fields then default to 0.
 				if (adcNode != null)
 				{
-					lavalidAinBitSet = lavalidAinBitSet | (ulong)0x0000000000000001 << (i % 64);
+					BitmapAnalogIns = BitmapAnalogIns | (ulong)0x0000000000000001 << (i % 64);
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnalogIns[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) :(byte)0);		
+					AnalogIns[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) :(byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnalogIns[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogIns[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnalogIns[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogIns[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogIns[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogIns[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogIns[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAios[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogIns[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -3839,51 +3834,51 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAouts; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AdcAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AdcAnalogOutSetting/AdcAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					advalidAoutBitSet = advalidAoutBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapAnalogOuts = BitmapAnalogOuts | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnalogOuts[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnalogOuts[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnalogOuts[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 							
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOuts[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnalogOuts[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOuts[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOuts[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOuts[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOuts[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAous[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOuts[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -3892,31 +3887,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderFins; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AdcFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AdcFrequencyInSetting/AdcFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					ladfvalidFinBitSet = ladfvalidFinBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapFrequencyIn = BitmapFrequencyIn | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcFios[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					FrequencyIns[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcFios[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					FrequencyIns[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/KFactor";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcFios[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					FrequencyIns[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcFios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					FrequencyIns[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcFios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					FrequencyIns[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -3925,20 +3920,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderDins; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AdcDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AdcDigitalInSetting/AdcDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					ldvalidDinBitSet = ldvalidDinBitSet | (ulong)0x0000000000000001 << (i % 64);
+					BitmapDigitalIns = BitmapDigitalIns | (ulong)0x0000000000000001 << (i % 64);
 					
 					string adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcDios[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
+					DigitalIns[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/DioState";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcDios[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					DigitalIns[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 				}
 			}
 		}
@@ -3949,13 +3944,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 // Digital outputs are keyed on their AverageCounts child. An output element
                 // without that child stays unmarked.
-                string adcNodePath1 = "/BlenderParameterFile/AdcDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture) + "/AverageCounts";
+                string adcNodePath1 = "/BlenderParameterFile/AdcDigitalOutSetting/AdcDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture) + "/AverageCounts";
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					adcOdios[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
-					dvalidDoutBitSet = dvalidDoutBitSet | (uint)(0x00000001 << (i % 64));
+					DigitalOuts[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
+					BitmapDigitalOuts = BitmapDigitalOuts | (uint)(0x00000001 << (i % 64));
 				}
 			}
 		}
@@ -3964,28 +3959,28 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderPids; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AdcPidParameters/PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					dvalidPidBitSet = dvalidPidBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapPids = BitmapPids | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/PidFeedForward";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcPids[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Pids[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKp";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcPids[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Pids[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKi";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcPids[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Pids[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKd";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcPids[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Pids[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -3994,22 +3989,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAdcAlarm; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AdcAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AdcAlarm/AdcAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					dvalidAlarmBitSet = dvalidAlarmBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapAlarms = BitmapAlarms | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/SandThd";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
 					// A missing SandThd defaults the ADC alarm high limit to -1. The ACC alarm
 					// reader uses 0.
-					adcAlms[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : -1.0F;		
+					Alarms[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : -1.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					adcAlms[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Alarms[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -4018,51 +4013,51 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAins; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AccAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AccAnalogInSetting/AccAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					laavalidAinBitSet = laavalidAinBitSet | (ulong)0x0000000000000001 << (i % 64);
+					BitmapAnalogInsAcc = BitmapAnalogInsAcc | (ulong)0x0000000000000001 << (i % 64);
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnologInsAcc[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnologInsAcc[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnologInsAcc[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnologInsAcc[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnologInsAcc[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnologInsAcc[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnologInsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 					
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnologInsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnologInsAcc[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 					
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAios[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnologInsAcc[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -4071,51 +4066,51 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAouts; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AccAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AccAnalogOutSetting/AccAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					laavalidAoutBitSet = laavalidAoutBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapAnalogOutsAcc = BitmapAnalogOutsAcc | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnalogOutsAcc[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					AnalogOutsAcc[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnalogOutsAcc[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOutsAcc[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AnalogOutsAcc[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOutsAcc[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOutsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOutsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOutsAcc[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAous[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					AnalogOutsAcc[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -4124,31 +4119,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderFins; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AccFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AccFrequencyInSetting/AccFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					lafvalidFinBitSet = lafvalidFinBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapFrequencyInsAcc = BitmapFrequencyInsAcc | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accFios[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					FrequencyInsAcc[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accFios[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					FrequencyInsAcc[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/KFactor";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accFios[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					FrequencyInsAcc[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accFios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					FrequencyInsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accFios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					FrequencyInsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -4157,20 +4152,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderDins; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AccDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AccDigitalInSetting/AccDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					ladvalidDinBitSet = ladvalidDinBitSet | (ulong)0x0000000000000001 << (i % 64);
+					BitmapDigitalInsAcc = BitmapDigitalInsAcc | (ulong)0x0000000000000001 << (i % 64);
 					
 					string adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accDios[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
+					DigitalInsAcc[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/DioState";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accDios[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					DigitalInsAcc[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 				}
 			}
 		}
@@ -4179,13 +4174,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderDouts; i += 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/AccDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture) + "/AverageCounts";
+                string adcNodePath1 = "/BlenderParameterFile/AccDigitalOutSetting/AccDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture) + "/AverageCounts";
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					accOdios[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
-					advalidDoutBitSet = advalidDoutBitSet | (uint)(0x00000001 << (i % 64));
+					DigitalOutsAcc[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
+					BitmapDigitalOutsAcc = BitmapDigitalOutsAcc | (uint)(0x00000001 << (i % 64));
 				}
 			}
 		}
@@ -4194,28 +4189,28 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAccPids; i += 1)
             {
-                string adcNodePath1 = "/BlenderParameterFile/AccPidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AccPidParameters/PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					avalidPidBitSet = avalidPidBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapPidsAcc = BitmapPidsAcc | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/PidFeedForward";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accPids[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					PidsAcc[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKp";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accPids[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					PidsAcc[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKi";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accPids[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					PidsAcc[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKd";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accPids[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					PidsAcc[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -4224,14 +4219,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderChems; i = i + 1)
 			{
-                string adcNodePath1 = "/BlenderParameterFile/Chemical" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/Chemical/Chemical" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
 					// A chemical present in the file marks its bit. That bit decides whether its
 					// name, data and proppant 9–12 loadings are sent and saved.
-					lvalidChBitSet = lvalidChBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapChimicals = BitmapChimicals | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/ChemicalName";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
@@ -4240,24 +4235,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
 						// Names are stored as ASCII bytes at the text's own length, not padded to
 						// SscpManager.UDpMaxBytesForChemicalName. Characters outside ASCII become
 						// '?'.
-						blenderChemicals[i] = System.Text.Encoding.ASCII.GetBytes(adcaNode.InnerText);
+						ChemicalNames[i] = System.Text.Encoding.ASCII.GetBytes(adcaNode.InnerText);
 					}
 					else
 					{
-						blenderChemicals[i] = System.Text.Encoding.ASCII.GetBytes(string.Empty);
+						ChemicalNames[i] = System.Text.Encoding.ASCII.GetBytes(string.Empty);
 					}
 
 					adcNodePath2 = adcNodePath1 + "/Type";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					chemistryStages[i].Type = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					Chemicals[i].Type = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 
 					adcNodePath2 = adcNodePath1 + "/BaseRate";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					chemistryStages[i].BaseRate = (sbyte)((adcaNode != null) ? sbyte.Parse(adcaNode.InnerText) : (sbyte)0);		
+					Chemicals[i].BaseRate = (sbyte)((adcaNode != null) ? sbyte.Parse(adcaNode.InnerText) : (sbyte)0);		
 
 					adcNodePath2 = adcNodePath1 + "/BulkDensity";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					chemistryStages[i].BulkDensity = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Chemicals[i].BulkDensity = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/DeliverFactor";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
@@ -4265,29 +4260,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					// when both are present.
 					if (adcaNode != null)
 					{
-						chemistryStages[i].DeliverFactor = float.Parse(adcaNode.InnerText);
+						Chemicals[i].DeliverFactor = float.Parse(adcaNode.InnerText);
 					}
 					else 
 					{									
 						adcNodePath2 = adcNodePath1 + "/AdcfRatio";
 						adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-						chemistryStages[i].DeliverFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+						Chemicals[i].DeliverFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					}
 
 					adcNodePath2 = adcNodePath1 + "/LbsPerRevolution";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					chemistryStages[i].LbsPerRevolution = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					Chemicals[i].LbsPerRevolution = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/ImcAuger";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
 					if (adcaNode != null)
 					{
-						chemistryMaxCommands[i] = ushort.Parse(adcaNode.InnerText);
+						MaxChemicalCommand[i] = ushort.Parse(adcaNode.InnerText);
 					}
 					else 
 					{									
                         // Without ImcAuger, the max command falls back to SscpManager.UDpSoftMicS.
-                        this.chemistryMaxCommands[i] = (ushort)SscpManager.UDpSoftMicS;
+                        this.MaxChemicalCommand[i] = (ushort)SscpManager.UDpSoftMicS;
 					}
 				}
 			}
@@ -4297,26 +4292,27 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			XmlNode adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/StageControl");
 				    
-			// StageControl is parsed as hex, so "10" gives 16. The AcControl fallback is parsed as
-			// decimal. With neither element, the value is SscpManager.UDpBatchController.
+			// StageControl is parsed as hex, so "10" gives 16. The UnitIsController fallback, which
+			// the saver writes, is parsed as decimal. With neither element, the value is
+			// SscpManager.UDpBatchController.
 			if (adcNode != null)
 			{
 				this.stageControl = byte.Parse(adcNode.InnerText, System.Globalization.NumberStyles.HexNumber);
 			}
 			else
 			{
-                adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/AcControl");
+                adcNode = paraDoc.SelectSingleNode("/BlenderParameterFile/JobSetup/UnitIsController");
                 this.stageControl = (byte)((adcNode != null) ? byte.Parse(adcNode.InnerText) : SscpManager.UDpBatchController);
 			}
 		}
 
 		private void ReadBlenderJobSetup(XmlDocument paraDoc)
 		{
-			// Only stages 1 to 3 are read from the file. The other ADC stage slots keep whatever
-			// ClearAllParameters left.
+			// Only stages 1 to 3 are read from the file. The other ADC stage slots keep their
+			// earlier values.
 			for (int taskNum = 0; taskNum <= 2; taskNum = taskNum + 1)
 			{
-				string adcNodePath1 = "/BlenderParameterFile/JobSetup" + (taskNum + 1).ToString(CultureInfo.InvariantCulture);
+				string adcNodePath1 = "/BlenderParameterFile/JobSetup/Stage" + (taskNum + 1).ToString(CultureInfo.InvariantCulture);
                 string adcNodePath2 = adcNodePath1 + "/StageVolume";
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath2);
 
@@ -4347,14 +4343,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				adcNode = paraDoc.SelectSingleNode(adcNodePath2);
 				this.adcJobStages[taskNum].EndDen = adcNode != null ? float.Parse(adcNode.InnerText) : 0.0F;
 
-                // chNum takes only the values 0 and 8, so only Proppant1Loading and
-                // Proppant9Loading are read. Each copies the stage volume into that ACC stage.
-                for (byte chNum = 0; chNum < 16; chNum += 8)
+                // Proppant1Loading to Proppant12Loading are read. Each copies the stage volume into
+                // that ACC stage.
+                for (byte chNum = 0; chNum < MaxBlenderChems; chNum += 1)
                 {
                     string adcNodePath3 = adcNodePath1 + "/Proppant" + (chNum + 1).ToString(CultureInfo.InvariantCulture) + "Loading";
                     adcNode = paraDoc.SelectSingleNode(adcNodePath3);
-                    this.accJobStages[chNum, taskNum].Loading = adcNode != null ? float.Parse(adcNode.InnerText) : 0.0F;
-                    this.accJobStages[chNum, taskNum].Volume = this.adcJobStages[taskNum].Volume;
+                    this.AccJobStages[chNum, taskNum].Loading = adcNode != null ? float.Parse(adcNode.InnerText) : 0.0F;
+                    this.AccJobStages[chNum, taskNum].Volume = this.adcJobStages[taskNum].Volume;
                 }
 			}
 		}
@@ -4363,20 +4359,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			for (int i = 0; i < MaxBlenderAccAlarm; i += 1)
             {
-                string adcNodePath1 = "/BlenderParameterFile/AccAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
+                string adcNodePath1 = "/BlenderParameterFile/AccAlarm/AccAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
 				XmlNode adcNode = paraDoc.SelectSingleNode(adcNodePath1);
 				
 				if (adcNode != null)
 				{
-					avalidAlarmBitSet = avalidAlarmBitSet | (uint)(0x00000001 << (i % 64));
+					BitmapAlarmsAcc = BitmapAlarmsAcc | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/SandThd";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAlms[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AlarmsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					accAlms[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					AlarmsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -4387,7 +4383,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // The wrapper element is always written. Its children appear only when
             // IsHmiDisplayUnitsAvailable is true.
-            if (this.IsHmiDisplayUnitsAvailable())
+            if (this.DisplayUnitsAvailable)
 			{
 				writer.WriteStartElement("SuctionDischarge");
 				// The Unit attributes are free text documenting the code meanings for the reader.
@@ -4487,23 +4483,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((lavalidAinBitSet & lusedBitSet) != (ulong)0)
+                if ((BitmapAnalogIns & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AdcAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					// The description is indexed by channel. A null entry is written as an empty
 					// Unit attribute by XmlWriter.
 					writer.WriteAttributeString("Unit", ainAdcDescriptions[i]);
-					writer.WriteElementString("AioStatus", adcAios[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", adcAios[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", adcAios[i].Coefficient0.ToString("F4"));
-					writer.WriteElementString("Coefficient1", adcAios[i].Coefficient1.ToString("F4"));
-					writer.WriteElementString("Coefficient2", adcAios[i].Coefficient2.ToString("F4"));
-					writer.WriteElementString("Coefficient3", adcAios[i].Coefficient3.ToString("F4"));
-					writer.WriteElementString("HighLimit", adcAios[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", adcAios[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", adcAios[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", adcAios[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("AioStatus", AnalogIns[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", AnalogIns[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("Coefficient1", AnalogIns[i].Coefficient1.ToString("F4"));
+					writer.WriteElementString("Coefficient2", AnalogIns[i].Coefficient2.ToString("F4"));
+					writer.WriteElementString("Coefficient3", AnalogIns[i].Coefficient3.ToString("F4"));
+					writer.WriteElementString("HighLimit", AnalogIns[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", AnalogIns[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", AnalogIns[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", AnalogIns[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4519,14 +4515,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((advalidAoutBitSet & usedBitSet) != 0)
+				if ((BitmapAnalogOuts & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", aoutAdcDescriptions[i]);
-					writer.WriteElementString("AioStatus", adcAous[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", adcAous[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", adcAous[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("AioStatus", AnalogOuts[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", AnalogOuts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", AnalogOuts[i].Coefficient0.ToString("F4"));
 
 					writer.WriteStartElement("Coefficient1");
 					// The empty Unit attribute is added only for outputs 1 to 8.
@@ -4534,7 +4530,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(adcAous[i].Coefficient1.ToString("F4"));
+					writer.WriteString(AnalogOuts[i].Coefficient1.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient2");
@@ -4542,7 +4538,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(adcAous[i].Coefficient2.ToString("F4"));
+					writer.WriteString(AnalogOuts[i].Coefficient2.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient3");
@@ -4550,13 +4546,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(adcAous[i].Coefficient3.ToString("F4"));
+					writer.WriteString(AnalogOuts[i].Coefficient3.ToString("F4"));
 					writer.WriteEndElement();
 
-					writer.WriteElementString("HighLimit", adcAous[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", adcAous[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", adcAous[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", adcAous[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("HighLimit", AnalogOuts[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", AnalogOuts[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", AnalogOuts[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", AnalogOuts[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4572,16 +4568,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((ladfvalidFinBitSet & usedBitSet) != 0)
+				if ((BitmapFrequencyIn & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", finAdcDescriptions[i]);
-					writer.WriteElementString("AioStatus", adcFios[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", adcFios[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("KFactor", adcFios[i].KFactor.ToString("F4"));
-					writer.WriteElementString("HighLimit", adcFios[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", adcFios[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("AioStatus", FrequencyIns[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("KFactor", FrequencyIns[i].KFactor.ToString("F4"));
+					writer.WriteElementString("HighLimit", FrequencyIns[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", FrequencyIns[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4597,13 +4593,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((ldvalidDinBitSet & lusedBitSet) != (ulong)0)
+                if ((BitmapDigitalIns & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AdcDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", dinAdcDescriptions[i]);
-					writer.WriteElementString("AverageCounts", adcDios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("DioState", adcDios[i].DioState.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", DigitalIns[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("DioState", DigitalIns[i].DioState.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4619,12 +4615,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((dvalidDoutBitSet & usedBitSet) != 0)
+				if ((BitmapDigitalOuts & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", doutAdcDescriptions[i]);
-					writer.WriteElementString("AverageCounts", adcOdios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", DigitalOuts[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4640,15 +4636,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((dvalidPidBitSet & usedBitSet) != 0)
+				if ((BitmapPids & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", pidAdcDescriptions[i]);
-					writer.WriteElementString("PidFeedForward", adcPids[i].PidFeedForward.ToString("F4"));				
-					writer.WriteElementString("PidKp", adcPids[i].PidKp.ToString("F4"));
-					writer.WriteElementString("PidKi", adcPids[i].PidKi.ToString("F4"));
-					writer.WriteElementString("PidKd", adcPids[i].PidKd.ToString("F4"));
+					writer.WriteElementString("PidFeedForward", Pids[i].PidFeedForward.ToString("F4"));				
+					writer.WriteElementString("PidKp", Pids[i].PidKp.ToString("F4"));
+					writer.WriteElementString("PidKi", Pids[i].PidKi.ToString("F4"));
+					writer.WriteElementString("PidKd", Pids[i].PidKd.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4664,13 +4660,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((dvalidAlarmBitSet & usedBitSet) != 0)
+				if ((BitmapAlarms & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", alarmAdcDescriptions[i]);
-					writer.WriteElementString("SandThd", adcAlms[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", adcAlms[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("SandThd", Alarms[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", Alarms[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4686,21 +4682,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((laavalidAinBitSet & lusedBitSet) != (ulong)0)
+                if ((BitmapAnalogInsAcc & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AccAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", ainAccDescriptions[i]);
-					writer.WriteElementString("AioStatus", accAios[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", accAios[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", accAios[i].Coefficient0.ToString("F4"));
-					writer.WriteElementString("Coefficient1", accAios[i].Coefficient1.ToString("F4"));
-					writer.WriteElementString("Coefficient2", accAios[i].Coefficient2.ToString("F4"));
-					writer.WriteElementString("Coefficient3", accAios[i].Coefficient3.ToString("F4"));
-					writer.WriteElementString("HighLimit", accAios[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", accAios[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", accAios[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", accAios[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("AioStatus", AnologInsAcc[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", AnologInsAcc[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", AnologInsAcc[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("Coefficient1", AnologInsAcc[i].Coefficient1.ToString("F4"));
+					writer.WriteElementString("Coefficient2", AnologInsAcc[i].Coefficient2.ToString("F4"));
+					writer.WriteElementString("Coefficient3", AnologInsAcc[i].Coefficient3.ToString("F4"));
+					writer.WriteElementString("HighLimit", AnologInsAcc[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", AnologInsAcc[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", AnologInsAcc[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", AnologInsAcc[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4716,21 +4712,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((laavalidAoutBitSet & usedBitSet) != 0)
+				if ((BitmapAnalogOutsAcc & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", aoutAccDescriptions[i]);
-					writer.WriteElementString("AioStatus", accAous[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", accAous[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", accAous[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("AioStatus", AnalogOutsAcc[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", AnalogOutsAcc[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", AnalogOutsAcc[i].Coefficient0.ToString("F4"));
 
 					writer.WriteStartElement("Coefficient1");
 					if (i < 8)
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(accAous[i].Coefficient1.ToString("F4"));
+					writer.WriteString(AnalogOutsAcc[i].Coefficient1.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient2");
@@ -4738,7 +4734,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(accAous[i].Coefficient2.ToString("F4"));
+					writer.WriteString(AnalogOutsAcc[i].Coefficient2.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient3");
@@ -4746,13 +4742,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(accAous[i].Coefficient3.ToString("F4"));
+					writer.WriteString(AnalogOutsAcc[i].Coefficient3.ToString("F4"));
 					writer.WriteEndElement();
 
-					writer.WriteElementString("HighLimit", accAous[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", accAous[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", accAous[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", accAous[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("HighLimit", AnalogOutsAcc[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", AnalogOutsAcc[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", AnalogOutsAcc[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", AnalogOutsAcc[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4768,16 +4764,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((lafvalidFinBitSet & usedBitSet) != 0)
+				if ((BitmapFrequencyInsAcc & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", finAccDescriptions[i]);
-					writer.WriteElementString("AioStatus", accFios[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", accFios[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("KFactor", accFios[i].KFactor.ToString("F4"));
-					writer.WriteElementString("HighLimit", accFios[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", accFios[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("AioStatus", FrequencyInsAcc[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", FrequencyInsAcc[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("KFactor", FrequencyInsAcc[i].KFactor.ToString("F4"));
+					writer.WriteElementString("HighLimit", FrequencyInsAcc[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", FrequencyInsAcc[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4793,13 +4789,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((ladvalidDinBitSet & lusedBitSet) != (ulong)0)
+                if ((BitmapDigitalInsAcc & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AccDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", dinAccDescriptions[i]);
-					writer.WriteElementString("AverageCounts", accDios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("DioState", accDios[i].DioState.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", DigitalInsAcc[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("DioState", DigitalInsAcc[i].DioState.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4815,12 +4811,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((advalidDoutBitSet & usedBitSet) != 0)
+				if ((BitmapDigitalOutsAcc & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", doutAccDescriptions[i]);
-					writer.WriteElementString("AverageCounts", accOdios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", DigitalOutsAcc[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4836,17 +4832,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((avalidPidBitSet & usedBitSet) != 0)
+				if ((BitmapPidsAcc & usedBitSet) != 0)
 				{
                     // ACC PID loops are written under the same PidController element names as the
                     // ADC loops, inside the AccPidParameters wrapper.
                     string adcNodePath1 = "PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", pidAccDescriptions[i]);
-					writer.WriteElementString("PidFeedForward", accPids[i].PidFeedForward.ToString("F4"));				
-					writer.WriteElementString("PidKp", accPids[i].PidKp.ToString("F4"));
-					writer.WriteElementString("PidKi", accPids[i].PidKi.ToString("F4"));
-					writer.WriteElementString("PidKd", accPids[i].PidKd.ToString("F4"));
+					writer.WriteElementString("PidFeedForward", PidsAcc[i].PidFeedForward.ToString("F4"));				
+					writer.WriteElementString("PidKp", PidsAcc[i].PidKp.ToString("F4"));
+					writer.WriteElementString("PidKi", PidsAcc[i].PidKi.ToString("F4"));
+					writer.WriteElementString("PidKd", PidsAcc[i].PidKd.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4862,14 +4858,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-                if ((lvalidChBitSet & usedBitSet) != 0)
+                if ((BitmapChimicals & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "Chemical" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 
-					// An empty or blank name is saved as "CH" plus the 0-based index, so slot 0
-					// becomes "CH0".
-					string namme = System.Text.Encoding.ASCII.GetString(this.blenderChemicals[i], 0, this.blenderChemicals[i].Length);
+					// The name ends at its first NUL. An empty or blank name is saved as "CH" plus the
+					// 0-based index, so slot 0 becomes "CH0".
+					string namme = SscpManager.ByteArrayToStr(this.ChemicalNames[i], this.ChemicalNames[i].Length, System.Text.Encoding.ASCII);
 
 					if (string.IsNullOrWhiteSpace(namme))
 					{
@@ -4882,23 +4878,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
 					writer.WriteStartElement("Type");
 					writer.WriteAttributeString("Unit", "0 = A, 1 = B, 2 = C, 3 = D, 4 = E, 5 = F, 6 = G, 7 = H");
-					writer.WriteString(chemistryStages[i].Type.ToString(CultureInfo.InvariantCulture));
+					writer.WriteString(Chemicals[i].Type.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("BaseRate");
 					writer.WriteAttributeString("Unit", "0 = Liquid, 1 = Dry");
-					writer.WriteString(chemistryStages[i].BaseRate.ToString(CultureInfo.InvariantCulture));
+					writer.WriteString(Chemicals[i].BaseRate.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 
-					writer.WriteElementString("BulkDensity", chemistryStages[i].BulkDensity.ToString("F4"));
+					writer.WriteElementString("BulkDensity", Chemicals[i].BulkDensity.ToString("F4"));
 					
-					writer.WriteElementString("DeliverFactor", chemistryStages[i].DeliverFactor.ToString("F4"));
+					writer.WriteElementString("DeliverFactor", Chemicals[i].DeliverFactor.ToString("F4"));
 					
-					writer.WriteElementString("LbsPerRevolution", chemistryStages[i].LbsPerRevolution.ToString("F4"));
+					writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("F4"));
 					
 					// ImcAuger is written with ToString() in the current culture and read back
 					// with ushort.Parse.
-					writer.WriteElementString("ImcAuger", this.chemistryMaxCommands[i].ToString());
+					writer.WriteElementString("ImcAuger", this.MaxChemicalCommand[i].ToString());
 					writer.WriteEndElement();
 				}
 			}
@@ -4914,13 +4910,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((avalidAlarmBitSet & usedBitSet) != 0)
+				if ((BitmapAlarmsAcc & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", alarmDescriptions[i]);
-					writer.WriteElementString("SandThd", accAlms[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", accAlms[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("SandThd", AlarmsAcc[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", AlarmsAcc[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4957,31 +4953,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				writer.WriteElementString("EndDens", this.adcJobStages[i].EndDen.ToString("F4"));
 
                 // Proppants 1 to 8 are always written. Proppants 9 to 12 are written only when the
-                // matching chemical channel bit is set in lvalidChBitSet.
-                writer.WriteElementString("Proppant1Loading", this.accJobStages[0, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant2Loading", this.accJobStages[1, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant3Loading", this.accJobStages[2, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant4Loading", this.accJobStages[3, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant5Loading", this.accJobStages[4, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant6Loading", this.accJobStages[5, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant7Loading", this.accJobStages[6, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant8Loading", this.accJobStages[7, i].Loading.ToString("F4"));
+                // matching chemical channel bit is set in BitmapChimicals.
+                writer.WriteElementString("Proppant1Loading", this.AccJobStages[0, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant2Loading", this.AccJobStages[1, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant3Loading", this.AccJobStages[2, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant4Loading", this.AccJobStages[3, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant5Loading", this.AccJobStages[4, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant6Loading", this.AccJobStages[5, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant7Loading", this.AccJobStages[6, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant8Loading", this.AccJobStages[7, i].Loading.ToString("F4"));
 
-                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh08) != 0)
+                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh08) != 0)
                 {
-                    writer.WriteElementString("Proppant9Loading", this.accJobStages[8, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant9Loading", this.AccJobStages[8, i].Loading.ToString("F4"));
                 }
-                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh09) != 0)
+                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh09) != 0)
                 {
-                    writer.WriteElementString("Proppant10Loading", this.accJobStages[9, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant10Loading", this.AccJobStages[9, i].Loading.ToString("F4"));
                 }
-                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh10) != 0)
+                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh10) != 0)
                 {
-                    writer.WriteElementString("Proppant11Loading", this.accJobStages[10, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant11Loading", this.AccJobStages[10, i].Loading.ToString("F4"));
                 }
-                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh11) != 0)
+                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh11) != 0)
                 {
-                    writer.WriteElementString("Proppant12Loading", this.accJobStages[11, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant12Loading", this.AccJobStages[11, i].Loading.ToString("F4"));
                 }
 
 				writer.WriteEndElement();

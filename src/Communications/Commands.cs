@@ -472,6 +472,29 @@ namespace ParameterLoadingUtility.Communications
         public float AvgMissTime;
     }
 
+    // Blender: ADC job stage and auger settings
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct AdcStage
+    {
+        public float Volume;
+        public float FluidSG;
+        public float Psgu;
+        public float SandABS;
+        public float SandBD;
+        public float BegDen;
+        public float EndDen;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Auger
+    {
+        public sbyte Funct;
+        public sbyte Size;
+        public float Adf;
+        public float LbsPerRevolution;
+        public float VolumePerRev;
+    }
+
     // general task switching data structures
     public struct TaskSwitchingData
     {

@@ -59,6 +59,71 @@ namespace ParameterLoadingUtility.Communications
         public const byte FETCH = 0x00;
         public const byte UENABLE = 0x01;
 
+        // Blender: board ids, page addresses, packet numbers, packet sizes and file defaults.
+        public const ushort BlenderTopHalf = 0x01;
+        public const ushort BlenderBottomHalf = 0x02;
+        public const ushort BlenderPlusTopHalf = 0x03;
+        public const ushort BlenderPlusBottomHalf = 0x04;
+
+        // Block 0 is where the base unit's fetches (address FETCH) are answered.
+        public const byte Blk0PgDataAddr = FETCH;
+        public const byte Pages512BytesBaseAddr = 0x02;
+        public const byte BlockBasedDataBaseAddr = 0x03;
+
+        public const byte BlenderFirmwareVer = 0x01;
+        public const byte BlenderImStwIpAddressView = 0x02;
+        public const byte BlenderImStwIpConfigView = 0x03;
+        public const byte BlenderHmiDisplayUnitView = 0x04;
+        public const byte BlenderAugerView = 0x05;
+        public const byte BlenderTubLevelSetpointView = 0x06;
+        public const byte BlenderTubPaddleSetpointView = 0x07;
+        public const byte BlenderStageControlView = 0x08;
+        public const byte BlenderAdcAnalogInView = 0x09;
+        public const byte BlenderAdcAnalogOutView = 0x0A;
+        public const byte BlenderAdcFrequencyInView = 0x0B;
+        public const byte BlenderAdcDigitalInView = 0x0C;
+        public const byte BlenderAdcDigitalOutView = 0x0D;
+        public const byte BlenderAdcPidView = 0x0E;
+        public const byte BlenderAdcJobSetupView = 0x0F;
+        public const byte BlenderAdcAlarmView = 0x10;
+        public const byte BlenderAccAnalogInView = 0x11;
+        public const byte BlenderAccAnalogOutView = 0x12;
+        public const byte BlenderAccFrequencyInView = 0x13;
+        public const byte BlenderAccDigitalInView = 0x14;
+        public const byte BlenderAccDigitalOutView = 0x15;
+        public const byte BlenderAccPidView = 0x16;
+        public const byte BlenderAccJobSetupView = 0x17;
+        public const byte BlenderAccAlarmView = 0x18;
+        public const byte BlenderChemicalNameView = 0x19;
+        public const byte BlenderChemicalView = 0x1A;
+        public const byte BlenderChemicalMaxCmd = 0x1B;
+        public const byte BlenderSaveToEepromCmd = 0x1C;
+        public const byte BlenderTaskSwitchingDataView = 0x1D;
+
+        // Stage records in one job setup packet, and the byte sizes of the job setup, max command
+        // and chemical name payloads.
+        public const int UDpBytesForAdcJobStage = 2;
+        public const int TotalUDpBytesForAdcJobSetupView = 56;
+        public const int TotalUDpBytesForAccJobSetupView = 16;
+        public const int TotalUDpBytesForBlenderChemMaxCmd = 24;
+        public const int UDpMaxBytesForChemicalName = 32;
+
+        public const byte MinTubLevelSetpoint = 0;
+        public const byte MinTubPaddleSetpoint = 0;
+        public const byte UDpBatchController = 0;
+        public const int UDpSoftMicS = 0;
+        public const float Abs = 8.34515f;
+
+        public const uint ValidBitSetForCh08 = 0x100;
+        public const uint ValidBitSetForCh09 = 0x200;
+        public const uint ValidBitSetForCh10 = 0x400;
+        public const uint ValidBitSetForCh11 = 0x800;
+
+        // Task switching trace: 232 packets, addressed as group and task within the group.
+        public const ushort MinTaskNum = 0;
+        public const ushort TotalTasks = 232;
+        public const ushort MaxTasksInGrp = 8;
+
         public const ushort INVALID_UNIT = 0xFFFF;
 
         #endregion

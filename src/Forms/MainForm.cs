@@ -155,6 +155,14 @@ namespace ParameterLoadingUtility.Forms
         /// </summary>
         public UiValue<bool> IsSscpManagerAvailable { get; private set; }
 
+        /// <summary>
+        /// The Controller and Profiling menus; the Blender's controller and profiling items follow
+        /// their enabled state.
+        /// </summary>
+        internal BarButtonItem AcBlenderCfgIpAddress { get { return this.barButtonItemStw; } }
+
+        internal BarButtonItem AcBlenderProfiling { get { return this.barButtonItemProfiling; } }
+
         public ParameterLoadingUtility.Interfaces.IBrivilixUnit State
         {
             get { return this.fracUnit; }
@@ -1211,6 +1219,12 @@ namespace ParameterLoadingUtility.Forms
         {
             switch (unitType)
             {
+                case UnitType.Blender:
+                    return new Blender(this, SscpManager.BlenderTopHalf, this.uiContext);
+
+                case UnitType.Blender12Chem:
+                    return new Blender(this, SscpManager.BlenderPlusTopHalf, this.uiContext);
+
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }

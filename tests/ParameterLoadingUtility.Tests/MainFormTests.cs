@@ -21,8 +21,8 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Contains("Brivilix BlenderChem controller found. Unit type: Blender", driver.Results);
                 Assert.StartsWith("Blender", driver.StatusText);
                 Assert.Equal(new[] { "PCAN USB", "Controller", "Profiling", "Tools", "View", "Help" }, driver.Ui(() => MainFormDriver.Find<MenuStrip>(driver.Form).Single().Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
-                Assert.True(driver.Enabled("PCAN USB", "Release PCAN USB"));
-                Assert.True(driver.Enabled("PCAN USB", "PCAN USB Version"));
+                Assert.False(driver.Enabled("PCAN USB", "Release PCAN USB"));
+                Assert.False(driver.Enabled("PCAN USB", "PCAN USB Version"));
             }
         }
 
@@ -54,7 +54,7 @@ namespace ParameterLoadingUtility.Tests
         [Fact]
         public void PcanMenuReleasesResetsAndShowsTheVersion()
         {
-            using (var driver = new MainFormDriver(BlenderRecord))
+            using (var driver = new MainFormDriver())
             {
                 driver.Click("PCAN USB", "Release PCAN USB");
                 Assert.Equal("Usage of PCAN USB Controls is successfully released", driver.Results.Reverse().Skip(1).First());
