@@ -709,9 +709,8 @@ protected void SaveBrivilixUnitInfo(XmlWriter writer)
     // UnitTypesMatch compares the two.
     writer.WriteElementString("Type", UnitTypeIdSaved.ToString(CultureInfo.InvariantCulture));
     writer.WriteElementString("SubTypeName", UnitSubTypeName);
-    // The whole 16-byte buffer is written as ASCII, padding included, unlike UnitFirmwareVersion,
-    // which trims it and decodes with Encoding.Default.
-    writer.WriteElementString("Magician", Encoding.ASCII.GetString(FirmwareVer, 0, FirmwareVer.Length));
+    // The buffer is written as ASCII up to its first zero byte, which XML cannot hold.
+    writer.WriteElementString("Magician", SscpManager.ByteArrayToStr(FirmwareVer, FirmwareVer.Length, Encoding.ASCII));
     writer.WriteEndElement();
     }
 
@@ -720,12 +719,12 @@ protected void SaveBrivilixUnitInfo(XmlWriter writer)
 /// <param name="paraDoc"></param>
 protected void ReadFracUnitInfo(XmlDocument paraDoc) 
 {
-    var xmlNode = paraDoc.SelectSingleNode("/frac/controller/type");
+    var xmlNode = paraDoc.SelectSingleNode("/*/Controller/Type");
     // A missing type node gives INVALID_UNIT, while text that is present but not numeric makes
     // ushort.Parse throw.
     UnitTypeId = (ushort)(xmlNode == null ? SscpManager.INVALID_UNIT : ushort.Parse(xmlNode.InnerText));
 
-    xmlNode = paraDoc.SelectSingleNode("/frac/controller/SubTypeName");
+    xmlNode = paraDoc.SelectSingleNode("/*/Controller/SubTypeName");
     // Null stands for a file with no SubTypeName element, which is distinct from an empty one.
     UnitSubTypeName = xmlNode == null ? null : xmlNode.InnerText;
     }
@@ -757,7 +756,7 @@ protected void SaveAuthorInfoAndDate(XmlWriter writer)
 /// <param name="paraDoc"></param>
 protected void ReadEepromKey(XmlDocument paraDoc)
 {
-    var xmlNode = paraDoc.SelectSingleNode("/frac/machine/eepromKey");
+    var xmlNode = paraDoc.SelectSingleNode("/*/EepromKey");
     // A missing key node reads as 0; text that is present but not numeric makes uint.Parse throw.
     EepromKey = xmlNode == null ? 0 : uint.Parse(xmlNode.InnerText);
     }

@@ -246,6 +246,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         protected float EductorTargetWaterRate;
         protected bool EdutorTargetWaterRateAvailable;
+        protected string UnitName;
+        protected string AlternateUnitName;
+        protected string FirmwareFileName;
+        protected readonly string[] ModuleNames = new string[8];
+        /// <summary>
+        /// Payloads of the dataflow trace and multi-CAN performance replies, kept as received.
+        /// </summary>
+        private byte[] systemLogBytes;
+        private readonly byte[] canPerformance = new byte[ControllerSscpSww.RXDBLEN];
         /// <summary>
         /// The description tables are exposed as virtual properties so derived unit types can
         /// supply their own labels without touching the save code.
@@ -267,7 +276,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // If unitType matches none of the cases below, UnitName and AlternateUnitName keep
             // their inherited values, and FirmwareFileName is built from those.
-            UnitType = unitType;
+            UnitTypeIdSaved = unitType;
             switch ((DeviceType) unitType)
             {
                 case DeviceType.StasCas:
@@ -307,15 +316,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
             ModuleNames[5] = "Module 6";
             ModuleNames[6] = "Module 7";
             ModuleNames[7] = "Module 8";
+            // Loadings are indexed [channel, job]; a packet reaches 20 jobs past the one it starts at.
+            AccJobStages = new AccStage[DeviceData.MaxChanNum, MaxStages];
         }
         /// <summary>
         /// Writes the HmiDisplayUnits element. The child values appear only when display units are
-        /// known (watchDogAvailable). Otherwise an empty element is written.
+        /// known (DisplayUnitsAvailable). Otherwise an empty element is written.
         /// </summary>
         private void SaveCasHmiDisplayUnits(XmlWriter writer)
         {
             writer.WriteStartElement("HmiDisplayUnits");
-            if (watchDogAvailable)
+            if (DisplayUnitsAvailable)
             {
                 writer.WriteStartElement("SuctionDischarge");
                 writer.WriteAttributeString("description", "TRUE");
@@ -366,7 +377,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one AinN element per analog input whose bit is set in Aus. N is one-based:
+        /// Writes one AinN element per analog input whose bit is set in BitmapAnalogIns. N is one-based:
         /// channel 0 becomes Ain1.
         /// </summary>
         private void SaveCasAnalogInSetting(XmlWriter writer)
@@ -374,26 +385,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("Ains");
             for (int i = 0; i < MaxCasAins; i++)
             {
-                // Bit i marks analog input i as present. Aus is a ulong, but the shift amount is
-                // kept below 32.
+                // Bit i marks analog input i as present. BitmapAnalogIns is a ulong, but the shift
+                // amount is kept below 32.
                 ulong ulValue = 1UL << (i % 32);
-                if ((Aus & ulValue) != 0)
+                if ((BitmapAnalogIns & ulValue) != 0)
                 {
                     string sKey = "Ain" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", AinDescriptions[i]);
-                    writer.WriteElementString("AioStatus", Ains[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AvgCounts", Ains[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AioStatus", AnalogIns[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", AnalogIns[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     // The "R" round-trip format writes each float with enough digits to reload the
                     // identical value.
-                    writer.WriteElementString("Coefficient0", Ains[i].Coefficient0.ToString("R"));
-                    writer.WriteElementString("Coefficient1", Ains[i].Coefficient1.ToString("R"));
-                    writer.WriteElementString("Coefficient2", Ains[i].Coefficient2.ToString("R"));
-                    writer.WriteElementString("Coefficient3", Ains[i].Coefficient3.ToString("R"));
-                    writer.WriteElementString("HighLimit", Ains[i].HighLimit.ToString("R"));
-                    writer.WriteElementString("LowLimit", Ains[i].LowLimit.ToString("R"));
-                    writer.WriteElementString("MaximumInEngUnit", Ains[i].MaximumInEngUnit.ToString("R"));
-                    writer.WriteElementString("MinimumInEngUnit", Ains[i].MinimumInEngUnit.ToString("R"));
+                    writer.WriteElementString("Coefficient0", AnalogIns[i].Coefficient0.ToString("R"));
+                    writer.WriteElementString("Coefficient1", AnalogIns[i].Coefficient1.ToString("R"));
+                    writer.WriteElementString("Coefficient2", AnalogIns[i].Coefficient2.ToString("R"));
+                    writer.WriteElementString("Coefficient3", AnalogIns[i].Coefficient3.ToString("R"));
+                    writer.WriteElementString("HighLimit", AnalogIns[i].HighLimit.ToString("R"));
+                    writer.WriteElementString("LowLimit", AnalogIns[i].LowLimit.ToString("R"));
+                    writer.WriteElementString("MaximumInEngUnit", AnalogIns[i].MaximumInEngUnit.ToString("R"));
+                    writer.WriteElementString("MinimumInEngUnit", AnalogIns[i].MinimumInEngUnit.ToString("R"));
 
                     writer.WriteEndElement();
                 }
@@ -401,7 +412,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one AoutN element per analog output whose bit is set in TurnedOnAouts.
+        /// Writes one AoutN element per analog output whose bit is set in BitmapAnalogOuts.
         /// </summary>
         private void SaveCasAnalogOutSetting(XmlWriter writer)
         {
@@ -409,14 +420,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasAouts; i++)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((TurnedOnAouts & uiValue) != 0)
+                if ((BitmapAnalogOuts & uiValue) != 0)
                 {
                     string sKey = "Aout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", AoutDescriptions[i]);
-                    writer.WriteElementString("AioStatus", Aouts[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AvgCounts", Aouts[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("Coefficient0", Aouts[i].Coefficient0.ToString("R"));
+                    writer.WriteElementString("AioStatus", AnalogOuts[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", AnalogOuts[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("Coefficient0", AnalogOuts[i].Coefficient0.ToString("R"));
                     writer.WriteStartElement("Coefficient1");
                     // Coefficients 1 to 3 get a description attribute only when the output's own
                     // description does not contain Branding.EmptySlot.
@@ -424,26 +435,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         writer.WriteAttributeString("description", Branding.EmptySlot);
                     }
-                    writer.WriteString(Aouts[i].Coefficient1.ToString("R"));
+                    writer.WriteString(AnalogOuts[i].Coefficient1.ToString("R"));
                     writer.WriteEndElement();
                     writer.WriteStartElement("Coefficient2");
                     if (!AoutDescriptions[i].Contains(Branding.EmptySlot))
                     {
                         writer.WriteAttributeString("description", Branding.EmptySlot);
                     }
-                    writer.WriteString(Aouts[i].Coefficient2.ToString("R"));
+                    writer.WriteString(AnalogOuts[i].Coefficient2.ToString("R"));
                     writer.WriteEndElement();
                     writer.WriteStartElement("Coefficient3");
                     if (!AoutDescriptions[i].Contains(Branding.EmptySlot))
                     {
                         writer.WriteAttributeString("description", Branding.EmptySlot);
                     }
-                    writer.WriteString(Aouts[i].Coefficient3.ToString("R"));
+                    writer.WriteString(AnalogOuts[i].Coefficient3.ToString("R"));
                     writer.WriteEndElement();
-                    writer.WriteElementString("HighLimit", Aouts[i].HighLimit.ToString("R"));
-                    writer.WriteElementString("LowLimit", Aouts[i].LowLimit.ToString("R"));
-                    writer.WriteElementString("MaximumInEngUnit", Aouts[i].MaximumInEngUnit.ToString("R"));
-                    writer.WriteElementString("MinimumInEngUnit", Aouts[i].MinimumInEngUnit.ToString("R"));
+                    writer.WriteElementString("HighLimit", AnalogOuts[i].HighLimit.ToString("R"));
+                    writer.WriteElementString("LowLimit", AnalogOuts[i].LowLimit.ToString("R"));
+                    writer.WriteElementString("MaximumInEngUnit", AnalogOuts[i].MaximumInEngUnit.ToString("R"));
+                    writer.WriteElementString("MinimumInEngUnit", AnalogOuts[i].MinimumInEngUnit.ToString("R"));
                     writer.WriteEndElement();
 
                 }
@@ -460,24 +471,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasFins; ++i)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((TurnedOnFins & uiValue) != 0)
+                if ((BitmapFrequencyIn & uiValue) != 0)
                 {
                     string sKey = "Fin" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", FinDescriptions[i]);
-                    writer.WriteElementString("AioStatus", Fins[i].FioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AvgCounts", Fins[i].AverageCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("KFactor", Fins[i].KFactor.ToString("R"));
-                    writer.WriteElementString("HighLimit", Fins[i].HighLimit.ToString("R"));
-                    writer.WriteElementString("LowLimit", Fins[i].LowLimit.ToString("R"));
+                    writer.WriteElementString("AioStatus", FrequencyIns[i].FioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", FrequencyIns[i].AverageCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("KFactor", FrequencyIns[i].KFactor.ToString("R"));
+                    writer.WriteElementString("HighLimit", FrequencyIns[i].HighLimit.ToString("R"));
+                    writer.WriteElementString("LowLimit", FrequencyIns[i].LowLimit.ToString("R"));
                     writer.WriteEndElement();
                 }
             }
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one DinN element per digital input whose bit is set in Dis. The debounce count is
-        /// stored under the element name AvgCounts, and the reader uses that same name.
+        /// Writes one DinN element per digital input whose bit is set in BitmapDigitalIns. The debounce
+        /// count is stored under the element name AvgCounts, and the reader uses that same name.
         /// </summary>
         private void SaveCasDigitalInSetting(XmlWriter writer)
         {
@@ -485,13 +496,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasDins; i++)
             {
                 ulong ulValue = 1UL << (i % 32);
-                if ((Dis & ulValue) != 0)
+                if ((BitmapDigitalIns & ulValue) != 0)
                 {
                     string sKey = "Din" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", DinDescriptions[i]);
-                    writer.WriteElementString("AvgCounts", Dins[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("DioState", Dins[i].DioState.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", DigitalIns[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("DioState", DigitalIns[i].DioState.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -507,19 +518,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasDouts; i++)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((TurnedOnDouts & uiValue) != 0)
+                if ((BitmapDigitalOuts & uiValue) != 0)
                 {
                     string sKey = "Dout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", DoutDescriptions[i]);
-                    writer.WriteElementString("AvgCounts", Douts[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", DigitalOuts[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one PIDN element per PID whose bit is set in TurnedOnPids.
+        /// Writes one PIDN element per PID whose bit is set in BitmapPids.
         /// </summary>
         private void SaveCasPidParameters(XmlWriter writer)
         {
@@ -527,7 +538,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasPids; ++i)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((TurnedOnPids & uiValue) != 0)
+                if ((BitmapPids & uiValue) != 0)
                 {
                     string sKey = "PID" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
@@ -535,7 +546,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // MaxRate is included only for DrygelCas, matching the reader, which parses
                     // MaxRate only for that unit type. Both branches close the PIDN element
                     // themselves.
-                    if (UnitType == (ushort)DeviceType.DrygelCas)
+                    if (UnitTypeIdSaved == (ushort)DeviceType.DrygelCas)
                     {
                         writer.WriteElementString("MaxRate", Pids[i].MaxRate.ToString());
                         writer.WriteElementString("PidFeedForward", Pids[i].PidFeedForward.ToString("R"));
@@ -557,7 +568,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one ChemicalN element per chemical whose bit is set in TurnedOnChems.
+        /// Writes one ChemicalN element per chemical whose bit is set in BitmapChimicals.
         /// </summary>
         private void SaveCasChemicalSetting(XmlWriter writer)
         {
@@ -566,14 +577,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // The mask with 0x1F is equivalent to % 32 for these non-negative indices.
                 uint uiValue = (uint)(1 << (i & 0x1F));
-                if ((TurnedOnChems & uiValue) != 0)
+                if ((BitmapChimicals & uiValue) != 0)
                 {
                     string sKey = "Chemical" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     // The stored name is a fixed-length byte buffer. The text is taken up to its
                     // terminator.
-                    var s = ChemNames[i].ToTerminatedString(ChemNames[i].Length, Encoding.ASCII);
-                    if (s.NotEmpty())
+                    var s = SscpManager.ByteArrayToStr(ChemicalNames[i], ChemicalNames[i].Length, Encoding.ASCII);
+                    if (!string.IsNullOrEmpty(s))
                         writer.WriteElementString("ChemicalName", s);
                     else
                         writer.WriteElementString("ChemicalName", "Chemical" + i);
@@ -590,7 +601,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("R"));
                     // The cycles-per-second value comes from the separate HmiMaxChems data, not
                     // from the Chemical record itself.
-                    writer.WriteElementString("RevolutionsPerSec", ChemCyclesPerSecond[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("RevolutionsPerSec", MaxChemicalCommand[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -615,29 +626,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteStartElement("Sand");
                 writer.WriteAttributeString("unit", "tons");
                 // The sand amount is taken from channel 1's Volume field.
-                writer.WriteString(Loadings[1, i].Volume.ToString("R"));
+                writer.WriteString(AccJobStages[1, i].Volume.ToString("R"));
                 writer.WriteEndElement();
                 // Channels 1 to 12 are written under fixed element names. Channel 0 is never
                 // written.
-                writer.WriteElementString("MV-S510", Loadings[1, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S511", Loadings[2, i].Loading.ToString("R"));
-                writer.WriteElementString("CSG-S512", Loadings[3, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S710", Loadings[4, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S711", Loadings[5, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S810", Loadings[6, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S811", Loadings[7, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S610", Loadings[8, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S611", Loadings[9, i].Loading.ToString("R"));
-                writer.WriteElementString("Channel10", Loadings[10, i].Loading.ToString("R"));
-                writer.WriteElementString("Channel11", Loadings[11, i].Loading.ToString("R"));
-                writer.WriteElementString("Channel12", Loadings[12, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S510", AccJobStages[1, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S511", AccJobStages[2, i].Loading.ToString("R"));
+                writer.WriteElementString("CSG-S512", AccJobStages[3, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S710", AccJobStages[4, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S711", AccJobStages[5, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S810", AccJobStages[6, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S811", AccJobStages[7, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S610", AccJobStages[8, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S611", AccJobStages[9, i].Loading.ToString("R"));
+                writer.WriteElementString("Channel10", AccJobStages[10, i].Loading.ToString("R"));
+                writer.WriteElementString("Channel11", AccJobStages[11, i].Loading.ToString("R"));
+                writer.WriteElementString("Channel12", AccJobStages[12, i].Loading.ToString("R"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
         }
 
         /// <summary>
-        /// Writes one AlarmN element per alarm whose bit is set in TurnedOnAlarms.
+        /// Writes one AlarmN element per alarm whose bit is set in BitmapAlarms.
         /// </summary>
         private void SaveCasAlarmPacket(XmlWriter writer)
         {
@@ -645,7 +656,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxAlarms; i++)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((TurnedOnAlarms & uiValue) != 0)
+                if ((BitmapAlarms & uiValue) != 0)
                 {
                     string sKey = "Alarm" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
@@ -663,30 +674,30 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private void ReadCasHmiDisplayUnits(XmlDocument paraDoc)
         {
-            XmlNode iNode = paraDoc.SelectSingleNode("HmiDisplayUnits");
+            XmlNode iNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits");
 
             if (iNode != null)
             {
                 // This flag gates both SaveCasHmiDisplayUnits and SendCasHmiDisplayUnitsPacket, so
                 // a file without the element will not overwrite the device's display units.
-                watchDogAvailable = true;
+                DisplayUnitsAvailable = true;
 
-                XmlNode jNode = paraDoc.SelectSingleNode("HmiDisplayUnits/SuctionDischarge");
+                XmlNode jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/SuctionDischarge");
                 casDisplayUints.SuctionDischarge = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
 
-                jNode = paraDoc.SelectSingleNode("HmiDisplayUnits/DensityOrMc120Mds");
+                jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/DensityOrMc120Mds");
                 casDisplayUints.DensityOrMc120Mds = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
 
-                jNode = paraDoc.SelectSingleNode("HmiDisplayUnits/Pressure");
+                jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/Pressure");
                 casDisplayUints.Pressure = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
 
-                jNode = paraDoc.SelectSingleNode("HmiDisplayUnits/LiquidChemical");
+                jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/LiquidChemical");
                 casDisplayUints.LiquidChemical = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
 
-                jNode = paraDoc.SelectSingleNode("HmiDisplayUnits/DryChemical");
+                jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/DryChemical");
                 casDisplayUints.DryChemical = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
 
-                jNode = paraDoc.SelectSingleNode("HmiDisplayUnits/ViscosityOrProppant");
+                jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/ViscosityOrProppant");
                 casDisplayUints.ViscosityOrProppant = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
             }
         }
@@ -696,7 +707,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private void ReadCasTankSetting(XmlDocument paraDoc)
         {
-            XmlNode iNode = paraDoc.SelectSingleNode("TankSettings/TankLevelSetpoint");
+            XmlNode iNode = paraDoc.SelectSingleNode("/BriviLix3000/TankSettings/TankLevelSetpoint");
 
             if (iNode != null)
             {
@@ -720,44 +731,44 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxCasAins; ++i)
             {
-                string sKey = "Ains/Ain" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string sKey = "/BriviLix3000/Ains/Ain" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    Aus |= (ulong)1 << (i % 32);
+                    BitmapAnalogIns |= (ulong)1 << (i % 32);
                     string key = sKey + "/AioStatus";
                     var node = paraDoc.SelectSingleNode(key);
-                    Ains[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
+                    AnalogIns[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
                     key = sKey + "/AvgCounts";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
+                    AnalogIns[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
                     key = sKey + "/Coefficient0";
                     node = paraDoc.SelectSingleNode(key);
                     // float.Parse uses the current culture here, while the writer uses "R". Files
                     // therefore reload correctly only when both sides use the same decimal
                     // separator.
-                    Ains[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogIns[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient1";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 3.125E-5f;
+                    AnalogIns[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 3.125E-5f;
                     key = sKey + "/Coefficient2";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogIns[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient3";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogIns[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/HighLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].HighLimit = node != null ? float.Parse(node.InnerText) : 5000;
+                    AnalogIns[i].HighLimit = node != null ? float.Parse(node.InnerText) : 5000;
                     key = sKey + "/LowLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogIns[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/MaximumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
+                    AnalogIns[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
                     key = sKey + "/MinimumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    Ains[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0; 
+                    AnalogIns[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0; 
                 }
             }
         }
@@ -769,41 +780,41 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxCasAouts; i++)
             {
-                string sKey = "Aouts/Aout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string sKey = "/BriviLix3000/Aouts/Aout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    TurnedOnAouts |= (uint)1 << (i % 32);
+                    BitmapAnalogOuts |= (uint)1 << (i % 32);
                     string key = sKey + "/AioStatus";
                     var node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
+                    AnalogOuts[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
                     key = sKey + "/AvgCounts";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
+                    AnalogOuts[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
                     key = sKey + "/Coefficient0";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogOuts[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient1";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 0.15625f;
+                    AnalogOuts[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 0.15625f;
                     key = sKey + "/Coefficient2";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogOuts[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient3";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogOuts[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/HighLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].HighLimit = node != null ? float.Parse(node.InnerText) : 100;
+                    AnalogOuts[i].HighLimit = node != null ? float.Parse(node.InnerText) : 100;
                     key = sKey + "/LowLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogOuts[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/MaximumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
+                    AnalogOuts[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
                     key = sKey + "/MinimumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    Aouts[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0;
+                    AnalogOuts[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0;
                 }
             }
         }
@@ -815,26 +826,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (int i = 0; i < MaxCasFins; ++i)
             {
-                string sKey = "Fins/Fin" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string sKey = "/BriviLix3000/Fins/Fin" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    TurnedOnFins |= (uint)1 << (i % 32);
+                    BitmapFrequencyIn |= (uint)1 << (i % 32);
                     string key = sKey + "/AioStatus";
                     var node = paraDoc.SelectSingleNode(key);
-                    Fins[i].FioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
+                    FrequencyIns[i].FioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
                     key = sKey + "/AvgCounts";
                     node = paraDoc.SelectSingleNode(key);
-                    Fins[i].AverageCounts = node != null ? byte.Parse(node.InnerText) : (byte)128;
+                    FrequencyIns[i].AverageCounts = node != null ? byte.Parse(node.InnerText) : (byte)128;
                     key = sKey + "/KFactor";
                     node = paraDoc.SelectSingleNode(key);
-                    Fins[i].KFactor = node != null ? float.Parse(node.InnerText) : 1000f;
+                    FrequencyIns[i].KFactor = node != null ? float.Parse(node.InnerText) : 1000f;
                     key = sKey + "/HighLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    Fins[i].HighLimit = node != null ? float.Parse(node.InnerText) : 109f;
+                    FrequencyIns[i].HighLimit = node != null ? float.Parse(node.InnerText) : 109f;
                     key = sKey + "/LowLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    Fins[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0f;
+                    FrequencyIns[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0f;
                 }
             }
         }
@@ -845,17 +856,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxCasDins; ++i)
             {
-                string key = "Dins/Din" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string key = "/BriviLix3000/Dins/Din" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(key);
                 if (iNode != null)
                 {
-                    Dis |= (ulong)1 << (i % 32);
+                    BitmapDigitalIns |= (ulong)1 << (i % 32);
                     string sKey = key + "/AvgCounts";
                     var xmlNode = paraDoc.SelectSingleNode(sKey);
-                    Dins[i].DebounceCount = xmlNode != null ? ushort.Parse(xmlNode.InnerText) : (ushort)0;
+                    DigitalIns[i].DebounceCount = xmlNode != null ? ushort.Parse(xmlNode.InnerText) : (ushort)0;
                     sKey = key + "/DioState";
                     xmlNode = paraDoc.SelectSingleNode(sKey);
-                    Dins[i].DioState = xmlNode != null ? byte.Parse(xmlNode.InnerText) : (byte)0;
+                    DigitalIns[i].DioState = xmlNode != null ? byte.Parse(xmlNode.InnerText) : (byte)0;
                 }
             }
         }
@@ -867,12 +878,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxCasDouts; ++i)
             {
-                string key = "Douts/Dout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture) + "/AvgCounts";
+                string key = "/BriviLix3000/Douts/Dout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture) + "/AvgCounts";
                 XmlNode iNode = paraDoc.SelectSingleNode(key);
                 if (iNode != null)
                 {
-                    Douts[i].DebounceCount = ushort.Parse(iNode.InnerText);
-                    TurnedOnDouts |= (uint)1 << (i % 32);
+                    DigitalOuts[i].DebounceCount = ushort.Parse(iNode.InnerText);
+                    BitmapDigitalOuts |= (uint)1 << (i % 32);
                 }
             }
         }
@@ -884,12 +895,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxCasPids; ++i)
             {
-                string sKey = "PidParameters/PID" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string sKey = "/BriviLix3000/PidParameters/PID" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    TurnedOnPids |= (uint)1 << (i % 32);
-                    if (UnitType == (ushort)DeviceType.DrygelCas)
+                    BitmapPids |= (uint)1 << (i % 32);
+                    if (UnitTypeIdSaved == (ushort)DeviceType.DrygelCas)
                     {
                         string key = sKey + "/MaxRate";
                         var node = paraDoc.SelectSingleNode(key);
@@ -940,22 +951,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxCasChems; ++i)
             {
-                string sKey = "Chemicals/Chemical" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string sKey = "/BriviLix3000/Chemicals/Chemical" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    TurnedOnChems |= (uint)1 << (i % 32);
+                    BitmapChimicals |= (uint)1 << (i % 32);
                     string key = sKey + "/ChemicalName";
                     var node = paraDoc.SelectSingleNode(key);
                     if (node != null)
                     {
-                        ChemNames[i] = node.InnerText.FromTerminatedString();
+                        ChemicalNames[i] = SscpManager.StrToByteArray(node.InnerText + "\0");
                     }
                     else
                     {
                         // Even when the name is missing, the slot gets a terminated, empty name
                         // buffer, so later sends still have a buffer to copy from.
-                        ChemNames[i] = string.Empty.FromTerminatedString();
+                        ChemicalNames[i] = SscpManager.StrToByteArray("\0");
                     }
                     key = sKey + "/ChemicalType";
                     node = paraDoc.SelectSingleNode(key);
@@ -988,11 +999,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     node = paraDoc.SelectSingleNode(key);
                     if (node != null)
                     {
-                        ChemCyclesPerSecond[i] = ushort.Parse(node.InnerText);
+                        MaxChemicalCommand[i] = ushort.Parse(node.InnerText);
                     }
                     else
                     {
-                        ChemCyclesPerSecond[i] = ushort.MaxValue;
+                        MaxChemicalCommand[i] = ushort.MaxValue;
                     }
                 }
             }
@@ -1003,31 +1014,34 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private void ReadCasJobSetup(XmlDocument paraDoc)
         {
+            // The element names SaveCasJobSetup writes for channels 1 to 12.
+            string[] channelNames = { null, "MV-S510", "MV-S511", "CSG-S512", "MV-S710", "MV-S711", "MV-S810",
+                "MV-S811", "MV-S610", "MV-S611", "Channel10", "Channel11", "Channel12" };
             for (byte i = 0; i < (byte)DeviceData.MaxJobNum; ++i)
             {
-                string node = "JobSetup/Job" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string node = "/BriviLix3000/JobSetup/Job" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 // The path is built from the job number (i + 1): the first job reads from Job1.
-                string xNode = node + "/Sand/unit";
+                string xNode = node + "/Sand";
                 XmlNode nNode = paraDoc.SelectSingleNode(xNode);
                 float sandVolume = nNode != null ? float.Parse(nNode.InnerText) : 0f;
                 const int _sand = 1;
                 for (int j = _sand; j <= (int)DeviceData.LastChannelIndex; ++j)
                 {
-                    xNode = node + "/Channel" + (j + 1).ToString(System.Globalization.CultureInfo.InvariantCulture) + "/loading";
+                    xNode = node + "/" + channelNames[j];
                     nNode = paraDoc.SelectSingleNode(xNode);
-                    Loadings[j, i].Loading = nNode != null ? float.Parse(nNode.InnerText) : 0f;
-                    Loadings[j, i].Volume = sandVolume;
+                    AccJobStages[j, i].Loading = nNode != null ? float.Parse(nNode.InnerText) : 0f;
+                    AccJobStages[j, i].Volume = sandVolume;
                 }
             }
 
         }
         /// <summary>
-        /// Reads the stage flow byte from a top-level Stage_Flow node and defaults it to 0 when
+        /// Reads the stage flow byte from the JobSetup/JobMode node and defaults it to 0 when
         /// absent.
         /// </summary>
         private void ReadCasStageFlowParameter(XmlDocument paraDoc)
         {
-            var stageFlowNode = paraDoc.SelectSingleNode("Stage_Flow");
+            var stageFlowNode = paraDoc.SelectSingleNode("/BriviLix3000/JobSetup/JobMode");
             stageFlow = stageFlowNode != null ? byte.Parse(stageFlowNode.InnerText) : (byte)0;
         }
         /// <summary>
@@ -1038,11 +1052,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < MaxAlarms; ++i)
             {
-                string sKey = "Alarms/Alarm" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string sKey = "/BriviLix3000/Alarms/Alarm" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    TurnedOnAlarms |= (uint)1 << (i % 32);
+                    BitmapAlarms |= (uint)1 << (i % 32);
                     var key = sKey + "/HighLimit";
                     var node = paraDoc.SelectSingleNode(key);
                     Alarms[i].HighLimit = node != null ? float.Parse(node.InnerText) : 1.0f;
@@ -1061,6 +1075,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override bool Eb07VersionRetrievalEnabled() { return IsFirmwareFeatureAvailable("Eb07Version"); }
         public override bool CanBusStatusRetrievalEnabled() { return IsFirmwareFeatureAvailable("Eb07Version"); }
         /// <summary>
+        /// Every CAS firmware this utility serves has the named feature and task.
+        /// </summary>
+        private bool IsFirmwareFeatureAvailable(string feature) { return true; }
+        private bool IsTaskAvailable(string task) { return true; }
+        /// <summary>
         /// Loads the XML file, resets the bitmasks and flags, then fills every section. A load
         /// failure shows the error and returns false before any state is touched. A parse failure
         /// inside a section returns false after the bitmasks have been cleared and some sections
@@ -1071,7 +1090,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             XmlDocument paraDoc = new XmlDocument();
             try
             {
-                paraDoc.Load(SettingFile);
+                paraDoc.Load(XmlFileName);
             }
             catch (Exception e)
             {
@@ -1084,8 +1103,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             ClearBitmapsAndFlags();
             try
             {
-                ReadSoftwareVersion(paraDoc);
-                ReadHardwareVersion(paraDoc);
+                ReadFracUnitInfo(paraDoc);
+                ReadEepromKey(paraDoc);
                 ReadCasHmiDisplayUnits(paraDoc);
                 ReadCasTankSetting(paraDoc);
                 ReadCasAnalogInSetting(paraDoc);
@@ -1121,15 +1140,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 NewLineChars = "\r\n",
                 NewLineHandling = NewLineHandling.Replace
             };
-            using (var writer = XmlWriter.Create(SettingFile, xmlSettings))
+            using (var writer = XmlWriter.Create(XmlFileName, xmlSettings))
             {
                 writer.WriteStartDocument();
-                SaveOnlineDateTime(writer);
+                SaveAuthorInfoAndDate(writer);
                 // Every section element sits inside this root element. WriteEndElement below
                 // closes it.
                 writer.WriteStartElement("BriviLix3000");
-                SaveSoftwareVersion(writer);
-                SaveHardwareVersion(writer);
+                SaveBrivilixUnitInfo(writer);
+                SaveEepromKey(writer);
                 SaveCasHmiDisplayUnits(writer);
                 SaveCasTankSetting(writer);
                 SaveCasAnalogInSetting(writer);
@@ -1155,16 +1174,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            // numOfSteps should equal the number of questCount increments, so progress ends at
-            // 100. The fixed channel tables contribute 30 + 16 + 24 + 24 + 4 + 20 + 2*12 + 16 =
+            // PacketsTotal should equal the number of PacketsFinished increments, so progress ends at
+            // 10000. The fixed channel tables contribute 30 + 16 + 24 + 24 + 4 + 20 + 2*12 + 16 =
             // 158 steps, on top of the constant and the job-by-channel loadings.
-            numOfSteps = 7 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
+            PacketsTotal = 8 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
                 + ((byte)DeviceData.LastJobNum + 1) * (byte)DeviceData.MaxChanNum + MaxAlarms;
-            questCount = 0;
+            PacketsFinished = 0;
             // The bitmasks are cleared first, so that only slots the device actually answers are
             // marked as present.
             ClearBitmapsAndFlags();
-            if (!RequestCasHardwareVersionPacket(token))
+            if (!RequestUnitEepromKey(token))
                 return false;
             if (!RequestCasFirmwareVersionPacket(token))
                 return false;
@@ -1210,9 +1229,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // There is one fewer constant step than in the read, because the hardware and firmware
             // version packets are not sent.
-            numOfSteps = 6 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
+            PacketsTotal = 6 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
                 + (byte)DeviceData.MaxJobNum * (byte)DeviceData.MaxChanNum + MaxAlarms;
-            questCount = 0;
+            PacketsFinished = 0;
             if (!SendCasHmiDisplayUnitsPacket(token))
                 return false;
             if (!SendCasTankLevelPacket(token))
@@ -1249,7 +1268,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
         public override void SetStwIpConfig()
         {
-            var ret = SendPacket((byte)SscpApplicationCode.RootStwIpConfig, 0, 0, (byte)Addr1.CAS);
+            var ret = SendParameterPacket((byte)SscpApplicationCode.RootStwIpConfig, SscpManager.UIPCONFIG, SscpManager.PARM_SET, (byte)Addr1.CAS);
         }
         public override bool RequestFirmwareVer()
         {
@@ -1269,13 +1288,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // task 1. UnloadBuffer recombines the pair as chnum * 2 + elenum.
                 var parentTypeIndex = (byte)(i / 2);
                 var taskIndex = (byte)(i % 2);
-                if (!GetStw((byte)SscpApplicationCode.RootStwTaskswitchingTrace, parentTypeIndex, taskIndex, (byte)Addr1.CAS))
+                if (!GetParameterPacket((byte)SscpApplicationCode.RootStwTaskswitchingTrace, parentTypeIndex, taskIndex, (byte)Addr1.CAS))
                 {
                     return false;
                 }
                 token.ThrowIfCancellationRequested();
                 // Progress uses a fixed divisor of 26, so index 13 reports 50 percent.
-                progress = (short)(index * 100 / 26);
+                ReportProgress((short)(index * 10000 / 26));
             }
             return true;
         }
@@ -1307,13 +1326,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             EdutorTargetWaterRateAvailable = false;
         }
         /// <summary>
-        /// The payload is built into dataItems first. Its length is then handed to the packet
+        /// The payload is built into DataBufffer first. Its length is then handed to the packet
         /// layer.
         /// </summary>
         protected override bool SendParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
         {
             byte b = (byte)LoadBuffer(pknum, chnum, elenum);
-            return SendPacketOut(Context.DeviceAddress, pknum, chnum, elenum, addr, dataItems, b);
+            return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, DataBufffer, b);
         }
         /// <summary>
         /// Receives a reply and, when it is addressed to the CAS, decodes its payload into this
@@ -1321,9 +1340,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elnum, byte addr)
         {
-            if (!GetPacketIn(Context.DeviceAddress, pknum, chnum, elnum, addr))
+            if (!SscpManager.SendSscpQuery(pknum, chnum, elnum, addr))
                 return false;
-            GetPacketInData(Context.DeviceAddress, out pknum, out chnum, out elnum, out addr, dataItems, out byte length);
+            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elnum, out addr, DataBufffer, out byte length);
             // A zero-length Modbus response is treated as a failed request rather than as an empty
             // reply.
             if (length == 0)
@@ -1356,8 +1375,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = GetStw((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query, database version {2}",
@@ -1380,8 +1399,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = GetStw((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query, database version {2}",
@@ -1397,8 +1416,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // Cancellation is checked only after the block has been handled, so a block that is in
             // progress is never cut off halfway.
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1407,8 +1426,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = GetStw((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS",
@@ -1422,8 +1441,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         private bool RequestCasTankLevelPacket(CancellationToken token)
@@ -1431,8 +1450,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = GetStw((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS", "TankLevelPacket");
@@ -1445,8 +1464,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         /// <summary>
@@ -1460,8 +1479,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = $"No response from {"CAS"} to {"AinPacket"} {iLine + 1} query.";
@@ -1474,8 +1493,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1486,8 +1505,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "AoutPacket " + (iLine + 1));
@@ -1500,8 +1519,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1512,8 +1531,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "FinPacket " + (iLine + 1));
@@ -1526,8 +1545,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1538,8 +1557,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "DinPacket " + (iLine + 1));
@@ -1552,8 +1571,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1564,8 +1583,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "DoutPacket " + (iLine + 1));
@@ -1578,8 +1597,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1590,8 +1609,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "PidPacket " + (iLine + 1));
@@ -1604,8 +1623,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1616,8 +1635,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "ChemicalPacket " + (iLine + 1));
@@ -1630,8 +1649,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1642,8 +1661,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "ChemicalNamePacket " + (iLine + 1));
@@ -1656,14 +1675,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
         /// <summary>
         /// Loops over jobs 0 through LastJobNum inclusive and over every channel. This step count
-        /// must match the term ((LastJobNum + 1) * MaxChanNum) in numOfSteps.
+        /// must match the term ((LastJobNum + 1) * MaxChanNum) in PacketsTotal.
         /// </summary>
         private bool RequestCasJobSetupPackets(CancellationToken token)
         {
@@ -1674,10 +1693,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
+                        result = DialogResult.OK;
                         // The channel travels in the chnum byte and the job in the elenum byte.
                         // UnloadBuffer and LoadBuffer read them back in that order.
-                        bool fRet = GetStw((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
+                        bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1}.{2}({3, 2}){4} query.",
@@ -1692,8 +1711,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 
                     token.ThrowIfCancellationRequested();
-                    questCount += 1;
-                    progress = (short)(questCount * 100 / numOfSteps);
+                    PacketsFinished += 1;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
             return true;
@@ -1703,8 +1722,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = GetStw((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS", "MaxCommandPacket");
@@ -1717,8 +1736,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         private bool RequestCasStageFlowPacket(CancellationToken token)
@@ -1726,8 +1745,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = GetStw((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS", "StageFlowPacket");
@@ -1740,8 +1759,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         private bool RequestCasAlarmPacket(CancellationToken token)
@@ -1751,8 +1770,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = GetStw((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "AlarmPacket " + (iLine + 1));
@@ -1765,25 +1784,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
 
         /// <summary>
         /// The display-unit packet is sent only when display units were obtained. The step is
-        /// counted either way so progress stays aligned with numOfSteps.
+        /// counted either way so progress stays aligned with PacketsTotal.
         /// </summary>
         private bool SendCasHmiDisplayUnitsPacket(CancellationToken token)
         {
-            if (watchDogAvailable)
+            if (DisplayUnitsAvailable)
             {
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = SendPacket((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} set.",
@@ -1800,8 +1819,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         /// <summary>
@@ -1815,8 +1834,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 DialogResult result;
                 do
                 {
-                    result = DialogResult.Retry;
-                    bool fRet = SendPacket((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
+                    result = DialogResult.OK;
+                    bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} set.",
@@ -1832,8 +1851,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         /// <summary>
@@ -1844,13 +1863,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasAins; ++iLine)
             {
                 ulong ulValue = (ulong)1 << (iLine % 32);
-                if ((Aus & ulValue) != 0)
+                if ((BitmapAnalogIns & ulValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1865,11 +1884,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 
                 }
-                // This step is counted even for skipped slots, because numOfSteps includes all
+                // This step is counted even for skipped slots, because PacketsTotal includes all
                 // MaxCasAins slots.
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1878,13 +1897,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasAouts; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnAouts & uiValue) != 0)
+                if ((BitmapAnalogOuts & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.", "CAS", "Aout", iLine + 1);
@@ -1899,8 +1918,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1909,13 +1928,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasFins; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnFins & uiValue) != 0)
+                if ((BitmapFrequencyIn & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1931,8 +1950,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1941,13 +1960,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasDins; ++iLine)
             {
                 ulong ulValue = (ulong)1 << (iLine % 32);
-                if ((Dis & ulValue) != 0)
+                if ((BitmapDigitalIns & ulValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1963,8 +1982,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1973,13 +1992,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasDouts; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnDouts & uiValue) != 0)
+                if ((BitmapDigitalOuts & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1995,8 +2014,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2005,13 +2024,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasPids; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnPids & uiValue) != 0)
+                if ((BitmapPids & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2027,8 +2046,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2037,13 +2056,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasChems; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnChems & uiValue) != 0)
+                if ((BitmapChimicals & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2059,8 +2078,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2073,13 +2092,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasChems; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnChems & uiValue) != 0)
+                if ((BitmapChimicals & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2095,8 +2114,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2114,8 +2133,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1}.{2}({3, 2}){4} query.",
@@ -2131,8 +2150,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 
                     token.ThrowIfCancellationRequested();
-                    questCount += 1;
-                    progress = (short)(questCount * 100 / numOfSteps);
+                    PacketsFinished += 1;
+                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
                 }
             }
             return true;
@@ -2142,8 +2161,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = SendPacket((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} set.",
@@ -2158,8 +2177,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         private bool SendCasStageFlowPacket(CancellationToken token)
@@ -2167,8 +2186,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             DialogResult result;
             do
             {
-                result = DialogResult.Retry;
-                bool fRet = SendPacket((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
+                result = DialogResult.OK;
+                bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} set.",
@@ -2183,8 +2202,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         private bool SendCasAlarmPacket(CancellationToken token)
@@ -2192,13 +2211,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxAlarms; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((TurnedOnAlarms & uiValue) != 0)
+                if ((BitmapAlarms & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
-                        result = DialogResult.Retry;
-                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
+                        result = DialogResult.OK;
+                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2214,8 +2233,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                questCount += 1;
-                progress = (short)(questCount * 100 / numOfSteps);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2239,32 +2258,33 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // 63.
                     if (chnum * 2 + elenum >= (byte)TaskName.End)
                         break;
-                    int unitSize = Marshal.SizeOf(allTraceHistory[0]);
+                    int unitSize = Marshal.SizeOf(ControllerTaskSwitchTrace[0]);
                     for (int i = 0; i < 8; ++i)
                     {
-                        allTraceHistory[i + 8 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(dataItems, i * unitSize);
+                        ControllerTaskSwitchTrace[i + 8 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, i * unitSize);
                     }
                     break;
                 case SscpApplicationCode.RootStwTaskStatistics:
                     switch (chnum)
                     {
-                        case 0:
-                            int unSize1 = Marshal.SizeOf(taskStatList[0]);
+                        case SscpManager.UPROF_FETCH_TASK:
+                            int unSize1 = Marshal.SizeOf(ControllerTasksStat[0]);
                             for (int i = 0; i < 6; ++i)
                             {
-                                taskStatList[i] = SscpManager.FromBytes<TaskStatData>(dataItems, i * unSize1);
+                                ControllerTasksStat[i] = SscpManager.FromBytes<TaskStatData>(DataBufffer, i * unSize1);
                             }
                             break;
-                        case 1:
-                            // For slot statistics, each elenum block starts at 5 * elenum but only
-                            // 4 records are copied from the packet.
-                            if (elenum >= 34)
-                                break;
-                            int unSize2 = Marshal.SizeOf(slotStatList[0]);
-                            for (int i = 0; i < 4; ++i)
+                        case SscpManager.UPROF_FETCH_SLOT_BOT:
+                        case SscpManager.UPROF_FETCH_SLOT_TOP:
+                            // The bottom and the top packet each carry half of the slots.
+                            int unSize2 = Marshal.SizeOf(ControllerSlotsStat[0]);
+                            for (int i = 0; i < MaxTaskSlots / 2; ++i)
                             {
-                                slotStatList[i + 5 * elenum] = SscpManager.FromBytes<SlotStatData>(dataItems, i * unSize2);
+                                ControllerSlotsStat[i + MaxTaskSlots / 2 * (chnum - SscpManager.UPROF_FETCH_SLOT_BOT)] = SscpManager.FromBytes<SlotStatData>(DataBufffer, i * unSize2);
                             }
+                            break;
+                        case SscpManager.UPROF_MISS_5MS:
+                            Controller5MsTaskMisses = SscpManager.FromBytes<FiveMsTaskMisses>(DataBufffer, 0);
                             break;
                     }
                     break;
@@ -2273,82 +2293,111 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     systemLogBytes = new Byte[length];
                     for (int i = 0; i < length; ++i)
                     {
-                        systemLogBytes[i] = dataItems[i];
+                        systemLogBytes[i] = DataBufffer[i];
                     }
                     break;
-                case SscpApplicationCode.RootStw_MULTI_CAN_STATUS:
-                    multiCanStatus = SscpManager.FromBytes<MultiCanStatus>(dataItems, 0);
-                    break;
                 case SscpApplicationCode.RootStwIpConfig:
-                    stwIpMsg = SscpManager.FromBytes<StwIpConfig>(dataItems, 0);
+                    // The network packet's channel names the item.
+                    switch (chnum)
+                    {
+                        case SscpManager.UIPADDR:
+                            UnitIpAddress = SscpManager.FromBytes<uint>(DataBufffer, 0);
+                            break;
+                        case SscpManager.UIPCONFIG:
+                            UnitIpConfig = SscpManager.FromBytes<StwIpConfig>(DataBufffer, 0);
+                            break;
+                        case SscpManager.UMULTICAN:
+                            UnitCanStatus = SscpManager.FromBytes<MultiCanStatus>(DataBufffer, 0);
+                            break;
+                        case SscpManager.UHMIADDR:
+                            // Zero-terminated ASCII addresses, one in each 48-byte block.
+                            HmiIpsBytes = new Byte[length];
+                            Array.Copy(DataBufffer, HmiIpsBytes, length);
+                            break;
+                        case SscpManager.UEEKEY:
+                            EepromKey = SscpManager.FromBytes<uint>(DataBufffer, 0);
+                            break;
+                    }
                     break;
                 case SscpApplicationCode.RootStw_MULTI_CAN_PERFORMANCE:
                     // The copy is bounded by both the reply length and the destination, so a long
                     // reply is truncated rather than overflowing.
                     for (int i = 0; i < length && i < canPerformance.Length; ++i)
                     {
-                        canPerformance[i] = dataItems[i];
+                        canPerformance[i] = DataBufffer[i];
                     }
                     break;
                 case SscpApplicationCode.RootStwEb07Version:
-                    eb07Version = SscpManager.FromBytes<uint>(dataItems, 0);
+                    // ASCII text; a fresh buffer leaves nothing of a longer earlier reply.
+                    Eb07VersionBytes = new Byte[Eb07VerLen];
+                    for (int i = 0; i < length && i < Eb07VersionBytes.Length; ++i)
+                    {
+                        Eb07VersionBytes[i] = DataBufffer[i];
+                    }
+                    break;
+                case SscpApplicationCode.HmiBlendVersion:
+                    FirmwareVer = new Byte[FirmWareVerLen];
+                    for (int i = 0; i < length && i < FirmwareVer.Length; ++i)
+                    {
+                        FirmwareVer[i] = DataBufffer[i];
+                    }
                     break;
                 case SscpApplicationCode.HmiHmiDisplayUnits:
-                    casDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(dataItems, 0);
+                    casDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(DataBufffer, 0);
                     // Receiving display units from the device enables saving them and sending them
                     // back.
-                    watchDogAvailable = true;
+                    DisplayUnitsAvailable = true;
                     break;
                 case SscpApplicationCode.HmiAlarms:
                     if (chnum >= (byte)MaxAlarms)
                         break;
-                    Alarms[chnum] = SscpManager.FromBytes<Alarm>(dataItems, 0);
-                    TurnedOnAlarms |= (uint)(1 << (chnum & 0x1F));
+                    Alarms[chnum] = SscpManager.FromBytes<Alarm>(DataBufffer, 0);
+                    BitmapAlarms |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiTankControl:
                     // The setpoint is the first payload byte.
-                    tankLevelSetpoint = dataItems[0];
+                    tankLevelSetpoint = DataBufffer[0];
                     isTankLevelSetpointAvailable = true;
                     break;
                 case SscpApplicationCode.HmiDesireRate:
-                    EductorTargetWaterRate = SscpManager.FromBytes<float>(dataItems, 0);
+                    EductorTargetWaterRate = SscpManager.FromBytes<float>(DataBufffer, 0);
                     EdutorTargetWaterRateAvailable = true;
                     break;
                 case SscpApplicationCode.HmiAins:
                     if (chnum >= (byte)MaxCasAins)
                         break;
-                    Ains[chnum] = SscpManager.FromBytes<Aio>(dataItems, 0);
-                    Aus |= (ulong)1 << (chnum & 0x1F);
+                    AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                    BitmapAnalogIns |= (ulong)1 << (chnum & 0x1F);
                     break;
                 case SscpApplicationCode.HmiAouts:
                     if (chnum >= (byte)MaxCasAouts)
                         break;
-                    Aouts[chnum] = SscpManager.FromBytes<Aio>(dataItems, 0);
-                    TurnedOnAouts |= (uint)(1 << (chnum & 0x1F));
+                    AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                    BitmapAnalogOuts |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiFins:
                     if (chnum >= (byte)MaxCasFins)
                         break;
-                    Fins[chnum] = SscpManager.FromBytes<Fio>(dataItems, 0);
-                    TurnedOnFins |= (uint)(1 << (chnum & 0x1F));
+                    FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
+                    BitmapFrequencyIn |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiDins:
                     if (chnum >= (byte)MaxCasDins)
                         break;
-                    Dins[chnum] = SscpManager.FromBytes<Dio>(dataItems, 0);
-                    Dis |= (ulong)1 << (chnum & 0x1F);
+                    DigitalIns[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
+                    BitmapDigitalIns |= (ulong)1 << (chnum & 0x1F);
                     break;
                 case SscpApplicationCode.HmiDoutsAndStatuses:
                     if (chnum >= (byte)MaxCasDouts)
                         break;
-                    Douts[chnum] = SscpManager.FromBytes<Dio>(dataItems, 0);
-                    TurnedOnDouts |= (uint)(1 << (chnum & 0x1F));
+                    DigitalOuts[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
+                    BitmapDigitalOuts |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiPid:
                     if (chnum >= (byte)MaxCasPids)
                         break;
-                    Pids[chnum] = SscpManager.FromBytes<Pid>(dataItems, 0);
-                    TurnedOnPids |= (uint)(1 << (chnum & 0x1F));
+                    Pids[chnum] = SscpManager.FromBytes<Pid>(DataBufffer, 0);
+                    BitmapPids |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiResponseLoadings:
                     // One loadings reply holds successive AccStage records for a single channel.
@@ -2356,47 +2405,42 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // steps by 5.
                     if (chnum >= (byte)DeviceData.MaxChanNum || elenum > (byte)DeviceData.Job25)
                         break;
-                    var size = Marshal.SizeOf(Loadings[(uint)DeviceData.Sand, (uint)DeviceData.LastJobNum]);
+                    var size = Marshal.SizeOf(AccJobStages[(uint)DeviceData.Sand, (uint)DeviceData.LastJobNum]);
                     var ptr = 0;
                     for (int i = (byte)DeviceData.Sand; i < (byte)DeviceData.JobOver / 5; ++i)
                     {
-                        Loadings[chnum, elenum] = SscpManager.FromBytes<AccStage>(dataItems, ptr);
+                        AccJobStages[chnum, elenum] = SscpManager.FromBytes<AccStage>(DataBufffer, ptr);
                         ptr += size;
                         elenum += 5;
-                    }
-                    break;
-                case SscpApplicationCode.HmiMaxCommands:
-                    for (int i = 0; i < length && i < maxCommands.Length; ++i)
-                    {
-                        maxCommands[i] = dataItems[i];
                     }
                     break;
                 case SscpApplicationCode.HmiChems:
                     if (chnum >= (byte)MaxCasChems)
                         break;
-                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(dataItems, 0);
-                    TurnedOnChems |= (uint)(1 << (chnum & 0x1F));
+                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(DataBufffer, 0);
+                    BitmapChimicals |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiChemNames:
                     if (chnum >= (byte)MaxCasChems)
                         break;
                     // A fresh zeroed buffer ensures that a shorter name leaves no bytes from a
                     // previous name behind.
-                    ChemNames[chnum] = new byte[HMIAlger.MAX_CHERM_STRING_LENGTH];
-                    for (int i = 0; i < length && i < ChemNames[chnum].Length; ++i)
+                    ChemicalNames[chnum] = new byte[MaxChemDescSize];
+                    for (int i = 0; i < length && i < ChemicalNames[chnum].Length; ++i)
                     {
-                        ChemNames[chnum][i] = (dataItems[i]);
+                        ChemicalNames[chnum][i] = (DataBufffer[i]);
                     }
                     break;
+                case SscpApplicationCode.HmiMaxCommands:
                 case SscpApplicationCode.HmiMaxChems:
                     // The payload is packed ushort values, one per chemical. The loop stops once
                     // the consumed bytes reach the reply length, so a short reply leaves later
                     // chemicals unchanged.
-                    var size1 = Marshal.SizeOf(ChemCyclesPerSecond[0]);
+                    var size1 = Marshal.SizeOf(MaxChemicalCommand[0]);
                     var index = 0;
                     for (int i = 0; i < MaxCasChems; ++i)
                     {
-                        ChemCyclesPerSecond[i] = SscpManager.FromBytes<UInt16>(dataItems, index);
+                        MaxChemicalCommand[i] = SscpManager.FromBytes<UInt16>(DataBufffer, index);
                         index += size1;
                         if (index == length)
                             break;
@@ -2404,14 +2448,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
                 case SscpApplicationCode.HmiStage_Mode:
                     // The stage flow mode is the first payload byte.
-                    stageFlow = dataItems[0];
+                    stageFlow = DataBufffer[0];
                     break;
                 default:
                     break;
             }
         }
         /// <summary>
-        /// Serializes the field chosen by pknum and chnum into dataItems and returns the byte
+        /// Serializes the field chosen by pknum and chnum into DataBufffer and returns the byte
         /// count. An unknown code or an out-of-range channel returns 0.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum, byte elenum)
@@ -2421,18 +2465,18 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 case SscpApplicationCode.RootStw_ENABLE_DATAFLOW_TRACE:
                     {
-                        // The single payload byte is left as whatever dataItems already holds.
+                        // The single payload byte is left as whatever DataBufffer already holds.
                         dataLenth = 1;
                     }
                     break;
                 case SscpApplicationCode.RootStwIpConfig:
                     {
-                        dataLenth = SscpManager.GetBytes<StwIpConfig>(stwIpConfigMsg, dataItems);
+                        dataLenth = SscpManager.GetBytes<StwIpConfig>(UnitIpConfig, DataBufffer);
                         break;
                     }
                 case SscpApplicationCode.HmiHmiDisplayUnits:
                     {
-                        dataLenth = SscpManager.GetBytes<HmiDisplayUnits>(casDisplayUints, dataItems);
+                        dataLenth = SscpManager.GetBytes<HmiDisplayUnits>(casDisplayUints, DataBufffer);
                         break;
                     }
                 case SscpApplicationCode.HmiTankControl:
@@ -2440,20 +2484,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // Marshal.SizeOf of a byte is 1, so the payload is exactly the setpoint
                         // byte.
                         dataLenth = Marshal.SizeOf(tankLevelSetpoint);
-                        dataItems[0] = tankLevelSetpoint;
+                        DataBufffer[0] = tankLevelSetpoint;
                         break;
                     }
                 case SscpApplicationCode.HmiAlarms:
                     {
                         if (chnum >= (byte)MaxAlarms)
                             break;
-                        dataLenth = SscpManager.GetBytes<Alarm>(Alarms[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Alarm>(Alarms[chnum], DataBufffer);
 
                     }
                     break;
                 case SscpApplicationCode.HmiDesireRate:
                     {
-                        dataLenth = SscpManager.GetBytes<float>(EductorTargetWaterRate, dataItems);
+                        dataLenth = SscpManager.GetBytes<float>(EductorTargetWaterRate, DataBufffer);
 
                     }
                     break;
@@ -2461,7 +2505,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         if (chnum >= (byte)MaxCasAins)
                             break;
-                        dataLenth = SscpManager.GetBytes<Aio>(Ains[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Aio>(AnalogIns[chnum], DataBufffer);
 
                     }
                     break;
@@ -2469,35 +2513,35 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         if (chnum >= (byte)MaxCasAouts)
                             break;
-                        dataLenth = SscpManager.GetBytes<Aio>(Aouts[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Aio>(AnalogOuts[chnum], DataBufffer);
                     }
                     break;
                 case SscpApplicationCode.HmiFins:
                     {
                         if (chnum >= (byte)MaxCasFins)
                             break;
-                        dataLenth = SscpManager.GetBytes<Fio>(Fins[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Fio>(FrequencyIns[chnum], DataBufffer);
                     }
                     break;
                 case SscpApplicationCode.HmiDins:
                     {
                         if (chnum >= (byte)MaxCasDins)
                             break;
-                        dataLenth = SscpManager.GetBytes<Dio>(Dins[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Dio>(DigitalIns[chnum], DataBufffer);
                     }
                     break;
                 case SscpApplicationCode.HmiDoutsAndStatuses:
                     {
                         if (chnum >= (byte)MaxCasDouts)
                             break;
-                        dataLenth = SscpManager.GetBytes<Dio>(Douts[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Dio>(DigitalOuts[chnum], DataBufffer);
                     }
                     break;
                 case SscpApplicationCode.HmiPid:
                     {
                         if (chnum >= (byte)MaxCasPids)
                             break;
-                        dataLenth = SscpManager.GetBytes<Pid>(Pids[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Pid>(Pids[chnum], DataBufffer);
                     }
                     break;
                 case SscpApplicationCode.HmiResponseLoadings:
@@ -2508,15 +2552,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         int index = 0;
                         // The declared length is always 25 AccStage records, whatever the loop
                         // copies.
-                        dataLenth = Marshal.SizeOf(Loadings[chnum, elenum]) * 25;
+                        dataLenth = Marshal.SizeOf(AccJobStages[chnum, elenum]) * 25;
                         // The job index steps by 5 per record, mirroring the layout that
                         // UnloadBuffer decodes.
                         for (int i = (byte)DeviceData.Sand; i < (byte)DeviceData.JobOver / 5; ++i)
                         {
-                            var size = SscpManager.GetBytes<AccStage>(Loadings[chnum, elenum], buffer);
+                            var size = SscpManager.GetBytes<AccStage>(AccJobStages[chnum, elenum], buffer);
                             for (int j = 0; j < size; ++j)
                             {
-                                dataItems[index] = (buffer[j]);
+                                DataBufffer[index] = (buffer[j]);
                                 index++;
                             }
                             elenum += 5;
@@ -2527,7 +2571,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         if (chnum >= (byte)MaxCasChems)
                             break;
-                        dataLenth = SscpManager.GetBytes<Chemical>(Chemicals[chnum], dataItems);
+                        dataLenth = SscpManager.GetBytes<Chemical>(Chemicals[chnum], DataBufffer);
 
                     }
                     break;
@@ -2536,26 +2580,27 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         if (chnum >= (byte)MaxCasChems)
                             break;
                         // The whole name buffer is sent, including the terminator and padding.
-                        dataLenth = ChemNames[chnum].Length;
+                        dataLenth = ChemicalNames[chnum].Length;
                         for (int i = 0; i < dataLenth; ++i)
                         {
-                            dataItems[i] = (ChemNames[chnum][i]);
+                            DataBufffer[i] = (ChemicalNames[chnum][i]);
                         }
                     }
                     break;
+                case SscpApplicationCode.HmiMaxCommands:
                 case SscpApplicationCode.HmiMaxChems:
                     {
                         byte[] buffer = new byte[sizeof(ushort)];
                         var index = 0;
                         // The length is 12 chemicals times 2 bytes, which is 24 bytes of packed
                         // cycles-per-second values.
-                        dataLenth = Marshal.SizeOf(ChemCyclesPerSecond[0]) * MaxCasChems;
+                        dataLenth = Marshal.SizeOf(MaxChemicalCommand[0]) * MaxCasChems;
                         for (int i = 0; i < MaxCasChems; ++i)
                         {
-                            var numBytes = SscpManager.GetBytes<ushort>(ChemCyclesPerSecond[i], buffer);
+                            var numBytes = SscpManager.GetBytes<ushort>(MaxChemicalCommand[i], buffer);
                             for (int j = 0; j < numBytes; ++j)
                             {
-                                dataItems[index] = (buffer[j]);
+                                DataBufffer[index] = (buffer[j]);
                                 index++;
                             }
                         }
@@ -2564,7 +2609,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpApplicationCode.HmiStage_Mode:
                     {
                         dataLenth = Marshal.SizeOf(stageFlow);
-                        dataItems[0] = stageFlow;
+                        DataBufffer[0] = stageFlow;
                         break;
                     }
                 default:
@@ -2574,20 +2619,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
         /// <summary>
         /// Placeholder for unit types without a vacuum alarm. It still counts its step so progress
-        /// matches numOfSteps.
+        /// matches PacketsTotal.
         /// </summary>
         protected virtual bool RequestDrygelVacuumAlarmPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         protected virtual bool SendDrygelVacuumAlarmPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         protected virtual void SaveDrygelVacuumAlarmSetting(XmlWriter writer) { }
@@ -2599,15 +2644,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected virtual bool RequestEductorTargetWaterRate(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         protected virtual bool SendEductorTargetWaterRate(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            questCount += 1;
-            progress = (short)(questCount * 100 / numOfSteps);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         protected virtual void SaveEductorTargetWaterRate(XmlWriter writer) { }

@@ -472,6 +472,105 @@ namespace ParameterLoadingUtility.Communications
         public float AvgMissTime;
     }
 
+    // CAS and hydrator unit (Cas)
+    public static class Branding
+    {
+        public const string ProductName = "Brivilix";
+        /// <summary>
+        /// Description of a slot that holds no device.
+        /// </summary>
+        public const string EmptySlot = "Spare";
+    }
+
+    /// <summary>
+    /// The CAS variants, valued as the unit type ids the search reports for them.
+    /// </summary>
+    public enum DeviceType
+    {
+        StasCas = UnitType.Cas,
+        DrygelCas = UnitType.DrygelHydrator,
+        CemCas = UnitType.Hydrator5Chem,
+        StasCasV2 = UnitType.CasCx6,
+        DrygelCasV2 = UnitType.CasCx10,
+        CemCasV2 = UnitType.Hydrator8Chem
+    }
+
+    /// <summary>
+    /// Job setup: 13 channels by 25 jobs. A loadings packet for channel c and job j carries the
+    /// records of jobs j, j + 5, ... j + 20, so jobs 0 to 4 fetch them all.
+    /// </summary>
+    public static class DeviceData
+    {
+        public const int MaxJobNum = 25;
+        public const int LastJobNum = 4;
+        public const int MaxChanNum = 13;
+        public const int LastChannelIndex = 12;
+        public const int Sand = 0;
+        public const int Job25 = 24;
+        public const int JobOver = 25;
+
+        public enum JobNumber
+        {
+            Job1, Job2, Job3, Job4, Job5, Job6, Job7, Job8, Job9, Job10, Job11, Job12, Job13,
+            Job14, Job15, Job16, Job17, Job18, Job19, Job20, Job21, Job22, Job23, Job24, Job25
+        }
+
+        public enum ChannelNumber
+        {
+            Channel0, Channel1, Channel2, Channel3, Channel4, Channel5, Channel6, Channel7,
+            Channel8, Channel9, Channel10, Channel11, Channel12
+        }
+    }
+
+    /// <summary>
+    /// CAS packet numbers (6 bits). The root ones the base unit requests carry its group numbers,
+    /// with the item in the channel.
+    /// </summary>
+    public enum SscpApplicationCode
+    {
+        HmiBlendVersion = 0x10,
+        HmiHmiDisplayUnits = 0x11,
+        HmiTankControl = 0x12,
+        HmiAins = 0x13,
+        HmiAouts = 0x14,
+        HmiFins = 0x15,
+        HmiDins = 0x16,
+        HmiDoutsAndStatuses = 0x17,
+        HmiPid = 0x18,
+        HmiChems = 0x19,
+        HmiChemNames = 0x1A,
+        HmiResponseLoadings = 0x1B,
+        HmiMaxCommands = 0x1C,
+        HmiMaxChems = 0x1D,
+        HmiStage_Mode = 0x1E,
+        HmiAlarms = 0x1F,
+        HmiDesireRate = 0x20,
+        HmiModbusResponse = 0x21,
+        RootStwTaskswitchingTrace = 0x28,
+        RootStw_ENABLE_DATAFLOW_TRACE = 0x29,
+        RootStw_MULTI_CAN_PERFORMANCE = 0x2A,
+        RootStwModbusResponse = 0x2B,
+        RootStwIpConfig = SscpManager.UNETWORK,
+        RootStwEb07Version = SscpManager.UMACHINE_INF,
+        RootStwTaskStatistics = SscpManager.UCHEMCTLR
+    }
+
+    /// <summary>
+    /// Address byte of the CAS packets; the base unit's requests carry SscpManager.FETCH (0) there.
+    /// </summary>
+    public enum Addr1 : byte
+    {
+        CAS = 0
+    }
+
+    /// <summary>
+    /// End is the number of controller tasks whose switching trace is fetched.
+    /// </summary>
+    public enum TaskName
+    {
+        End = 27
+    }
+
     // general task switching data structures
     public struct TaskSwitchingData
     {

@@ -1211,6 +1211,14 @@ namespace ParameterLoadingUtility.Forms
         {
             switch (unitType)
             {
+                case UnitType.Cas:
+                case UnitType.DrygelHydrator:
+                case UnitType.Hydrator5Chem:
+                case UnitType.CasCx6:
+                case UnitType.CasCx10:
+                case UnitType.Hydrator8Chem:
+                    return new Cas(this, (ushort)unitType, this.uiContext);
+
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }
