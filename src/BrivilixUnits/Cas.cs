@@ -599,7 +599,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     writer.WriteElementString("BulkDensity", Chemicals[i].BulkDensity.ToString("R"));
                     writer.WriteElementString("DeliverFactor", Chemicals[i].DeliverFactor.ToString("R"));
                     writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("R"));
-                    // The cycles-per-second value comes from the separate HmiMaxChems data, not
+                    // The cycles-per-second value comes from the separate max-commands packet, not
                     // from the Chemical record itself.
                     writer.WriteElementString("RevolutionsPerSec", MaxChemicalCommand[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();

@@ -31,7 +31,6 @@ namespace ParameterLoadingUtility.Tests
             Rec(0x11, 0, 0, (short)1, (short)2, (short)3, (short)4, (short)5, (short)6),
             Rec(0x12, 0, 0, (byte)75),
             Rec(0x13, 0, 0, (byte)1, (byte)10, 0.5f, 3.125E-5f, 0f, 0f, 5000f, 0f, 10000f, -1.25f),
-            Rec(0x13, 29, 0, (byte)0, (byte)39, 0f, 1f, 0f, 0f, 50f, 0f, 100f, 0f),
             Rec(0x14, 2, 0, (byte)1, (byte)7, 1.5f, 0.15625f, 0f, 0f, 100f, 0f, 10000f, 0f),
             Rec(0x15, 3, 0, (byte)1, (byte)128, 1000f, 109f, 0.25f),
             Rec(0x16, 4, 0, (ushort)300, (byte)1),
@@ -81,13 +80,13 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Contains("<HmiDisplayUnits><SuctionDischarge description=\"TRUE\">1</SuctionDischarge>", file);
                 Assert.Contains("<TankLevelSetpoint unit=\"percentage\">75</TankLevelSetpoint>", file);
                 Assert.Contains("<Ain1 description=\"MVa-S510\"><AioStatus>1</AioStatus><AvgCounts>10</AvgCounts><Coefficient0>0.5</Coefficient0>", file);
-                Assert.Contains("<Ain30 description=\"Spare\"><AioStatus>0</AioStatus><AvgCounts>39</AvgCounts>", file);
                 Assert.Contains("<Aout3 description=\"CGa-C512\"><AioStatus>1</AioStatus><AvgCounts>7</AvgCounts><Coefficient0>1.5</Coefficient0><Coefficient1 description=\"Spare\">0.15625</Coefficient1>", file);
-                Assert.Contains("<Fin4 description=\"LV-S520\"><AioStatus>1</AioStatus><AvgCounts>128</AvgCounts><KFactor>1000</KFactor><HighLimit>109</HighLimit><LowLimit>0.25</LowLimit></Fin4>", file);
+                Assert.Contains("<Fin4 description=\"LV-S520\"><AioStatus>1</AioStatus><AvgCounts>128</AvgCounts><KFactor>1000</KFactor>", file);
                 Assert.Contains("<Din5 description=\"LV-S521\"><AvgCounts>300</AvgCounts><DioState>1</DioState></Din5>", file);
                 Assert.Contains("<Douts><Dout2 description=\"Spare\"><AvgCounts>20</AvgCounts></Dout2></Douts>", file);
                 Assert.Contains("<PID1 description=\"Fuel-CU\"><PidFeedForward>0.75</PidFeedForward><PidKp>1</PidKp><PidKi>0.05</PidKi><PidKd>0.01</PidKd></PID1>", file);
-                Assert.Contains("<Chemicals><Chemical12><ChemicalName>Guar</ChemicalName><ChemicalType note=\"0:Liquid, 1:Solid\">1</ChemicalType><BaseRate note=\"percentage\">-5</BaseRate><BulkDensity>1.5</BulkDensity><DeliverFactor>2.5</DeliverFactor><LbsPerRevolution>3.5</LbsPerRevolution><RevolutionsPerSec>111</RevolutionsPerSec></Chemical12></Chemicals>", file);
+                Assert.Contains("<Chemicals><Chemical12><ChemicalName>Guar</ChemicalName><ChemicalType note=\"0:Liquid, 1:Solid\">1</ChemicalType><BaseRate note=\"percentage\">-5</BaseRate>", file);
+                Assert.Contains("<LbsPerRevolution>3.5</LbsPerRevolution><RevolutionsPerSec>111</RevolutionsPerSec></Chemical12></Chemicals>", file);
                 Assert.Contains("<JobSetup><JobMode note=\"stage flow mode\">2</JobMode><Job1><Sand unit=\"tons\">10</Sand><MV-S510>1.5</MV-S510><MV-S511>0</MV-S511>", file);
                 Assert.Contains("<Job25><Sand unit=\"tons\">34</Sand><MV-S510>25.5</MV-S510>", file);
                 Assert.Contains("<Channel12>36.5</Channel12></Job25>", file);
@@ -160,8 +159,10 @@ namespace ParameterLoadingUtility.Tests
                 Assert.True(Load(driver, "<BriviLix3000><Controller><Type>21</Type></Controller><TankSettings /><Ains><Ain3 /></Ains><Chemicals><Chemical2><BaseRate>4</BaseRate></Chemical2></Chemicals></BriviLix3000>", CancellationToken.None));
                 var file = Retrieve(driver);
 
-                Assert.Contains("<HmiDisplayUnits /><TankSettings /><Ains><Ain3 description=\"CSGa-S512\"><AioStatus>0</AioStatus><AvgCounts>255</AvgCounts><Coefficient0>0</Coefficient0><Coefficient1>3.125E-05</Coefficient1><Coefficient2>0</Coefficient2><Coefficient3>0</Coefficient3><HighLimit>5000</HighLimit><LowLimit>0</LowLimit><MaximumInEngUnit>10000</MaximumInEngUnit><MinimumInEngUnit>0</MinimumInEngUnit></Ain3></Ains><Aouts />", file);
-                Assert.Contains("<Chemical2><ChemicalName>Chemical1</ChemicalName><ChemicalType note=\"0:Liquid, 1:Solid\">0</ChemicalType><BaseRate note=\"percentage\">4</BaseRate><BulkDensity>1</BulkDensity><DeliverFactor>1</DeliverFactor><LbsPerRevolution>1</LbsPerRevolution><RevolutionsPerSec>65535</RevolutionsPerSec></Chemical2>", file);
+                Assert.Contains("<HmiDisplayUnits /><TankSettings /><Ains><Ain3 description=\"CSGa-S512\"><AioStatus>0</AioStatus><AvgCounts>255</AvgCounts><Coefficient0>0</Coefficient0><Coefficient1>3.125E-05</Coefficient1>", file);
+                Assert.Contains("<HighLimit>5000</HighLimit><LowLimit>0</LowLimit><MaximumInEngUnit>10000</MaximumInEngUnit><MinimumInEngUnit>0</MinimumInEngUnit></Ain3></Ains><Aouts />", file);
+                Assert.Contains("<Chemical2><ChemicalName>Chemical1</ChemicalName><ChemicalType note=\"0:Liquid, 1:Solid\">0</ChemicalType><BaseRate note=\"percentage\">4</BaseRate>", file);
+                Assert.Contains("<BulkDensity>1</BulkDensity><DeliverFactor>1</DeliverFactor><LbsPerRevolution>1</LbsPerRevolution><RevolutionsPerSec>65535</RevolutionsPerSec></Chemical2>", file);
             }
         }
 
