@@ -1230,6 +1230,14 @@ namespace ParameterLoadingUtility.Forms
                 case UnitType.Blender12Chem:
                     return new Blender(this, SscpManager.BlenderPlusTopHalf, this.uiContext);
 
+                case UnitType.Cas:
+                case UnitType.DrygelHydrator:
+                case UnitType.Hydrator5Chem:
+                case UnitType.CasCx6:
+                case UnitType.CasCx10:
+                case UnitType.Hydrator8Chem:
+                    return new Cas(this, (ushort)unitType, this.uiContext);
+
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }
