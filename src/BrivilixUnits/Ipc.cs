@@ -10,6 +10,7 @@ using DevExpress.LookAndFeel;
 using DevExpress.XtraEditors;
 using System.Windows.Forms;
 using System.Globalization;
+using ParameterLoadingUtility.UsefulBits;
 
 namespace ParameterLoadingUtility.BrivilixUnits
 {
@@ -32,12 +33,70 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// Starts as PumpIdLen zero bytes, so sending before any load gives an id of only a
         /// terminator.
         /// </summary>
-        protected byte[] PumpId = new byte[PumpIdLen];
+        protected new byte[] PumpId = new byte[PumpIdLen];
         protected byte[] PumpIdU;
 
         protected bool PcpAvailable { get; set; }
         protected ShiftCfg ShiftConfig { get { return softShiftConfig; } }
         protected SafetyStartCfg SafetyConfig { get { return safetyStartConfig; } }
+        protected byte[] MainBoardPartId;
+
+        /// <summary>
+        /// Task switching records in one trace packet (8 bytes each), and the records the trace
+        /// loop asks for in all.
+        /// </summary>
+        protected const int TaskTraceGap = 30;
+        protected const int TaskCount = ((int)ParameterPacket.AddressTasksTrace2 + 1) * TaskTraceGap / 2;
+
+        #region Packets and channels
+        /// <summary>
+        /// SSCP packet numbers (6 bits). The network, machine and profiling replies are the base
+        /// unit's packets, told apart by their channel.
+        /// </summary>
+        protected enum ParameterPacket
+        {
+            AddressVersion = 0x10,
+            AddressIppumpDisplayUnit = 0x11,
+            AddressPumpaddress = 0x12,
+            AddressTrips = 0x13,
+            AddressAlarms = 0x14,
+            AddressOpttriphabled = 0x15,
+            AddressDouts = 0x16,
+            AddressDins = 0x17,
+            AddressFins = 0x18,
+            AddressAouts = 0x19,
+            AddressAins = 0x1A,
+            AddressPcp = 0x1B,
+            AddressShiftenabled = 0x1C,
+            AddressSafetystartenabled = 0x1D,
+            AddressAlarmshutdowns = 0x1E,
+            AddressPids = 0x1F,
+            AddressPumpId = 0x20,
+            AddressPumpIdU = 0x21,
+            AddressFactoryCommand = 0x22,
+            AddressTasksTrace0 = 0x23,
+            AddressTasksTrace2 = 0x25,
+            AddressMainBoardPartId = 0x26,
+            AddressControllerIpAddress = SscpManager.UNETWORK,
+            AddressIphmiAddressInfo = SscpManager.UNETWORK,
+            AddressCanBusStatus = SscpManager.UNETWORK,
+            AddressHmiIpAddresses = SscpManager.UNETWORK,
+            AddressEb07Version = SscpManager.UMACHINE_INF,
+            AddressTasksStatistics = SscpManager.UCHEMCTLR
+        }
+
+        protected enum Command { EepromSave = 0x01 }
+
+        // Channel numbers; each end marker is the channel count.
+        protected enum Ain { A1, EAin_NA = 12 }
+        protected enum Aout { A1, Eaout_NA = 8 }
+        protected enum Fin { F1, EFin_NA = 8 }
+        protected enum Din { D1, EDin_NA = 8 }
+        protected enum Dout { DO1, Edout_NA = 16 }
+        protected enum Pid { Pid1, Pid8 = 7, EPid_NA }
+        protected enum Alarm { Ain_Trip_C1, Totalalarm = 16 }
+        protected enum Trip { Ain_Trip_C1, Totaltrip = 16, OptTrip_NA }
+        #endregion
 
 
         #region Descriptions
@@ -216,17 +275,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             : base(context, uicontext) 
         {
             // The device code is written as four hex digits, so code 0 gives "IPC0000".
-            this[Version] = DefaultVer;
-            devCode = 0x0000;
-            devCodeStr = "IPC" + DevCode.ToString("X4");
-            // This filter string is handed to the base class unchanged.
-            this.base_ParamFilter = "SSGR,4.*";
-            base.TabText[0] = "Summary";
-            // The empty tab titles are filled in later by the base class as the comments state.
-            base.TabText[1] = String.Empty; //Tab[1] is changed with the unit version
-            base.TabText[2] = String.Empty; //Tab[2] is changed when file is loaded
-            base.TabText[3] = String.Empty;
-            base.TabText[4] = String.Empty;
+            UnitTypeId = 0x0000;
+            UnitTypeName = "IPC" + UnitTypeId.ToString("X4");
         }
         #endregion
 
@@ -247,18 +297,18 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // The presence of the alarm element alone marks the channel for saving and
                     // sending. Limits missing inside it default to 0.
-                    this.bitmapAlarms |= (uint)(1 << (i & 0x0f));
+                    this.BitmapAlarms |= (uint)(1 << (i & 0x0f));
 
                     string alarmhilimit = alarm + "/highLimit";
                     XmlNode nodehilimit = paraDoc.SelectSingleNode(alarmhilimit);
                     // Single.Parse uses the current culture, which matches the unformatted-culture
                     // "0.000000" used when saving. A file is therefore read back correctly on a
                     // machine with the same decimal separator.
-                    alarms[i].HighLimit = nodehilimit != null ? Single.Parse(nodehilimit.InnerText) : 0;
+                    Alarms[i].HighLimit = nodehilimit != null ? Single.Parse(nodehilimit.InnerText) : 0;
 
                     string alarmlolimit = alarm + "/lowLimit";
                     XmlNode nodelolimit = paraDoc.SelectSingleNode(alarmlolimit);
-                    alarms[i].LowLimit = nodelolimit != null ? Single.Parse(nodelolimit.InnerText) : 0;
+                    Alarms[i].LowLimit = nodelolimit != null ? Single.Parse(nodelolimit.InnerText) : 0;
                 }
             }
         }
@@ -277,8 +327,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (node != null)
                 {
                     // UInt16.Parse throws on values above 65535, which ends the whole file load.
-                    douts[i].DebounceCount = UInt16.Parse(node.InnerText);
-                    bitmapDout |= (uint)(1 << (i & 0x3f));
+                    DigitalOuts[i].DebounceCount = UInt16.Parse(node.InnerText);
+                    BitmapDigitalOuts |= (uint)(1 << (i & 0x3f));
                 }
             }
         }
@@ -294,10 +344,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 if (node != null)
                 {
-                    dins[i].DebounceCount = UInt16.Parse(node.InnerText);
+                    DigitalIns[i].DebounceCount = UInt16.Parse(node.InnerText);
                     // Discrete inputs use a 64-bit bitmap, so the 0x3f mask covers shifts up to
                     // 63.
-                    bitmapDin |= 1ul << (i & 0x3f);
+                    BitmapDigitalIns |= 1ul << (i & 0x3f);
                 }
             }
         }
@@ -315,24 +365,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // Frequency inputs are marked present by the element itself. Fields missing
                     // inside it default to 0.
-                    bitmapFin |= (uint)(1 << (i & 0x1f));
+                    BitmapFrequencyIn |= (uint)(1 << (i & 0x1f));
 
                     string ffindebouncecountdebouncecount = ffindebouncecount + "/avgCounts";
                     XmlNode nodefred = paraDoc.SelectSingleNode(ffindebouncecountdebouncecount);
                     // Byte.Parse limits avgCounts to 0 through 255, and larger values throw.
-                    fins[i].AverageCounts = (byte)(nodefred != null ? Byte.Parse(nodefred.InnerText) : 0);
+                    FrequencyIns[i].AverageCounts = (byte)(nodefred != null ? Byte.Parse(nodefred.InnerText) : 0);
 
                     string ffindebouncecountkfactor = ffindebouncecount + "/kFactor";
                     XmlNode nodequantity = paraDoc.SelectSingleNode(ffindebouncecountkfactor);
-                    fins[i].KFactor = nodequantity != null ? Single.Parse(nodequantity.InnerText) : 0;
+                    FrequencyIns[i].KFactor = nodequantity != null ? Single.Parse(nodequantity.InnerText) : 0;
 
                     string ffindebouncecounthighlimit = ffindebouncecount + "/highLimit";
                     XmlNode nodehlimit = paraDoc.SelectSingleNode(ffindebouncecounthighlimit);
-                    fins[i].HighLimit = nodehlimit != null ? Single.Parse(nodehlimit.InnerText) : 0;
+                    FrequencyIns[i].HighLimit = nodehlimit != null ? Single.Parse(nodehlimit.InnerText) : 0;
 
                     string ffindebouncecountlowlimit = ffindebouncecount + "/lowLimit";
                     XmlNode nodellimit = paraDoc.SelectSingleNode(ffindebouncecountlowlimit);
-                    fins[i].LowLimit = nodellimit != null ? Single.Parse(nodellimit.InnerText) : 0;
+                    FrequencyIns[i].LowLimit = nodellimit != null ? Single.Parse(nodellimit.InnerText) : 0;
                 }
             }
         }
@@ -350,43 +400,43 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // An analog output element marks its channel present. Every missing field
                     // inside it defaults to 0.
-                    this.bitmapAout |= (uint)(1 << (i & 0x1f));
+                    this.BitmapAnalogOuts |= (uint)(1 << (i & 0x1f));
 
                     string val = aout + "/avgCounts";
                     XmlNode node0 = paraDoc.SelectSingleNode(val);
-                    aouts[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
+                    AnalogOuts[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
 
                     val = aout + "/coeff0";
                     XmlNode node1 = paraDoc.SelectSingleNode(val);
-                    aouts[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
+                    AnalogOuts[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
 
                     val = aout + "/coeff1";
                     XmlNode node2 = paraDoc.SelectSingleNode(val);
-                    aouts[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
+                    AnalogOuts[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
 
                     val = aout + "/coeff2";
                     XmlNode node3 = paraDoc.SelectSingleNode(val);
-                    aouts[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
+                    AnalogOuts[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
 
                     val = aout + "/coeff3";
                     XmlNode node4= paraDoc.SelectSingleNode(val);
-                    aouts[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
+                    AnalogOuts[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
 
                     val = aout + "/highLimit";
                     XmlNode node5 = paraDoc.SelectSingleNode(val);
-                    aouts[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
+                    AnalogOuts[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
 
                     val = aout + "/lowLimit";
                     XmlNode node6= paraDoc.SelectSingleNode(val);
-                    aouts[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
+                    AnalogOuts[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
 
                     val = aout + "/maxInEngUnits";
                     XmlNode node7 = paraDoc.SelectSingleNode(val);
-                    aouts[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
+                    AnalogOuts[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
 
                     val = aout + "/minInEngUnits";
                     XmlNode node8 = paraDoc.SelectSingleNode(val);
-                    aouts[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
+                    AnalogOuts[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
                 }
             }
         }
@@ -403,43 +453,43 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if(node != null)
                 {
                     // Analog inputs keep a 64-bit bitmap.
-                    bitmapAin |= 1ul << (i & 0x0f);
+                    BitmapAnalogIns |= 1ul << (i & 0x0f);
 
                     string val = ain + "/avgCounts";
                     XmlNode node0 = paraDoc.SelectSingleNode(val);
-                    ains[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
+                    AnalogIns[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
 
                     val = ain + "/coeff0";
                     XmlNode node1 = paraDoc.SelectSingleNode(val);
-                    ains[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
+                    AnalogIns[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
 
                     val = ain + "/coeff1";
                     XmlNode node2 = paraDoc.SelectSingleNode(val);
-                    ains[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
+                    AnalogIns[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
 
                     val = ain + "/coeff2";
                     XmlNode node3 = paraDoc.SelectSingleNode(val);
-                    ains[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
+                    AnalogIns[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
 
                     val = ain + "/coeff3";
                     XmlNode node4 = paraDoc.SelectSingleNode(val);
-                    ains[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
+                    AnalogIns[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
 
                     val = ain + "/highLimit";
                     XmlNode node5 = paraDoc.SelectSingleNode(val);
-                    ains[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
+                    AnalogIns[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
 
                     val = ain + "/lowLimit";
                     XmlNode node6 = paraDoc.SelectSingleNode(val);
-                    ains[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
+                    AnalogIns[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
 
                     val = ain + "/maxInEngUnits";
                     XmlNode node7 = paraDoc.SelectSingleNode(val);
-                    ains[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
+                    AnalogIns[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
 
                     val = ain + "/minInEngUnits";
                     XmlNode node8 = paraDoc.SelectSingleNode(val);
-                    ains[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
+                    AnalogIns[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
                 }
             }
         }
@@ -485,17 +535,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Alarm.Ain_Trip_C1; i < (int)Alarm.Totalalarm; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x0f));
-                if ((this.bitmapAlarms & indb) != 0)
+                if ((this.BitmapAlarms & indb) != 0)
                 {
                     string str = "alarm" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     // The units attribute is written for people reading the file and is not read
                     // back.
-                    writer.WriteAttributeString("units", alarmsUnits[i]);
+                    writer.WriteAttributeString("units", AlarmDescriptions[i]);
                     // The current-culture "0.000000" format keeps six decimals. Values are rounded
                     // to that, so 1.2345678 is stored as 1.234568.
-                    writer.WriteElementString("highLimit", alarms[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", alarms[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", Alarms[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", Alarms[i].LowLimit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -508,14 +558,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Dout.DO1; i < (int)Dout.Edout_NA; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x3f));
-                if ((this.bitmapDout & indb) != 0)
+                if ((this.BitmapDigitalOuts & indb) != 0)
                 {
                     string str = "discoutput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", doutsUnits[i]);
+                    writer.WriteAttributeString("units", DoutDescriptions[i]);
                     // Integer counts use the invariant culture, while floats use the current
                     // culture.
-                    writer.WriteElementString("avgCounts", douts[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("avgCounts", DigitalOuts[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -528,12 +578,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Din.D1; i < (int)Din.EDin_NA; ++i)
             {
                 ulong indb = 1ul << (i & 0x3f);
-                if ((this.bitmapDin & indb) != 0)
+                if ((this.BitmapDigitalIns & indb) != 0)
                 {
                     string str = "disinput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", dinsUnits[i]);
-                    writer.WriteElementString("avgCounts", dins[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("units", DinDescriptions[i]);
+                    writer.WriteElementString("avgCounts", DigitalIns[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -546,15 +596,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Fin.F1; i < (int)Fin.EFin_NA; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x1f));
-                if ((this.bitmapFin & indb) != 0)
+                if ((this.BitmapFrequencyIn & indb) != 0)
                 {
                     string str = "finput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", finsUnits[i]);
-                    writer.WriteElementString("avgCounts", fins[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("kFactor", fins[i].KFactor.ToString("0.000000"));
-                    writer.WriteElementString("highLimit", fins[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", fins[i].LowLimit.ToString("0.000000"));
+                    writer.WriteAttributeString("units", FinDescriptions[i]);
+                    writer.WriteElementString("avgCounts", FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("kFactor", FrequencyIns[i].KFactor.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", FrequencyIns[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", FrequencyIns[i].LowLimit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -567,20 +617,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Aout.A1; i < (int)Aout.Eaout_NA; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x1f));
-                if ((this.bitmapAout & indb) != 0)
+                if ((this.BitmapAnalogOuts & indb) != 0)
                 {
                     string str = "aoutput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", aoutsUnits[i]);
-                    writer.WriteElementString("avgCounts", aouts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("coeff0", aouts[i].Coefficient0.ToString("0.000000"));
-                    writer.WriteElementString("coeff1", aouts[i].Coefficient1.ToString("0.000000"));
-                    writer.WriteElementString("coeff2", aouts[i].Coefficient2.ToString("0.000000"));
-                    writer.WriteElementString("coeff3", aouts[i].Coefficient3.ToString("0.000000"));
-                    writer.WriteElementString("highLimit", aouts[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", aouts[i].LowLimit.ToString("0.000000"));
-                    writer.WriteElementString("maxInEngUnits", aouts[i].MaximumInEngUnit.ToString("0.000000"));
-                    writer.WriteElementString("minInEngUnits", aouts[i].MinimumInEngUnit.ToString("0.000000"));
+                    writer.WriteAttributeString("units", AoutDescriptions[i]);
+                    writer.WriteElementString("avgCounts", AnalogOuts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("coeff0", AnalogOuts[i].Coefficient0.ToString("0.000000"));
+                    writer.WriteElementString("coeff1", AnalogOuts[i].Coefficient1.ToString("0.000000"));
+                    writer.WriteElementString("coeff2", AnalogOuts[i].Coefficient2.ToString("0.000000"));
+                    writer.WriteElementString("coeff3", AnalogOuts[i].Coefficient3.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", AnalogOuts[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", AnalogOuts[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("maxInEngUnits", AnalogOuts[i].MaximumInEngUnit.ToString("0.000000"));
+                    writer.WriteElementString("minInEngUnits", AnalogOuts[i].MinimumInEngUnit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -593,20 +643,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Ain.A1; i < (int)Ain.EAin_NA; ++i)
             {
                 ulong indb = 1ul << (i & 0x0f);
-                if ((this.bitmapAin & indb) != 0)
+                if ((this.BitmapAnalogIns & indb) != 0)
                 {
                     string str = "ainput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", ainsUnits[i]);
-                    writer.WriteElementString("avgCounts", ains[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("coeff0", ains[i].Coefficient0.ToString("0.000000"));
-                    writer.WriteElementString("coeff1", ains[i].Coefficient1.ToString("0.000000"));
-                    writer.WriteElementString("coeff2", ains[i].Coefficient2.ToString("0.000000"));
-                    writer.WriteElementString("coeff3", ains[i].Coefficient3.ToString("0.000000"));
-                    writer.WriteElementString("highLimit", ains[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", ains[i].LowLimit.ToString("0.000000"));
-                    writer.WriteElementString("maxInEngUnits", ains[i].MaximumInEngUnit.ToString("0.000000"));
-                    writer.WriteElementString("minInEngUnits", ains[i].MinimumInEngUnit.ToString("0.000000"));
+                    writer.WriteAttributeString("units", AinDescriptions[i]);
+                    writer.WriteElementString("avgCounts", AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("coeff0", AnalogIns[i].Coefficient0.ToString("0.000000"));
+                    writer.WriteElementString("coeff1", AnalogIns[i].Coefficient1.ToString("0.000000"));
+                    writer.WriteElementString("coeff2", AnalogIns[i].Coefficient2.ToString("0.000000"));
+                    writer.WriteElementString("coeff3", AnalogIns[i].Coefficient3.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", AnalogIns[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", AnalogIns[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("maxInEngUnits", AnalogIns[i].MaximumInEngUnit.ToString("0.000000"));
+                    writer.WriteElementString("minInEngUnits", AnalogIns[i].MinimumInEngUnit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -760,11 +810,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // saved and sent after such a load.
                 PcpAvailable = true;
 
-                string base_val1 = "//ipcparameters/extrafeatures/transmission/softshift";
+                string base_val1 = "//ipcparameters/extrafeatures/softshift";
                 XmlNode node1 = paraDoc.SelectSingleNode(base_val1);
                 SetShiftConfig((byte)(node1 != null ? Byte.Parse(node1.InnerText) : 0));
 
-                string base_val2 = "//ipcparameters/extrafeatures/safetystart/enabled";
+                string base_val2 = "//ipcparameters/extrafeatures/safetystart";
                 XmlNode node2 = paraDoc.SelectSingleNode(base_val2);
                 SetSafetyStartCfg((byte)(node2 != null ? Byte.Parse(node2.InnerText) : 0));
             }
@@ -813,26 +863,53 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (node != null)
                 {
                     // This bit decides whether SendIpcPidPackets sends the loop.
-                    this.bitmapPid |= (uint)(1 << (i & 0x3f));
+                    this.BitmapPids |= (uint)(1 << (i & 0x3f));
 
                     string str = baseVal + "/feedForward";
                     XmlNode node0 = paraDoc.SelectSingleNode(str);
-                    pids[i].PidFeedForward = (node0 != null ? Single.Parse(node0.InnerText) : 0);
+                    Pids[i].PidFeedForward = (node0 != null ? Single.Parse(node0.InnerText) : 0);
 
                     str = baseVal + "/kp";
                     XmlNode node1 = paraDoc.SelectSingleNode(str);
-                    pids[i].PidKp = (node1 != null ? Single.Parse(node1.InnerText) : 0);
+                    Pids[i].PidKp = (node1 != null ? Single.Parse(node1.InnerText) : 0);
 
                     str = baseVal + "/ki";
                     XmlNode node2 = paraDoc.SelectSingleNode(str);
-                    pids[i].PidKi = (node2 != null ? Single.Parse(node2.InnerText) : 0);
+                    Pids[i].PidKi = (node2 != null ? Single.Parse(node2.InnerText) : 0);
 
                     str = baseVal + "/kd";
                     XmlNode node3 = paraDoc.SelectSingleNode(str);
-                    pids[i].PidKd = (node3 != null ? Single.Parse(node3.InnerText) : 0);
+                    Pids[i].PidKd = (node3 != null ? Single.Parse(node3.InnerText) : 0);
                 }
             }
 
+            return;
+        }
+
+        private void ReadIpHmiAddressInfo(XmlDocument paraDoc)
+        {
+            XmlNode node = paraDoc.SelectSingleNode("//ipcparameters/iphmiaddressinfo");
+            if (node != null)
+            {
+                XmlNode host = node.SelectSingleNode("hostipaddr");
+                XmlNode mask = node.SelectSingleNode("subnetmask");
+                XmlNode gateway = node.SelectSingleNode("gatewayipaddr");
+                XmlNode dhcp = node.SelectSingleNode("usedhcp");
+                UnitIpConfig = new StwIpConfig
+                {
+                    HostIpAddr = host != null ? UInt32.Parse(host.InnerText) : 0,
+                    SubnetMask = mask != null ? UInt32.Parse(mask.InnerText) : 0,
+                    GatewayIpAddr = gateway != null ? UInt32.Parse(gateway.InnerText) : 0,
+                    UseDhcp = (byte)(dhcp != null ? Byte.Parse(dhcp.InnerText) : 0)
+                };
+            }
+        }
+
+        /// <summary>
+        /// The version is the controller's own; a file does not change it.
+        /// </summary>
+        private void ReadDeviceVersion(XmlDocument paraDoc)
+        {
             return;
         }
 
@@ -863,7 +940,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     string str = "trip" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", tripsUnits[i]);
+                    writer.WriteAttributeString("units", TripDescriptions[i]);
                     writer.WriteString(tripThresholds[i].ToString("0.000000"));
                     writer.WriteEndElement();
                 }
@@ -970,15 +1047,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Pid.Pid1; (i < (int)Pid.EPid_NA); ++i)
             {
                 uint indb = (uint)(1 << (i & 0x3f));
-                if ((this.bitmapPid & indb) != 0)
+                if ((this.BitmapPids & indb) != 0)
                 {
                     string str = "pid" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
-                    writer.WriteAttributeString("units", pidsUnits[i]);
-                    writer.WriteElementString("feedForward", pids[i].PidFeedForward.ToString("0.000000"));
-                    writer.WriteElementString("kp", pids[i].PidKp.ToString("0.000000"));
-                    writer.WriteElementString("ki", pids[i].PidKi.ToString("0.000000"));
-                    writer.WriteElementString("kd", pids[i].PidKd.ToString("0.000000"));
+                    writer.WriteAttributeString("units", PidDescriptions[i]);
+                    writer.WriteElementString("feedForward", Pids[i].PidFeedForward.ToString("0.000000"));
+                    writer.WriteElementString("kp", Pids[i].PidKp.ToString("0.000000"));
+                    writer.WriteElementString("ki", Pids[i].PidKi.ToString("0.000000"));
+                    writer.WriteElementString("kd", Pids[i].PidKd.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -993,6 +1070,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("pumpAddress");
             writer.WriteString(pumpAddress.ToString());
             writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Runs before the root element opens, so it writes comments only.
+        /// </summary>
+        private void SavePartIdAndFirmware(XmlWriter writer)
+        {
+            SaveAuthorInfoAndDate(writer);
+            writer.WriteComment(" Main board part id: " + BitConverter.ToString(MainBoardPartId ?? new byte[0]) +
+                                ", firmware: " + UnitFirmwareVersion + " ");
+        }
+
+        private void SaveIpHmiAddressInfo(XmlWriter writer)
+        {
+            writer.WriteStartElement("iphmiaddressinfo");
+            writer.WriteElementString("hostipaddr", UnitIpConfig.HostIpAddr.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("subnetmask", UnitIpConfig.SubnetMask.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("gatewayipaddr", UnitIpConfig.GatewayIpAddr.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString("usedhcp", UnitIpConfig.UseDhcp.ToString(CultureInfo.InvariantCulture));
+            writer.WriteEndElement();
+        }
+
+        private void SaveDeviceVersion(XmlWriter writer)
+        {
+            writer.WriteElementString("deviceversion", UnitFirmwareVersion);
         }
         #endregion
 
@@ -1009,10 +1111,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
                 {
                     string str = String.Format("Timeout requesting Shift configuration from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     // The token is checked only after a failed request and its dialog, so
                     // cancelling throws OperationCanceledException there rather than returning
                     // false.
@@ -1025,10 +1127,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            // Progress is integer percent of TotalPackets. For example, packet 3 of 8 shows 300 /
-            // 8 = 37. TotalPackets must not be zero.
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            // Progress is in hundredths of a percent of PacketsTotal. For example, packet 3 of 8
+            // shows 30000 / 8 = 3750. PacketsTotal must not be zero.
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1040,10 +1142,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
                 {
                     string str = String.Format("Timeout requesting Safety Start configuration from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
             } while (result == DialogResult.Retry);
@@ -1053,8 +1155,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1076,10 +1178,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
                     {
                         string str = string.Format("Timeout requesting PIDS #{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1091,8 +1193,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1106,10 +1208,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
                 {
                     string str = String.Format("Timeout requesting Pump Address from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption, 
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString, 
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1121,8 +1223,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1138,10 +1240,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting Firmware Version from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                 }
             } while (result == DialogResult.Retry);
@@ -1161,10 +1263,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting Firmware Version from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1175,8 +1277,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1188,10 +1290,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting IP Display Unit from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1202,8 +1304,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1219,10 +1321,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Alarm#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1233,8 +1335,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1251,10 +1353,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Digital Output#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1265,8 +1367,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1283,10 +1385,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Digital Input#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1297,8 +1399,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1315,10 +1417,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Frequency Input#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1329,8 +1431,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1347,10 +1449,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Analog Output#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1361,8 +1463,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1379,10 +1481,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Analog Input#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1393,8 +1495,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1404,7 +1506,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Sends
         /// <summary>
-        /// Writes use CommandCap as the dialog caption, while reads use Caption.
+        /// Writes use LoadCaptionString as the dialog caption, while reads use Caption.
         /// </summary>
         protected virtual bool SendIpcShiftPacket(CancellationToken token)
         {
@@ -1414,10 +1516,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendToTarget((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
+                if (!SendParameterPacket((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout writing Shift config packet to device fail.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1430,8 +1532,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1443,10 +1545,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendToTarget((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
+                if (!SendParameterPacket((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout writing Safety Start packet to device fail.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1459,8 +1561,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1478,7 +1580,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x3f));
 
-                if ((bitmapPid & indb) != 0)
+                if ((BitmapPids & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1486,10 +1588,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing PIDS #{0} packet to device.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap, 
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString, 
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1503,8 +1605,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 // This is counted for skipped channels too, so GetTotalPacketsTobeSent must
                 // include every index for the total to reach 100.
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1518,10 +1620,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendToTarget((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
+                if (!SendParameterPacket((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout writing Pump Address packet to device fail.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1534,8 +1636,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1547,12 +1649,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendToTarget((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
+                if (!SendParameterPacket((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
                 {
                     String str = String.Format("Timeout writing IP Display packet to device fail.");
 
 
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1565,8 +1667,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount*100/TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1578,7 +1680,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // for alarms.
                 var indb = (uint)(1 << (ch & 0x0f));
 
-                if ((this.bitmapAlarms & indb) != 0)
+                if ((this.BitmapAlarms & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1586,10 +1688,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte) ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte) ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Alarm#{0} packet to device.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap, 
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString, 
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1601,8 +1703,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount*100/TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1614,7 +1716,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x3f));
 
-                if ((this.bitmapDout & indb) != 0)
+                if ((this.BitmapDigitalOuts & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1622,10 +1724,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Digital Output#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1637,8 +1739,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1651,7 +1753,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // A 64-bit mask matches the ulong discrete-input bitmap.
                 ulong indb = (ulong)1 << (ch & 0x3f);
 
-                if ((bitmapDin & indb) != 0)
+                if ((BitmapDigitalIns & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1659,10 +1761,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Digital Input#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1674,8 +1776,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1688,7 +1790,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x1f));
 
-                if ((bitmapFin & indb) != 0)
+                if ((BitmapFrequencyIn & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1696,10 +1798,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Frequency Input#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1711,8 +1813,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1725,7 +1827,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x1f));
 
-                if ((bitmapAout & indb) != 0)
+                if ((BitmapAnalogOuts & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1733,10 +1835,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Analog Output#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1748,8 +1850,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1762,7 +1864,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 ulong indb = (ulong)1 << (ch & 0x0f);
 
-                if ((bitmapAin & indb) != 0)
+                if ((BitmapAnalogIns & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1770,10 +1872,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Analog Input#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1785,8 +1887,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             
             return true;
@@ -1804,12 +1906,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendToTarget((byte)ParameterPacket.AddressFactoryCommand,
+                if (!SendParameterPacket((byte)ParameterPacket.AddressFactoryCommand,
                     (byte)Command.EepromSave, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout writing Save To Eeprom Packet to device fail.");
 
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1822,8 +1924,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         #endregion
@@ -1839,10 +1941,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
+                    if (!GetParameterPacket((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Trip#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1853,8 +1955,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -1868,10 +1970,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting 'Pump ID' from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1882,8 +1984,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1895,10 +1997,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting 'Pump ID' from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1909,8 +2011,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1922,10 +2024,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting optional trips packet from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1936,8 +2038,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1949,10 +2051,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
+                if (!GetParameterPacket((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout requesting PCP from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1963,8 +2065,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            packetCount += 1;
-            processPercentage = (short)(packetCount * 100 / TotalPackets);
+            PacketsFinished += 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1986,11 +2088,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendToTarget((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
+                        if (!SendParameterPacket((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Trip#{0} packet to device failed.", ch + 1);
                             result = XtraMessageBox.Show(UserLookAndFeel.Default,
-                                                         str, CommandCap,
+                                                         str, LoadCaptionString,
                                                          MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -2002,8 +2104,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -2023,10 +2125,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendToTarget((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
+                    if (!SendParameterPacket((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
                     {
                         var str = string.Format("Timeout writing 'Pump ID' packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2037,8 +2139,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -2054,10 +2156,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendToTarget((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
+                    if (!SendParameterPacket((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
                     {
                         var str = string.Format("Timeout writing 'Pump ID' packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2068,8 +2170,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -2088,10 +2190,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendToTarget((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
+                    if (!SendParameterPacket((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout writing Optional Trip packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2102,8 +2204,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -2123,10 +2225,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendToTarget((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
+                    if (!SendParameterPacket((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout writing PCP packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2137,8 +2239,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                packetCount += 1;
-                processPercentage = (short)(packetCount * 100 / TotalPackets);
+                PacketsFinished += 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
 
             return true;
@@ -2150,7 +2252,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // Returns the byte count written into the shared buffer, which becomes the payload
             // length.
-            return SscpManager.GetBytes<PumpControlParameters>(pcp, this.SharedBin_func);
+            return SscpManager.GetBytes<PumpControlParameters>(pcp, this.DataBufffer);
         }
 
         /// <summary>
@@ -2159,7 +2261,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected virtual void UnloadPcpBuffer()
         {
-            this.pcp = SscpManager.FromBytes<PumpControlParameters>(SharedBin_func, 0);
+            this.pcp = SscpManager.FromBytes<PumpControlParameters>(DataBufffer, 0);
             PcpAvailable = true;
         }
 
@@ -2188,21 +2290,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
             {
                 case (byte)ParameterPacket.AddressShiftenabled:
-                    softShiftConfig = SscpManager.FromBytes<ShiftCfg>(SharedBin_func, 0);
+                    softShiftConfig = SscpManager.FromBytes<ShiftCfg>(DataBufffer, 0);
                     softShiftAvailable = true;
                     break;
 
                 case (byte)ParameterPacket.AddressSafetystartenabled:
-                    safetyStartConfig = SscpManager.FromBytes<SafetyStartCfg>(SharedBin_func, 0);
+                    safetyStartConfig = SscpManager.FromBytes<SafetyStartCfg>(DataBufffer, 0);
                     safetyStartAvailable = true;
                     break;
 
                 case (byte)ParameterPacket.AddressVersion:
-                    // Exactly length bytes of the version are copied, and deviceVersion must be at
+                    // Exactly length bytes of the version are copied, and FirmwareVer must be at
                     // least that long.
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        deviceVersion[indb] = SharedBin_func[indb];
+                        FirmwareVer[indb] = DataBufffer[indb];
                     }
                     break;
 
@@ -2211,57 +2313,57 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // its array. Such replies are dropped without setting a bitmap bit.
                     if (chnum < (byte) Ain.EAin_NA)
                     {
-                        ains[chnum] = SscpManager.FromBytes<Aio>(SharedBin_func, 0);
+                        AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
                         // The bit marks the channel as present, so it is saved to file and sent
                         // back later.
-                        this.bitmapAin |= 1ul << (chnum & 0x0f);
+                        this.BitmapAnalogIns |= 1ul << (chnum & 0x0f);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressAouts:
                     if (chnum < (byte) Aout.Eaout_NA)
                     {
-                        aouts[chnum] = SscpManager.FromBytes<Aio>(SharedBin_func, 0);
-                        this.bitmapAout |= (uint)(1 << (chnum & 0x1f));
+                        AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                        this.BitmapAnalogOuts |= (uint)(1 << (chnum & 0x1f));
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressFins:
                     if (chnum < (byte) Fin.EFin_NA)
                     {
-                        fins[chnum] = SscpManager.FromBytes<Fio>(SharedBin_func, 0);
-                        this.bitmapFin |= (uint)(1 << (chnum & 0x1f));
+                        FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
+                        this.BitmapFrequencyIn |= (uint)(1 << (chnum & 0x1f));
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressDins:
                     if (chnum < (byte)Din.EDin_NA)
                     {
-                        dins[chnum] = SscpManager.FromBytes<Dio>(SharedBin_func, 0);
-                        this.bitmapDin |= 1ul << (chnum & 0x3f);
+                        DigitalIns[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
+                        this.BitmapDigitalIns |= 1ul << (chnum & 0x3f);
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressDouts:
                     if (chnum < (byte)Dout.Edout_NA)
                     {
-                        douts[chnum] = SscpManager.FromBytes<Dio>(SharedBin_func, 0);
-                        this.bitmapDout |= (uint)(1 << (chnum & 0x3f));
+                        DigitalOuts[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
+                        this.BitmapDigitalOuts |= (uint)(1 << (chnum & 0x3f));
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressPids:
                     if (chnum < (byte) Pid.EPid_NA)
                     {
-                        pids[chnum] = SscpManager.FromBytes<Communications.Pid>(SharedBin_func, 0);
-                        this.bitmapPid |= (uint)(1 << (chnum & 0x3f));
+                        Pids[chnum] = SscpManager.FromBytes<Communications.Pid>(DataBufffer, 0);
+                        this.BitmapPids |= (uint)(1 << (chnum & 0x3f));
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressPumpaddress:
                     // The device reports the pump address as four bytes, while a file load limits
                     // it to one byte.
-                    pumpAddress = SscpManager.FromBytes<UInt32>(SharedBin_func, 0);
+                    pumpAddress = SscpManager.FromBytes<UInt32>(DataBufffer, 0);
                     break;
 
                 case (byte) ParameterPacket.AddressPcp:
@@ -2281,7 +2383,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     Array.Resize(ref PumpIdU, PumpIdLen);
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        PumpIdU[indb] = SharedBin_func[indb];
+                        PumpIdU[indb] = DataBufffer[indb];
                     }
                     PumpIdUAvailable = true;
                     break;
@@ -2296,7 +2398,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     Array.Resize(ref PumpId, PumpIdLen);
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        PumpId[indb] = SharedBin_func[indb];
+                        PumpId[indb] = DataBufffer[indb];
                     }
                     PumpIdAvailable = true;
                     break;
@@ -2306,9 +2408,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // Trace requests address entries as a packet number times 255 plus an
                         // element offset, so this rebuilds the flat index. For example, chnum 1
                         // and elenum 10 give 1 * 255 + 10 = 265. A reply that points past the end
-                        // of tasksTrace is dropped whole.
+                        // of ControllerTaskSwitchTrace is dropped whole.
                         var traceIndex = chnum * 255 + elenum;
-                        if (traceIndex >= tasksTrace.Length)
+                        if (traceIndex >= ControllerTaskSwitchTrace.Length)
                         {
                             break;
                         }
@@ -2316,11 +2418,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         var size = Marshal.SizeOf(typeof(TaskSwitchingData));
                         // One trace packet carries up to TaskTraceGap consecutive records, each
                         // Marshal.SizeOf bytes long. Record k is read at offset k * size, and the
-                        // second bound stops a packet that straddles the end of tasksTrace from
+                        // second bound stops a packet that straddles the end of ControllerTaskSwitchTrace from
                         // writing past it.
-                        for (var indb = 0; indb < TaskTraceGap && traceIndex + indb < tasksTrace.Length; indb += 1)
+                        for (var indb = 0; indb < TaskTraceGap && traceIndex + indb < ControllerTaskSwitchTrace.Length; indb += 1)
                         {
-                            tasksTrace[traceIndex + indb] = SscpManager.FromBytes<TaskSwitchingData>(SharedBin_func, indb * size);
+                            ControllerTaskSwitchTrace[traceIndex + indb] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, indb * size);
                         }
                     }
                     break;
@@ -2328,36 +2430,37 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte) ParameterPacket.AddressTasksStatistics:
                     switch (chnum)
                     {
-                        case 0:
+                        case SscpManager.UPROF_FETCH_TASK:
                             {
                                 var size = Marshal.SizeOf(typeof(TaskStatData));
-                                // Statistics channel 0 always fills every entry of taskStats from
+                                // The task statistics channel always fills every entry of ControllerTasksStat from
                                 // one reply, whatever its length.
-                                for (var indb = 0; indb < taskStats.Length; indb += 1)
+                                for (var indb = 0; indb < ControllerTasksStat.Length; indb += 1)
                                 {
-                                    taskStats[indb] = SscpManager.FromBytes<TaskStatData>(SharedBin_func, indb * size);
+                                    ControllerTasksStat[indb] = SscpManager.FromBytes<TaskStatData>(DataBufffer, indb * size);
                                 }
                             }
                             break;
 
-                        case 1:
+                        case SscpManager.UPROF_FETCH_SLOT_BOT:
+                        case SscpManager.UPROF_FETCH_SLOT_TOP:
                             {
                                 var size = Marshal.SizeOf(typeof(SlotStatData));
                                 // The slot count per packet comes from the reply length, not from
-                                // a fixed constant. For example, a 60-byte reply of 12-byte slots
-                                // holds 5 slots, and with elenum 2 they land at indices 10 to 14.
+                                // a fixed constant. For example, a 200-byte reply of 20-byte slots
+                                // holds 10 slots, and the top half lands at indices 10 to 19.
                                 // Any remainder bytes of a partial slot are ignored.
                                 var slotsPerPacket = length / size;
                                 for (var indb = 0; indb < slotsPerPacket; indb += 1)
                                 {
-                                    var index = indb + slotsPerPacket * elenum;
+                                    var index = indb + slotsPerPacket * (chnum - SscpManager.UPROF_FETCH_SLOT_BOT);
                                     // This stops filling once the packet reaches beyond the slots
                                     // array, so the last packet may be partly used.
-                                    if (index >= slots.Length)
+                                    if (index >= ControllerSlotsStat.Length)
                                     {
                                         break;
                                     }
-                                    slots[index] = SscpManager.FromBytes<SlotStatData>(SharedBin_func, indb * size);
+                                    ControllerSlotsStat[index] = SscpManager.FromBytes<SlotStatData>(DataBufffer, indb * size);
                                 }
                             }
                             break;
@@ -2367,22 +2470,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte) ParameterPacket.AddressAlarms:
                     if (chnum < (byte)Alarm.Totalalarm)
                     {
-                        alarms[chnum] = SscpManager.FromBytes<Communications.Alarm>(SharedBin_func, 0);
-                        this.bitmapAlarms |= (uint)(1 << (chnum & 0x0f));
+                        Alarms[chnum] = SscpManager.FromBytes<Communications.Alarm>(DataBufffer, 0);
+                        this.BitmapAlarms |= (uint)(1 << (chnum & 0x0f));
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressOpttriphabled:
                     // A device reply makes the optional-trips word available for saving and
                     // sending, the same as finding it in a file.
-                    tripsOptional = SscpManager.FromBytes<UInt16>(SharedBin_func, 0);
+                    tripsOptional = SscpManager.FromBytes<UInt16>(DataBufffer, 0);
                     alarmOpsAvailable = true;
                     break;
 
                 case (byte) ParameterPacket.AddressTrips:
                     if (chnum < (byte)Trip.Totaltrip)
                     {
-                        tripThresholds[chnum] = SscpManager.FromBytes<Single>(SharedBin_func, 0);
+                        tripThresholds[chnum] = SscpManager.FromBytes<Single>(DataBufffer, 0);
                         bitmapTrips |= (uint)(1 << (chnum & 0x1f));
                     }
                     break;
@@ -2397,33 +2500,39 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     MainBoardPartId = new byte[length];
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        MainBoardPartId[indb] = SharedBin_func[indb];
+                        MainBoardPartId[indb] = DataBufffer[indb];
                     }
                     break;
 
-                case (byte) ParameterPacket.AddressCanBusStatus:
-                    CanBusStatus = SscpManager.FromBytes<MultiCanStatus>(SharedBin_func, 0);
+                case (byte) ParameterPacket.AddressCanBusStatus when chnum == SscpManager.UMULTICAN:
+                    UnitCanStatus = SscpManager.FromBytes<MultiCanStatus>(DataBufffer, 0);
                     break;
 
-                case (byte) ParameterPacket.AddressIphmiAddressInfo:
-                    IpHmiAddressInfo = SscpManager.FromBytes<StwIpConfig>(SharedBin_func, 0);
+                case (byte) ParameterPacket.AddressIphmiAddressInfo when chnum == SscpManager.UIPCONFIG:
+                    UnitIpConfig = SscpManager.FromBytes<StwIpConfig>(DataBufffer, 0);
                     break;
 
-                case (byte) ParameterPacket.AddressEb07Version:
-                    // Copies length bytes into Eb07Version, which must be at least as long as any
+                case (byte) ParameterPacket.AddressHmiIpAddresses when chnum == SscpManager.UHMIADDR:
+                    // Zero-terminated address strings, one every HmiIpStrLen bytes.
+                    HmiIpsBytes = new byte[length];
+                    Array.Copy(DataBufffer, HmiIpsBytes, length);
+                    break;
+
+                case (byte) ParameterPacket.AddressEb07Version when chnum == SscpManager.UPROGVER:
+                    // Copies length bytes into Eb07VersionBytes, which must be at least as long as any
                     // reply.
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        Eb07Version[indb] = SharedBin_func[indb];
+                        Eb07VersionBytes[indb] = DataBufffer[indb];
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressIppumpDisplayUnit:
-                    ipcDisplayUnit = SscpManager.FromBytes<Int16>(SharedBin_func, 0);
+                    ipcDisplayUnit = SscpManager.FromBytes<Int16>(DataBufffer, 0);
                     break;
 
-                case (byte) ParameterPacket.AddressControllerIpAddress:
-                    ControllerIpAddress = SscpManager.FromBytes<UInt32>(SharedBin_func, 0);
+                case (byte) ParameterPacket.AddressControllerIpAddress when chnum == SscpManager.UIPADDR:
+                    UnitIpAddress = SscpManager.FromBytes<UInt32>(DataBufffer, 0);
                     break;
 
                 default:
@@ -2441,65 +2550,69 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             switch (pknum)
             {
-                case (byte)ParameterPacket.AddressIphmiAddressInfo:
-                    len = SscpManager.GetBytes<StwIpConfig>(this.IpHmiAddressInfo, this.SharedBin_func);
+                case (byte)ParameterPacket.AddressIphmiAddressInfo when chnum == SscpManager.UIPCONFIG:
+                    len = SscpManager.GetBytes<StwIpConfig>(this.UnitIpConfig, this.DataBufffer);
+                    break;
+
+                case (byte)ParameterPacket.AddressControllerIpAddress when chnum == SscpManager.UIPADDR:
+                    len = SscpManager.GetBytes<UInt32>(UnitIpAddress, this.DataBufffer);
                     break;
 
                 case (byte)ParameterPacket.AddressIppumpDisplayUnit:
-                    len = SscpManager.GetBytes<Int16>(ipcDisplayUnit, this.SharedBin_func);
+                    len = SscpManager.GetBytes<Int16>(ipcDisplayUnit, this.DataBufffer);
                     break;
 
                 case (byte)ParameterPacket.AddressOpttriphabled:
-                    len = SscpManager.GetBytes<UInt16>(tripsOptional, this.SharedBin_func);
+                    len = SscpManager.GetBytes<UInt16>(tripsOptional, this.DataBufffer);
                     break;
 
                 case (byte)ParameterPacket.AddressShiftenabled:
-                    len = SscpManager.GetBytes(softShiftConfig, SharedBin_func);
+                    len = SscpManager.GetBytes(softShiftConfig, DataBufffer);
                     break;
 
                 case (byte)ParameterPacket.AddressSafetystartenabled:
-                    len = SscpManager.GetBytes(safetyStartConfig, SharedBin_func);
+                    len = SscpManager.GetBytes(safetyStartConfig, DataBufffer);
                     break;
 
                 case (byte)ParameterPacket.AddressAins:
                     if (chnum < (byte)Ain.EAin_NA)
                     {
-                        len = SscpManager.GetBytes<Aio>(ains[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Aio>(AnalogIns[chnum], this.DataBufffer);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressAouts:
                     if (chnum < (byte)Aout.Eaout_NA)
                     {
-                        len = SscpManager.GetBytes<Aio>(aouts[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Aio>(AnalogOuts[chnum], this.DataBufffer);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressFins:
                     if (chnum < (byte)Fin.EFin_NA)
                     {
-                        len = SscpManager.GetBytes<Fio>(fins[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Fio>(FrequencyIns[chnum], this.DataBufffer);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressDins:
                     if (chnum < (byte)Din.EDin_NA)
                     {
-                        len = SscpManager.GetBytes<Dio>(dins[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Dio>(DigitalIns[chnum], this.DataBufffer);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressDouts:
                     if (chnum < (byte)Dout.Edout_NA)
                     {
-                        len = SscpManager.GetBytes<Dio>(douts[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Dio>(DigitalOuts[chnum], this.DataBufffer);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressPids:
                     if (chnum < (byte)Pid.EPid_NA)
                     {
-                        len = SscpManager.GetBytes<Communications.Pid>(pids[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Communications.Pid>(Pids[chnum], this.DataBufffer);
                     }
                     break;
 
@@ -2513,22 +2626,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // 25-byte id is cut to 20.
                     for (byte indb = 0; indb < (len = PumpId.Length < PumpIdLen ? PumpId.Length : PumpIdLen); indb += 1)
                     {
-                        SharedBin_func[indb] = PumpId[indb];
+                        DataBufffer[indb] = PumpId[indb];
                     }
                     // The terminator goes right after the copied bytes, so a full 20-byte id sends
                     // 21 bytes. The shared buffer must therefore hold at least PumpIdLen + 1
                     // bytes.
-                    SharedBin_func[len] = 0x00; // Make sure the string is NULL terminated
+                    DataBufffer[len] = 0x00; // Make sure the string is NULL terminated
                     ++len;
                     break;
 
                 case (byte)ParameterPacket.AddressPumpIdU:
-                    // The same cap of PumpIdLen applies as for Pump ID, and the count is again
-                    // raised by one after the copy.
+                    // The same cap of PumpIdLen and the same terminator apply as for Pump ID.
                     for (byte indb = 0; indb < (len = PumpIdU.Length < PumpIdLen ? PumpIdU.Length : PumpIdLen); indb += 1)
                     {
-                        SharedBin_func[indb] = PumpIdU[indb];
+                        DataBufffer[indb] = PumpIdU[indb];
                     }
+                    DataBufffer[len] = 0x00;
                     ++len;
                     break;
 
@@ -2541,7 +2654,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte)ParameterPacket.AddressAlarms:
                     if (chnum < (byte)Alarm.Totalalarm)
                     {
-                        len = SscpManager.GetBytes<Communications.Alarm>(alarms[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Communications.Alarm>(Alarms[chnum], this.DataBufffer);
                     }
                     break;
 
@@ -2552,12 +2665,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte) ParameterPacket.AddressTrips:
                     if (chnum < (byte)Trip.Totaltrip)
                     {
-                        len = SscpManager.GetBytes<Single>(tripThresholds[chnum], this.SharedBin_func);
+                        len = SscpManager.GetBytes<Single>(tripThresholds[chnum], this.DataBufffer);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressPumpaddress:
-                    len = SscpManager.GetBytes<UInt32>(pumpAddress, this.SharedBin_func);
+                    len = SscpManager.GetBytes<UInt32>(pumpAddress, this.DataBufffer);
                     break;
             }
 
@@ -2574,7 +2687,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool UnitTypesMatch()
         {
-            switch (DevCode)
+            switch (UnitTypeId)
             {
                 case 0x0000:
                     return true;
@@ -2603,7 +2716,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public override bool CanBusStatusRetrievalEnabled()
         {
-            return CanBusStatusRetrievalSet("IPC");
+            return IsFeatureEnabled("IPC");
         }
         #endregion
 
@@ -2618,7 +2731,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             try
             {
-                paraDoc.Load(FileName);
+                paraDoc.Load(XmlFileName);
             }
             catch (Exception exc)
             {
@@ -2677,9 +2790,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 NewLineHandling = NewLineHandling.Replace
             };
 
-            // XmlWriter.Create overwrites FileName. An exception here or during writing propagates
+            // XmlWriter.Create overwrites XmlFileName. An exception here or during writing propagates
             // to the caller.
-            using (var writer = XmlWriter.Create(FileName, settings))
+            using (var writer = XmlWriter.Create(XmlFileName, settings))
             {
                 writer.WriteStartDocument();
                 SavePartIdAndFirmware(writer);
@@ -2717,16 +2830,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            packetCount = 0;
-            // TotalPackets comes from an overridable count. It must be nonzero for the percentage
+            PacketsFinished = 0;
+            // PacketsTotal comes from an overridable count. It must be nonzero for the percentage
             // sums.
-            TotalPackets = GetTotalPacketsTobeRequested();
+            PacketsTotal = GetTotalPacketsTobeRequested();
             ClearBitmapsAndFlags();
             SetShiftConfig(0);
             SetSafetyStartCfg(0);
 
             // Each step returns false on Cancel. Steps already done keep the values they received.
-            if (!RequestWritableValue(token)) { return false; }
+            if (!RequestUnitEepromKey(token)) { return false; }
             if (!RequestIpcFirmwareVersionPacket(token)) { return false; }
             if (!RequestIpcHmiDisplayUnitPacket(token)) { return false; }
             if (!RequestIpcPumpAddressPackets(token)) { return false; }
@@ -2756,8 +2869,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool SetStwParameters(CancellationToken token)
         {
-            packetCount = 0;
-            TotalPackets = GetTotalPacketsTobeSent();
+            PacketsFinished = 0;
+            PacketsTotal = GetTotalPacketsTobeSent();
 
             if (!SendIpcHmiDisplayUnitPacket(token)) { return false; }
             if (!SendIpcPumpAddressPackets(token)) { return false; }
@@ -2785,8 +2898,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override void SetStwIpConfig()
         {
-            this.SendToTarget((byte)ParameterPacket.AddressIphmiAddressInfo, 0x00, 0x00, 0x00);
+            this.SendParameterPacket((byte)ParameterPacket.AddressIphmiAddressInfo, SscpManager.UIPCONFIG, 0x00, 0x00);
             return;
+        }
+
+        /// <summary>
+        /// Sends UnitIpAddress on the packet and channel its request reads.
+        /// </summary>
+        public override void SetStwIpAddress()
+        {
+            this.SendParameterPacket((byte)ParameterPacket.AddressControllerIpAddress, SscpManager.UIPADDR, 0x00, 0x00);
         }
         #endregion
 
@@ -2814,7 +2935,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // channel byte not to wrap.
                 var posInList = (byte) (i/(255));
                 var index = (byte) (i%(255));
-                var result = Comm.ParameterRequest((byte) ParameterPacket.AddressTasksTrace0, posInList,
+                var result = GetParameterPacket((byte) ParameterPacket.AddressTasksTrace0, posInList,
                     index, 0x00
                     );
 
@@ -2826,10 +2947,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                // Progress counts records rather than packets. With TaskTraceGap 10 and TaskCount
-                // 200, the third packet shows 30 * 100 / 200 = 15 percent. TaskCount must not be
-                // zero.
-                processPercentage = (short) (cnt*100/TaskCount);
+                // Progress counts records rather than packets, in hundredths of a percent. With
+                // TaskTraceGap 30 and TaskCount 570, the third packet shows 90 * 10000 / 570 = 1578.
+                ReportProgress((short) (cnt*10000/TaskCount));
             }
 
             return true;
@@ -2854,17 +2974,30 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// These default to 1 so the progress division never divides by zero. Derived units return
-        /// the real counts.
+        /// The packets each sequence counts: every channel, and the single packets named below. A
+        /// send skips the optional trips, PCP and pump ids it has not got, so it can end short.
         /// </summary>
         protected virtual int GetTotalPacketsTobeRequested()
         {
-            return 1;
+            // EEPROM key, version, display unit, pump address, optional trips, PCP, shift, safety start, both pump ids
+            return 10 + ChannelPackets;
         }
 
         protected virtual int GetTotalPacketsTobeSent()
         {
-            return 1;
+            // Display unit, pump address, optional trips, PCP, shift, safety start, both pump ids, EEPROM save
+            return 9 + ChannelPackets;
+        }
+
+        private const int ChannelPackets = (int)Trip.Totaltrip + (int)Alarm.Totalalarm + (int)Dout.Edout_NA + (int)Din.EDin_NA +
+                                           (int)Fin.EFin_NA + (int)Aout.Eaout_NA + (int)Ain.EAin_NA + (int)Pid.EPid_NA;
+
+        /// <summary>
+        /// The unit reports no feature set, so every feature named is taken as present.
+        /// </summary>
+        protected bool IsFeatureEnabled(string feature)
+        {
+            return true;
         }
 
         /// <summary>
@@ -2895,13 +3028,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
             return encoding.GetString(data, 0, end);
         }
 
-        /// <summary>
-        /// An empty string counts as not printable, so an all-zero id is saved as the fallback
-        /// text.
-        /// </summary>
         private static bool IsPrintable(string text)
         {
-            return !String.IsNullOrEmpty(text) && text.All(ch => !Char.IsControl(ch));
+            return text.IsPrintable();
         }
         #endregion
 
@@ -2935,19 +3064,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // 256 bytes.
             byte datalen = (byte) LoadBuffer(pknum, chnum);
 
-            return Comm.ParameterSend(pknum, chnum, elenum, addr, SharedBin_func, datalen);
+            return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, DataBufffer, datalen);
         }
 
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elnum, byte addr)
         {
-            if (!Comm.GetCommandPacket(pknum, chnum, elnum, addr))
+            if (!SscpManager.SendSscpQuery(pknum, chnum, elnum, addr))
                 return false;
 
             byte len;
 
-            // UnpackPacket overwrites pknum, chnum, elnum and addr with the values from the reply.
+            // GetQueryReplyPacket overwrites pknum, chnum, elnum and addr with the values from the reply.
             // Everything below acts on what the device answered, not on what was asked.
-            Comm.UnpackPacket(out pknum, out chnum, out elnum, out addr, SharedBin_func, out len);
+            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elnum, out addr, DataBufffer, out len);
 
             // An empty reply for these two packet types counts as a failed read, so the caller
             // sees false. Empty replies for any other packet return true and leave the fields

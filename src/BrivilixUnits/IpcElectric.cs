@@ -44,11 +44,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected virtual string[] AlarmShutdownDescriptions { get { return alarmShutdownDescriptions; } }
         /// <summary>
-        /// Only 16 labels for 32 slots, so a flagged slot at index 16 or higher would throw when
-        /// saved.
+        /// One label for each of the 32 slots.
         /// </summary>
-        private readonly string[] alarmShutdownDescriptions = { "Motor Winding Temp", "Cable Hot Spot Temp", "Cable Ambient Temp", "Drive Heatsink Temp", "Transformer Tank Temp", "Vibration X-Axis", "", "", "", "", "", "", "", "", "", "" };
-        private readonly string[] tripDescriptions        = { "", "", "", "" };
+        private readonly string[] alarmShutdownDescriptions = { "Motor Winding Temp", "Cable Hot Spot Temp", "Cable Ambient Temp", "Drive Heatsink Temp", "Transformer Tank Temp", "Vibration X-Axis", "", "", "", "", "", "", "", "", "", "",
+                                                                "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+        private readonly string[] tripDescriptions        = { "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
         protected override string[] AinDescriptions       { get { return ainDescriptions;    } }
         protected override string[] AoutDescriptions      { get { return aoutDescriptions;   } }
@@ -64,9 +64,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public IpcElectric(MainForm context, SynchronizationContext uicontext) : base(context, uicontext)
         {
-            UnitName = "IPC Electric";
-            UnitTypeCode = 1;
-            DefaultParaFileName = "Parameters_" + UnitName + ".xml";
+            UnitTypeName = "IPC Electric";
+            UnitTypeId = 1;
+            XmlFileName = "Parameters_" + UnitTypeName + ".xml";
             electricPcp = new ElectricPcp();
             // Slots start zeroed; a bit in BitmapAlarmShutdowns marks which slots hold real data
             // from a file or the board.
@@ -77,6 +77,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected AlarmShutdown[] AlarmShutdowns { get; set; }
 
         protected uint BitmapAlarmShutdowns { get; set; }
+
+        protected SccSettings SccSettings { get; set; }
+
+        protected Common.ProductType ProductType { get; set; }
+
+        /// <summary>
+        /// The packet the ValdeNor commands go on, in the element byte; its replies are the alarm
+        /// and shutdown limits.
+        /// </summary>
+        protected const byte SeIpcAddr = (byte) ParameterPacket.AddressAlarmshutdowns;
+
+        /// <summary>
+        /// Packets of the PCP setting.
+        /// </summary>
+        protected const int IpcCalibrationSettingsBitmap = 1;
+
+        protected enum ValdeNorCommands : byte
+        {
+            GetAlarmShutdownCommand = 0x01,
+            SetAlarmShutdownCommand = 0x02,
+            SetStwIpSettingsCommand = 0x03
+        }
+
+        private static class Texts
+        {
+            public const string GetData = "Timeout requesting Alarm/Shutdown Limit #{0} from device. " + RetrieveMsgSubString;
+            public const string SendData = "Timeout writing Alarm/Shutdown Limit #{0} packet to device. " + LoadMsgSubString;
+        }
+
+        /// <summary>
+        /// Limits a file leaves out of a flagged slot.
+        /// </summary>
+        private static class Calibration_Data
+        {
+            public static class AlarmShutdownLimitsCalibration
+            {
+                public static readonly float[] ShutdownDefaults = new float[MaxAlarmShutdowns];
+                public static readonly float[] AlarmDefaults = new float[MaxAlarmShutdowns];
+            }
+        }
 
         #region Function Overloads
 
@@ -109,10 +149,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected override void ClearBitmapsAndFlags()
         {
+            base.ClearBitmapsAndFlags();
+
             // Alarm and Shutdown Limits
 
             ClearAlarmShutdownLimits();
             BitmapAlarmShutdowns = 0;
+        }
+
+        private void ClearAlarmShutdownLimits()
+        {
+            Array.Clear(AlarmShutdowns, 0, AlarmShutdowns.Length);
         }
 
         /// <summary>
@@ -121,15 +168,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected override int GetTotalPacketsTobeRequested()
         {
-            return (IpcCalibrationSettingsBitmap +      // PCP setting
+            return (base.GetTotalPacketsTobeRequested() - ElectricUnusedPackets +   // Ipc steps
+                    IpcCalibrationSettingsBitmap +      // PCP setting
                     MaxAlarmShutdowns);                 // Alarm Shutdown Limits
         }
 
         protected override int GetTotalPacketsTobeSent()
         {
-            return (IpcCalibrationSettingsBitmap +      // PCP setting
+            return (base.GetTotalPacketsTobeSent() - ElectricUnusedPackets +   // Ipc steps
+                    IpcCalibrationSettingsBitmap +      // PCP setting
                     MaxAlarmShutdowns);                 // Alarm Shutdown Limits
         }
+
+        // The Ipc PCP, PIDs, shift and safety start packets, which electric units do not use.
+        private const int ElectricUnusedPackets = 1 + (int) Pid.EPid_NA + 2;
 
         /// <summary>
         /// Requests every slot, whether or not it is flagged. Retry repeats the request, Ignore
@@ -144,10 +196,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     dr = DialogResult.OK;
-                    if (!GetIpcData(SeIpcAddr, i, (byte) ValdeNorCommands.GetAlarmShutdownCommand, 0))
+                    if (!GetParameterPacket(SeIpcAddr, i, (byte) ValdeNorCommands.GetAlarmShutdownCommand, 0))
                     {
                         string msg = string.Format(Texts.GetData, i + 1);
-                        dr = XtraMessageBox.Show(UserLookAndFeel.Default, msg, Texts.WarningTitle, MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Warning);
+                        dr = XtraMessageBox.Show(UserLookAndFeel.Default, msg, RetrieveCaptionString, MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Warning);
                         // Checked after the dialog closes so that a cancel made while the prompt
                         // was open takes effect right away.
                         token.ThrowIfCancellationRequested();
@@ -156,12 +208,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 if (dr == DialogResult.Abort) return false;
 
-                // Counts the sending counter even though this is a request, so progress comes from
-                // the sending total.
-                WorkerParameters.CurrentSending_Packet_Count = WorkerParameters.CurrentSending_Packet_Count + 1;
-                // Integer division. For example, with 40 total packets, 10 sent gives 25. A total
-                // of zero would throw.
-                WorkerParameters.Progress_Percent = (WorkerParameters.CurrentSending_Packet_Count * 100) / WorkerParameters.Total_Sending_Packets;
+                PacketsFinished = PacketsFinished + 1;
+                // Integer division, in hundredths of a percent. For example, with 40 total
+                // packets, 10 done gives 2500. A total of zero would throw.
+                ReportProgress((short) ((PacketsFinished * 10000) / PacketsTotal));
             }
             return true;
         }
@@ -170,21 +220,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         protected override bool RequestIpcPidPackets(CancellationToken token)
         {
-            // Unused for electric units; false is returned after the cancel check.
+            // Unused for electric units; the sequence goes on after the cancel check.
             token.ThrowIfCancellationRequested();
-            return false;
+            return true;
         }
 
         protected override bool RequestIpcShiftPacket(CancellationToken token)
             {
                 token.ThrowIfCancellationRequested();
-                return false;
+                return true;
             }
 
         protected override bool RequestIpcSafetyStartPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            return false;
+            return true;
         }
 
         // **** Send Functions ****
@@ -192,13 +242,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected override bool SendIpcShiftPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            return false;
+            return true;
         }
 
         protected override bool SendIpcSafetyStartPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -219,11 +269,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         dr = DialogResult.OK;
                         // **** Retry the set command
-                        if (! SetIpcData(SeIpcAddr, i, (byte) ValdeNorCommands.SetAlarmShutdownCommand, 0))
+                        if (! SendParameterPacket(SeIpcAddr, i, (byte) ValdeNorCommands.SetAlarmShutdownCommand, 0))
                         {
                             // **** Writing or Reading of Alarm/Shutdown Limits did not succeed, so confirm with the user before aborting
                             var msg = string.Format(Texts.SendData, i + 1);
-                            dr = XtraMessageBox.Show(UserLookAndFeel.Default, msg, Texts.CommErrorTitle, MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Error);
+                            dr = XtraMessageBox.Show(UserLookAndFeel.Default, msg, LoadCaptionString, MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
                     } while (dr == DialogResult.Retry);
@@ -234,8 +284,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // Ignore is implicit.
                 }
 
-                WorkerParameters.CurrentSending_Packet_Count = WorkerParameters.CurrentSending_Packet_Count + 1;
-                WorkerParameters.Progress_Percent = (WorkerParameters.CurrentSending_Packet_Count * 100) / WorkerParameters.Total_Sending_Packets;
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short) ((PacketsFinished * 10000) / PacketsTotal));
             }
             return true;
         }
@@ -245,7 +295,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected override bool SendIpcPidPackets(CancellationToken token)
             {
                 token.ThrowIfCancellationRequested();
-                return false;
+                return true;
             }
 
         #endregion
@@ -258,12 +308,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// The EFlow2 block is optional. If it is missing, the current pump values and EFlow2Exist
+        /// The EFlow2 block is optional. If it is missing, the current pump values and PcpAvailable
         /// are left unchanged; if it is present, each missing child falls back to a fixed default.
         /// </summary>
         protected override void ReadIpcPcpParameters(XmlDocument paraDoc)
         {
-            const string xmlpath = "//Auxiliary/EFlow2";
+            const string xmlpath = "//EFlow2";
 
             var collectnode = paraDoc.SelectSingleNode(xmlpath);
 
@@ -272,14 +322,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Set as soon as the block exists, so the block is saved again even if all of its
                 // children were defaulted.
-                EFlow2Exist = true;
+                PcpAvailable = true;
 
                 // If yes, read the rest of PcpSettings.
                 string xpath = xmlpath + "/NumberOfPlungers";
                 var xnode = paraDoc.SelectSingleNode(xpath);
                 // Parsed with the current culture. A non-numeric value throws, and the caller's
                 // catch turns that into a failed read.
-                electricPcp.NumberOfPlungers = xnode != null ? (byte)(Byte.Parse(xnode.InnerText)) : 1;
+                electricPcp.NumberOfPlungers = xnode != null ? (byte)(Byte.Parse(xnode.InnerText)) : (byte)1;
 
                 xpath = xmlpath + "/PumpGearRatio";
                 xnode = paraDoc.SelectSingleNode(xpath);
@@ -344,7 +394,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected override void SaveIpcPcpParameters(XmlWriter writer)
         {
-            if (EFlow2Exist)
+            if (PcpAvailable)
             {
                 writer.WriteStartElement("EFlow2");
 
@@ -402,7 +452,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         protected override int LoadPcpBuffer()
         {
-            return SscpManager.GetBytes(electricPcp, ParameterBuffer);
+            return SscpManager.GetBytes(electricPcp, DataBufffer);
         }
 
         protected override int LoadAlarmShutdownLimitsBuffer(byte chnum)
@@ -410,24 +460,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var totalbytes = 0;
             // Slot numbers past the array give zero bytes instead of throwing.
             if (chnum < MaxAlarmShutdowns)        // One packet allocated for each alarm/shutdown limit message
-                totalbytes = SscpManager.GetBytes(AlarmShutdowns[chnum], ParameterBuffer);
+                totalbytes = SscpManager.GetBytes(AlarmShutdowns[chnum], DataBufffer);
 
             return totalbytes;
         }
 
         protected override void UnloadPcpBuffer()
         {
-            // Decoding pump data from the board sets EFlow2Exist, so the pump block is saved from
+            // Decoding pump data from the board sets PcpAvailable, so the pump block is saved from
             // then on.
-            electricPcp = SscpManager.FromBytes<ElectricPcp>(ParameterBuffer, 0);
-            EFlow2Exist = true;
+            electricPcp = SscpManager.FromBytes<ElectricPcp>(DataBufffer, 0);
+            PcpAvailable = true;
         }
 
         protected override void UnloadAlarmShutdownLimitsBuffer(byte chnum)
         {
             if (chnum < MaxAlarmShutdowns)        // One packet allocated for each alarm/shutdown limit message
             {
-                AlarmShutdowns[chnum] = SscpManager.FromBytes<AlarmShutdown>(ParameterBuffer, 0);
+                AlarmShutdowns[chnum] = SscpManager.FromBytes<AlarmShutdown>(DataBufffer, 0);
                 // Marks the slot as received so it is saved to file and sent back to the board.
                 BitmapAlarmShutdowns |= (uint) (1L << (chnum % 32));
             }

@@ -19,18 +19,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
     }
 
 
+    protected string UnitIndex { get; set; }
+    protected int HmiBootCrcQ { get; set; }
+    protected string ConfigFilePath { get; set; }
+    protected int CommIndex { get; set; }
+    protected int UnitFeatureSet { get; set; }
+
+
     public override bool ControllerIpAddressConfigEnabled() {
-      return SupportsFeature("A");
+      return IsFeatureEnabled("A");
     }
 
 
     public override bool HmiIpAddressesRetrievalEnabled() {
-      return SupportsFeature("C");
+      return IsFeatureEnabled("C");
     }
 
 
     public override bool Eb07VersionRetrievalEnabled() {
-      return SupportsFeature("C");
+      return IsFeatureEnabled("C");
     }
 
 
@@ -89,7 +96,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
 
     protected override void ReadIpcPumpId(XmlDocument paraDoc) {
-      var node = paraDoc.SelectSingleNode("/ParameterSet/PumpID");
+      var node = paraDoc.SelectSingleNode("//ipcparameters/PumpID");
       if (node == null) {
         return;
       }

@@ -10,12 +10,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
     public IpcUnicode(MainForm context, SynchronizationContext uicontext)
         : base(context, uicontext)
     {
-      // The "81" level and 180 price format identify this controller type.
+      // The "81" level and 160 price format identify this controller type.
       HmiLevel = "81"; // Hmi Level of this IPC
-      priceFormat = (ushort)180; // Price Format of this IPC.
+      priceFormat = (ushort)160; // Price Format of this IPC.
 
       Description = "Price Format: " + PriceFormat + " (Unicode)";
     }
+
+    private ushort priceFormat;
+
+    protected ushort PriceFormat { get { return priceFormat; } }
 
     public override bool UnitTypesMatch()
     {
@@ -50,7 +54,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
     protected override void ReadIpcPumpId(XmlDocument paraDoc)
     {
-        XmlNode PumpId_Node = paraDoc.SelectSingleNode("/pppparameters/logIpc/PumpId");
+        XmlNode PumpId_Node = paraDoc.SelectSingleNode("//ipcparameters/PumpId");
         if (PumpId_Node == null) return;
 
         PumpIdAvailable = true;

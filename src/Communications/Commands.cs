@@ -472,6 +472,40 @@ namespace ParameterLoadingUtility.Communications
         public float AvgMissTime;
     }
 
+    // Ipc family (IpcElectric): pump geometry, alarm/shutdown limit slots, SCC settings and product types
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct ElectricPcp
+    {
+        public byte NumberOfPlungers;
+        public float PumpGearRatio;
+        public float Stroke;
+        public float Bore;
+        public float PumpEfficiency;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct AlarmShutdown
+    {
+        public float ShutdownLimit;
+        public float AlarmLimit;
+    }
+
+    public struct SccSettings
+    {
+        public UInt16 UnitType;
+    }
+
+    public static class Common
+    {
+        public enum ProductType
+        {
+            V805,
+            MJ810i,
+            V808,
+            Blender
+        }
+    }
+
     // general task switching data structures
     public struct TaskSwitchingData
     {

@@ -26,6 +26,8 @@ namespace ParameterLoadingUtility.Forms
     {
         #region Constants
 
+        public const string OpenCaption = "Open Parameter File";
+
         /// <summary>
         /// Header and data formats must keep the same column widths so the columns line up. Here
         /// they are 30+5+15+15+15+15 = 95 characters.
@@ -305,7 +307,7 @@ namespace ParameterLoadingUtility.Forms
             // 
             this.openFileDialog1.DefaultExt = "xml";
             this.openFileDialog1.Filter = "XML files (*.xml)|*.xml|All files (*.*)|*.*";
-            this.openFileDialog1.Title = "Open Parameter File";
+            this.openFileDialog1.Title = OpenCaption;
             // 
             // saveFileDialog1
             // 
@@ -1211,6 +1213,16 @@ namespace ParameterLoadingUtility.Forms
         {
             switch (unitType)
             {
+                case UnitType.Ipc:
+                    return new Ipc(this, this.uiContext);
+                case UnitType.IpcEncrypted:
+                    return new IpcEncrypted(this, this.uiContext);
+                case UnitType.IpcElectric:
+                    return new IpcElectric(this, this.uiContext);
+                case UnitType.IpcUnicode:
+                    return new IpcUnicode(this, this.uiContext);
+                case UnitType.IpcUnicodeEncrypted:
+                    return new IpcUnicodeEncrypted(this, this.uiContext);
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }

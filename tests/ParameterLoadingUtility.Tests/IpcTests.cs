@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using ParameterLoadingUtility.Communications;
+using ParameterLoadingUtility.Forms;
+using ParameterLoadingUtility.Interfaces;
+using Xunit;
+
+namespace ParameterLoadingUtility.Tests
+{
+    /// <summary>
+    /// The Ipc family (unit types 1 to 5) as the main window creates it, on the PCAN stand-in.
+    /// </summary>
+    public class IpcTests : IDisposable
+    {
+        private readonly string file = Path.Combine(Path.GetTempPath(), "ipc-" + Guid.NewGuid().ToString("N") + ".xml");
+
+        public void Dispose()
+        {
+            File.Delete(file);
+        }
+
+        [Theory]
+        [InlineData(1, "IpcDevice", false, false, false, true, false)]
+        [InlineData(2, "IpcDeviceEncrypted", true, true, true, true, true)]
+        [InlineData(3, "IpcElectric", false, true, true, false, false)]
+        [InlineData(4, "IpcUnicode", true, true, false, false, false)]
+        [InlineData(5, "IpcUnicodeEncrypted", true, true, true, true, true)]
+        public void SearchFindsTheUnitWithTheItemsItsSwitchesEnable(int type, string name, bool ip, bool hmi, bool eb07, bool can, bool trace)
+        {
+            using (var driver = new MainFormDriver(Memory(type)))
+            {
+                Assert.Equal("Brivilix " + name + " controller found.", driver.LastMessage);
+                Assert.StartsWith(((UnitType)type).ToString(), driver.StatusText);
+                Assert.Contains("Controller 0.0.0.0: Major Version Number = 5.2.1", driver.Results);
+                Assert.Equal(new[] { ip, hmi, eb07, can, trace, true }, new[]
+                {
+                    driver.Enabled("Controller", "Controller IP Address"), driver.Enabled("Controller", "HMI IP Address"),
+                    driver.Enabled("Controller", "EB07 Version"), driver.Enabled("Controller", "CAN Status"),
+                    driver.Enabled("Profiling", "Task Switching Trace Recording"), driver.Ui(() => driver.Form.Controls.Find("groupBoxParameters", true).Single().Enabled)
+                });
+                Assert.False(driver.Enabled("Profiling", "Run Profiling"));
+            }
+        }
+
+        [Theory]
+        [InlineData(1, true, "<pumpid>PUMP-09</pumpid><pumpcontrolparams><numberofplungers>5</numberofplungers></pumpcontrolparams><pids><pid8><kp>2.5</kp></pid8></pids>", 0x1F, 7, 0, "00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 20 40 00 00 00 00 00 00 00 00")]
+        [InlineData(3, true, "<pumpid>PUMP-09</pumpid><EFlow2><Stroke>7.5</Stroke></EFlow2><AlarmAndShutdownLimits><ID20><Shutdown_Limit>7.5</Shutdown_Limit></ID20></AlarmAndShutdownLimits>", 0x1E, 19, 2, "00 00 F0 40 00 00 00 00")]
+        [InlineData(4, true, "<PumpId>Q9-é</PumpId><pumpcontrolparams/>", 0x20, 0, 0, "51 00 39 00 2D 00 E9 00 00")]
+        [InlineData(5, false, "<PumpID>Q9-é</PumpID><pumpcontrolparams/>", 0x20, 0, 0, "51 00 39 00 2D 00 E9 00 00")]
+        public void LoadSendsTheFileAndSavesToEepromLast(int type, bool typesMatch, string own, int pk, int ch, int el, string payload)
+        {
+            using (var driver = new MainFormDriver("02 80 07 05: 0" + type))
+            {
+                var unit = driver.Form.State;
+                var progress = new List<short>();
+                unit.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
+                File.WriteAllText(file, "<ipcparameters><pumpAddress>9</pumpAddress><pumpidutf8>Pumpe-ö</pumpidutf8><opttriphabled>5</opttriphabled>" +
+                                        "<tripshutdownlimits><trip16>7.5</trip16></tripshutdownlimits>" + own + "</ipcparameters>");
+
+                Assert.True(Load(unit, CancellationToken.None));
+
+                Assert.Equal(typesMatch, unit.UnitTypesMatch());
+                Assert.Equal(payload, Stored(pk, ch, el));
+                Assert.Equal("00 00 F0 40", Stored(0x13, 15, 0));
+                Assert.Equal("50 75 6D 70 65 2D C3 B6 00", Stored(0x21, 0, 0));
+                Assert.Equal(2, Stored(0x22, 1, 0).Length);
+                Assert.Equal(10000, driver.Ui(() => progress.Max()));
+                Assert.Equal(progress.Count, progress.Distinct().Count());
+            }
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void CancelStopsTheLoadPartWayBeforeTheEepromSave(int type)
+        {
+            using (var driver = new MainFormDriver("02 80 07 05: 0" + type))
+            {
+                File.WriteAllText(file, "<ipcparameters><pumpAddress>9</pumpAddress><pumpid>PUMP-09</pumpid></ipcparameters>");
+                var cancel = new CancellationTokenSource();
+                cancel.Cancel();
+
+                var error = Assert.Throws<AggregateException>(() => Load(driver.Form.State, cancel.Token));
+
+                Assert.IsAssignableFrom<OperationCanceledException>(error.InnerException);
+                Assert.Equal("09 00 00 00", Stored(0x12, 0, 0));
+                Assert.Equal(string.Empty, Stored(0x20, 0, 0));
+                Assert.Equal(string.Empty, Stored(0x22, 1, 0));
+            }
+        }
+
+        [Theory]
+        [InlineData(1, "<pumpid>PUMP-07</pumpid>", "PUMP-07", "PUMP-09")]
+        [InlineData(3, "<Stroke>8.00</Stroke>", "PUMP-07", "PUMP-09")]
+        [InlineData(4, "<PumpId>P7-ü</PumpId>", "P7-ü", "Q9-é")]
+        [InlineData(5, "<PumpID>P7-ü</PumpID>", "P7-ü", "Q9-é")]
+        public void RetrieveSavesAFileThatLoadAndRetrieveGiveBack(int type, string saved, string pumpId, string newPumpId)
+        {
+            using (var driver = new MainFormDriver(Memory(type)))
+            {
+                var unit = driver.Form.State;
+                var progress = new List<short>();
+                unit.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
+                var first = Retrieve(unit);
+                Assert.Contains(saved, first);
+                Assert.Equal(10000, driver.Ui(() => progress.Max()));
+
+                File.WriteAllText(file, first.Replace(pumpId, newPumpId), Encoding.UTF8);
+                Assert.True(Load(unit, CancellationToken.None));
+
+                Assert.Equal(Undated(first.Replace(pumpId, newPumpId)), Undated(Retrieve(unit)));
+            }
+        }
+
+        [Fact]
+        public void RetrieveFailsWhenTheControllerHasNoPumpControlParameters()
+        {
+            using (var driver = new MainFormDriver(Memory(1).Where(r => !r.StartsWith("1B")).ToArray()))
+            {
+                Assert.False(Task.Run(() => driver.Form.State.RequestStwParameters(CancellationToken.None)).Result);
+                Assert.Equal("Timeout requesting PCP from device.", driver.LastMessage);
+            }
+        }
+
+        [Fact]
+        public void LoadRefusesAFileOfAnotherKindOrAValueOutOfRange()
+        {
+            using (var driver = new MainFormDriver("02 80 07 05: 01"))
+            {
+                var unit = driver.Form.State;
+                unit.XmlFileName = file;
+                File.WriteAllText(file, "TimeStamp,TaskID\r\n1000,0\r\n");
+                Assert.False(unit.ReadParameterFile());
+                Assert.Contains("root level", driver.LastMessage);
+
+                File.WriteAllText(file, "<ipcparameters><pumpAddress>300</pumpAddress></ipcparameters>");
+                Assert.False(unit.ReadParameterFile());
+                Assert.Contains("too large", driver.LastMessage);
+            }
+        }
+
+        [Fact]
+        public void ControllerItemsShowAndSetWhatTheControllerHolds()
+        {
+            using (var driver = new MainFormDriver(Memory(2)))
+            {
+                driver.Click("Controller", "HMI IP Address");
+                Assert.Equal(new[] { " 192.168.11.20", " 192.168.11.21" }, driver.Results.Where(l => l.StartsWith(" 192")));
+                driver.Click("Controller", "EB07 Version");
+                Assert.Contains("EB07 Version: 2.1", driver.Results);
+                driver.Click("Controller", "CAN Status");
+                Assert.Contains("BrivilixUnit Total Frame Count: 22\t\tFrames with APDU Error  : ??", driver.Results);
+
+                driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click("Controller", "Controller IP Address"))));
+                MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<IpAddressForm>().Any(f => f.Visible)));
+                var octets = driver.Ui(() =>
+                {
+                    var form = Application.OpenForms.OfType<IpAddressForm>().Single();
+                    var boxes = MainFormDriver.Find<TextBox>(form).OrderBy(b => b.Left).ToArray();
+                    var shown = boxes.Select(b => b.Text).ToArray();
+                    boxes[3].Text = "42";
+                    form.BeginInvoke(new MethodInvoker(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == "SET IP ADDR").PerformClick()));
+                    return shown;
+                });
+                Assert.Equal(new[] { "192", "168", "11", "99" }, octets);
+                MainFormDriver.WaitFor(() => driver.Results.Contains("Controller IP Address successfully reconfigured"));
+                Assert.Equal("2A 0B A8 C0", Stored(0x30, 1, 0));
+            }
+        }
+
+        [Fact]
+        public void TaskSwitchingTraceIsRetrievedAndSaved()
+        {
+            using (var driver = new MainFormDriver(Memory(2)))
+            {
+                var unit = driver.Form.State;
+                Assert.True(Task.Run(() => unit.RequestTaskesSwitchingTrace(CancellationToken.None)).Result);
+                unit.XmlFileName = file;
+                unit.SaveTaskesSwitchingTraceFile();
+
+                var lines = File.ReadAllLines(file);
+                Assert.Equal(new[] { "TimeStamp,TaskID", "1000,0", "1020,2" }, lines.Take(3));
+                Assert.Equal(new[] { "6000,0", "6020,2" }, lines.Skip(271).Take(2));
+                Assert.Equal(new[] { "6280,3", "0,0" }, lines.Skip(285).Take(2));
+                Assert.Equal(4001, lines.Length);
+            }
+        }
+
+        private bool Load(IBrivilixUnit unit, CancellationToken token)
+        {
+            unit.XmlFileName = file;
+            Assert.True(unit.ReadParameterFile());
+            return Task.Run(() => unit.SetStwParameters(token)).Result;
+        }
+
+        private string Retrieve(IBrivilixUnit unit)
+        {
+            Assert.True(Task.Run(() => unit.RequestStwParameters(CancellationToken.None)).Result);
+            unit.XmlFileName = file;
+            unit.SaveParameterFile();
+            return File.ReadAllText(file);
+        }
+
+        private static string[] Undated(string xml)
+        {
+            return xml.Split('\n').Where(l => !l.Contains("Generated on:")).ToArray();
+        }
+
+        private static string Stored(int pk, int ch, int el)
+        {
+            Assert.True(SscpManager.Instance.SendSscpQuery((byte)pk, (byte)ch, (byte)el, 0));
+            var buffer = new byte[ControllerSscpSww.RXDBLEN];
+            SscpManager.Instance.GetQueryReplyPacket(out _, out _, out _, out _, buffer, out byte len);
+            return BitConverter.ToString(buffer, 0, len).Replace('-', ' ');
+        }
+
+        private static string Record(int pk, int ch, int el, IEnumerable<byte> payload)
+        {
+            return string.Format("{0:X2} {1:X2} {2:X2} 00: {3}", pk, ch, el, BitConverter.ToString(payload.ToArray()).Replace('-', ' '));
+        }
+
+        private static byte[] Bytes(params object[] values)
+        {
+            return values.SelectMany(v => v is float ? BitConverter.GetBytes((float)v) : v is int ? BitConverter.GetBytes((int)v) :
+                                          v is short ? BitConverter.GetBytes((short)v) : v is string ? Encoding.UTF8.GetBytes((string)v) : (byte[])v).ToArray();
+        }
+
+        /// <summary>
+        /// A controller of the given type holding one channel of each kind (the last one), the
+        /// controller items and two trace packets.
+        /// </summary>
+        private static string[] Memory(int type)
+        {
+            Func<int, IEnumerable<byte>> trace = start => Enumerable.Range(0, 30).SelectMany(i => Bytes(start + 10 * i, new byte[] { (byte)(i % 5), 0, 0, 0 }));
+            var records = new List<string>
+            {
+                "02 80 07 05: 0" + type, Record(0x10, 0, 0, Bytes("5.2.1")), Record(0x11, 0, 0, Bytes((short)3)), Record(0x12, 0, 0, Bytes(7)),
+                Record(0x13, 15, 0, Bytes(101.5f)), Record(0x14, 15, 0, Bytes(200f, 10f)), Record(0x15, 0, 0, Bytes((short)0x1234)),
+                Record(0x16, 15, 0, Bytes((short)10, new byte[1])), Record(0x17, 7, 0, Bytes((short)20, new byte[1])),
+                Record(0x18, 7, 0, Bytes(new byte[] { 0, 3 }, 1.25f, 500f, 5f)), Record(0x19, 7, 0, Bytes(new byte[] { 0, 2 }, 0.5f, 1.5f, 0f, 0f, 20f, 4f, 100f, 0f)),
+                Record(0x1A, 11, 0, Bytes(new byte[] { 0, 4 }, 0.25f, 2f, 0f, 0f, 20f, 4f, 1000f, 0f)),
+                Record(0x20, 0, 0, type >= 4 ? Bytes(Encoding.Unicode.GetBytes("P7-ü"), new byte[1]) : Bytes("PUMP-07\0")), Record(0x21, 0, 0, Bytes("Pumpe-ä\0")),
+                Record(0x30, 1, 0, Bytes(unchecked((int)0xC0A80B63))), Record(0x30, 3, 0, Bytes(0x05000000, new byte[60])),
+                Record(0x30, 4, 0, Bytes("192.168.11.20", new byte[35], "192.168.11.21", new byte[35])), Record(0x31, 1, 0, Bytes("Version=STWAC00xE-2.1;Date=020218")),
+                Record(0x23, 0, 0, trace(1000)), Record(0x23, 2, 30, trace(6000)),
+            };
+            if (type == 3)
+            {
+                records.AddRange(new[] { Record(0x1B, 0, 0, Bytes(new byte[] { 3 }, 4.5f, 8f, 5.25f, 0.85f)), Record(0x1E, 19, 1, Bytes(95f, 85f)) });
+            }
+            else
+            {
+                records.AddRange(new[]
+                {
+                    Record(0x1B, 0, 0, Bytes(new byte[] { 1, 2, 3, 0, 0, 0, 0, 0x28, 0x23, 5, 0, 0, 0 }, new byte[28], 4.5f, 8f, 5.25f, 0.85f)),
+                    Record(0x1C, 0, 0, Bytes(new byte[] { 1 }, new byte[7])), Record(0x1D, 0, 0, Bytes(new byte[] { 1 }, new byte[7])),
+                    Record(0x1F, 7, 0, Bytes((short)0, 0f, 0f, 0.75f, 0f, 0f, 1.5f, 0.25f, 0.125f)),
+                });
+            }
+
+            return records.ToArray();
+        }
+    }
+}
