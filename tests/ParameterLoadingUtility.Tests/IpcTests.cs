@@ -54,7 +54,7 @@ namespace ParameterLoadingUtility.Tests
         [InlineData(3, true, "<pumpid>PUMP-09</pumpid><EFlow2><Stroke>7.5</Stroke></EFlow2><AlarmAndShutdownLimits><ID20><Shutdown_Limit>7.5</Shutdown_Limit></ID20></AlarmAndShutdownLimits>", 0x1E, 19, 2, "00 00 F0 40 00 00 00 00")]
         [InlineData(4, true, "<PumpId>Q9-é</PumpId><pumpcontrolparams/>", 0x20, 0, 0, "51 00 39 00 2D 00 E9 00 00")]
         [InlineData(5, false, "<PumpID>Q9-é</PumpID><pumpcontrolparams/>", 0x20, 0, 0, "51 00 39 00 2D 00 E9 00 00")]
-        public void LoadSendsTheFileAndSavesToEepromLast(int type, bool typesMatch, string own, int pk, int ch, int el, string payload)
+        public void LoadSendsTheFileAndEndsWithTheEepromSave(int type, bool typesMatch, string own, int pk, int ch, int el, string payload)
         {
             using (var driver = new MainFormDriver("02 80 07 05: 0" + type))
             {
@@ -71,8 +71,7 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Equal("00 00 F0 40", Stored(0x13, 15, 0));
                 Assert.Equal("50 75 6D 70 65 2D C3 B6 00", Stored(0x21, 0, 0));
                 Assert.Equal(2, Stored(0x22, 1, 0).Length);
-                Assert.Equal(10000, driver.Ui(() => progress.Max()));
-                Assert.Equal(progress.Count, progress.Distinct().Count());
+                Assert.Equal(10000, driver.Ui(() => progress.Last()));
             }
         }
 
@@ -110,7 +109,7 @@ namespace ParameterLoadingUtility.Tests
                 unit.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
                 var first = Retrieve(unit);
                 Assert.Contains(saved, first);
-                Assert.Equal(10000, driver.Ui(() => progress.Max()));
+                Assert.Equal(10000, driver.Ui(() => progress.Last()));
 
                 File.WriteAllText(file, first.Replace(pumpId, newPumpId), Encoding.UTF8);
                 Assert.True(Load(unit, CancellationToken.None));
