@@ -26,6 +26,8 @@ namespace ParameterLoadingUtility.Forms
     {
         #region Constants
 
+        public const string OpenCaption = "Open Parameter File";
+
         /// <summary>
         /// Header and data formats must keep the same column widths so the columns line up. Here
         /// they are 30+5+15+15+15+15 = 95 characters.
@@ -313,7 +315,7 @@ namespace ParameterLoadingUtility.Forms
             // 
             this.openFileDialog1.DefaultExt = "xml";
             this.openFileDialog1.Filter = "XML files (*.xml)|*.xml|All files (*.*)|*.*";
-            this.openFileDialog1.Title = "Open Parameter File";
+            this.openFileDialog1.Title = OpenCaption;
             // 
             // saveFileDialog1
             // 
@@ -1237,6 +1239,17 @@ namespace ParameterLoadingUtility.Forms
                 case UnitType.CasCx10:
                 case UnitType.Hydrator8Chem:
                     return new Cas(this, (ushort)unitType, this.uiContext);
+
+                case UnitType.Ipc:
+                    return new Ipc(this, this.uiContext);
+                case UnitType.IpcEncrypted:
+                    return new IpcEncrypted(this, this.uiContext);
+                case UnitType.IpcElectric:
+                    return new IpcElectric(this, this.uiContext);
+                case UnitType.IpcUnicode:
+                    return new IpcUnicode(this, this.uiContext);
+                case UnitType.IpcUnicodeEncrypted:
+                    return new IpcUnicodeEncrypted(this, this.uiContext);
 
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
