@@ -481,6 +481,10 @@ public void SearchForConnectedFracUnit()
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.Esx), Owner.uiContext);
         break;
 
+    case UnitType.Mc120Mixer:
+        Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.BlenderChem, 0, (int) SscpManager.UnitTypeId), Owner.uiContext);
+        break;
+
     default:
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.BlenderChem, false), Owner.uiContext);
         break;
@@ -709,9 +713,9 @@ protected void SaveBrivilixUnitInfo(XmlWriter writer)
     // UnitTypesMatch compares the two.
     writer.WriteElementString("Type", UnitTypeIdSaved.ToString(CultureInfo.InvariantCulture));
     writer.WriteElementString("SubTypeName", UnitSubTypeName);
-    // The whole 16-byte buffer is written as ASCII, padding included, unlike UnitFirmwareVersion,
-    // which trims it and decodes with Encoding.Default.
-    writer.WriteElementString("Magician", Encoding.ASCII.GetString(FirmwareVer, 0, FirmwareVer.Length));
+    // The 16-byte buffer is written as ASCII up to its first zero byte, since XmlWriter refuses
+    // the zero padding; UnitFirmwareVersion trims it and decodes with Encoding.Default instead.
+    writer.WriteElementString("Magician", SscpManager.ByteArrayToStr(FirmwareVer, FirmwareVer.Length, Encoding.ASCII));
     writer.WriteEndElement();
     }
 

@@ -34,6 +34,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private const int MaxMixerAins = 36;
         private const int MaxMixerDevices = 28;
 
+        /// <summary>
+        /// Packet 0x3F reaches the protected buffers: chnum picks the buffer and elenum the offset
+        /// in it. Buffer 0 holds the task switching trace. Max control commands share the chem
+        /// buffer. Chemical packets are numbered from ProtOfsetMixerChemical + 1.
+        /// </summary>
+        private const byte ProtBuffChem = 0x01;
+        private const byte ProtBuffPaddleSetpoint = 0x02;
+        private const byte ProtBuffMixAlarm = 0x03;
+        private const byte ProtBuffMixMaxCmd = ProtBuffChem;
+        private const byte ProtOfsetMixerChemical = 0x0B;
+
         private MaxPlus1CtrlCmds maxCtrlCommands;
         private bool maxCtrlCmdsAvailable;
 
@@ -296,8 +307,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 "H2O2 BCU"
             };
 
-            // Used as passed in. UnitTypesMatch checks MainFormUnitType, not this value.
-            UnitType = unitType;
+            // The unit's own type, written to the saved file. UnitTypesMatch checks the type
+            // read back from a file.
+            UnitTypeIdSaved = unitType;
 
             // AccStageVersion2 is indexed as a value array, so each element's Loading array has to
             // be allocated here. Reads and packet unpacking write into it later.
@@ -318,27 +330,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             requestErrorMsgBase = "Error requesting mixer ";
             loadErrorMsgBase = "Error loading mixer ";
 
-            Title = "MC-120W";
-
-            // Every request, load and STW bitmap starts empty until a read or request fills it in.
-            RequestBitmap = 0x0000000000000000;
-            LoadBitmap = 0x0000000000000000;
-            StwBitmap = 0x0000000000000000;
-            FirmwareBitmap = 0x0000000000000000;
-            FirmwareInfoAvailable = false;
-            StwParaAvailable = false;
+            UnitTypeName = "MC-120W";
         }
 
         #region Save Parameters
         /// <summary>
-        /// Writes the element even when no units are known, so the file always has the node. The
-        /// reader treats the node's presence as "available".
+        /// Writes the element only when the units are known, because the reader treats the node's
+        /// presence as "available".
         /// </summary>
         private void SaveMixerHmiDisplayUnits(XmlWriter writer)
         {
-            writer.WriteStartElement("hmiDisplayUnits");
-            if (HmiDisplayUnitsAvailable)
+            if (DisplayUnitsAvailable)
             {
+                writer.WriteStartElement("hmiDisplayUnits");
                 writer.WriteStartElement("suctionDischarge");
                 writer.WriteAttributeString("name", "kPa");
                 // InvariantCulture keeps the number format the same on any Windows locale.
@@ -366,12 +370,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteAttributeString("name", "None");
                 writer.WriteString(mixerDisplayUints.DensityOrMc120Mds.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
+                writer.WriteEndElement();
             }
-            writer.WriteEndElement();
         }
 
         /// <summary>
-        /// Only channels whose bit is set in MixerAinMap are saved. A channel never received from
+        /// Only channels whose bit is set in BitmapAnalogIns are saved. A channel never received from
         /// the controller or the file leaves no element.
         /// </summary>
         private void SaveMixerAnalogInSetting(XmlWriter writer)
@@ -380,7 +384,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxMixerAins; ++i)
             {
                 // The bit index is masked to 0..63 so the shift stays within the ulong width.
-                if ((MixerAinMap & ((ulong)1 << (i & 0x3F))) == 0) continue;
+                if ((BitmapAnalogIns & ((ulong)1 << (i & 0x3F))) == 0) continue;
 
                 // Element names are "aininfo0" plus the 1-based index, so channel 9 gives
                 // "aininfo010". The reader builds the names the same way, so the two must change
@@ -388,17 +392,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteStartElement("aininfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", ainDescriptions[i]);
 
-                writer.WriteElementString("AioStatus", MixerAinInfos[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("AvgCounts", MixerAinInfos[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AioStatus", AnalogIns[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AvgCounts", AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
                 // "E16" writes a float with enough digits to parse back to the same value.
-                writer.WriteElementString("Coefficient0", MixerAinInfos[i].Coefficient0.ToString("E16"));
-                writer.WriteElementString("Coefficient1", MixerAinInfos[i].Coefficient1.ToString("E16"));
-                writer.WriteElementString("Coefficient2", MixerAinInfos[i].Coefficient2.ToString("E16"));
-                writer.WriteElementString("Coefficient3", MixerAinInfos[i].Coefficient3.ToString("E16"));
-                writer.WriteElementString("HighLimit", MixerAinInfos[i].HighLimit.ToString("E16"));
-                writer.WriteElementString("LowLimit", MixerAinInfos[i].LowLimit.ToString("E16"));
-                writer.WriteElementString("MaximumInEngUnit", MixerAinInfos[i].MaximumInEngUnit.ToString("E16"));
-                writer.WriteElementString("MinimumInEngUnit", MixerAinInfos[i].MinimumInEngUnit.ToString("E16"));
+                writer.WriteElementString("Coefficient0", AnalogIns[i].Coefficient0.ToString("E16"));
+                writer.WriteElementString("Coefficient1", AnalogIns[i].Coefficient1.ToString("E16"));
+                writer.WriteElementString("Coefficient2", AnalogIns[i].Coefficient2.ToString("E16"));
+                writer.WriteElementString("Coefficient3", AnalogIns[i].Coefficient3.ToString("E16"));
+                writer.WriteElementString("HighLimit", AnalogIns[i].HighLimit.ToString("E16"));
+                writer.WriteElementString("LowLimit", AnalogIns[i].LowLimit.ToString("E16"));
+                writer.WriteElementString("MaximumInEngUnit", AnalogIns[i].MaximumInEngUnit.ToString("E16"));
+                writer.WriteElementString("MinimumInEngUnit", AnalogIns[i].MinimumInEngUnit.ToString("E16"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -410,31 +414,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxMixerAouts; ++i)
             {
                 // The uint map uses a 0..31 mask, which is enough for 16 analog outputs.
-                if ((MixerAoutMap & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((BitmapAnalogOuts & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("aoutinfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", aoutDescriptions[i]);
 
-                writer.WriteElementString("AioStatus", MixerAoutInfos[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("AvgCounts", MixerAoutInfos[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("Coefficient0", MixerAoutInfos[i].Coefficient0.ToString("E16"));
+                writer.WriteElementString("AioStatus", AnalogOuts[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AvgCounts", AnalogOuts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("Coefficient0", AnalogOuts[i].Coefficient0.ToString("E16"));
                 writer.WriteStartElement("Coefficient1");
-                writer.WriteString(MixerAoutInfos[i].Coefficient1.ToString("E16"));
+                writer.WriteString(AnalogOuts[i].Coefficient1.ToString("E16"));
                 writer.WriteEndElement();
                 writer.WriteStartElement("Coefficient2");
                 if (!aoutDescriptions[i].Contains("Unused"))
                     writer.WriteAttributeString("name", "Unused");
-                writer.WriteString(MixerAoutInfos[i].Coefficient2.ToString("E16"));
+                writer.WriteString(AnalogOuts[i].Coefficient2.ToString("E16"));
                 writer.WriteEndElement();
                 writer.WriteStartElement("Coefficient3");
                 if (!aoutDescriptions[i].Contains("Unused"))
                     writer.WriteAttributeString("name", "Unused");
-                writer.WriteString(MixerAoutInfos[i].Coefficient3.ToString("E16"));
+                writer.WriteString(AnalogOuts[i].Coefficient3.ToString("E16"));
                 writer.WriteEndElement();
-                writer.WriteElementString("HighLimit", MixerAoutInfos[i].HighLimit.ToString("E16"));
-                writer.WriteElementString("LowLimit", MixerAoutInfos[i].LowLimit.ToString("E16"));
-                writer.WriteElementString("MaximumInEngUnit", aoutputs_[i].MaximumInEngUnit.ToString("E16"));
-                writer.WriteElementString("MinimumInEngUnit", aoutputs_[i].MinimumInEngUnit.ToString("E16"));
+                writer.WriteElementString("HighLimit", AnalogOuts[i].HighLimit.ToString("E16"));
+                writer.WriteElementString("LowLimit", AnalogOuts[i].LowLimit.ToString("E16"));
+                writer.WriteElementString("MaximumInEngUnit", AnalogOuts[i].MaximumInEngUnit.ToString("E16"));
+                writer.WriteElementString("MinimumInEngUnit", AnalogOuts[i].MinimumInEngUnit.ToString("E16"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -446,16 +450,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Frequency inputs reuse the AioStatus/AvgCounts element names, and the reader
                 // expects those same names.
-                if ((MixerFinMap & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((BitmapFrequencyIn & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("fininfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", finDescriptions[i]);
 
-                writer.WriteElementString("AioStatus", MixerFinInfos[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("AvgCounts", MixerFinInfos[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("KFactor", MixerFinInfos[i].KFactor.ToString("E16"));
-                writer.WriteElementString("HighLimit", MixerFinInfos[i].HighLimit.ToString("E16"));
-                writer.WriteElementString("LowLimit", MixerFinInfos[i].LowLimit.ToString("E16"));
+                writer.WriteElementString("AioStatus", FrequencyIns[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AvgCounts", FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("KFactor", FrequencyIns[i].KFactor.ToString("E16"));
+                writer.WriteElementString("HighLimit", FrequencyIns[i].HighLimit.ToString("E16"));
+                writer.WriteElementString("LowLimit", FrequencyIns[i].LowLimit.ToString("E16"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -467,7 +471,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxMixerDins; ++i)
             {
                 // Digital inputs go past bit 31, so this map and shift are ulong.
-                if ((MixerDinMap & ((ulong)1 << (i & 0x3F))) == 0) continue;
+                if ((BitmapDigitalIns & ((ulong)1 << (i & 0x3F))) == 0) continue;
 
                 writer.WriteStartElement("dinfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", dinDescriptions[i]);
@@ -485,7 +489,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("digitaloutinfo");
             for (int i = 0; i < MaxMixerDouts; ++i)
             {
-                if ((MixerDoutMap & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((BitmapDigitalOuts & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 // The element prefix is "doutfo0" and must match ReadMixerDigitalOutSetting.
                 string name = "doutfo0" + (i + 1).ToString(CultureInfo.InvariantCulture);
@@ -503,8 +507,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("pidinfo");
             for (int i = 0; i < MaxMixerPids; ++i)
             {
-                // A PID is written only if its bit is set in MixerPidMap.
-                if ((MixerPidMap & ((uint)1 << (i & 0x1F))) == 0) continue;
+                // A PID is written only if its bit is set in BitmapPids.
+                if ((BitmapPids & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("pidinfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", pidDescriptions[i]);
@@ -532,14 +536,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("chemicalsettinginfo");
             for (int i = 0; i < MaxMixerChems; ++i)
             {
-                // A chemical is saved only when its bit is set in AvailableChemicals, which both
+                // A chemical is saved only when its bit is set in BitmapChimicals, which both
                 // the settings packet and the file read can set.
-                if ((AvailableChemicals & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((BitmapChimicals & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("chemicalsettinginfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 // The name buffer is UTF-16 and padded with NULs. Trimming them keeps the padding
                 // out of the XML text.
-                string name = Encoding.Unicode.GetString(ChemicalNameBytes[i]).TrimEnd('\0');
+                string name = Encoding.Unicode.GetString(ChemicalNames[i]).TrimEnd('\0');
                 writer.WriteElementString("Name", name);
                 writer.WriteStartElement("ChemicalType");
                 writer.WriteAttributeString("unit", "None");
@@ -549,7 +553,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteElementString("DeliverFactor", Chemicals[i].DeliverFactor.ToString("E16"));
                 writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("E16"));
                 // The flow is a ushort and is written as a plain integer, not in "E16" form.
-                writer.WriteElementString("FlowRate", ChemicalFlows[i].ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("FlowRate", MaxChemicalCommand[i].ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -607,11 +611,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private void SaveMixerAlarmSetting(XmlWriter writer)
         {
             writer.WriteStartElement("mixerAlarmLimitSetup");
-            if ((MixerAlarmMap & 0x01) != 0)
+            if ((BitmapAlarms & 0x01) != 0)
             {
                 // "R" round-trips the float, like "E16" does elsewhere.
-                writer.WriteElementString("HighLimit", MixerAlarmLimits[0].HighLimit.ToString("R"));
-                writer.WriteElementString("LowLimit", MixerAlarmLimits[0].LowLimit.ToString("R"));
+                writer.WriteElementString("HighLimit", Alarms[0].HighLimit.ToString("R"));
+                writer.WriteElementString("LowLimit", Alarms[0].LowLimit.ToString("R"));
             }
             writer.WriteEndElement();
         }
@@ -628,12 +632,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             writer.WriteStartElement("maxCtrlCmd");
-            if (HmiDisplayUnitsAvailable)
-            {
-                writer.WriteStartElement("paddleCmd");
-                writer.WriteString(maxCtrlCommands.MaxPaddleCmd.ToString(CultureInfo.InvariantCulture));
-                writer.WriteEndElement();
-            }
+            writer.WriteStartElement("paddleCmd");
+            writer.WriteString(maxCtrlCommands.MaxPaddleCmd.ToString(CultureInfo.InvariantCulture));
+            writer.WriteEndElement();
             writer.WriteEndElement();
         }
 
@@ -657,28 +658,28 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Read Parameters
         /// <summary>
-        /// The node's presence alone sets HmiDisplayUnitsAvailable. A missing child keeps its
+        /// The node's presence alone sets DisplayUnitsAvailable. A missing child keeps its
         /// current value.
         /// </summary>
         private void ReadMixerHmiDisplayUnits(XmlDocument paraDoc)
         {
-            XmlNode serverNode = paraDoc.SelectSingleNode("hmiDisplayUnits");
+            XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits");
             if (serverNode != null)
             {
-                HmiDisplayUnitsAvailable = true;
-                XmlNode xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/suctionDischarge");
+                DisplayUnitsAvailable = true;
+                XmlNode xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/suctionDischarge");
                 mixerDisplayUints.SuctionDischarge = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.SuctionDischarge;
-                xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/Mc120Mds");
+                xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/Mc120Mds");
                 mixerDisplayUints.DensityOrMc120Mds = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.DensityOrMc120Mds;
-                xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/pressure");
+                xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/pressure");
                 mixerDisplayUints.Pressure = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.Pressure;
-                xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/liquidChemical");
+                xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/liquidChemical");
                 mixerDisplayUints.LiquidChemical = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.LiquidChemical;
-                xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/dryChemical");
+                xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/dryChemical");
                 mixerDisplayUints.DryChemical = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.DryChemical;
-                xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/viscosityOrProppant");
+                xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/viscosityOrProppant");
                 mixerDisplayUints.ViscosityOrProppant = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.ViscosityOrProppant;
-                xmlNode = paraDoc.SelectSingleNode("hmiDisplayUnits/Mc120Mds");
+                xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/Mc120Mds");
                 mixerDisplayUints.DensityOrMc120Mds = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.DensityOrMc120Mds;
             }
         }
@@ -692,48 +693,48 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // The byte counter is enough because every channel count is below 256.
             for (byte pos = 0; pos < (byte)MaxMixerAins; ++pos)
             {
-                string nodeStr = "analogininfo/aininfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/analogininfo/aininfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    MixerAinMap = MixerAinMap | (ulong)((ulong)1 << (pos & 0x3f));
+                    BitmapAnalogIns = BitmapAnalogIns | (ulong)((ulong)1 << (pos & 0x3f));
 
                     string addNode = nodeStr + "/AioStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
                     // byte.Parse throws on values above 255 or on non-numeric text.
                     // ReadParameterFile catches that and returns false, and by then the earlier
                     // sections have already been applied.
-                    MixerAinInfos[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAinInfos[pos].AioStatus;
+                    AnalogIns[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogIns[pos].AioStatus;
                     addNode = nodeStr + "/AvgCounts";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAinInfos[pos].AvgCounts;
+                    AnalogIns[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogIns[pos].AvgCounts;
                     addNode = nodeStr + "/Coefficient0";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     // float.Parse uses the current culture, while the writer's "E16" output uses
                     // the current culture too. The two agree as long as the same locale saves and
                     // reads the file.
-                    MixerAinInfos[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient0;
+                    AnalogIns[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient0;
                     addNode = nodeStr + "/Coefficient1";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient1;
+                    AnalogIns[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient1;
                     addNode = nodeStr + "/Coefficient2";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient2;
+                    AnalogIns[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient2;
                     addNode = nodeStr + "/Coefficient3";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient3;
+                    AnalogIns[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient3;
                     addNode = nodeStr + "/HighLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].HighLimit;
+                    AnalogIns[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].HighLimit;
                     addNode = nodeStr + "/LowLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].LowLimit;
+                    AnalogIns[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].LowLimit;
                     addNode = nodeStr + "/MaximumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].MaximumInEngUnit;
+                    AnalogIns[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].MaximumInEngUnit;
                     addNode = nodeStr + "/MinimumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAinInfos[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].MinimumInEngUnit;
+                    AnalogIns[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].MinimumInEngUnit;
                 }
             }
         }
@@ -742,42 +743,42 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerAouts; ++pos)
             {
-                string nodeStr = "analogoutinfo/aoutinfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/analogoutinfo/aoutinfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    MixerAoutMap = MixerAoutMap | (uint)((uint)1 << (pos & 0x1f));
+                    BitmapAnalogOuts = BitmapAnalogOuts | (uint)((uint)1 << (pos & 0x1f));
 
                     string addNode = nodeStr + "/AioStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].AioStatus;
+                    AnalogOuts[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogOuts[pos].AioStatus;
                     addNode = nodeStr + "/AvgCounts";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].AvgCounts;
+                    AnalogOuts[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogOuts[pos].AvgCounts;
                     addNode = nodeStr + "/Coefficient0";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient0;
+                    AnalogOuts[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient0;
                     addNode = nodeStr + "/Coefficient1";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient1;
+                    AnalogOuts[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient1;
                     addNode = nodeStr + "/Coefficient2";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient2;
+                    AnalogOuts[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient2;
                     addNode = nodeStr + "/Coefficient3";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient3;
+                    AnalogOuts[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient3;
                     addNode = nodeStr + "/HighLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].HighLimit;
+                    AnalogOuts[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].HighLimit;
                     addNode = nodeStr + "/LowLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].LowLimit;
+                    AnalogOuts[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].LowLimit;
                     addNode = nodeStr + "/MaximumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].MaximumInEngUnit;
+                    AnalogOuts[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].MaximumInEngUnit;
                     addNode = nodeStr + "/MinimumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerAoutInfos[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].MinimumInEngUnit;
+                    AnalogOuts[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].MinimumInEngUnit;
                 }
             }
         }
@@ -786,29 +787,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerFins; ++pos)
             {
-                string nodeStr = "frequencyininfo/fininfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/frequencyininfo/fininfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    MixerFinMap = MixerFinMap | ((uint)((uint)1 << (pos & 0x1F)));
+                    BitmapFrequencyIn = BitmapFrequencyIn | ((uint)((uint)1 << (pos & 0x1F)));
 
                     string addNode = nodeStr + "/AioStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerFinInfos[pos].FioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerFinInfos[pos].FioStatus;
+                    FrequencyIns[pos].FioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : FrequencyIns[pos].FioStatus;
                     addNode = nodeStr + "/AvgCounts";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerFinInfos[pos].AverageCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerFinInfos[pos].AverageCounts;
+                    FrequencyIns[pos].AverageCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : FrequencyIns[pos].AverageCounts;
                     addNode = nodeStr + "/KFactor";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     // KFactor falls back to 0 when the element is missing, while the other fields
                     // keep their earlier value.
-                    MixerFinInfos[pos].KFactor = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
+                    FrequencyIns[pos].KFactor = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
                     addNode = nodeStr + "/HighLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerFinInfos[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerFinInfos[pos].HighLimit;
+                    FrequencyIns[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : FrequencyIns[pos].HighLimit;
                     addNode = nodeStr + "/LowLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    MixerFinInfos[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerFinInfos[pos].LowLimit;
+                    FrequencyIns[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : FrequencyIns[pos].LowLimit;
                 }
             }
         }
@@ -817,11 +818,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerDins; ++pos)
             {
-                string nodeStr = "digitalinfo/dinfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/digitalinfo/dinfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    MixerDinMap = MixerDinMap | (ulong)((ulong)1 << (pos & 0x3f));
+                    BitmapDigitalIns = BitmapDigitalIns | (ulong)((ulong)1 << (pos & 0x3f));
 
                     string addNode = nodeStr + "/currentStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
@@ -839,11 +840,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerDouts; ++pos)
             {
-                string nodeStr = "digitaloutinfo/doutfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/digitaloutinfo/doutfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    MixerDoutMap = MixerDoutMap | (uint)((uint)1 << (pos & 0x1F));
+                    BitmapDigitalOuts = BitmapDigitalOuts | (uint)((uint)1 << (pos & 0x1F));
 
                     string addNode = nodeStr + "/AvgCounts";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
@@ -856,11 +857,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerPids; ++pos)
             {
-                string nodeStr = "pidinfo/pidinfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/pidinfo/pidinfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    MixerPidMap = MixerPidMap | (uint)((uint)1 << (pos & 0x1F));
+                    BitmapPids = BitmapPids | (uint)((uint)1 << (pos & 0x1F));
 
                     string addNode = nodeStr + "/feedForward";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
@@ -889,20 +890,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerChems; ++pos)
             {
-                string nodeStr = "chemicalsettinginfo/chemicalsettinginfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/chemicalsettinginfo/chemicalsettinginfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
                     // The chemical is marked available as soon as its element exists, even if its
                     // fields are missing.
-                    AvailableChemicals = AvailableChemicals | (uint)((uint)1 << (pos & 0x1F));
+                    BitmapChimicals = BitmapChimicals | (uint)((uint)1 << (pos & 0x1F));
 
                     string addNode = nodeStr + "/Name";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
                     if(xmlNode != null)
-                        ChemicalNameBytes[pos] = Encoding.Unicode.GetBytes(xmlNode.InnerText);
+                        ChemicalNames[pos] = Encoding.Unicode.GetBytes(xmlNode.InnerText);
                     else
-                        ChemicalNameBytes[pos] = Encoding.Unicode.GetBytes(string.Empty);
+                        ChemicalNames[pos] = Encoding.Unicode.GetBytes(string.Empty);
                     addNode = nodeStr + "/ChemicalType";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     Chemicals[pos].Type = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : Chemicals[pos].Type;
@@ -928,12 +929,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     if (xmlNode != null)
                     {
-                        ChemicalFlows[pos] = ushort.Parse(xmlNode.InnerText);
+                        MaxChemicalCommand[pos] = ushort.Parse(xmlNode.InnerText);
                     }
                     else
                     {
                         // The default flow when the element is missing is 0x4b0, which is 1200.
-                        ChemicalFlows[pos] = (ushort)0x4b0;
+                        MaxChemicalCommand[pos] = (ushort)0x4b0;
                     }
                 }
             }
@@ -947,13 +948,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte job = 0; job < (byte)MaxMixerChems; ++job)
             {
-                string nodeStr = "MixerJobInfo/Job" + (job + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/MixerJobInfo/Job" + (job + 1).ToString(CultureInfo.InvariantCulture);
                 string addNode = nodeStr + "/wetVolume";
                 XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
                 float wetVolume = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
                 for (int pos = 0; pos < (int)MaxMixerPids; ++pos)
                 {
-                    addNode = nodeStr + "/slot" + (pos + 1).ToString(CultureInfo.InvariantCulture) + "/Value";
+                    addNode = nodeStr + "/slot" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     jobStages[job].Loading[pos] = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
                 }
@@ -965,40 +966,40 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private void ReadMixerResetTotalsFlag(XmlDocument paraDoc)
         {
-            XmlNode serverNode = paraDoc.SelectSingleNode("resetMixerTotalFlag");
+            XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/resetMixerTotalFlag");
             // A missing flag, fan setpoint or paddle setpoint becomes 0 rather than keeping the
             // earlier value.
             resetTotalsFlag = (serverNode != null) ? short.Parse(serverNode.InnerText) : (short)0;
         }
         private void ReadMixerFanSetpoint(XmlDocument paraDoc)
         {
-            XmlNode serverNode = paraDoc.SelectSingleNode("fanOutputSetpoint");
+            XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/fanOutputSetpoint");
             fanSetpoint = (serverNode != null) ? short.Parse(serverNode.InnerText) : (short)0;
         }
         private void ReadMixerPaddleSetpoint(XmlDocument paraDoc)
         {
-            XmlNode serverNode = paraDoc.SelectSingleNode("mixPaddleSetpoint");
+            XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/mixPaddleSetpoint");
             mixPaddleSetpoint = (serverNode != null) ? short.Parse(serverNode.InnerText) : (short)0;
         }
 
         /// <summary>
-        /// The node's presence sets bit 0 of MixerAlarmMap, which decides whether the alarm is
+        /// The node's presence sets bit 0 of BitmapAlarms, which decides whether the alarm is
         /// saved and sent. Missing limits become 0.
         /// </summary>
         private void ReadMixerAlarmSetting(XmlDocument paraDoc)
         {
-            XmlNode serverNode = paraDoc.SelectSingleNode("mixerAlarmLimitSetup");
+            XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/mixerAlarmLimitSetup");
             if (serverNode != null)
-                MixerAlarmMap = 0x01;
+                BitmapAlarms = 0x01;
             else
                 return;
 
-            string nodeStr = "mixerAlarmLimitSetup/HighLimit";
+            string nodeStr = "/BriviLixParameters/mixerAlarmLimitSetup/HighLimit";
             XmlNode xmlNode = paraDoc.SelectSingleNode(nodeStr);
-            MixerAlarmLimits[0].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
-            nodeStr = "mixerAlarmLimitSetup/LowLimit";
+            Alarms[0].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
+            nodeStr = "/BriviLixParameters/mixerAlarmLimitSetup/LowLimit";
             xmlNode = paraDoc.SelectSingleNode(nodeStr);
-            MixerAlarmLimits[0].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
+            Alarms[0].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
         }
 
         /// <summary>
@@ -1006,7 +1007,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private void ReadMixerMaxCtrlCmds(XmlDocument paraDoc)
         {
-            XmlNode serverNode = paraDoc.SelectSingleNode("maxCtrlCmd");
+            XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/maxCtrlCmd");
             if (serverNode != null)
             {
                 maxCtrlCmdsAvailable = true;
@@ -1016,9 +1017,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return;
             }
 
-            string nodeStr = "maxCtrlCmd/paddleCmd";
+            string nodeStr = "/BriviLixParameters/maxCtrlCmd/paddleCmd";
             XmlNode xmlNode = paraDoc.SelectSingleNode(nodeStr);
-            maxCtrlCommands.MaxPaddleCmd = ushort.Parse(xmlNode.InnerText);
+            maxCtrlCommands.MaxPaddleCmd = (xmlNode != null) ? ushort.Parse(xmlNode.InnerText) : maxCtrlCommands.MaxPaddleCmd;
         }
 
         /// <summary>
@@ -1029,7 +1030,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte pos = 0; pos < (byte)MaxMixerDevices; ++pos)
             {
-                string nodeStr = "HmiDisplayDevices/displayDeviceInfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
+                string nodeStr = "/BriviLixParameters/HmiDisplayDevices/displayDeviceInfo0" + (pos + 1).ToString(CultureInfo.InvariantCulture);
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
@@ -1043,7 +1044,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Unload/Load Data
         /// <summary>
-        /// Decodes one controller reply in MsgBuffer into the field selected by packet number
+        /// Decodes one controller reply in DataBufffer into the field selected by packet number
         /// (pknum) and channel (chnum), and sets that channel's map bit. A zero-length reply
         /// changes nothing.
         /// </summary>
@@ -1054,43 +1055,51 @@ namespace ParameterLoadingUtility.BrivilixUnits
             int i;
             switch (pknum)
             {
+                case 0x00:  // Firmware version
+                case 0x02:
+                    FirmwareVer = new byte[FirmWareVerLen];
+                    for (i = 0; (i < length) && (i < FirmWareVerLen); ++i)
+                    {
+                        FirmwareVer[i] = DataBufffer[i];
+                    }
+                    break;
                 case 0x01:  // Mixer HMI
-                    mixerDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(MsgBuffer, 0);
-                    HmiDisplayUnitsAvailable = true;
+                    mixerDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(DataBufffer, 0);
+                    DisplayUnitsAvailable = true;
                     break;
                 case 0x03:  // Mixer AnalogIn
                     // Out-of-range channels are dropped silently, so a bad chnum cannot index past
                     // the arrays.
                     if (chnum >= MaxMixerAins) break;
-                    MixerAinInfos[chnum] = SscpManager.FromBytes<Aio>(MsgBuffer, 0);
+                    AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
                     // Setting the bit here makes a channel received from the controller eligible
                     // for save and send.
-                    MixerAinMap = MixerAinMap | ((ulong)0x01 << (chnum & 0x3F));
+                    BitmapAnalogIns = BitmapAnalogIns | ((ulong)0x01 << (chnum & 0x3F));
                     break;
                 case 0x04:  // Mixer DigitalIn
                     if (chnum >= MaxMixerDins) break;
-                    mixerDins[chnum] = SscpManager.FromBytes<DioVersion2>(MsgBuffer, 0);
-                    MixerDinMap = MixerDinMap | ((ulong)0x01 << (chnum & 0x3F));
+                    mixerDins[chnum] = SscpManager.FromBytes<DioVersion2>(DataBufffer, 0);
+                    BitmapDigitalIns = BitmapDigitalIns | ((ulong)0x01 << (chnum & 0x3F));
                     break;
                 case 0x05:  // Mixer DigitalOut
                     if (chnum >= MaxMixerDouts) break;
-                    mixerDouts[chnum] = SscpManager.FromBytes<DioVersion2>(MsgBuffer, 0);
-                    MixerDoutMap = MixerDoutMap | ((uint)0x01 << (chnum & 0x1F));
+                    mixerDouts[chnum] = SscpManager.FromBytes<DioVersion2>(DataBufffer, 0);
+                    BitmapDigitalOuts = BitmapDigitalOuts | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 case 0x06:	// PID Parameters
                     if (chnum >= MaxMixerPids) break;
-                    mixerPids[chnum] = SscpManager.FromBytes<PidVersion3>(MsgBuffer, 0);
-                    MixerPidMap = MixerPidMap | ((uint)0x01 << (chnum & 0x1F));
+                    mixerPids[chnum] = SscpManager.FromBytes<PidVersion3>(DataBufffer, 0);
+                    BitmapPids = BitmapPids | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 case 0x07:	// MixerFrequencyIn
                     if (chnum >= MaxMixerFins) break;
-                    MixerFinInfos[chnum] = SscpManager.FromBytes<Fio>(MsgBuffer, 0);
-                    MixerFinMap = MixerFinMap | ((uint)0x01 << (chnum & 0x1F));
+                    FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
+                    BitmapFrequencyIn = BitmapFrequencyIn | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 case 0x08:  // Mixer AnalogOut
                     if (chnum >= MaxMixerAouts) break;
-                    MixerAoutInfos[chnum] = SscpManager.FromBytes<Aio>(MsgBuffer, 0);
-                    MixerAoutMap = MixerAoutMap | ((uint)0x01 << (chnum & 0x1F));
+                    AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                    BitmapAnalogOuts = BitmapAnalogOuts | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 // One chemical packet carries two consecutive job stages. They start after a
                 // 2-byte lead and ParConstVersion2.AccParaSize bytes. For example, chnum 2 fills
@@ -1104,64 +1113,122 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // Stops at the last stage, so a packet starting at index 7 fills only stage 7.
                     for (i = 0; (i < 2) && (chnum < MaxMixerChems); ++i)
                     {
-                        jobStages[chnum] = SscpManager.FromBytes<AccStageVersion2>(MsgBuffer, readIndex);
+                        jobStages[chnum] = SscpManager.FromBytes<AccStageVersion2>(DataBufffer, readIndex);
                         readIndex += chemInfoSize;
                         chnum += 1;
                     }
                     break;
                 case 0x0D:  // Chemical Name
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
-                    // A fresh 34-byte buffer is made per name, and up to length bytes are copied
-                    // into it.
-                    ChemicalNameBytes[chnum] = new byte[34];
-                    for (i = 0; i < length; ++i)
+                    // A fresh 34-byte buffer is made per name, and up to length bytes, at most
+                    // 34, are copied into it.
+                    ChemicalNames[chnum] = new byte[34];
+                    for (i = 0; (i < length) && (i < 34); ++i)
                     {
-                        ChemicalNameBytes[chnum][i] = MsgBuffer[i];
+                        ChemicalNames[chnum][i] = DataBufffer[i];
                     }
                     break;
                 case 0x0E:  // Chemical Settings
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
-                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(MsgBuffer, 0);
-                    AvailableChemicals = AvailableChemicals | ((uint)0x01 << (chnum & 0x1F));
+                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(DataBufffer, 0);
+                    BitmapChimicals = BitmapChimicals | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 // Flows are consecutive ushorts from offset 0. Reading stops once the index
-                // reaches the reply length or after 15 entries. An 8-flow reply of 16 bytes stops
-                // after the eighth.
+                // reaches the reply length or after one entry per chemical. An 8-flow reply of 16
+                // bytes stops after the eighth.
                 case 0x11:  // Chemical Flow
-                    int flowInfoSize = Marshal.SizeOf(ChemicalFlows[0]);
+                    int flowInfoSize = Marshal.SizeOf(MaxChemicalCommand[0]);
                     readIndex = 0;
-                    for (i = 0; i < 15; ++i)
+                    for (i = 0; i < MaxMixerChems; ++i)
                     {
-                        ChemicalFlows[i] = SscpManager.FromBytes<ushort>(MsgBuffer, readIndex);
+                        MaxChemicalCommand[i] = SscpManager.FromBytes<ushort>(DataBufffer, readIndex);
                         readIndex += flowInfoSize;
-                        if (readIndex == length) break;
+                        if (readIndex >= length) break;
                     }
                     break;
-                // Packet 0xFF is a shared buffer. chnum selects which protected block the payload
+                // Packet 0x3F is a shared buffer. chnum selects which protected block the payload
                 // belongs to.
-                case 0xFF:
+                case 0x3F:
                     switch (chnum)
                     {
+                        case 0x00:  // Task switching trace, entries from offset elenum on
+                            int traceSize = Marshal.SizeOf(typeof(TaskSwitchingData));
+                            for (i = 0; (i + 1) * traceSize <= length; ++i)
+                            {
+                                ControllerTaskSwitchTrace[chnum * 100 + elenum + i] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, i * traceSize);
+                            }
+                            break;
                         case ProtBuffChem:
-                            maxCtrlCommands = SscpManager.FromBytes<MaxPlus1CtrlCmds>(MsgBuffer, 0);
+                            maxCtrlCommands = SscpManager.FromBytes<MaxPlus1CtrlCmds>(DataBufffer, 0);
                             // Set only from a reply, so commands are saved or sent only once they
                             // have been received or read from a file.
                             maxCtrlCmdsAvailable = true;
                             break;
                         case ProtBuffPaddleSetpoint:
-                            mixPaddleSetpoint = SscpManager.FromBytes<short>(MsgBuffer, 0);
+                            mixPaddleSetpoint = SscpManager.FromBytes<short>(DataBufffer, 0);
                             break;
                         case ProtBuffMixAlarm:
-                            MixerAlarmLimits[0] = SscpManager.FromBytes<Alarm>(MsgBuffer, 0);
-                            MixerAlarmMap = MixerAlarmMap | 0x01;
+                            Alarms[0] = SscpManager.FromBytes<Alarm>(DataBufffer, 0);
+                            BitmapAlarms = BitmapAlarms | 0x01;
                             break;
                     }
+                    break;
+                case SscpManager.UNETWORK:
+                    switch (chnum)
+                    {
+                        case SscpManager.UIPADDR:
+                            UnitIpAddress = SscpManager.FromBytes<UInt32>(DataBufffer, 0);
+                            break;
+                        case SscpManager.UMULTICAN:
+                            UnitCanStatus = SscpManager.FromBytes<MultiCanStatus>(DataBufffer, 0);
+                            break;
+                        case SscpManager.UHMIADDR:
+                            // Zero-terminated ASCII addresses in 48-byte blocks.
+                            HmiIpsBytes = new byte[length];
+                            Array.Copy(DataBufffer, HmiIpsBytes, length);
+                            break;
+                    }
+                    break;
+                case SscpManager.UMACHINE_INF:  // EB07 version
+                    Eb07VersionBytes = new byte[Eb07VerLen];
+                    for (i = 0; (i < length) && (i < Eb07VerLen); ++i)
+                    {
+                        Eb07VersionBytes[i] = DataBufffer[i];
+                    }
+                    break;
+                case SscpManager.UCHEMCTLR:  // Profiling
+                    switch (chnum)
+                    {
+                        case SscpManager.UPROF_FETCH_TASK:
+                            int taskSize = Marshal.SizeOf(typeof(TaskStatData));
+                            for (i = 0; (i < MaxTasks) && ((i + 1) * taskSize <= length); ++i)
+                            {
+                                ControllerTasksStat[i] = SscpManager.FromBytes<TaskStatData>(DataBufffer, i * taskSize);
+                            }
+                            break;
+                        // Each half of the 5 ms slots comes in its own reply.
+                        case SscpManager.UPROF_FETCH_SLOT_BOT:
+                        case SscpManager.UPROF_FETCH_SLOT_TOP:
+                            int slotSize = Marshal.SizeOf(typeof(SlotStatData));
+                            int firstSlot = (chnum == SscpManager.UPROF_FETCH_SLOT_TOP) ? MaxTaskSlots / 2 : 0;
+                            for (i = 0; (i < MaxTaskSlots / 2) && ((i + 1) * slotSize <= length); ++i)
+                            {
+                                ControllerSlotsStat[firstSlot + i] = SscpManager.FromBytes<SlotStatData>(DataBufffer, i * slotSize);
+                            }
+                            break;
+                        case SscpManager.UPROF_MISS_5MS:
+                            Controller5MsTaskMisses = SscpManager.FromBytes<FiveMsTaskMisses>(DataBufffer, 0);
+                            break;
+                    }
+                    break;
+                case SscpManager.UOUTCHAN:  // Output channel status
+                    Stw3XlOutChannelStatus = SscpManager.FromBytes<Esx3XlOutChannelStatus>(DataBufffer, 0);
                     break;
             }
         }
 
         /// <summary>
-        /// Fills MsgBuffer for one outgoing packet and returns its length. It returns 0 for unknown
+        /// Fills DataBufffer for one outgoing packet and returns its length. It returns 0 for unknown
         /// packets or out-of-range channels.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum)
@@ -1173,51 +1240,51 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
             {
                 case 0x01:  // Mixer HMI
-                    nCnt = SscpManager.GetBytes(mixerDisplayUints, MsgBuffer);
+                    nCnt = SscpManager.GetBytes(mixerDisplayUints, DataBufffer);
                     break;
                 case 0x03:  // Mixer AnalogIn
                     if (chnum >= MaxMixerAins) break;
-                    nCnt = SscpManager.GetBytes(MixerAinInfos[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(AnalogIns[chnum], DataBufffer);
                     break;
                 case 0x04:  // Mixer DigitalIn
                     if (chnum >= MaxMixerDins) break;
-                    nCnt = SscpManager.GetBytes(mixerDins[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(mixerDins[chnum], DataBufffer);
                     break;
                 case 0x05:  // Mixer DigitalOut
                     if (chnum >= MaxMixerDouts) break;
-                    nCnt = SscpManager.GetBytes(mixerDouts[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(mixerDouts[chnum], DataBufffer);
                     break;
                 case 0x06:	// PID Parameters
                     if (chnum >= MaxMixerPids) break;
-                    nCnt = SscpManager.GetBytes(mixerPids[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(mixerPids[chnum], DataBufffer);
                     break;
                 case 0x07:	// MixerFrequencyIn
                     if (chnum >= MaxMixerFins) break;
-                    nCnt = SscpManager.GetBytes(MixerFinInfos[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(FrequencyIns[chnum], DataBufffer);
                     break;
                 case 0x08:  // Mixer AnalogOut
                     if (chnum >= MaxMixerAouts) break;
-                    nCnt = SscpManager.GetBytes(MixerAoutInfos[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(AnalogOuts[chnum], DataBufffer);
                     break;
                 case 0x0A:  // STW IP config
-                    nCnt = SscpManager.GetBytes(StwIpSettings, MsgBuffer);
+                    nCnt = SscpManager.GetBytes(UnitIpConfig, DataBufffer);
                     break;
                 case 0x0C:	// Chemical
                     if (chnum > (MaxMixerChems - 1)) break;
 
                     // Each stage is marshalled into a scratch buffer and then appended, so the two
-                    // stages sit back to back in MsgBuffer.
+                    // stages sit back to back in DataBufffer, at the offset the reply has them.
                     tempByte = new byte[1024];
-                    writeIndex = 0;
+                    writeIndex = 2 + ParConstVersion2.AccParaSize;
                     // Always two stages' worth, even when the loop below stops after one at index
                     // 7.
-                    nCnt = Marshal.SizeOf(jobStages[chnum]) * 2;
+                    nCnt = writeIndex + Marshal.SizeOf(jobStages[chnum]) * 2;
                     for (int j = 0; (j < 2) && (chnum < MaxMixerChems); ++j)
                     {
                         int tempLength = SscpManager.GetBytes(jobStages[chnum], tempByte);
                         for (int k = 0; k < tempLength; ++k)
                         {
-                            MsgBuffer[writeIndex++] = tempByte[k];
+                            DataBufffer[writeIndex++] = tempByte[k];
                         }
                         chnum += 1;
                     }
@@ -1226,43 +1293,43 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
                     // Names are capped at 31 bytes for the packet. A longer UTF-16 name is cut,
                     // which can split a character.
-                    nCnt = (ChemicalNameBytes[chnum].Length > 31 ? 31 : ChemicalNameBytes[chnum].Length);
+                    nCnt = (ChemicalNames[chnum].Length > 31 ? 31 : ChemicalNames[chnum].Length);
                     for (i = 0; i < nCnt; ++i)
                     {
-                        MsgBuffer[i] = ChemicalNameBytes[chnum][i];
+                        DataBufffer[i] = ChemicalNames[chnum][i];
                     }
                     break;
                 case 0x0E:	// Chemical Settings
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
-                    nCnt = SscpManager.GetBytes(Chemicals[chnum], MsgBuffer);
+                    nCnt = SscpManager.GetBytes(Chemicals[chnum], DataBufffer);
                     break;
                 case 0x11:	// ChemicalFlow
                     tempByte = new byte[2048];
                     writeIndex = 0;
 
-                    int flowInfoSize = Marshal.SizeOf(ChemicalFlows[0]);
+                    int flowInfoSize = Marshal.SizeOf(MaxChemicalCommand[0]);
                     // Eight flows of 2 bytes each give a 16-byte packet.
                     nCnt = flowInfoSize * MaxMixerChems;
                     for (int j = 0; j < MaxMixerChems; ++j)
                     {
-                        int tempLength = SscpManager.GetBytes(ChemicalFlows[j], tempByte);
+                        int tempLength = SscpManager.GetBytes(MaxChemicalCommand[j], tempByte);
                         for (i = 0; i < tempLength; ++i)
                         {
-                            MsgBuffer[writeIndex++] = tempByte[i];
+                            DataBufffer[writeIndex++] = tempByte[i];
                         }
                     }
                     break;
-                case 0xFF:
+                case 0x3F:
                     switch (chnum)
                     {
                         case ProtBuffChem:
-                            nCnt = SscpManager.GetBytes(maxCtrlCommands, MsgBuffer);
+                            nCnt = SscpManager.GetBytes(maxCtrlCommands, DataBufffer);
                             break;
                         case ProtBuffPaddleSetpoint:
-                            nCnt = SscpManager.GetBytes(mixPaddleSetpoint, MsgBuffer);
+                            nCnt = SscpManager.GetBytes(mixPaddleSetpoint, DataBufffer);
                             break;
                         case ProtBuffMixAlarm:
-                            nCnt = SscpManager.GetBytes(MixerAlarmLimits[0], MsgBuffer);
+                            nCnt = SscpManager.GetBytes(Alarms[0], DataBufffer);
                             break;
                     }
                     break;
@@ -1280,12 +1347,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected virtual string[] DisplayDevicesDescriptions { get { return displayDevicesDescriptions; } }
 
         /// <summary>
-        /// Only a main form set to unit type 0x2000 matches this mixer.
+        /// Only a file saved from a unit of type Mc120Mixer matches this mixer.
         /// </summary>
         public override bool UnitTypesMatch()
         {
-            ushort mainForm = MainFormUnitType;
-            return (mainForm == 0x2000);
+            ushort mainForm = UnitTypeId;
+            return (mainForm == (ushort)UnitType.Mc120Mixer);
         }
 
         #region Profiling
@@ -1348,7 +1415,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             XmlDocument paraDoc = new XmlDocument();
             try
             {
-                paraDoc.Load(parameterFilePath);
+                paraDoc.Load(XmlFileName);
             }
             catch (Exception ex)
             {
@@ -1363,6 +1430,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Any parse exception below stops the remaining sections and returns false.
                 // Sections already read keep their new values.
+                XmlNode typeNode = paraDoc.SelectSingleNode("/BriviLixParameters/Controller/Type");
+                UnitTypeId = (typeNode != null) ? ushort.Parse(typeNode.InnerText) : SscpManager.INVALID_UNIT;
                 ReadMixerHmiDisplayUnits(paraDoc);
                 ReadMixerAnalogInSetting(paraDoc);
                 ReadMixerAnalogOutSetting(paraDoc);
@@ -1398,13 +1467,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             settings.NewLineChars = "\r\n";
             // Newlines inside values are normalised to CRLF.
             settings.NewLineHandling = NewLineHandling.Replace;
-            using (XmlWriter writer = XmlWriter.Create(parameterFilePath, settings))
+            using (XmlWriter writer = XmlWriter.Create(XmlFileName, settings))
             {
                 writer.WriteStartDocument();
-                WriteEb07VersionInfo(writer);
+                SaveAuthorInfoAndDate(writer);
                 writer.WriteStartElement("BriviLixParameters");
-                WriteFileInfo(writer);
-                SaveBriviLixFirmwareVer(writer);
+                SaveBrivilixUnitInfo(writer);
                 SaveMixerHmiDisplayUnits(writer);
                 SaveMixerAnalogInSetting(writer);
                 SaveMixerAnalogOutSetting(writer);
@@ -1430,53 +1498,54 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Request Parameters
         /// <summary>
-        /// TotalStages sets the divisor for ProgressPercentage. It is also used by the
-        /// stage-per-step methods, which can add more steps than this total.
+        /// PacketsTotal sets the divisor for ReportProgress: one step per packet the methods below
+        /// count, plus the starting 1.
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
             // ClearBitmapsAndFlags runs before requesting, so the maps reflect only what this pass
             // receives.
-            TotalStages = 21;
-            Stage = 1;
+            PacketsTotal = 184;
+            PacketsFinished = 1;
             ClearBitmapsAndFlags();
-            if (!RequestStwBasic(token)) return false;
-            if (!RequestStwErrorCode(token)) return false;
-            if (!RequestStwComInfo(token)) return false;
-            if (!RequestStwCellDsrInfo(token)) return false;
-            if (!RequestStwErrNum(token)) return false;
-            if (!RequestStwConfig(token)) return false;
-            if (!RequestStwParaSize(token)) return false;
-            if (!RequestStwFunCode(token)) return false;
-            if (!RequestStwVolMaxAdDa(token)) return false;
-            if (!RequestStwVolRatio(token)) return false;
-            if (!RequestStwAdSp(token)) return false;
-            if (!RequestStwCalTwoChl(token)) return false;
-            if (!RequestStwMulExcAndSwt(token)) return false;
-            if (!RequestStwPulRatio(token)) return false;
-            if (!RequestStwTwoPWMHzAndFreAvg(token)) return false;
+            if (!RequestMixerFirmwareVersionPacket(token)) return false;
+            if (!RequestMixerHmiDisplayUnitPacket(token)) return false;
+            if (!RequestMixerAnalogInPackets(token)) return false;
+            if (!RequestMixerAnalogOutPackets(token)) return false;
+            if (!RequestMixerFrequencyInPackets(token)) return false;
+            if (!RequestMixerDigitalInPackets(token)) return false;
+            if (!RequestMixerDigitalOutPackets(token)) return false;
+            if (!RequestMixerPidPackets(token)) return false;
+            if (!RequestMixerChemicalPackets(token)) return false;
+            if (!RequestMixerChemicalNamePackets(token)) return false;
+            if (!RequestMixerJobSetupPackets(token)) return false;
+            if (!RequestMixerMaxChemCmdsPacket(token)) return false;
+            if (!RequestResetTotalFlag(token)) return false;
+            if (!RequestPaddleSetpoint(token)) return false;
+            if (!RequestMixerAlarmPackets(token)) return false;
+            if (!RequestMixerMaxCtrlCmdsPackets(token)) return false;
             return true;
         }
 
         public override bool SetStwParameters(CancellationToken token)
         {
-            TotalStages = 21;
-            Stage = 1;
-            if (!LoadStwBasic(token)) return false;
-            if (!LoadStwErrorCode(token)) return false;
-            if (!LoadStwComInfo(token)) return false;
-            if (!LoadStwCellDsrInfo(token)) return false;
-            if (!LoadStwErrNum(token)) return false;
-            if (!LoadStwConfig(token)) return false;
-            if (!LoadStwParaSize(token)) return false;
-            if (!LoadStwFunCode(token)) return false;
-            if (!LoadStwVolMaxAdDa(token)) return false;
-            if (!LoadStwVolRatio(token)) return false;
-            if (!LoadStwAdSp(token)) return false;
-            if (!LoadStwCalTwoChl(token)) return false;
-            if (!LoadStwMulExcAndSwt(token)) return false;
-            if (!LoadStwPulRatio(token)) return false;
-            if (!LoadStwTwoPWMHzAndFreAvg(token)) return false;
+            PacketsTotal = 183;
+            PacketsFinished = 1;
+            if (!SendMixerHmiDisplayUnitsPacket(token)) return false;
+            if (!SendMixerAnalogInPackets(token)) return false;
+            if (!SendMixerAnalogOutPackets(token)) return false;
+            if (!SendMixerFrequencyInPackets(token)) return false;
+            if (!SendMixerDigitalInPackets(token)) return false;
+            if (!SendMixerDigitalOutPackets(token)) return false;
+            if (!SendMixerPidPackets(token)) return false;
+            if (!SendMixerChemicalsPackets(token)) return false;
+            if (!SendMixerChemicalNamesPackets(token)) return false;
+            if (!SendMixerJobSetupPackets(token)) return false;
+            if (!SendMixerMaxChemCmdsPacket(token)) return false;
+            if (!SendResetTotalFlag(token)) return false;
+            if (!SendPaddleSetpoint(token)) return false;
+            if (!SendMixerAlarmPackets(token)) return false;
+            if (!SendMixerMaxCtrlCmds(token)) return false;
             return true;
         }
         #endregion
@@ -1508,11 +1577,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 i++;
                 byte protIndex = (byte)(pos / 100);
                 byte protOffset = (byte)(pos % 100);
-                if (!RequestParameterPacket(0xff, protIndex, protOffset, 0x09))
+                if (!GetParameterPacket(0x3f, protIndex, protOffset, 0x09))
                     return false;
 
                 token.ThrowIfCancellationRequested();
-                ProgressPercentage = (short)((i * 100) / (5 * 2));
+                ReportProgress((short)((i * 10000) / 5));
             }
             return true;
         }
@@ -1523,7 +1592,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // The buffer length is cast to byte, so a packet must stay under 256 bytes.
             byte length = (byte)LoadBuffer(pknum, chnum);
-            return SscpManager.SscpCtrlStrategy(comDriver, pknum, chnum, elenum, addr, MsgBuffer, length);
+            return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, DataBufffer, length);
         }
 
         /// <summary>
@@ -1532,11 +1601,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
         {
-            if (!SscpManager.SscpControllerRequest(comDriver, pknum, chnum, elenum, addr))
+            if (!SscpManager.SendSscpQuery(pknum, chnum, elenum, addr))
                 return false;
 
             byte length;
-            SscpManager.SscpControllerStatus(comDriver, out pknum, out chnum, out elenum, out addr, MsgBuffer, out length);
+            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elenum, out addr, DataBufffer, out length);
 
             // An empty reply is a failure, except for the three chemical-offset packet numbers,
             // which have no data on this controller and count as success.
@@ -1553,9 +1622,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            // Only replies addressed 0x09 are decoded into memory. Other addresses succeed without
-            // storing anything.
-            if (addr == 0x09)
+            // Only replies addressed 0x09, or FETCH for the base requests, are decoded into memory.
+            // Other addresses succeed without storing anything.
+            if (addr == 0x09 || addr == SscpManager.FETCH)
                 UnloadBuffer(pknum, chnum, elenum, length);
 
             return true;
@@ -1586,7 +1655,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
 
-                bool reslut1 = RequestParameterPacket(0x00, 0x00, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x00, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "firmware.");
@@ -1611,7 +1680,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
 
-                bool reslut1 = RequestParameterPacket(0x01, 0x00, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x01, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "HMI display units settings.");
@@ -1626,10 +1695,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // The cancellation check runs only after a packet has succeeded, so a cancel never
             // interrupts a packet mid-exchange.
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            // Progress is Stage*100/TotalStages in integer division. For example, stage 5 of 21
-            // gives 23.
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            // Progress is in hundredths of a percent, PacketsFinished*10000/PacketsTotal in
+            // integer division. For example, packet 5 of 184 gives 271.
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         private bool RequestMixerFirmwareVersionPacket(CancellationToken token)
@@ -1639,7 +1708,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
 
-                bool reslut1 = RequestParameterPacket(0x02, 0x00, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x02, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "firmware.");
@@ -1652,13 +1721,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
         /// <summary>
-        /// One stage step per channel, so the 36 analog inputs alone move Stage by 36.
+        /// One progress step per channel, so the 36 analog inputs alone move PacketsFinished by 36.
         /// </summary>
         private bool RequestMixerAnalogInPackets(CancellationToken token)
         {
@@ -1668,7 +1737,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x03, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x03, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "analog in No. {0} settings.", pos + 1);
@@ -1681,8 +1750,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1695,7 +1764,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x08, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x08, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "analog out No. {0} settings.", pos + 1);
@@ -1708,8 +1777,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1722,7 +1791,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x07, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x07, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "frequency in No. {0} settings.", pos + 1);
@@ -1735,8 +1804,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1749,7 +1818,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x04, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x04, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "digital in No. {0} settings.", pos + 1);
@@ -1762,8 +1831,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1776,7 +1845,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x05, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x05, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "digital out No. {0} settings.", pos + 1);
@@ -1789,8 +1858,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1803,7 +1872,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x06, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x06, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "PID No. {0} settings.", pos + 1);
@@ -1816,8 +1885,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1830,7 +1899,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x0e, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x0e, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "mixer chemical No. {0} settings.", pos + 1);
@@ -1843,8 +1912,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1857,7 +1926,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x0d, pos, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x0d, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "mixer chemical name No. {0} settings.", pos + 1);
@@ -1870,8 +1939,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1881,13 +1950,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private bool RequestMixerJobSetupPackets(CancellationToken token)
         {
-            for (byte job = 0; job <= MaxMixerChems; job += 2)
+            for (byte job = 0; job < MaxMixerChems; job += 2)
             {
                 DialogResult result;
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = RequestParameterPacket(0x0c, job, 0x00, 0x09);
+                    bool reslut1 = GetParameterPacket(0x0c, job, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "mixer job No. {0} and No. {1} settings.",
@@ -1901,8 +1970,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -1913,7 +1982,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                bool reslut1 = RequestParameterPacket(0xff, ProtBuffChem, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x3f, ProtBuffChem, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "chem step control commands.");
@@ -1926,8 +1995,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -1938,7 +2007,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
                 // Packet 0x11 is unpacked as chemical flows, not as the reset flag.
-                bool reslut1 = RequestParameterPacket(0x11, 0x00, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x11, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "reset total flag.");
@@ -1950,8 +2019,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // Progress is advanced before the Cancel result is checked, and false is returned on
             // Cancel.
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return result != DialogResult.Cancel;
         }
 
@@ -1961,7 +2030,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                bool reslut1 = RequestParameterPacket(0xff, ProtBuffPaddleSetpoint, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x3f, ProtBuffPaddleSetpoint, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "Mixer Setpoints");
@@ -1971,8 +2040,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             while (result == DialogResult.Retry);
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return result != DialogResult.Cancel;
         }
 
@@ -1982,7 +2051,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                bool reslut1 = RequestParameterPacket(0xff, ProtBuffMixAlarm, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x3f, ProtBuffMixAlarm, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format("Error requesting storagealarm packet.", 0);
@@ -1995,8 +2064,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -2006,7 +2075,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                bool reslut1 = RequestParameterPacket(0xff, ProtBuffMixMaxCmd, 0x00, 0x09);
+                bool reslut1 = GetParameterPacket(0x3f, ProtBuffMixMaxCmd, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format("Error reading max control commands parameters", 0);
@@ -2018,8 +2087,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -2032,7 +2101,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private bool SendMixerHmiDisplayUnitsPacket(CancellationToken token)
         {
-            if (HmiDisplayUnitsAvailable)
+            if (DisplayUnitsAvailable)
             {
                 DialogResult result;
                 do
@@ -2051,8 +2120,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
             }
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -2067,7 +2136,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Only channels whose map bit is set are sent. Unknown channels leave the
                 // controller's values alone.
                 ulong ainMap = ((ulong)0x01 << (pos & 0x3F));
-                if ((MixerAinMap & ainMap) != 0)
+                if ((BitmapAnalogIns & ainMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2087,8 +2156,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2098,7 +2167,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerAouts; ++pos)
             {
                 uint aoutMap = ((uint)0x01 << (pos & 0x1F));
-                if ((MixerAoutMap & aoutMap) != 0)
+                if ((BitmapAnalogOuts & aoutMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2118,8 +2187,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2129,7 +2198,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerFins; ++pos)
             {
                 uint finMap = ((uint)0x01 << (pos & 0x1F));
-                if ((MixerFinMap & finMap) != 0)
+                if ((BitmapFrequencyIn & finMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2149,8 +2218,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2160,7 +2229,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerDins; ++pos)
             {
                 ulong dinMap = ((ulong)0x01 << (pos & 0x3F));
-                if ((MixerDinMap & dinMap) != 0)
+                if ((BitmapDigitalIns & dinMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2180,8 +2249,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2191,7 +2260,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerDouts; ++pos)
             {
                 ulong doutMap = ((ulong)0x01 << (pos & 0x3F));
-                if ((MixerDoutMap & doutMap) != 0)
+                if ((BitmapDigitalOuts & doutMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2211,8 +2280,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2222,7 +2291,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerPids; ++pos)
             {
                 uint pidMap = ((uint)0x01 << (pos & 0x1F));
-                if ((MixerPidMap & pidMap) != 0)
+                if ((BitmapPids & pidMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2242,8 +2311,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2256,7 +2325,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerChems; ++pos)
             {
                 uint chemMap = ((uint)0x01 << (pos & 0x1F));
-                if ((AvailableChemicals & chemMap) != 0)
+                if ((BitmapChimicals & chemMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2276,8 +2345,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2287,7 +2356,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerChems; ++pos)
             {
                 uint chemMap = ((uint)0x01 << (pos & 0x1F));
-                if ((AvailableChemicals & chemMap) != 0)
+                if ((BitmapChimicals & chemMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2307,8 +2376,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2338,8 +2407,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                Stage = Stage + 1;
-                ProgressPercentage = (short)(Stage * 100 / TotalStages);
+                PacketsFinished = PacketsFinished + 1;
+                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
         }
@@ -2350,7 +2419,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                bool reslut1 = SendParameterPacket(0xff, ProtBuffChem, 0x00, 0x09);
+                bool reslut1 = SendParameterPacket(0x3f, ProtBuffChem, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(loadErrorMsgBase + "chem step control commands.");
@@ -2363,8 +2432,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -2387,8 +2456,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -2398,7 +2467,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.None;
-                bool reslut1 = SendParameterPacket(0xff, ProtBuffPaddleSetpoint, 0x00, 0x09);
+                bool reslut1 = SendParameterPacket(0x3f, ProtBuffPaddleSetpoint, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(loadErrorMsgBase + "mix paddle setpoint");
@@ -2411,22 +2480,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         /// <summary>
-        /// The alarm is sent only when bit 0 of MixerAlarmMap is set, from a reply or a file.
+        /// The alarm is sent only when bit 0 of BitmapAlarms is set, from a reply or a file.
         /// </summary>
         private bool SendMixerAlarmPackets(CancellationToken token)
         {
-            if ((MixerAlarmMap & 0x01) != 0)
+            if ((BitmapAlarms & 0x01) != 0)
             {
                 DialogResult result;
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = SendParameterPacket(0xff, ProtBuffMixAlarm, 0x00, 0x09);
+                    bool reslut1 = SendParameterPacket(0x3f, ProtBuffMixAlarm, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format("Error loading alarmstorage.", 0);
@@ -2440,8 +2509,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
 
@@ -2456,7 +2525,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = SendParameterPacket(0xff, ProtBuffMixMaxCmd, 0x00, 0x09);
+                    bool reslut1 = SendParameterPacket(0x3f, ProtBuffMixMaxCmd, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(loadErrorMsgBase + " setting.");
@@ -2464,11 +2533,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
                 while (result == DialogResult.Retry);
+
+                // cancel is pressed
+                if (result == DialogResult.Cancel) return false;
             }
             
             token.ThrowIfCancellationRequested();
-            Stage = Stage + 1;
-            ProgressPercentage = (short)(Stage * 100 / TotalStages);
+            PacketsFinished = PacketsFinished + 1;
+            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
         #endregion

@@ -472,6 +472,32 @@ namespace ParameterLoadingUtility.Communications
         public float AvgMissTime;
     }
 
+    // MC-120W mixer
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct DioVersion2
+    {
+        public byte DioState;
+        public UInt16 DebounceCount;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct AccStageVersion2
+    {
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        public float[] Loading;
+        public float Volume;
+    }
+
+    public struct CanDeviceInfo
+    {
+        public byte precisionChem;
+    }
+
+    public static class ParConstVersion2
+    {
+        public const int AccParaSize = 0;
+    }
+
     // general task switching data structures
     public struct TaskSwitchingData
     {

@@ -1211,6 +1211,8 @@ namespace ParameterLoadingUtility.Forms
         {
             switch (unitType)
             {
+                case UnitType.Mc120Mixer:
+                    return new Mc120Mixer(this, (ushort)unitType, this.uiContext);
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }
