@@ -485,6 +485,10 @@ public void SearchForConnectedFracUnit()
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.TwinPumper), Owner.uiContext);
         break;
 
+    case UnitType.Mc120Mixer:
+        Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.BlenderChem, 0, (int) SscpManager.UnitTypeId), Owner.uiContext);
+        break;
+
     default:
         Owner.ConnectedDeviceTypeMsg.Set(Owner.DisplayConnectedDeviceType(SscpType.BlenderChem, false), Owner.uiContext);
         break;

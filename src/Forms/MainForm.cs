@@ -1251,6 +1251,9 @@ namespace ParameterLoadingUtility.Forms
                 case UnitType.IpcUnicodeEncrypted:
                     return new IpcUnicodeEncrypted(this, this.uiContext);
 
+                case UnitType.Mc120Mixer:
+                    return new Mc120Mixer(this, (ushort)unitType, this.uiContext);
+
                 default:
                     return new NullObjectUnit(this, true, this.uiContext);
             }
