@@ -32,12 +32,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
 
         /// <summary>
-        /// Hides the base labels through the AlarmShutdownDescriptions override; the 16 entries
-        /// cover slots 0 to 15.
+        /// Hides the base labels through the AlarmShutdownDescriptions override; the 32 entries
+        /// cover slots 0 to 31.
         /// </summary>
         private readonly string[] alarmShutdownDescriptions = { "Motor Phase A/B RMS Current", "DC Bus Voltage", "Motor RMS Torque", "Fluid End 1 Pressure Drop",
                                                                 "Fluid End 2 Pressure Drop", "Fluid End 3 Pressure Drop", "HPU Manifold Pressure Drop", "Discharge Manifold",
-                                                                "APU Manifold Pressure Drop", "", "", "", "", "", "", ""  };
+                                                                "APU Manifold Pressure Drop", "", "", "", "", "", "", "",
+                                                                "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
         protected override string[] AinDescriptions        { get { return ainDescriptions;              } }
         protected override string[] AoutDescriptions       { get { return aoutDescriptions;             } }
@@ -50,10 +51,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public BlenderMotorController(MainForm context, SynchronizationContext uicontext) : base(context, uicontext)
         {
-            UnitName = "Blender Motor Controller";
-            UnitTypeCode = 2;
+            UnitTypeName = "Blender Motor Controller";
+            UnitTypeId = 2;
             // The file name includes UnitName, giving "Blender_Blender Motor Controller.xml".
-            DefaultParaFileName = "Blender_" + UnitName + ".xml";
+            XmlFileName = "Blender_" + UnitTypeName + ".xml";
+            // The product UnitTypesMatch asks for at SCC unit type 0; nothing else sets it.
+            ProductType = Common.ProductType.V808;
         }
 
         #region Function Overloads
@@ -72,26 +75,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Returns true on success. A load failure returns the user's OK or Cancel choice converted
-        /// to bool, and any exception while reading a section returns the converted Cancel value.
+        /// Returns true on success, and false after a load failure (once the user has seen it) or
+        /// any exception while reading a section.
         /// </summary>
         public override bool ReadParameterFile()
         {
             const string sCaption = "Warning";
-            // DialogResult.Cancel is non-zero, so this and the catch return value both convert to
-            // true.
+            // DialogResult.Cancel is non-zero, so this converts to true.
             var response = Convert.ToBoolean(DialogResult.Cancel);
             var paraDoc = new XmlDocument();
 
             // Load the xml file
             try
             {
-                paraDoc.Load(ParaFileName);
+                paraDoc.Load(XmlFileName);
             }
             catch (Exception e)
             {
                 var dr = XtraMessageBox.Show(UserLookAndFeel.Default, e.Message, sCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
-                return Convert.ToBoolean(dr);
+                return false;
             }
 
             // ** Initialize default PCP values **
@@ -120,7 +122,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             catch
             {
-                return Convert.ToBoolean(DialogResult.Cancel);
+                return false;
             }
             return Convert.ToBoolean(response);
         }
@@ -137,7 +139,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // An exception here, or while writing, leaves a partial file; the using block still
             // disposes the writer.
-            using (var writer = XmlWriter.Create(ParaFileName, settings))
+            using (var writer = XmlWriter.Create(XmlFileName, settings))
             {
                 writer.WriteStartDocument();
 
@@ -168,16 +170,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Resets the receiving counters, but the version, AC line, FSL and IP requests shown here
-        /// do not request the PCP or alarm limit packets that the total includes.
+        /// Resets the receiving counters, then requests the PCP, the version, AC line, FSL and IP
+        /// packets and the alarm limits, as the total counts them.
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            WorkerParameters.CurrentReceiving_Packet_Count = 0;                       // Re-initialize packet count
-            WorkerParameters.Total_Receiving_Packets = GetTotalPacketsTobeRequested();   // Re-define sending packet number
+            PacketsFinished = 0;                       // Re-initialize packet count
+            PacketsTotal = GetTotalPacketsTobeRequested();   // Re-define sending packet number
 
             // ** PCP **
-            InitializePcpValues();
+            if (!RequestIpcPcpPacket(token)) return false;
 
             // Receive codes of ECB
             if (!RequestEcbVersion(token)) return false;
@@ -200,28 +202,34 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // Request IP Settings
             if (!RequestIpcIpPackets(token)) return false;
 
+            // Request Alarm Shutdown Limits
+            if (!RequestIpcAlarmShutdownPackets(token)) return false;
+
             // ** END OF REQUESTS **
 
             return true;
         }
 
         /// <summary>
-        /// The total includes CAN and the alarm limit packets, but neither is sent here, so
-        /// progress can stop short of 100.
+        /// The total counts the CAN, FSL, IP and PCP packets and the alarm limits, all sent here;
+        /// PCP only when there is one.
         /// </summary>
         public override bool SetStwParameters(CancellationToken token)
         {
-            WorkerParameters.CurrentSending_Packet_Count = 0;                       // Re-initialize packet count
-            WorkerParameters.Total_Sending_Packets = GetTotalPacketsTobeSent();        // Re-define sending packet number
+            PacketsFinished = 0;                       // Re-initialize packet count
+            PacketsTotal = GetTotalPacketsTobeSent();        // Re-define sending packet number
 
             // Send Pcp configuration
-            if (!SetPcpParameters(token)) return false;
+            if (!SendIpcPcpPacket(token)) return false;
 
             // Send FSL configuration
             if (!SendIpcFslPackets(token)) return false;
 
             // Send IP configuration
             if (!SendIpcIpPackets(token)) return false;
+
+            // Send Alarm Shutdown Limits
+            if (!SendIpcAlarmShutdownPackets(token)) return false;
 
             return true;
         }
@@ -232,21 +240,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override void SetStwIpConfig()
         {
             // Send command to sync new IP config
-            bool ret = SetIpcData(SeIpcAddr, 0, (byte) ValdeNorCommands.SetStwIpSettingsCommand, 0);
+            bool ret = SendParameterPacket(SeIpcAddr, 0, (byte) ValdeNorCommands.SetStwIpSettingsCommand, 0);
             // Ignore all errors now since it doesn't matter that much...
         }
 
         protected override int GetTotalPacketsTobeRequested()
         {
-            // Must equal the number of packets the request sequence counts. The alarm term divides
-            // by 64 and rounds up by one; for example, 10 alarms give 1 packet.
+            // Must equal the number of packets the request sequence counts.
             return (CanBusStatusPacket                          +    // CAN stack
                     IpcFslSettingsBitmap                        +    // FSL configuration
                     IpcIpSettingsBitmap                         +    // IP setting, UUID
-                    NumberOfAin + NumberOfFin                   +    // HPU PSI in PSI sent as 2 bytes;
-                    NumberOfAout                                +    // HPU voltage, sent in 2 bytes;
-                    NumberOfDin                                 +    // DIN
-                    ((int) (NumberOfAlarms / 64) + 1)           +    // Numbers of alarm
                     IpcCalibrationSettingsBitmap                +     // PCP setting
                     MaxAlarmShutdowns);                              // Alarm Shutdown Limits
 
@@ -259,6 +262,68 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     IpcIpSettingsBitmap                        +  // IP settings
                     IpcCalibrationSettingsBitmap               +  // PCP settings
                     MaxAlarmShutdowns);                           // Alarm Shutdown Limits
+        }
+
+        #endregion
+
+        #region Helper Functions
+
+        /// <summary>
+        /// Asks the board for its pump data; a board that does not answer leaves the values as
+        /// they are.
+        /// </summary>
+        private void InitializePcpValues()
+        {
+            GetParameterPacket((byte) ParameterPacket.AddressPcp, 0x00, 0x00, 0x00);
+        }
+
+        /// <summary>
+        /// Runs before the CONFIG root opens, so it writes comments only.
+        /// </summary>
+        private void WriteSccSettings(XmlWriter writer)
+        {
+            SaveAuthorInfoAndDate(writer);
+            writer.WriteComment(" SCC unit type: " + SccSettings.UnitType + ", product type: " + ProductType + " ");
+        }
+
+        #endregion
+
+        #region Sections With No Known Packet
+
+        // No packet, payload or file element is known for the ComDog, CAN, FSL, IP and simulated
+        // settings, the ECB, HPU, MSC and MSC GFI versions or the AC line parameters, so these
+        // read, write, request and send nothing, and count no packets.
+        private const int CanBusStatusPacket   = 0;
+        private const int IpcFslSettingsBitmap = 0;
+        private const int IpcIpSettingsBitmap  = 0;
+
+        private void ReadIpcComDog(XmlDocument paraDoc)            { }
+        private void ReadIpcCanSettings(XmlDocument paraDoc)       { }
+        private void ReadIpcFsl(XmlDocument paraDoc)               { }
+        private void ReadIpcIpSettings(XmlDocument paraDoc)        { }
+        private void ReadIpcSimulatedSettings(XmlDocument paraDoc) { }
+
+        private void SaveIpcComDog(XmlWriter writer)               { }
+        private void SaveIpcCanSettings(XmlWriter writer)          { }
+        private void SaveIpcFsl(XmlWriter writer)                  { }
+        private void SaveIpcIpSettings(XmlWriter writer)           { }
+        private void SaveIpcSimulatedSettings(XmlWriter writer)    { }
+
+        private bool RequestEcbVersion(CancellationToken token)       { return NoPacket(token); }
+        private bool RequestHpuVersion(CancellationToken token)       { return NoPacket(token); }
+        private bool RequestMscVersion(CancellationToken token)       { return NoPacket(token); }
+        private bool RequestMscGfiVersion(CancellationToken token)    { return NoPacket(token); }
+        private bool RequestAcLineParameters(CancellationToken token) { return NoPacket(token); }
+        private bool RequestIpcFslPackets(CancellationToken token)    { return NoPacket(token); }
+        private bool RequestIpcIpPackets(CancellationToken token)     { return NoPacket(token); }
+        private bool SendIpcFslPackets(CancellationToken token)       { return NoPacket(token); }
+        private bool SendIpcIpPackets(CancellationToken token)        { return NoPacket(token); }
+
+        private static bool NoPacket(CancellationToken token)
+        {
+            // As the unused electric functions: the sequence goes on after the cancel check.
+            token.ThrowIfCancellationRequested();
+            return true;
         }
 
         #endregion

@@ -2043,7 +2043,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             return true;
         }
 
-        private bool RequestIpcPcpPacket(CancellationToken token)
+        protected bool RequestIpcPcpPacket(CancellationToken token)
         {
             DialogResult result;
 
@@ -2215,7 +2215,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// PcpAvailable gates the send, and it is set by a device reply or by a pumpcontrolparams
         /// or extrafeatures element in a file.
         /// </summary>
-        private bool SendIpcPcpPacket(CancellationToken token)
+        protected bool SendIpcPcpPacket(CancellationToken token)
         {
             if (PcpAvailable)
             {

@@ -1232,6 +1232,9 @@ namespace ParameterLoadingUtility.Forms
                 case UnitType.Blender12Chem:
                     return new Blender(this, SscpManager.BlenderPlusTopHalf, this.uiContext);
 
+                case UnitType.BlenderElectric:
+                    return new BlenderMotorController(this, this.uiContext);
+
                 case UnitType.Cas:
                 case UnitType.DrygelHydrator:
                 case UnitType.Hydrator5Chem:
