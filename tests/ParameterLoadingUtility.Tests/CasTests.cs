@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using ParameterLoadingUtility.BrivilixUnits;
 using ParameterLoadingUtility.Forms;
 using Xunit;
+using static ParameterLoadingUtility.Tests.MainFormDriver;
 
 namespace ParameterLoadingUtility.Tests
 {
@@ -23,26 +21,26 @@ namespace ParameterLoadingUtility.Tests
         private const string CasRecord = "02 80 07 05: 15";
 
         /// <summary>Firmware version and EEPROM key, which a load does not send.</summary>
-        private static readonly string[] Identity = { Rec(0x10, 0, 0, "5.2.1"), Rec(0x30, 5, 0, 123456u) };
+        private static readonly string[] Identity = { Record(0x10, 0, 0, 0, "5.2.1"), Record(0x30, 5, 0, 0, 123456u) };
 
         /// <summary>A controller holding a few parameters of every section.</summary>
         private static readonly string[] Parameters = new[]
         {
-            Rec(0x11, 0, 0, (short)1, (short)2, (short)3, (short)4, (short)5, (short)6),
-            Rec(0x12, 0, 0, (byte)75),
-            Rec(0x13, 0, 0, (byte)1, (byte)10, 0.5f, 3.125E-5f, 0f, 0f, 5000f, 0f, 10000f, -1.25f),
-            Rec(0x14, 2, 0, (byte)1, (byte)7, 1.5f, 0.15625f, 0f, 0f, 100f, 0f, 10000f, 0f),
-            Rec(0x15, 3, 0, (byte)1, (byte)128, 1000f, 109f, 0.25f),
-            Rec(0x16, 4, 0, (ushort)300, (byte)1),
-            Rec(0x17, 1, 0, (ushort)20, (byte)0),
-            Rec(0x18, 0, 0, (ushort)500, 0f, 0f, 0.75f, 0f, 0f, 1f, 0.05f, 0.01f),
-            Rec(0x19, 11, 0, (byte)1, (sbyte)-5, 1.5f, 2.5f, 3.5f),
-            Rec(0x1A, 11, 0, "Guar\0"),
-            Rec(0x1C, 0, 0, Enumerable.Range(100, 12).Select(v => (object)(ushort)v).ToArray()),
-            Rec(0x1E, 0, 0, (byte)2),
-            Rec(0x1F, 3, 0, 150f, -20f)
+            Record(0x11, 0, 0, 0, (short)1, (short)2, (short)3, (short)4, (short)5, (short)6),
+            Record(0x12, 0, 0, 0, (byte)75),
+            Record(0x13, 0, 0, 0, (byte)1, (byte)10, 0.5f, 3.125E-5f, 0f, 0f, 5000f, 0f, 10000f, -1.25f),
+            Record(0x14, 2, 0, 0, (byte)1, (byte)7, 1.5f, 0.15625f, 0f, 0f, 100f, 0f, 10000f, 0f),
+            Record(0x15, 3, 0, 0, (byte)1, (byte)128, 1000f, 109f, 0.25f),
+            Record(0x16, 4, 0, 0, (ushort)300, (byte)1),
+            Record(0x17, 1, 0, 0, (ushort)20, (byte)0),
+            Record(0x18, 0, 0, 0, (ushort)500, 0f, 0f, 0.75f, 0f, 0f, 1f, 0.05f, 0.01f),
+            Record(0x19, 11, 0, 0, (byte)1, (sbyte)-5, 1.5f, 2.5f, 3.5f),
+            Record(0x1A, 11, 0, 0, "Guar\0"),
+            Record(0x1C, 0, 0, 0, Enumerable.Range(100, 12).Select(v => (object)(ushort)v).ToArray()),
+            Record(0x1E, 0, 0, 0, (byte)2),
+            Record(0x1F, 3, 0, 0, 150f, -20f)
         }.Concat(from ch in new[] { 1, 12 } from job in Enumerable.Range(0, 5)
-                 select Rec(0x1B, ch, job, Enumerable.Range(0, 5).SelectMany(k => new object[] { ch + job + 5 * k + 0.5f, 10f + job + 5 * k }).ToArray())).ToArray();
+                 select Record(0x1B, ch, job, 0, Enumerable.Range(0, 5).SelectMany(k => new object[] { ch + job + 5 * k + 0.5f, 10f + job + 5 * k }).ToArray())).ToArray();
 
         [Fact]
         public void SearchFindsTheCasAndEnablesItsItems()
@@ -53,7 +51,7 @@ namespace ParameterLoadingUtility.Tests
                 Assert.IsType<Cas>(driver.Form.State);
                 Assert.StartsWith("Cas", driver.StatusText);
                 Assert.Contains("Controller 0.0.0.0: Major Version Number = 5.2.1", driver.Results);
-                Assert.True(driver.Ui(() => MainFormDriver.Find<SimpleButton>(driver.Form).Single(b => b.Text == "Retrieve").Enabled));
+                Assert.True(driver.Ui(() => Find<SimpleButton>(driver.Form).Single(b => b.Text == "Retrieve").Enabled));
                 foreach (var item in new[] { "Controller IP Address", "HMI IP Address", "EB07 Version", "CAN Status" })
                 {
                     Assert.True(driver.Enabled("Controller", item), item);
@@ -72,8 +70,8 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(new[] { CasRecord }.Concat(Identity).Concat(Parameters).ToArray()))
             {
-                var progress = Progress(driver);
-                var file = Retrieve(driver);
+                var progress = driver.Progress();
+                var file = driver.Retrieve();
 
                 Assert.Equal(10000, progress.Last());
                 Assert.Contains("<Type>21</Type><SubTypeName /><Magician>5.2.1</Magician></Controller><EepromKey Units=\"Metric\">123456</EepromKey>", file);
@@ -100,16 +98,17 @@ namespace ParameterLoadingUtility.Tests
             string saved;
             using (var driver = new MainFormDriver(new[] { CasRecord }.Concat(Identity).Concat(Parameters).ToArray()))
             {
-                saved = Retrieve(driver);
+                saved = driver.Retrieve();
             }
 
             using (var driver = new MainFormDriver(new[] { CasRecord }.Concat(Identity).ToArray()))
             {
-                var progress = Progress(driver);
-                Assert.True(Load(driver, saved, CancellationToken.None));
+                var progress = driver.Progress();
+                Assert.True(driver.Load(saved, CancellationToken.None));
+                Assert.True(driver.Form.State.UnitTypesMatch());
                 Assert.Equal(10000, progress.Last());
 
-                Assert.Equal(WithoutDate(saved), WithoutDate(Retrieve(driver)));
+                Assert.Equal(Undated(saved), Undated(driver.Retrieve()));
             }
         }
 
@@ -119,18 +118,19 @@ namespace ParameterLoadingUtility.Tests
             string saved;
             using (var driver = new MainFormDriver(new[] { CasRecord }.Concat(Identity).Concat(Parameters).ToArray()))
             {
-                saved = Retrieve(driver);
+                saved = driver.Retrieve();
             }
 
             using (var driver = new MainFormDriver(new[] { CasRecord }.Concat(Identity).ToArray()))
             {
                 var cancel = new CancellationTokenSource();
-                var progress = Progress(driver);
+                var progress = driver.Progress();
                 driver.Form.State.AttachProgressbarHandler((s, e) => cancel.Cancel());
 
-                Assert.Throws<OperationCanceledException>(() => Load(driver, saved, cancel.Token));
+                Assert.Throws<OperationCanceledException>(() => driver.Load(saved, cancel.Token));
+                Assert.True(driver.Form.State.UnitTypesMatch());
                 Assert.InRange(progress.Last(), 1, 9999);
-                Assert.DoesNotContain("<Alarm4", Retrieve(driver));
+                Assert.DoesNotContain("<Alarm4", driver.Retrieve());
             }
         }
 
@@ -140,11 +140,11 @@ namespace ParameterLoadingUtility.Tests
             using (var driver = new MainFormDriver(CasRecord))
             {
                 var unit = driver.Form.State;
-                unit.XmlFileName = Temp("<Blender><Controller Units=\"Metric\"><Type>11</Type></Controller></Blender>");
+                unit.XmlFileName = driver.TempFile("<Blender><Controller Units=\"Metric\"><Type>11</Type></Controller></Blender>");
                 Assert.True(unit.ReadParameterFile());
                 Assert.False(unit.UnitTypesMatch());
 
-                unit.XmlFileName = Temp("not a parameter file");
+                unit.XmlFileName = driver.TempFile("not a parameter file");
                 driver.Messages.Clear();
                 Assert.False(unit.ReadParameterFile());
                 Assert.Single(driver.Messages);
@@ -156,8 +156,9 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(CasRecord))
             {
-                Assert.True(Load(driver, "<BriviLix3000><Controller><Type>21</Type></Controller><TankSettings /><Ains><Ain3 /></Ains><Chemicals><Chemical2><BaseRate>4</BaseRate></Chemical2></Chemicals></BriviLix3000>", CancellationToken.None));
-                var file = Retrieve(driver);
+                Assert.True(driver.Load("<BriviLix3000><Controller><Type>21</Type></Controller><TankSettings /><Ains><Ain3 /></Ains><Chemicals><Chemical2><BaseRate>4</BaseRate></Chemical2></Chemicals></BriviLix3000>", CancellationToken.None));
+                Assert.True(driver.Form.State.UnitTypesMatch());
+                var file = driver.Retrieve();
 
                 Assert.Contains("<HmiDisplayUnits /><TankSettings /><Ains><Ain3 description=\"CSGa-S512\"><AioStatus>0</AioStatus><AvgCounts>255</AvgCounts><Coefficient0>0</Coefficient0><Coefficient1>3.125E-05</Coefficient1>", file);
                 Assert.Contains("<HighLimit>5000</HighLimit><LowLimit>0</LowLimit><MaximumInEngUnit>10000</MaximumInEngUnit><MinimumInEngUnit>0</MinimumInEngUnit></Ain3></Ains><Aouts />", file);
@@ -170,7 +171,7 @@ namespace ParameterLoadingUtility.Tests
         public void FailedQueryPromptsAndAbortStopsWhileIgnoreGoesOn()
         {
             // A 248-byte reply is longer than the receiver takes, so the tank query times out.
-            using (var driver = new MainFormDriver(new[] { CasRecord, Rec(0x12, 0, 0, new string('x', 248)), Rec(0x1E, 0, 0, (byte)3) }))
+            using (var driver = new MainFormDriver(new[] { CasRecord, Record(0x12, 0, 0, 0, new string('x', 248)), Record(0x1E, 0, 0, 0, (byte)3) }))
             {
                 var unit = driver.Form.State;
                 var driverAnswer = XtraMessageBox.Answer;
@@ -179,10 +180,10 @@ namespace ParameterLoadingUtility.Tests
                 try
                 {
                     driver.Messages.Clear();
-                    Assert.False(Task.Run(() => unit.RequestStwParameters(CancellationToken.None)).Result);
+                    Assert.False(driver.OnWorker(() => unit.RequestStwParameters(CancellationToken.None)));
                     Assert.Equal(new[] { "No response from CAS to TankLevelPacket query", "No response from CAS to TankLevelPacket query" }, driver.Messages);
 
-                    var file = Retrieve(driver);
+                    var file = driver.Retrieve();
                     Assert.Contains("<TankSettings /><Ains />", file);
                     Assert.Contains("<JobMode note=\"stage flow mode\">3</JobMode>", file);
                 }
@@ -196,10 +197,10 @@ namespace ParameterLoadingUtility.Tests
         [Fact]
         public void DrygelHydratorPidsCarryTheirMaxRate()
         {
-            using (var driver = new MainFormDriver("02 80 07 05: 16", Rec(0x18, 0, 0, (ushort)500, 0f, 0f, 0.75f, 0f, 0f, 1f, 0.05f, 0.01f)))
+            using (var driver = new MainFormDriver("02 80 07 05: 16", Record(0x18, 0, 0, 0, (ushort)500, 0f, 0f, 0.75f, 0f, 0f, 1f, 0.05f, 0.01f)))
             {
                 Assert.Equal("Brivilix HydratorChem controller found. Unit type: DrygelHydrator", driver.LastMessage);
-                var file = Retrieve(driver);
+                var file = driver.Retrieve();
                 Assert.Contains("<Type>22</Type>", file);
                 Assert.Contains("<PID1 description=\"Fuel-CU\"><MaxRate>500</MaxRate><PidFeedForward>0.75</PidFeedForward>", file);
             }
@@ -210,17 +211,15 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(
                 CasRecord,
-                Rec(0x30, 1, 0, 0xC0A80B63u),
-                Rec(0x30, 3, 0, Enumerable.Range(0, 16).Select(i => (object)(i == 0 ? 0x05000000u : i == 4 ? 0x00030201u : 0u)).ToArray()),
-                Rec(0x30, 4, 0, "10.0.0.5".PadRight(48, '\0') + "10.0.0.6\0"),
-                Rec(0x31, 1, 0, "Version=STWAC00xE-R7.3;Build=9")))
+                Record(0x30, 1, 0, 0, 0xC0A80B63u),
+                Record(0x30, 3, 0, 0, Enumerable.Range(0, 16).Select(i => (object)(i == 0 ? 0x05000000u : i == 4 ? 0x00030201u : 0u)).ToArray()),
+                Record(0x30, 4, 0, 0, "10.0.0.5".PadRight(48, '\0') + "10.0.0.6\0"),
+                Record(0x31, 1, 0, 0, "Version=STWAC00xE-R7.3;Build=9")))
             {
-                driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click("Controller", "Controller IP Address"))));
-                MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<IpAddressForm>().Any(f => f.Visible)));
+                var form = driver.OpenFromMenu<IpAddressForm>("Controller", "Controller IP Address");
                 var octets = driver.Ui(() =>
                 {
-                    var form = Application.OpenForms.OfType<IpAddressForm>().Single();
-                    var texts = MainFormDriver.Find<TextBox>(form).Select(t => t.Text).ToArray();
+                    var texts = Find<TextBox>(form).Select(t => t.Text).ToArray();
                     form.Close();
                     return texts;
                 });
@@ -246,11 +245,11 @@ namespace ParameterLoadingUtility.Tests
             using (var driver = new MainFormDriver(new[]
                 {
                     CasRecord,
-                    Rec(0x32, 2, 0, Enumerable.Range(0, 6).SelectMany(i => new object[] { (float)i, 2f * i, 1.25f * i, i + 1, 0 }).ToArray()),
-                    Rec(0x32, 3, 0, Enumerable.Range(0, 10).SelectMany(i => new object[] { (float)i, i + 1f, i + 0.5f, 100 + i, i % 2 }).ToArray()),
-                    Rec(0x32, 4, 0, Enumerable.Range(10, 10).SelectMany(i => new object[] { (float)i, i + 1f, i + 0.5f, 100 + i, 7 }).ToArray()),
-                    Rec(0x32, 5, 0, 5000u, 3u, 900u, 120u, 450.5f)
-                }.Concat(Enumerable.Range(0, 27).Select(i => Rec(0x28, i / 2, i % 2, Enumerable.Range(0, 8).SelectMany(j => new object[] { (uint)(1000 * i + j), (byte)(i % 7), (byte)0, (byte)0, (byte)0 }).ToArray()))).ToArray()))
+                    Record(0x32, 2, 0, 0, Enumerable.Range(0, 6).SelectMany(i => new object[] { (float)i, 2f * i, 1.25f * i, i + 1, 0 }).ToArray()),
+                    Record(0x32, 3, 0, 0, Enumerable.Range(0, 10).SelectMany(i => new object[] { (float)i, i + 1f, i + 0.5f, 100 + i, i % 2 }).ToArray()),
+                    Record(0x32, 4, 0, 0, Enumerable.Range(10, 10).SelectMany(i => new object[] { (float)i, i + 1f, i + 0.5f, 100 + i, 7 }).ToArray()),
+                    Record(0x32, 5, 0, 0, 5000u, 3u, 900u, 120u, 450.5f)
+                }.Concat(Enumerable.Range(0, 27).Select(i => Record(0x28, i / 2, i % 2, 0, Enumerable.Range(0, 8).SelectMany(j => new object[] { (uint)(1000 * i + j), (byte)(i % 7), (byte)0, (byte)0, (byte)0 }).ToArray()))).ToArray()))
             {
                 driver.Click("Profiling", "Run Profiling");
                 Assert.Contains("Run Controller Software Profiling initial start successfully", driver.Results);
@@ -265,82 +264,10 @@ namespace ParameterLoadingUtility.Tests
                 driver.Click("Profiling", "5ms Task Miss Count");
                 Assert.Contains(driver.Results, line => Regex.IsMatch(line, @"^5ms Task #Miss:\s+3$"));
 
-                var unit = driver.Form.State;
-                Assert.True(Task.Run(() => unit.RequestTaskesSwitchingTrace(CancellationToken.None)).Result);
-                unit.XmlFileName = Temp(string.Empty);
-                unit.SaveTaskesSwitchingTraceFile();
-                var rows = File.ReadAllLines(unit.XmlFileName);
+                var rows = driver.RetrieveTrace();
                 Assert.Equal(new[] { "TimeStamp,TaskID", "0,0", "2,0", "4,0", "6,0", "1000,1" }, rows.Take(6));
                 Assert.Equal("26006,5", rows[27 * 4]);
             }
-        }
-
-        private static string Rec(int pk, int ch, int el, params object[] values)
-        {
-            var bytes = new MemoryStream();
-            using (var writer = new BinaryWriter(bytes))
-            {
-                foreach (var value in values)
-                {
-                    var bytes1 = value is string ? Encoding.ASCII.GetBytes((string)value) : value is byte ? new[] { (byte)value } : value is sbyte ? new[] { unchecked((byte)(sbyte)value) }
-                        : value is short ? BitConverter.GetBytes((short)value) : value is ushort ? BitConverter.GetBytes((ushort)value) : value is int ? BitConverter.GetBytes((int)value)
-                        : value is uint ? BitConverter.GetBytes((uint)value) : BitConverter.GetBytes((float)value);
-                    writer.Write(bytes1);
-                }
-            }
-
-            return string.Format("{0:X2} {1:X2} {2:X2} 00: {3}", pk, ch, el, BitConverter.ToString(bytes.ToArray()).Replace("-", " "));
-        }
-
-        private static List<short> Progress(MainFormDriver driver)
-        {
-            var progress = new List<short>();
-            driver.Form.State.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
-            return progress;
-        }
-
-        /// <summary>As the main window's Retrieve does; the file text comes back.</summary>
-        private static string Retrieve(MainFormDriver driver)
-        {
-            var unit = driver.Form.State;
-            Assert.True(Task.Run(() => unit.RequestStwParameters(CancellationToken.None)).Result, string.Join("|", driver.Messages));
-            unit.XmlFileName = Temp(string.Empty);
-            unit.SaveParameterFile();
-            driver.Ui(() => { });
-            return File.ReadAllText(unit.XmlFileName);
-        }
-
-        /// <summary>As the main window's Load does, from the given file text.</summary>
-        private static bool Load(MainFormDriver driver, string xml, CancellationToken token)
-        {
-            var unit = driver.Form.State;
-            unit.XmlFileName = Temp(xml);
-            Assert.True(unit.ReadParameterFile());
-            Assert.True(unit.UnitTypesMatch());
-            try
-            {
-                return Task.Run(() => unit.SetStwParameters(token)).Result;
-            }
-            catch (AggregateException e)
-            {
-                throw e.InnerException;
-            }
-            finally
-            {
-                driver.Ui(() => { });
-            }
-        }
-
-        private static string WithoutDate(string file)
-        {
-            return Regex.Replace(file, "<!--Generated by:.*?-->", string.Empty);
-        }
-
-        private static string Temp(string text)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "cas-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(path, text);
-            return path;
         }
     }
 }

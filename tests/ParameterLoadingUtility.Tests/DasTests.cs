@@ -1,14 +1,12 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using ParameterLoadingUtility.BrivilixUnits;
 using ParameterLoadingUtility.Communications;
 using ParameterLoadingUtility.Forms;
 using Xunit;
+using static ParameterLoadingUtility.Tests.MainFormDriver;
 
 namespace ParameterLoadingUtility.Tests
 {
@@ -92,56 +90,42 @@ namespace ParameterLoadingUtility.Tests
         }
 
         [Fact]
-        public async Task LoadSendsTheFileWithProgressAndCancelStopsPartWay()
+        public void LoadSendsTheFileWithProgressAndCancelStopsPartWay()
         {
-            var file = WriteTemp(ParameterFile);
             using (var driver = new MainFormDriver(DasRecord))
             {
-                var unit = (Das)driver.Form.State;
-                unit.XmlFileName = file;
-                Assert.True(unit.ReadParameterFile());
-                Assert.True(unit.UnitTypesMatch());
+                Assert.Throws<OperationCanceledException>(() => driver.Load(ParameterFile, new CancellationToken(true)));
+                Assert.True(driver.Form.State.UnitTypesMatch());
+                Assert.Equal(1, SscpManager.FromBytes<Aio>(Stored(0x01, 0, 5), 0).AioStatus);
+                Assert.Empty(Stored(0x01, 2, 5));
 
-                var cancelled = new CancellationTokenSource();
-                cancelled.Cancel();
-                Assert.Throws<OperationCanceledException>(() => unit.SetStwParameters(cancelled.Token));
-                Assert.Equal(1, SscpManager.FromBytes<Aio>(Stored(0x01, 0), 0).AioStatus);
-                Assert.Empty(Stored(0x01, 2));
+                var progress = driver.Progress();
+                Assert.True(driver.Load(ParameterFile, CancellationToken.None));
+                Assert.Equal(128, progress.Count);
+                Assert.Equal(10000, progress.Last());
 
-                var progress = Track(unit);
-                Assert.True(await Task.Run(() => unit.SetStwParameters(CancellationToken.None)));
-                var steps = driver.Ui(() => progress.ToArray());
-                Assert.Equal(128, steps.Length);
-                Assert.Equal(10000, steps.Last());
-
-                var aio = SscpManager.FromBytes<Aio>(Stored(0x01, 2), 0);
+                var aio = SscpManager.FromBytes<Aio>(Stored(0x01, 2, 5), 0);
                 Assert.Equal(new object[] { (byte)2, (byte)8, 1.5f, -25f, 0f }, new object[] { aio.AioStatus, aio.AvgCounts, aio.Coefficient1, aio.MinimumInEngUnit, aio.HighLimit });
-                Assert.Equal(12.5f, SscpManager.FromBytes<Fio>(Stored(0x03, 19), 0).KFactor);
-                Assert.Equal(new byte[] { 0, 0, 3, 0, 5 }, Stored(0x04, 0));
-                var alarm = SscpManager.FromBytes<Alarm>(Stored(0x05, 1), 0);
+                Assert.Equal(12.5f, SscpManager.FromBytes<Fio>(Stored(0x03, 19, 5), 0).KFactor);
+                Assert.Equal(new byte[] { 0, 0, 3, 0, 5 }, Stored(0x04, 0, 5));
+                var alarm = SscpManager.FromBytes<Alarm>(Stored(0x05, 1, 5), 0);
                 Assert.Equal(new[] { 95.5f, -5.25f }, new[] { alarm.HighLimit, alarm.LowLimit });
-                Assert.Empty(Stored(0x03, 0));
+                Assert.Empty(Stored(0x03, 0, 5));
             }
         }
 
         [Fact]
-        public async Task RetrieveSavesTheControllerAndItsFileLoadsBackToTheSameFile()
+        public void RetrieveSavesTheControllerAndItsFileLoadsBackToTheSameFile()
         {
-            var first = Path.GetTempFileName();
-            var second = Path.GetTempFileName();
+            string xml;
             using (var driver = new MainFormDriver(Controller))
             {
-                var unit = (Das)driver.Form.State;
-                var progress = Track(unit);
-                Assert.True(await Task.Run(() => unit.RequestStwParameters(CancellationToken.None)));
-                var steps = driver.Ui(() => progress.ToArray());
-                Assert.Equal(24 + 20 + 20 + 20 + 1, steps.Length);
-                Assert.Equal(10000, steps.Last());
-                unit.XmlFileName = first;
-                unit.SaveParameterFile();
+                var progress = driver.Progress();
+                xml = driver.Retrieve();
+                Assert.Equal(24 + 20 + 20 + 20 + 1, progress.Count);
+                Assert.Equal(10000, progress.Last());
             }
 
-            var xml = File.ReadAllText(first);
             Assert.Contains("<DAS_AIO_1>\r\n            <AIO_STATUS>1</AIO_STATUS>\r\n            <AIO_AVG_COUNTS>4</AIO_AVG_COUNTS>\r\n"
                             + "            <AIO_COEFFICIENT_0>0.5</AIO_COEFFICIENT_0>\r\n            <AIO_COEFFICIENT_1>1.25</AIO_COEFFICIENT_1>", xml);
             Assert.Contains("<AIO_MIN_ENG_UNIT>-25</AIO_MIN_ENG_UNIT>", xml);
@@ -153,18 +137,11 @@ namespace ParameterLoadingUtility.Tests
 
             using (var driver = new MainFormDriver(DasRecord))
             {
-                var unit = (Das)driver.Form.State;
-                unit.XmlFileName = first;
-                Assert.True(unit.ReadParameterFile());
-                Assert.True(await Task.Run(() => unit.SetStwParameters(CancellationToken.None)));
-                Assert.True(await Task.Run(() => unit.RequestStwParameters(CancellationToken.None)));
-                unit.XmlFileName = second;
-                unit.SaveParameterFile();
+                Assert.True(driver.Load(xml, CancellationToken.None));
+                Assert.Equal(Undated(xml), Undated(driver.Retrieve()));
             }
 
-            Func<string, string[]> withoutDate = path => File.ReadAllLines(path).Where(line => !line.Contains("Generated on:")).ToArray();
-            Assert.Equal(withoutDate(first), withoutDate(second));
-            Assert.Equal(File.ReadAllLines(first).Length - 1, withoutDate(first).Length);
+            Assert.NotEqual(xml, Undated(xml));
         }
 
         [Fact]
@@ -173,18 +150,18 @@ namespace ParameterLoadingUtility.Tests
             using (var driver = new MainFormDriver(DasRecord))
             {
                 var unit = (Das)driver.Form.State;
-                unit.XmlFileName = WriteTemp(ParameterFile);
+                unit.XmlFileName = driver.TempFile(ParameterFile);
                 Assert.True(unit.ReadParameterFile());
 
-                unit.XmlFileName = WriteTemp("TimeStamp,TaskID\r\n0,1\r\n");
+                unit.XmlFileName = driver.TempFile("TimeStamp,TaskID\r\n0,1\r\n");
                 driver.Messages.Clear();
                 Assert.False(unit.ReadParameterFile());
                 Assert.Single(driver.Messages);
                 Assert.Contains("Data at the root level is invalid", driver.LastMessage);
                 Assert.True(unit.SetStwParameters(CancellationToken.None));
-                Assert.Equal(12.5f, SscpManager.FromBytes<Fio>(Stored(0x03, 19), 0).KFactor);
+                Assert.Equal(12.5f, SscpManager.FromBytes<Fio>(Stored(0x03, 19, 5), 0).KFactor);
 
-                unit.XmlFileName = WriteTemp(ParameterFile.Replace("<AIO_STATUS>2</AIO_STATUS>", "<AIO_STATUS>300</AIO_STATUS>"));
+                unit.XmlFileName = driver.TempFile(ParameterFile.Replace("<AIO_STATUS>2</AIO_STATUS>", "<AIO_STATUS>300</AIO_STATUS>"));
                 driver.Messages.Clear();
                 Assert.False(unit.ReadParameterFile());
                 Assert.Empty(driver.Messages);
@@ -202,41 +179,15 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Equal(new[] { "  6", "\t1", "\t2", "\t3", "\tOK", "\tYes" }, results.Skip(port + 1).Take(6));
                 Assert.Contains("BrivilixUnit Total Frame Count: 22\t\tFrames with APDU Error  : ??", results);
 
-                driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click("Controller", "Controller IP Address"))));
-                MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<IpConfigForm>().Any(f => f.Visible)));
+                var form = driver.OpenFromMenu<IpConfigForm>("Controller", "Controller IP Address");
                 var texts = driver.Ui(() =>
                 {
-                    var form = Application.OpenForms.OfType<IpConfigForm>().Single();
-                    var boxes = MainFormDriver.Find<TextBox>(form).Select(t => t.Text).ToArray();
+                    var boxes = Find<TextBox>(form).Select(t => t.Text).ToArray();
                     form.Close();
                     return boxes;
                 });
                 Assert.Equal(new[] { "192.168.11.99", "255.255.255.0", "192.168.11.1" }, texts);
             }
-        }
-
-        private static string WriteTemp(string text)
-        {
-            var path = Path.GetTempFileName();
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        /// <summary>What the stand-in holds for a Das record (packet, channel; element 5, address 0).</summary>
-        private static byte[] Stored(byte packet, byte channel)
-        {
-            byte pk, ch, el, addr, len;
-            var buffer = new byte[ControllerSscpSww.RXDBLEN];
-            Assert.True(SscpManager.Instance.SendSscpQuery(packet, channel, 0x05, 0x00));
-            SscpManager.Instance.GetQueryReplyPacket(out pk, out ch, out el, out addr, buffer, out len);
-            return buffer.Take(len).ToArray();
-        }
-
-        private static List<short> Track(AbstractFracUnit unit)
-        {
-            var progress = new List<short>();
-            unit.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
-            return progress;
         }
     }
 }

@@ -1,31 +1,22 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using ParameterLoadingUtility.Communications;
 using ParameterLoadingUtility.Forms;
-using ParameterLoadingUtility.Interfaces;
 using Xunit;
+using static ParameterLoadingUtility.Tests.MainFormDriver;
 
 namespace ParameterLoadingUtility.Tests
 {
     /// <summary>
     /// The Ipc family (unit types 1 to 5) as the main window creates it, on the PCAN stand-in.
     /// </summary>
-    public class IpcTests : IDisposable
+    public class IpcTests
     {
-        private readonly string file = Path.Combine(Path.GetTempPath(), "ipc-" + Guid.NewGuid().ToString("N") + ".xml");
-
-        public void Dispose()
-        {
-            File.Delete(file);
-        }
-
         [Theory]
         [InlineData(1, "IpcDevice", false, false, false, true, false)]
         [InlineData(2, "IpcDeviceEncrypted", true, true, true, true, true)]
@@ -58,20 +49,17 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver("02 80 07 05: 0" + type))
             {
-                var unit = driver.Form.State;
-                var progress = new List<short>();
-                unit.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
-                File.WriteAllText(file, "<ipcparameters><pumpAddress>9</pumpAddress><pumpidutf8>Pumpe-ö</pumpidutf8><opttriphabled>5</opttriphabled>" +
-                                        "<tripshutdownlimits><trip16>7.5</trip16></tripshutdownlimits>" + own + "</ipcparameters>");
+                var progress = driver.Progress();
 
-                Assert.True(Load(unit, CancellationToken.None));
+                Assert.True(driver.Load("<ipcparameters><pumpAddress>9</pumpAddress><pumpidutf8>Pumpe-ö</pumpidutf8><opttriphabled>5</opttriphabled>" +
+                                        "<tripshutdownlimits><trip16>7.5</trip16></tripshutdownlimits>" + own + "</ipcparameters>", CancellationToken.None));
 
-                Assert.Equal(typesMatch, unit.UnitTypesMatch());
-                Assert.Equal(payload, Stored(pk, ch, el));
-                Assert.Equal("00 00 F0 40", Stored(0x13, 15, 0));
-                Assert.Equal("50 75 6D 70 65 2D C3 B6 00", Stored(0x21, 0, 0));
-                Assert.Equal(2, Stored(0x22, 1, 0).Length);
-                Assert.Equal(10000, driver.Ui(() => progress.Last()));
+                Assert.Equal(typesMatch, driver.Form.State.UnitTypesMatch());
+                Assert.Equal(payload, Hex(Stored(pk, ch, el)));
+                Assert.Equal("00 00 F0 40", Hex(Stored(0x13, 15)));
+                Assert.Equal("50 75 6D 70 65 2D C3 B6 00", Hex(Stored(0x21, 0)));
+                Assert.Single(Stored(0x22, 1));
+                Assert.Equal(10000, progress.Last());
             }
         }
 
@@ -82,16 +70,11 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver("02 80 07 05: 0" + type))
             {
-                File.WriteAllText(file, "<ipcparameters><pumpAddress>9</pumpAddress><pumpid>PUMP-09</pumpid></ipcparameters>");
-                var cancel = new CancellationTokenSource();
-                cancel.Cancel();
+                Assert.ThrowsAny<OperationCanceledException>(() => driver.Load("<ipcparameters><pumpAddress>9</pumpAddress><pumpid>PUMP-09</pumpid></ipcparameters>", new CancellationToken(true)));
 
-                var error = Assert.Throws<AggregateException>(() => Load(driver.Form.State, cancel.Token));
-
-                Assert.IsAssignableFrom<OperationCanceledException>(error.InnerException);
-                Assert.Equal("09 00 00 00", Stored(0x12, 0, 0));
-                Assert.Equal(string.Empty, Stored(0x20, 0, 0));
-                Assert.Equal(string.Empty, Stored(0x22, 1, 0));
+                Assert.Equal("09 00 00 00", Hex(Stored(0x12, 0)));
+                Assert.Empty(Stored(0x20, 0));
+                Assert.Empty(Stored(0x22, 1));
             }
         }
 
@@ -104,17 +87,14 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Memory(type)))
             {
-                var unit = driver.Form.State;
-                var progress = new List<short>();
-                unit.AttachProgressbarHandler((s, e) => progress.Add(e.Percentage));
-                var first = Retrieve(unit);
+                var progress = driver.Progress();
+                var first = driver.Retrieve();
                 Assert.Contains(saved, first);
-                Assert.Equal(10000, driver.Ui(() => progress.Last()));
+                Assert.Equal(10000, progress.Last());
 
-                File.WriteAllText(file, first.Replace(pumpId, newPumpId), Encoding.UTF8);
-                Assert.True(Load(unit, CancellationToken.None));
+                Assert.True(driver.Load(first.Replace(pumpId, newPumpId), CancellationToken.None));
 
-                Assert.Equal(Undated(first.Replace(pumpId, newPumpId)), Undated(Retrieve(unit)));
+                Assert.Equal(Undated(first.Replace(pumpId, newPumpId)), Undated(driver.Retrieve()));
             }
         }
 
@@ -123,7 +103,7 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Memory(1).Where(r => !r.StartsWith("1B")).ToArray()))
             {
-                Assert.False(Task.Run(() => driver.Form.State.RequestStwParameters(CancellationToken.None)).Result);
+                Assert.False(driver.OnWorker(() => driver.Form.State.RequestStwParameters(CancellationToken.None)));
                 Assert.Equal("Timeout requesting PCP from device.", driver.LastMessage);
             }
         }
@@ -134,12 +114,11 @@ namespace ParameterLoadingUtility.Tests
             using (var driver = new MainFormDriver("02 80 07 05: 01"))
             {
                 var unit = driver.Form.State;
-                unit.XmlFileName = file;
-                File.WriteAllText(file, "TimeStamp,TaskID\r\n1000,0\r\n");
+                unit.XmlFileName = driver.TempFile("TimeStamp,TaskID\r\n1000,0\r\n");
                 Assert.False(unit.ReadParameterFile());
                 Assert.Contains("root level", driver.LastMessage);
 
-                File.WriteAllText(file, "<ipcparameters><pumpAddress>300</pumpAddress></ipcparameters>");
+                unit.XmlFileName = driver.TempFile("<ipcparameters><pumpAddress>300</pumpAddress></ipcparameters>");
                 Assert.False(unit.ReadParameterFile());
                 Assert.Contains("too large", driver.LastMessage);
             }
@@ -157,20 +136,18 @@ namespace ParameterLoadingUtility.Tests
                 driver.Click("Controller", "CAN Status");
                 Assert.Contains("BrivilixUnit Total Frame Count: 22\t\tFrames with APDU Error  : ??", driver.Results);
 
-                driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click("Controller", "Controller IP Address"))));
-                MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<IpAddressForm>().Any(f => f.Visible)));
+                var form = driver.OpenFromMenu<IpAddressForm>("Controller", "Controller IP Address");
                 var octets = driver.Ui(() =>
                 {
-                    var form = Application.OpenForms.OfType<IpAddressForm>().Single();
-                    var boxes = MainFormDriver.Find<TextBox>(form).OrderBy(b => b.Left).ToArray();
+                    var boxes = Find<TextBox>(form).OrderBy(b => b.Left).ToArray();
                     var shown = boxes.Select(b => b.Text).ToArray();
                     boxes[3].Text = "42";
-                    form.BeginInvoke(new MethodInvoker(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == "SET IP ADDR").PerformClick()));
+                    form.BeginInvoke(new MethodInvoker(() => Find<SimpleButton>(form).Single(b => b.Text == "SET IP ADDR").PerformClick()));
                     return shown;
                 });
                 Assert.Equal(new[] { "192", "168", "11", "99" }, octets);
-                MainFormDriver.WaitFor(() => driver.Results.Contains("Controller IP Address successfully reconfigured"));
-                Assert.Equal("2A 0B A8 C0", Stored(0x30, 1, 0));
+                WaitFor(() => driver.Results.Contains("Controller IP Address successfully reconfigured"));
+                Assert.Equal("2A 0B A8 C0", Hex(Stored(0x30, 1)));
             }
         }
 
@@ -179,56 +156,12 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Memory(2)))
             {
-                var unit = driver.Form.State;
-                Assert.True(Task.Run(() => unit.RequestTaskesSwitchingTrace(CancellationToken.None)).Result);
-                unit.XmlFileName = file;
-                unit.SaveTaskesSwitchingTraceFile();
-
-                var lines = File.ReadAllLines(file);
+                var lines = driver.RetrieveTrace();
                 Assert.Equal(new[] { "TimeStamp,TaskID", "1000,0", "1020,2" }, lines.Take(3));
                 Assert.Equal(new[] { "6000,0", "6020,2" }, lines.Skip(271).Take(2));
                 Assert.Equal(new[] { "6280,3", "0,0" }, lines.Skip(285).Take(2));
                 Assert.Equal(4001, lines.Length);
             }
-        }
-
-        private bool Load(IBrivilixUnit unit, CancellationToken token)
-        {
-            unit.XmlFileName = file;
-            Assert.True(unit.ReadParameterFile());
-            return Task.Run(() => unit.SetStwParameters(token)).Result;
-        }
-
-        private string Retrieve(IBrivilixUnit unit)
-        {
-            Assert.True(Task.Run(() => unit.RequestStwParameters(CancellationToken.None)).Result);
-            unit.XmlFileName = file;
-            unit.SaveParameterFile();
-            return File.ReadAllText(file);
-        }
-
-        private static string[] Undated(string xml)
-        {
-            return xml.Split('\n').Where(l => !l.Contains("Generated on:")).ToArray();
-        }
-
-        private static string Stored(int pk, int ch, int el)
-        {
-            Assert.True(SscpManager.Instance.SendSscpQuery((byte)pk, (byte)ch, (byte)el, 0));
-            var buffer = new byte[ControllerSscpSww.RXDBLEN];
-            SscpManager.Instance.GetQueryReplyPacket(out _, out _, out _, out _, buffer, out byte len);
-            return BitConverter.ToString(buffer, 0, len).Replace('-', ' ');
-        }
-
-        private static string Record(int pk, int ch, int el, IEnumerable<byte> payload)
-        {
-            return string.Format("{0:X2} {1:X2} {2:X2} 00: {3}", pk, ch, el, BitConverter.ToString(payload.ToArray()).Replace('-', ' '));
-        }
-
-        private static byte[] Bytes(params object[] values)
-        {
-            return values.SelectMany(v => v is float ? BitConverter.GetBytes((float)v) : v is int ? BitConverter.GetBytes((int)v) :
-                                          v is short ? BitConverter.GetBytes((short)v) : v is string ? Encoding.UTF8.GetBytes((string)v) : (byte[])v).ToArray();
         }
 
         /// <summary>
@@ -240,27 +173,27 @@ namespace ParameterLoadingUtility.Tests
             Func<int, IEnumerable<byte>> trace = start => Enumerable.Range(0, 30).SelectMany(i => Bytes(start + 10 * i, new byte[] { (byte)(i % 5), 0, 0, 0 }));
             var records = new List<string>
             {
-                "02 80 07 05: 0" + type, Record(0x10, 0, 0, Bytes("5.2.1")), Record(0x11, 0, 0, Bytes((short)3)), Record(0x12, 0, 0, Bytes(7)),
-                Record(0x13, 15, 0, Bytes(101.5f)), Record(0x14, 15, 0, Bytes(200f, 10f)), Record(0x15, 0, 0, Bytes((short)0x1234)),
-                Record(0x16, 15, 0, Bytes((short)10, new byte[1])), Record(0x17, 7, 0, Bytes((short)20, new byte[1])),
-                Record(0x18, 7, 0, Bytes(new byte[] { 0, 3 }, 1.25f, 500f, 5f)), Record(0x19, 7, 0, Bytes(new byte[] { 0, 2 }, 0.5f, 1.5f, 0f, 0f, 20f, 4f, 100f, 0f)),
-                Record(0x1A, 11, 0, Bytes(new byte[] { 0, 4 }, 0.25f, 2f, 0f, 0f, 20f, 4f, 1000f, 0f)),
-                Record(0x20, 0, 0, type >= 4 ? Bytes(Encoding.Unicode.GetBytes("P7-ü"), new byte[1]) : Bytes("PUMP-07\0")), Record(0x21, 0, 0, Bytes("Pumpe-ä\0")),
-                Record(0x30, 1, 0, Bytes(unchecked((int)0xC0A80B63))), Record(0x30, 3, 0, Bytes(0x05000000, new byte[60])),
-                Record(0x30, 4, 0, Bytes("192.168.11.20", new byte[35], "192.168.11.21", new byte[35])), Record(0x31, 1, 0, Bytes("Version=STWAC00xE-2.1;Date=020218")),
-                Record(0x23, 0, 0, trace(1000)), Record(0x23, 2, 30, trace(6000)),
+                "02 80 07 05: 0" + type, Record(0x10, 0, 0, 0, "5.2.1"), Record(0x11, 0, 0, 0, (short)3), Record(0x12, 0, 0, 0, 7),
+                Record(0x13, 15, 0, 0, 101.5f), Record(0x14, 15, 0, 0, 200f, 10f), Record(0x15, 0, 0, 0, (short)0x1234),
+                Record(0x16, 15, 0, 0, (short)10, new byte[1]), Record(0x17, 7, 0, 0, (short)20, new byte[1]),
+                Record(0x18, 7, 0, 0, new byte[] { 0, 3 }, 1.25f, 500f, 5f), Record(0x19, 7, 0, 0, new byte[] { 0, 2 }, 0.5f, 1.5f, 0f, 0f, 20f, 4f, 100f, 0f),
+                Record(0x1A, 11, 0, 0, new byte[] { 0, 4 }, 0.25f, 2f, 0f, 0f, 20f, 4f, 1000f, 0f),
+                Record(0x20, 0, 0, 0, type >= 4 ? Bytes(Encoding.Unicode.GetBytes("P7-ü"), new byte[1]) : Bytes("PUMP-07\0")), Record(0x21, 0, 0, 0, "Pumpe-ä\0"),
+                Record(0x30, 1, 0, 0, unchecked((int)0xC0A80B63)), Record(0x30, 3, 0, 0, 0x05000000, new byte[60]),
+                Record(0x30, 4, 0, 0, "192.168.11.20", new byte[35], "192.168.11.21", new byte[35]), Record(0x31, 1, 0, 0, "Version=STWAC00xE-2.1;Date=020218"),
+                Record(0x23, 0, 0, 0, trace(1000)), Record(0x23, 2, 30, 0, trace(6000)),
             };
             if (type == 3)
             {
-                records.AddRange(new[] { Record(0x1B, 0, 0, Bytes(new byte[] { 3 }, 4.5f, 8f, 5.25f, 0.85f)), Record(0x1E, 19, 1, Bytes(95f, 85f)) });
+                records.AddRange(new[] { Record(0x1B, 0, 0, 0, new byte[] { 3 }, 4.5f, 8f, 5.25f, 0.85f), Record(0x1E, 19, 1, 0, 95f, 85f) });
             }
             else
             {
                 records.AddRange(new[]
                 {
-                    Record(0x1B, 0, 0, Bytes(new byte[] { 1, 2, 3, 0, 0, 0, 0, 0x28, 0x23, 5, 0, 0, 0 }, new byte[28], 4.5f, 8f, 5.25f, 0.85f)),
-                    Record(0x1C, 0, 0, Bytes(new byte[] { 1 }, new byte[7])), Record(0x1D, 0, 0, Bytes(new byte[] { 1 }, new byte[7])),
-                    Record(0x1F, 7, 0, Bytes((short)0, 0f, 0f, 0.75f, 0f, 0f, 1.5f, 0.25f, 0.125f)),
+                    Record(0x1B, 0, 0, 0, new byte[] { 1, 2, 3, 0, 0, 0, 0, 0x28, 0x23, 5, 0, 0, 0 }, new byte[28], 4.5f, 8f, 5.25f, 0.85f),
+                    Record(0x1C, 0, 0, 0, new byte[] { 1 }, new byte[7]), Record(0x1D, 0, 0, 0, new byte[] { 1 }, new byte[7]),
+                    Record(0x1F, 7, 0, 0, (short)0, 0f, 0f, 0.75f, 0f, 0f, 1.5f, 0.25f, 0.125f),
                 });
             }
 

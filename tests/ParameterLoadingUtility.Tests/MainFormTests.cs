@@ -97,11 +97,9 @@ namespace ParameterLoadingUtility.Tests
             {
                 driver.Click("View", "Skins", "Caramel");
 
-                driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click("Help", "About"))));
-                MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<AboutBox>().Any(f => f.Visible)));
+                var about = driver.OpenFromMenu<AboutBox>("Help", "About");
                 var labels = driver.Ui(() =>
                 {
-                    var about = Application.OpenForms.OfType<AboutBox>().Single();
                     var texts = MainFormDriver.Find<Label>(about).Select(l => l.Text).ToArray();
                     about.Close();
                     return texts;

@@ -5,12 +5,12 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using ParameterLoadingUtility.BrivilixUnits;
 using ParameterLoadingUtility.Forms;
 using Xunit;
+using static ParameterLoadingUtility.Tests.MainFormDriver;
 
 namespace ParameterLoadingUtility.Tests
 {
@@ -20,8 +20,7 @@ namespace ParameterLoadingUtility.Tests
         private static List<string> Controller()
         {
             var records = new List<string> { "02 80 07 05: 3D" };
-            Action<int, int, int, int, object[]> add = (pk, ch, el, addr, values) =>
-                records.Add(string.Format("{0:X2} {1:X2} {2:X2} {3:X2}: ", pk, ch, el, addr) + BitConverter.ToString(Pack(values)).Replace("-", " "));
+            Action<int, int, int, int, object[]> add = (pk, ch, el, addr, values) => records.Add(Record(pk, ch, el, addr, values));
             add(0x00, 0, 0, 9, new object[] { Encoding.ASCII.GetBytes("MX1.4.2") });
             add(0x02, 0, 0, 9, new object[] { Encoding.ASCII.GetBytes("MX1.4.2") });
             add(0x01, 0, 0, 9, new object[] { (short)1, (short)2, (short)3, (short)4, (short)5, (short)6 });
@@ -62,72 +61,6 @@ namespace ParameterLoadingUtility.Tests
             return Enumerable.Range(1, 16).Select(j => (object)(j * 0.5f + job)).Concat(new object[] { 10f + job }).ToArray();
         }
 
-        private static byte[] Pack(object[] values)
-        {
-            var stream = new MemoryStream();
-            var writer = new BinaryWriter(stream);
-            foreach (var value in values)
-            {
-                if (value is object[]) writer.Write(Pack((object[])value));
-                else if (value is byte[]) writer.Write((byte[])value);
-                else if (value is byte) writer.Write((byte)value);
-                else if (value is short) writer.Write((short)value);
-                else if (value is ushort) writer.Write((ushort)value);
-                else if (value is int) writer.Write((int)value);
-                else if (value is uint) writer.Write((uint)value);
-                else writer.Write((float)value);
-            }
-
-            return stream.ToArray();
-        }
-
-        private static T OnWorker<T>(Func<T> work)
-        {
-            var task = Task.Run(work);
-            Assert.True(task.Wait(60000), "the unit did not finish");
-            return task.Result;
-        }
-
-        private static string TempXml()
-        {
-            return Path.Combine(Path.GetTempPath(), "mixer-" + Guid.NewGuid().ToString("N") + ".xml");
-        }
-
-        /// <summary>Retrieve as the main window does it: request on a worker, then save to a file.</summary>
-        private static string[] Retrieve(Mixer unit)
-        {
-            Assert.True(OnWorker(() => unit.Unit.RequestStwParameters(CancellationToken.None)));
-            unit.Unit.XmlFileName = TempXml();
-            unit.Unit.SaveParameterFile();
-            var lines = File.ReadAllLines(unit.Unit.XmlFileName);
-            File.Delete(unit.Unit.XmlFileName);
-            return lines;
-        }
-
-        /// <summary>Load as the main window does it: read the file, check the type, send on a worker.</summary>
-        private static bool Load(Mixer unit, string[] lines, CancellationToken token)
-        {
-            unit.Unit.XmlFileName = TempXml();
-            File.WriteAllLines(unit.Unit.XmlFileName, lines);
-            Assert.True(unit.Unit.ReadParameterFile());
-            Assert.True(unit.Unit.UnitTypesMatch());
-            return OnWorker(() => unit.Unit.SetStwParameters(token));
-        }
-
-        private sealed class Mixer
-        {
-            public Mixer(MainFormDriver driver)
-            {
-                Unit = Assert.IsType<Mc120Mixer>(driver.Form.State);
-                Unit.AttachProgressbarHandler((s, e) => Progress.Add(e.Percentage));
-            }
-
-            public Mc120Mixer Unit { get; }
-
-            /// <summary>The values reported to the progress bar (read on the UI thread).</summary>
-            public List<short> Progress { get; } = new List<short>();
-        }
-
         private static string Element(string[] lines, string start)
         {
             return lines.First(l => l.TrimStart().StartsWith(start)).Trim();
@@ -138,10 +71,11 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Controller().ToArray()))
             {
+                Assert.IsType<Mc120Mixer>(driver.Form.State);
                 Assert.Equal("Brivilix BlenderChem controller found. Unit type: Mc120Mixer", driver.LastMessage);
                 Assert.Contains("Controller 0.0.0.0: Major Version Number = MX1.4.2", driver.Results);
                 Assert.StartsWith("Mc120Mixer", driver.StatusText);
-                Assert.True(driver.Ui(() => MainFormDriver.Find<SimpleButton>(driver.Form).Single(b => b.Text == "Retrieve").Enabled));
+                Assert.True(driver.Ui(() => Find<SimpleButton>(driver.Form).Single(b => b.Text == "Retrieve").Enabled));
                 foreach (var item in new[] { "Controller IP Address", "HMI IP Address", "EB07 Version", "CAN Status", "Retrieve Output Channels" })
                 {
                     Assert.True(driver.Enabled("Controller", item), item);
@@ -157,35 +91,32 @@ namespace ParameterLoadingUtility.Tests
         [Fact]
         public void RetrieveSavesTheControllerAndLoadingThatFileIntoAnotherGivesItBack()
         {
-            string[] first;
+            string first;
             using (var driver = new MainFormDriver(Controller().ToArray()))
             {
-                var unit = new Mixer(driver);
-                first = Retrieve(unit);
-                driver.Ui(() => { });
-                Assert.Equal(10000, unit.Progress.Max());
+                var progress = driver.Progress();
+                first = driver.Retrieve();
+                Assert.Equal(10000, progress.Max());
             }
 
-            Assert.Equal("<Magician>MX1.4.2</Magician>", Element(first, "<Magician>"));
-            Assert.Equal("<Name>Chem 8</Name>", first.Where(l => l.Contains("<Name>")).Last().Trim());
-            Assert.Equal("<slot2>1.0000000000000000E+000</slot2>", Element(first, "<slot2>"));
-            Assert.Equal("<paddleCmd>900</paddleCmd>", Element(first, "<paddleCmd>"));
-            Assert.Equal("<HighLimit>95.5</HighLimit>", Element(first, "<HighLimit>95"));
-            Assert.Equal(36, first.Count(l => l.Contains("<aininfo0")));
+            var lines = first.Split('\n');
+            Assert.Equal("<Magician>MX1.4.2</Magician>", Element(lines, "<Magician>"));
+            Assert.Equal("<Name>Chem 8</Name>", lines.Where(l => l.Contains("<Name>")).Last().Trim());
+            Assert.Equal("<slot2>1.0000000000000000E+000</slot2>", Element(lines, "<slot2>"));
+            Assert.Equal("<paddleCmd>900</paddleCmd>", Element(lines, "<paddleCmd>"));
+            Assert.Equal("<HighLimit>95.5</HighLimit>", Element(lines, "<HighLimit>95"));
+            Assert.Equal(36, lines.Count(l => l.Contains("<aininfo0")));
 
             // A controller holding zeros of the same lengths gets the file and gives it back.
             var zeroed = Controller().Select(r => r.Contains(" 09:") && !r.StartsWith("00 ") && !r.StartsWith("02 ") ? Regex.Replace(r, @"(?<=: .*)[0-9A-F]{2}", "00") : r);
             using (var driver = new MainFormDriver(zeroed.ToArray()))
             {
-                var unit = new Mixer(driver);
-                Assert.NotEqual(first.Skip(3), Retrieve(unit).Skip(3));
-                driver.Ui(() => unit.Progress.Clear());
-                Assert.True(Load(unit, first, CancellationToken.None));
-                driver.Ui(() => { });
-                Assert.Equal(10000, unit.Progress.Max());
-                var second = Retrieve(unit);
-                Func<string[], string[]> butDate = lines => lines.Where(l => !l.Contains("Generated on:")).ToArray();
-                Assert.Equal(butDate(first), butDate(second));
+                Assert.NotEqual(lines.Skip(3), driver.Retrieve().Split('\n').Skip(3));
+                var progress = driver.Progress();
+                Assert.True(driver.Load(first, CancellationToken.None));
+                Assert.True(driver.Form.State.UnitTypesMatch());
+                Assert.Equal(10000, progress.Max());
+                Assert.Equal(Undated(first), Undated(driver.Retrieve()));
             }
         }
 
@@ -194,14 +125,12 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Controller().ToArray()))
             {
-                var unit = new Mixer(driver);
-                var edited = Retrieve(unit).Select(l => l.Replace(">350<", ">420<").Replace("\"kPa\">1<", "\"kPa\">9<")).ToArray();
-                driver.Ui(() => unit.Progress.Clear());
-                var thrown = Assert.Throws<AggregateException>(() => Load(unit, edited, new CancellationToken(true)));
-                Assert.IsAssignableFrom<OperationCanceledException>(thrown.InnerException);
-                driver.Ui(() => { });
-                Assert.Empty(unit.Progress);
-                var loaded = Retrieve(unit).Select(l => l.Trim()).ToArray();
+                var edited = driver.Retrieve().Replace(">350<", ">420<").Replace("\"kPa\">1<", "\"kPa\">9<");
+                var progress = driver.Progress();
+                Assert.ThrowsAny<OperationCanceledException>(() => driver.Load(edited, new CancellationToken(true)));
+                Assert.True(driver.Form.State.UnitTypesMatch());
+                Assert.Empty(progress);
+                var loaded = driver.Retrieve().Split('\n').Select(l => l.Trim()).ToArray();
                 Assert.Contains("<suctionDischarge name=\"kPa\">9</suctionDischarge>", loaded);
                 Assert.Contains("<mixPaddleSetpoint unit=\"RPM\">350</mixPaddleSetpoint>", loaded);
             }
@@ -212,17 +141,14 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Controller().ToArray()))
             {
-                var unit = new Mixer(driver).Unit;
-                unit.XmlFileName = TempXml();
-                File.WriteAllText(unit.XmlFileName, "not a parameter file");
+                var unit = driver.Form.State;
+                unit.XmlFileName = driver.TempFile("not a parameter file");
                 Assert.False(driver.Ui(() => unit.ReadParameterFile()));
                 Assert.StartsWith("Data at the root level is invalid.", driver.LastMessage);
 
                 File.WriteAllText(unit.XmlFileName, "<BlenderParameterFile><Controller><Type>11</Type></Controller></BlenderParameterFile>");
                 Assert.True(unit.ReadParameterFile());
                 Assert.False(unit.UnitTypesMatch());
-
-                File.Delete(unit.XmlFileName);
             }
         }
 
@@ -231,14 +157,12 @@ namespace ParameterLoadingUtility.Tests
         {
             using (var driver = new MainFormDriver(Controller().ToArray()))
             {
-                var unit = new Mixer(driver).Unit;
-                unit.XmlFileName = TempXml();
-                File.WriteAllText(unit.XmlFileName, "<BriviLixParameters><Controller><Type>61</Type></Controller><maxCtrlCmd /></BriviLixParameters>");
+                var unit = driver.Form.State;
+                unit.XmlFileName = driver.TempFile("<BriviLixParameters><Controller><Type>61</Type></Controller><maxCtrlCmd /></BriviLixParameters>");
                 Assert.True(unit.ReadParameterFile());
                 Assert.True(unit.UnitTypesMatch());
                 unit.SaveParameterFile();
                 var saved = File.ReadAllText(unit.XmlFileName);
-                File.Delete(unit.XmlFileName);
                 Assert.DoesNotContain("<hmiDisplayUnits", saved);
                 Assert.Contains("<paddleCmd>0</paddleCmd>", saved);
             }
@@ -262,14 +186,12 @@ namespace ParameterLoadingUtility.Tests
 
                 Assert.Equal("10.20.30.40", driver.Form.State.RequestStwIpAddress() ? driver.Form.State.IpAddressString : null);
 
-                driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click("Controller", "Retrieve Output Channels"))));
-                MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<XtraFormStw3XlOutChannels>().Any(f => f.Visible)));
+                var form = driver.OpenFromMenu<XtraFormStw3XlOutChannels>("Controller", "Retrieve Output Channels");
                 var status = driver.Ui(() =>
                 {
-                    var form = Application.OpenForms.OfType<XtraFormStw3XlOutChannels>().Single();
-                    MainFormDriver.Find<NumericUpDown>(form).Single().Value = 2;
-                    MainFormDriver.Find<SimpleButton>(form).Single().PerformClick();
-                    var text = MainFormDriver.Find<Label>(form).Last().Text;
+                    Find<NumericUpDown>(form).Single().Value = 2;
+                    Find<SimpleButton>(form).Single().PerformClick();
+                    var text = Find<Label>(form).Last().Text;
                     form.Close();
                     return text;
                 });
@@ -292,17 +214,12 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Equal(20, results.Count(l => Regex.IsMatch(l, @"^\d+ .*\s[12]00\d$")));
                 Assert.Contains(results, l => l.StartsWith("5ms Task #Miss:") && l.TrimEnd().EndsWith(" 7"));
 
-                var unit = new Mixer(driver);
-                Assert.True(OnWorker(() => unit.Unit.RequestTaskesSwitchingTrace(CancellationToken.None)));
-                unit.Unit.XmlFileName = Path.GetTempFileName();
-                unit.Unit.SaveTaskesSwitchingTraceFile();
-                var trace = File.ReadAllLines(unit.Unit.XmlFileName);
-                File.Delete(unit.Unit.XmlFileName);
+                var progress = driver.Progress();
+                var trace = driver.RetrieveTrace();
                 Assert.Equal(new[] { "TimeStamp,TaskID", "0,0", "2000,2" }, trace.Take(3));
                 Assert.Equal("64000,1", trace[33]);
                 Assert.Equal("0,0", trace[34]);
-                driver.Ui(() => { });
-                Assert.Equal(10000, unit.Progress.Max());
+                Assert.Equal(10000, progress.Max());
             }
         }
 
@@ -318,8 +235,7 @@ namespace ParameterLoadingUtility.Tests
             });
             using (var driver = new MainFormDriver(records.ToArray()))
             {
-                var unit = new Mixer(driver);
-                var lines = Retrieve(unit);
+                var lines = driver.Retrieve().Split('\n');
                 Assert.Equal(7, lines.Count(l => l.Contains("<chemicalsettinginfo0") && !l.Contains("</")));
                 Assert.Equal("<Name>Hydrochloric acid</Name>", lines.First(l => l.Contains("<Name>")).Trim());
                 Assert.Equal("<FlowRate>1206</FlowRate>", lines.Last(l => l.Contains("<FlowRate>")).Trim());
@@ -329,9 +245,8 @@ namespace ParameterLoadingUtility.Tests
             records.Add("03 05 00 09:");
             using (var driver = new MainFormDriver(records.ToArray()))
             {
-                var unit = new Mixer(driver).Unit;
                 driver.Messages.Clear();
-                Assert.False(OnWorker(() => unit.RequestStwParameters(CancellationToken.None)));
+                Assert.False(driver.OnWorker(() => driver.Form.State.RequestStwParameters(CancellationToken.None)));
                 Assert.Equal(new[] { "Error requesting mixer analog in No. 6 settings." }, driver.Messages);
             }
         }

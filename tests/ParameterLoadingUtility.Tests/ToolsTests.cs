@@ -11,19 +11,12 @@ namespace ParameterLoadingUtility.Tests
 {
     public class ToolsTests
     {
-        private static T OpenFromMenu<T>(MainFormDriver driver, params string[] captions) where T : Form
-        {
-            driver.Ui(() => driver.Form.BeginInvoke(new MethodInvoker(() => driver.Click(captions))));
-            MainFormDriver.WaitFor(() => driver.Ui(() => Application.OpenForms.OfType<T>().Any(f => f.Visible)));
-            return driver.Ui(() => Application.OpenForms.OfType<T>().First(f => f.Visible));
-        }
-
         [Fact]
         public void EngineRpmSendsFramesWhileStartedAndRefusesAnRpmOutOfRange()
         {
             using (var driver = new MainFormDriver("02 80 07 05: 0B"))
             {
-                var form = OpenFromMenu<EngineRpmGeneratorForm>(driver, "Tools", "Engine RPM");
+                var form = driver.OpenFromMenu<EngineRpmGeneratorForm>("Tools", "Engine RPM");
                 var led = driver.Ui(() => MainFormDriver.Find<Led>(form).Single());
                 Func<string, SimpleButton> button = text => driver.Ui(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == text));
                 Assert.NotNull(driver.Ui(() => form.Icon));
@@ -48,11 +41,10 @@ namespace ParameterLoadingUtility.Tests
         [Fact]
         public void TreeViewShowsAParameterFileAndRefusesAnotherFile()
         {
-            var file = Path.GetTempFileName();
             using (var driver = new MainFormDriver("02 80 07 05: 0B"))
             {
-                var form = OpenFromMenu<ChartFormTreeView>(driver, "Tools", "Parameter Tree View");
-                File.WriteAllText(file, "<BlenderParameterFile><AnalogIn><AnalogIn1><HighLimit>5000</HighLimit></AnalogIn1></AnalogIn></BlenderParameterFile>");
+                var form = driver.OpenFromMenu<ChartFormTreeView>("Tools", "Parameter Tree View");
+                var file = driver.TempFile("<BlenderParameterFile><AnalogIn><AnalogIn1><HighLimit>5000</HighLimit></AnalogIn1></AnalogIn></BlenderParameterFile>");
                 driver.Ui(() => form.LoadFile(file));
                 var tree = driver.Ui(() => MainFormDriver.Find<TreeView>(form).Single());
                 Assert.Equal("HighLimit = 5000", driver.Ui(() => tree.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text));
@@ -62,18 +54,15 @@ namespace ParameterLoadingUtility.Tests
                 Assert.StartsWith("Not a parameter file", driver.LastMessage);
                 driver.Ui(() => form.Close());
             }
-
-            File.Delete(file);
         }
 
         [Fact]
         public void TaskSwitchingChartOpensATraceAndRefusesAnotherFile()
         {
-            var file = Path.GetTempFileName();
             using (var driver = new MainFormDriver("02 80 07 05: 0B"))
             {
-                var form = OpenFromMenu<ChartFormTaskSwitching>(driver, "Tools", "Task Switching Chart");
-                File.WriteAllText(file, "TimeStamp,TaskID\n100,1\n250,3\n400,2\n");
+                var form = driver.OpenFromMenu<ChartFormTaskSwitching>("Tools", "Task Switching Chart");
+                var file = driver.TempFile("TimeStamp,TaskID\n100,1\n250,3\n400,2\n");
                 var messages = driver.Messages.Count;
                 driver.Ui(() => form.LoadFile(file));
                 Assert.Equal(messages, driver.Messages.Count);
@@ -84,8 +73,6 @@ namespace ParameterLoadingUtility.Tests
                 Assert.StartsWith("Not a task switching trace file", driver.LastMessage);
                 driver.Ui(() => form.Close());
             }
-
-            File.Delete(file);
         }
     }
 }

@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using ParameterLoadingUtility.BrivilixUnits;
-using ParameterLoadingUtility.Communications;
 using Xunit;
+using static ParameterLoadingUtility.Tests.MainFormDriver;
 
 namespace ParameterLoadingUtility.Tests
 {
@@ -22,12 +20,12 @@ namespace ParameterLoadingUtility.Tests
         private static readonly string[] ControllerRecords =
         {
             TwinPumperRecord,
-            "07 00 00 F0: " + Hex(12345u),
-            "09 00 00 F0: " + Hex((short)3),
-            "0A 07 00 F0: " + Hex((byte)1, (byte)4, 1.5f, 2.25f, -0.5f, 0f, 20f, 4f, 0f, 0f),
-            "10 01 00 F0: " + Hex((byte)2, (byte)8, 0.75f, 100f, 5f),
-            "17 00 00 F0: " + Hex((ushort)900, 50f, 80f, 0.5f, (byte)1, (byte)0, (byte)0, (byte)0, 25f, 1.25f, 0.125f, 0f),
-            "1A 00 00 F0: " + Hex((ushort)10, (byte)0)
+            Record(0x07, 0, 0, 0xF0, 12345u),
+            Record(0x09, 0, 0, 0xF0, (short)3),
+            Record(0x0A, 7, 0, 0xF0, (byte)1, (byte)4, 1.5f, 2.25f, -0.5f, 0f, 20f, 4f, 0f, 0f),
+            Record(0x10, 1, 0, 0xF0, (byte)2, (byte)8, 0.75f, 100f, 5f),
+            Record(0x17, 0, 0, 0xF0, (ushort)900, 50f, 80f, 0.5f, (byte)1, (byte)0, (byte)0, (byte)0, 25f, 1.25f, 0.125f, 0f),
+            Record(0x1A, 0, 0, 0xF0, (ushort)10, (byte)0)
         };
 
         private const string LoadFile =
@@ -44,7 +42,7 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Equal("Brivilix TwinPumper controller found.", driver.LastMessage);
                 Assert.Contains("Brivilix TwinPumper controller found.", driver.Results);
                 Assert.StartsWith("TwinPumper", driver.StatusText);
-                Assert.True(driver.Ui(() => MainFormDriver.Find<SimpleButton>(driver.Form).Single(b => b.Text == "Load").Enabled));
+                Assert.True(driver.Ui(() => Find<SimpleButton>(driver.Form).Single(b => b.Text == "Load").Enabled));
                 Assert.False(driver.Enabled("Controller", "Controller IP Address"));
                 Assert.False(driver.Enabled("Profiling", "Run Profiling"));
             }
@@ -60,42 +58,33 @@ namespace ParameterLoadingUtility.Tests
         }
 
         [Fact]
-        public async Task LoadSendsEachChannelOnItsPacketUntilCancelledAndMovesTheBarToTheEnd()
+        public void LoadSendsEachChannelOnItsPacketUntilCancelledAndMovesTheBarToTheEnd()
         {
             using (var driver = new MainFormDriver(TwinPumperRecord))
             {
-                var unit = driver.Form.State;
-                unit.XmlFileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-                File.WriteAllText(unit.XmlFileName, LoadFile);
-                Assert.True(unit.ReadParameterFile());
-                Assert.True(unit.UnitTypesMatch());
+                Assert.Throws<OperationCanceledException>(() => driver.Load(LoadFile, new CancellationToken(true)));
+                Assert.True(driver.Form.State.UnitTypesMatch());
+                Assert.Equal(new byte[] { 2, 0 }, Stored(0x09, 0, 0, 0xF0));
+                Assert.Empty(Stored(0x0a, 2, 0, 0xF0));
 
-                var cancelled = new CancellationTokenSource();
-                cancelled.Cancel();
-                await Assert.ThrowsAsync<OperationCanceledException>(() => Task.Run(() => unit.SetStwParameters(cancelled.Token)));
-                Assert.Equal(new byte[] { 2, 0 }, Held(0x09, 0));
-                Assert.Empty(Held(0x0a, 2));
-
-                Assert.True(await Task.Run(() => unit.SetStwParameters(CancellationToken.None)));
-                Assert.Equal(new byte[] { 1, 1 }.Concat(BitConverter.GetBytes(2.5f)), Held(0x0a, 2).Take(6));
-                Assert.Equal(34, Held(0x0a, 2).Length);
-                Assert.Equal(new byte[] { 7, 0, 0 }, Held(0x1a, 15));
-                Assert.Equal(10000, driver.Ui(() => Convert.ToInt32(MainFormDriver.Find<ProgressBarControl>(driver.Form).Single().EditValue)));
-                File.Delete(unit.XmlFileName);
+                Assert.True(driver.Load(LoadFile, CancellationToken.None));
+                Assert.Equal(Bytes(new byte[] { 1, 1 }, 2.5f), Stored(0x0a, 2, 0, 0xF0).Take(6));
+                Assert.Equal(34, Stored(0x0a, 2, 0, 0xF0).Length);
+                Assert.Equal(new byte[] { 7, 0, 0 }, Stored(0x1a, 15, 0, 0xF0));
+                Assert.Equal(10000, Bar(driver));
             }
         }
 
         [Fact]
-        public async Task RetrieveSavesWhatTheControllerHoldsAndLoadingThatFileGivesItBack()
+        public void RetrieveSavesWhatTheControllerHoldsAndLoadingThatFileGivesItBack()
         {
-            var first = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-            var second = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            string saved;
             using (var driver = new MainFormDriver(ControllerRecords))
             {
-                await Retrieve(driver, first);
+                saved = driver.Retrieve();
+                Assert.Equal(10000, Bar(driver));
             }
 
-            var saved = File.ReadAllText(first);
             Assert.Contains("<IDA name=\"HMI display unit\">3</IDA>", saved);
             Assert.Contains("<Item8 name=\"Analog input 028\">\r\n      <Type>1</Type>\r\n      <FilterOrder>4</FilterOrder>\r\n      <Coefficient0>1.5</Coefficient0>", saved.Replace(Environment.NewLine, "\r\n"));
             Assert.Contains("<KFactor>0.75</KFactor>", saved);
@@ -104,17 +93,10 @@ namespace ParameterLoadingUtility.Tests
 
             using (var driver = new MainFormDriver(TwinPumperRecord))
             {
-                var unit = driver.Form.State;
-                unit.XmlFileName = first;
-                Assert.True(unit.ReadParameterFile());
-                Assert.True(await Task.Run(() => unit.SetStwParameters(CancellationToken.None)));
-                await Retrieve(driver, second);
+                Assert.True(driver.Load(saved, CancellationToken.None));
+                Assert.Equal(Undated(saved), Undated(driver.Retrieve()));
+                Assert.Equal(10000, Bar(driver));
             }
-
-            Func<string, string[]> withoutDate = file => File.ReadAllLines(file).Where(line => !line.Contains("Generated on:")).ToArray();
-            Assert.Equal(withoutDate(first), withoutDate(second));
-            File.Delete(first);
-            File.Delete(second);
         }
 
         [Fact]
@@ -123,15 +105,13 @@ namespace ParameterLoadingUtility.Tests
             using (var driver = new MainFormDriver(TwinPumperRecord))
             {
                 var unit = driver.Form.State;
-                unit.XmlFileName = Path.GetTempFileName();
-                File.WriteAllText(unit.XmlFileName, "not a parameter file");
+                unit.XmlFileName = driver.TempFile("not a parameter file");
                 driver.Messages.Clear();
                 Assert.False(unit.ReadParameterFile());
                 Assert.Single(driver.Messages);
 
                 File.WriteAllText(unit.XmlFileName, "<A1><IDA>three</IDA></A1>");
                 Assert.False(unit.ReadParameterFile());
-                File.Delete(unit.XmlFileName);
             }
         }
 
@@ -141,8 +121,7 @@ namespace ParameterLoadingUtility.Tests
             using (var driver = new MainFormDriver(TwinPumperRecord))
             {
                 var unit = driver.Form.State;
-                unit.XmlFileName = Path.GetTempFileName();
-                File.WriteAllText(unit.XmlFileName, LoadFile);
+                unit.XmlFileName = driver.TempFile(LoadFile);
                 Assert.True(unit.ReadParameterFile());
                 File.WriteAllText(unit.XmlFileName, "<A1><FrequencyInSetting><Item2 name=\"f\" /></FrequencyInSetting></A1>");
                 Assert.True(unit.ReadParameterFile());
@@ -153,37 +132,12 @@ namespace ParameterLoadingUtility.Tests
                 Assert.DoesNotContain("Item3", saved);
                 Assert.Contains("<Type>0</Type>", saved);
                 Assert.Contains("<FilterOrder>1</FilterOrder>", saved);
-                File.Delete(unit.XmlFileName);
             }
         }
 
-        private static async Task Retrieve(MainFormDriver driver, string file)
+        private static int Bar(MainFormDriver driver)
         {
-            var unit = driver.Form.State;
-            Assert.True(await Task.Run(() => unit.RequestStwParameters(CancellationToken.None)));
-            Assert.Equal(10000, driver.Ui(() => Convert.ToInt32(MainFormDriver.Find<ProgressBarControl>(driver.Form).Single().EditValue)));
-            unit.XmlFileName = file;
-            unit.SaveParameterFile();
-        }
-
-        /// <summary>What the controller holds for a packet's channel (element 0, address 0xf0).</summary>
-        private static byte[] Held(byte pknum, byte chnum)
-        {
-            var sscp = SscpManager.Instance;
-            Assert.True(sscp.SendSscpQuery(pknum, chnum, 0x00, 0xf0));
-            var buffer = new byte[ControllerSscpSww.RXDBLEN];
-            sscp.GetQueryReplyPacket(out _, out _, out _, out _, buffer, out byte len);
-            return buffer.Take(len).ToArray();
-        }
-
-        private static string Hex(params object[] fields)
-        {
-            return string.Join(" ", fields.SelectMany(field =>
-                field is byte ? new[] { (byte)field } :
-                field is short ? BitConverter.GetBytes((short)field) :
-                field is ushort ? BitConverter.GetBytes((ushort)field) :
-                field is uint ? BitConverter.GetBytes((uint)field) :
-                BitConverter.GetBytes((float)field)).Select(b => b.ToString("X2")));
+            return driver.Ui(() => Convert.ToInt32(Find<ProgressBarControl>(driver.Form).Single().EditValue));
         }
     }
 }
