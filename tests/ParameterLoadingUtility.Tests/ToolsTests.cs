@@ -39,6 +39,41 @@ namespace ParameterLoadingUtility.Tests
         }
 
         [Fact]
+        public void IpDialogsFillTheDefaultAndRefuseAWrongOctet()
+        {
+            using (var driver = new MainFormDriver("02 80 07 05: 0C"))
+            {
+                var form = driver.OpenFromMenu<IpConfigForm>("Controller", "Controller IP Address");
+                var boxes = driver.Ui(() => MainFormDriver.Find<TextBox>(form).ToArray());
+                driver.Ui(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == "Default").PerformClick());
+                Assert.Equal(new[] { "192.168.11.99", "255.255.255.0", "192.168.11.1" }, driver.Ui(() => boxes.Select(b => b.Text).ToArray()));
+
+                driver.Ui(() =>
+                {
+                    boxes[0].Text = "192.168.300.5";
+                    MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == "SET IP CONFIG").PerformClick();
+                });
+                Assert.Equal("Each address needs four numbers from 0 to 255.", driver.LastMessage);
+                Assert.True(driver.Ui(() => form.Visible));
+                driver.Ui(() => form.Close());
+            }
+
+            using (var driver = new MainFormDriver("02 80 07 05: 0B"))
+            {
+                var form = driver.OpenFromMenu<IpAddressForm>("Controller", "Controller IP Address");
+                var boxes = driver.Ui(() => MainFormDriver.Find<TextBox>(form).OrderBy(b => b.Left).ToArray());
+                var set = driver.Ui(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == "SET IP ADDR"));
+                driver.Ui(() => MainFormDriver.Find<SimpleButton>(form).Single(b => b.Text == "Default").PerformClick());
+                Assert.Equal(new[] { "192", "168", "11", "99" }, driver.Ui(() => boxes.Select(b => b.Text).ToArray()));
+                Assert.True(driver.Ui(() => set.Enabled));
+
+                driver.Ui(() => boxes[3].Text = "300");
+                Assert.False(driver.Ui(() => set.Enabled));
+                driver.Ui(() => form.Close());
+            }
+        }
+
+        [Fact]
         public void TreeViewShowsAParameterFileAndRefusesAnotherFile()
         {
             using (var driver = new MainFormDriver("02 80 07 05: 0B"))
