@@ -61,6 +61,60 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private byte stageControl;
         #endregion
 
+        #region //Names joined to the base members
+        // This file's own names for members that AbstractFracUnit holds.
+        private ParameterLoadingUtility.Forms.MainForm Context { get { return Owner; } }
+        private ushort unitType { get { return UnitTypeId; } set { UnitTypeId = value; } }
+        private String filePathName { get { return XmlFileName; } set { XmlFileName = value; } }
+        private Byte[] sscpBuffer { get { return DataBufffer; } set { DataBufffer = value; } }
+        private bool calibrationPageCreated { get { return DisplayUnitsAvailable; } set { DisplayUnitsAvailable = value; } }
+        private bool IsHmiDisplayUnitsAvailable() { return DisplayUnitsAvailable; }
+
+        private int sscpJobProgress { get { return PacketsFinished; } set { PacketsFinished = value; } }
+        private int maxJobProgessForUnit { get { return PacketsTotal; } set { PacketsTotal = value; } }
+        private int BGWorkerJobTotalProgress { get { return PacketsTotal; } set { PacketsTotal = value; } }
+        // A percentage; the base reports hundredths.
+        private int BGWorkerProgrss { set { ReportProgress((short)(value * 100)); } }
+
+        private Aio[] adcAios { get { return AnalogIns; } set { AnalogIns = value; } }
+        private Aio[] adcAous { get { return AnalogOuts; } set { AnalogOuts = value; } }
+        private Fio[] adcFios { get { return FrequencyIns; } set { FrequencyIns = value; } }
+        private Dio[] adcDios { get { return DigitalIns; } set { DigitalIns = value; } }
+        private Dio[] adcOdios { get { return DigitalOuts; } set { DigitalOuts = value; } }
+        private Pid[] adcPids { get { return Pids; } set { Pids = value; } }
+        private Alarm[] adcAlms { get { return Alarms; } set { Alarms = value; } }
+        private Aio[] accAios { get { return AnologInsAcc; } set { AnologInsAcc = value; } }
+        private Aio[] accAous { get { return AnalogOutsAcc; } set { AnalogOutsAcc = value; } }
+        private Fio[] accFios { get { return FrequencyInsAcc; } set { FrequencyInsAcc = value; } }
+        private Dio[] accDios { get { return DigitalInsAcc; } set { DigitalInsAcc = value; } }
+        private Dio[] accOdios { get { return DigitalOutsAcc; } set { DigitalOutsAcc = value; } }
+        private Pid[] accPids { get { return PidsAcc; } set { PidsAcc = value; } }
+        private Alarm[] accAlms { get { return AlarmsAcc; } set { AlarmsAcc = value; } }
+        private AccStage[,] accJobStages { get { return AccJobStages; } set { AccJobStages = value; } }
+        private Chemical[] chemistryStages { get { return Chemicals; } set { Chemicals = value; } }
+        private Byte[][] blenderChemicals { get { return ChemicalNames; } set { ChemicalNames = value; } }
+        private UInt16[] chemistryMaxCommands { get { return MaxChemicalCommand; } set { MaxChemicalCommand = value; } }
+
+        private ulong lavalidAinBitSet { get { return BitmapAnalogIns; } set { BitmapAnalogIns = value; } }
+        private UInt32 advalidAoutBitSet { get { return BitmapAnalogOuts; } set { BitmapAnalogOuts = value; } }
+        private UInt32 ladfvalidFinBitSet { get { return BitmapFrequencyIn; } set { BitmapFrequencyIn = value; } }
+        private ulong ldvalidDinBitSet { get { return BitmapDigitalIns; } set { BitmapDigitalIns = value; } }
+        private UInt32 dvalidDoutBitSet { get { return BitmapDigitalOuts; } set { BitmapDigitalOuts = value; } }
+        private UInt32 dvalidPidBitSet { get { return BitmapPids; } set { BitmapPids = value; } }
+        private UInt32 dvalidAlarmBitSet { get { return BitmapAlarms; } set { BitmapAlarms = value; } }
+        private ulong laavalidAinBitSet { get { return BitmapAnalogInsAcc; } set { BitmapAnalogInsAcc = value; } }
+        private UInt32 laavalidAoutBitSet { get { return BitmapAnalogOutsAcc; } set { BitmapAnalogOutsAcc = value; } }
+        private UInt32 lafvalidFinBitSet { get { return BitmapFrequencyInsAcc; } set { BitmapFrequencyInsAcc = value; } }
+        private ulong ladvalidDinBitSet { get { return BitmapDigitalInsAcc; } set { BitmapDigitalInsAcc = value; } }
+        private UInt32 advalidDoutBitSet { get { return BitmapDigitalOutsAcc; } set { BitmapDigitalOutsAcc = value; } }
+        private UInt32 avalidPidBitSet { get { return BitmapPidsAcc; } set { BitmapPidsAcc = value; } }
+        private UInt32 avalidAlarmBitSet { get { return BitmapAlarmsAcc; } set { BitmapAlarmsAcc = value; } }
+        private UInt32 lvalidChBitSet { get { return BitmapChimicals; } set { BitmapChimicals = value; } }
+
+        private bool senderToHandler(byte pknum, byte chnum, byte elnum, byte addr) { return GetParameterPacket(pknum, chnum, elnum, addr); }
+        private bool senderFromHandler(byte pknum, byte chnum, byte elenum, byte addr) { return SendParameterPacket(pknum, chnum, elenum, addr); }
+        #endregion
+
         #region //Constructors
         /// <summary>
         /// Initializes a new instance of the Blender class.
@@ -123,7 +177,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // The values below seed the base-class settings.
             this.UnitTypeName = "Blender";
-            this.UnitTypeId = unitType;
+            this.unitType = unitType;
         }
         #endregion
 
@@ -135,7 +189,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // Only the plain Blender top and bottom boards match. The Blender+ types checked in
             // UseNewStyleIpAddressEditWindow return false here.
-            switch (UnitTypeId)
+            switch (unitType)
             {
                 case SscpManager.BlenderTopHalf:
                 case SscpManager.BlenderBottomHalf:
@@ -172,7 +226,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // IP configuration, EB07 version retrieval and CAN bus status all follow the enabled
             // state of the main window's Controller menu.
-            return this.Owner.AcBlenderCfgIpAddress.Enabled;
+            return ((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderCfgIpAddress.Enabled;
         }
 
         public override bool HmiIpAddressesRetrievalEnabled()
@@ -186,11 +240,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <returns></returns>
         public override bool Eb07VersionRetrievalEnabled()
         {
-            return this.Owner.AcBlenderCfgIpAddress.Enabled;
+            return ((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderCfgIpAddress.Enabled;
         }
         public override bool CanBusStatusRetrievalEnabled()
         {
-            return this.Owner.AcBlenderCfgIpAddress.Enabled;
+            return ((ParameterLoadingUtility.Forms.MainForm)this.Context).AcBlenderCfgIpAddress.Enabled;
         }
 
         /// <summary>
@@ -208,7 +262,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // A load failure shows the parser message and returns before any parameter is
                 // cleared, so the current values are kept.
-                paraDoc.Load(this.XmlFileName);
+                paraDoc.Load(this.filePathName);
             }
             catch (Exception e)
             {
@@ -269,7 +323,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // Elements are written in the order below. Each Save method opens and closes its own
             // wrapper element.
-            using (XmlWriter writer = XmlWriter.Create(this.XmlFileName, settings))
+            using (XmlWriter writer = XmlWriter.Create(this.filePathName, settings))
             {
                 writer.WriteStartDocument();
                 // The creation-info block is written before the root element starts.
@@ -316,8 +370,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
 
             // 452 packets are requested below, each counted once.
-            PacketsFinished = 0;
-            PacketsTotal = 452;
+            sscpJobProgress = 0;
+            BGWorkerJobTotalProgress = 452;
 
             // Starts from cleared masks and flags, so only channels that answer set their valid
             // bits.
@@ -464,8 +518,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override bool SetStwParameters(CancellationToken token)
         {
             // 528 packet steps follow, each counted once, whether the packet is sent or skipped.
-            PacketsFinished = 0;
-            PacketsTotal = 528;
+            sscpJobProgress = 0;
+            BGWorkerJobTotalProgress = 528;
 
 			// The full ADC and ACC sets go first. Several groups are then sent a second time in
 			// the order below.
@@ -613,7 +667,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override void SetStwIpAddress()
         {
             // The send result is not checked, and no retry prompt is shown for the IP address.
-            bool result = SendParameterPacket(SscpManager.BlenderImStwIpAddressView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
+            bool result = senderFromHandler(SscpManager.BlenderImStwIpAddressView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
         }
 
         /// <summary>
@@ -622,7 +676,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override void SetStwIpConfig()
         {
             // The send result is not checked here either.
-            bool result = SendParameterPacket(SscpManager.BlenderImStwIpConfigView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
+            bool result = senderFromHandler(SscpManager.BlenderImStwIpConfigView, (byte)0, (byte)0, SscpManager.Pages512BytesBaseAddr);
         }
 
 
@@ -643,7 +697,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // Blender+ top and bottom boards get the new-style IP dialog. Every other unit type
             // gets the old one.
-            if(UnitTypeId == SscpManager.BlenderPlusTopHalf || UnitTypeId == SscpManager.BlenderPlusBottomHalf)
+            if(unitType == SscpManager.BlenderPlusTopHalf || unitType == SscpManager.BlenderPlusBottomHalf)
                 return true;
             else
                 return false;
@@ -699,7 +753,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <returns>true for okay, false for failure</returns>
         protected override bool SendParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
         {
-            // LoadBuffer fills DataBufffer before the send. Its int result is cast to byte, so a
+            // LoadBuffer fills sscpBuffer before the send. Its int result is cast to byte, so a
             // length above 255 would wrap.
             byte length = (byte)LoadBuffer(pknum, chnum, elenum, addr);
             return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, this.DataBufffer, length);
@@ -743,7 +797,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Every request below follows the same retry rule. result starts as No, so a
                 // successful exchange exits the loop at once. On failure the operator chooses: Yes
                 // repeats the same packet, No skips it and continues, Cancel aborts the whole job.
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderFirmwareVer
                     , (byte)0
                     , (byte)0
@@ -775,7 +829,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderFirmwareVer
                     , (byte)0
                     , (byte)0
@@ -799,10 +853,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                // The step counter moves first, then the percentage is published in hundredths:
-                // PacketsFinished × 10000 / PacketsTotal. For example, 19 of 38 gives 5000.
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                // Progress is published in three steps. The step counter moves first, then the
+                // total is set, then the percentage is sscpJobProgress × 100 /
+                // maxJobProgessForUnit. For example, 19 of 38 gives 50.
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 return true;
             }
         }
@@ -902,7 +958,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderChemicalMaxCmd
                     , (byte)0
                     , (byte)0
@@ -927,8 +983,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 return true;
             }
 		}
@@ -949,7 +1006,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = GetParameterPacket
+                        bool answer = senderToHandler
                             ( SscpManager.BlenderAccJobSetupView
                             , slotNum
                             , taskNum
@@ -974,8 +1031,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                     else
                     {
-                        ++PacketsFinished;
-                        ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                        ++sscpJobProgress;
+                        BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                        BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                     }
                 }
 			}
@@ -996,7 +1054,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderChemicalNameView
                         , taskNum
                         , (byte)0
@@ -1022,8 +1080,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // Here the cancel check runs after the prompt loop, so a cancel raised during
                     // retries is only seen once the loop finishes.
                     token.ThrowIfCancellationRequested();
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1041,7 +1100,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderChemicalView
                         , taskNum
                         , (byte)0
@@ -1065,8 +1124,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1083,7 +1143,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccPidView
                         , taskNum
                         , (byte)0
@@ -1107,8 +1167,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1125,7 +1186,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccDigitalOutView
                         , taskNum
                         , (byte)0
@@ -1149,8 +1210,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1167,7 +1229,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccDigitalInView
                         , taskNum
                         , (byte)0
@@ -1191,8 +1253,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1210,7 +1273,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccFrequencyInView
                         , taskNum
                         , (byte)0
@@ -1234,8 +1297,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1253,7 +1317,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccAnalogOutView
                         , taskNum
                         , (byte)0
@@ -1276,8 +1340,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1294,7 +1359,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccAnalogInView
                         , taskNum
                         , (byte)0
@@ -1317,8 +1382,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1335,7 +1401,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAccAlarmView
                         , taskNum
                         , (byte)0
@@ -1359,8 +1425,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1379,7 +1446,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcJobSetupView
                         , taskNum
                         , (byte)0
@@ -1403,8 +1470,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -1421,7 +1489,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcPidView
                         , taskNum
                         , (byte)0
@@ -1445,8 +1513,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1463,7 +1532,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcDigitalOutView
                         , taskNum
                         , (byte)0
@@ -1487,8 +1556,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1505,7 +1575,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcDigitalInView
                         , taskNum
                         , (byte)0
@@ -1529,8 +1599,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1547,7 +1618,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcFrequencyInView
                         , taskNum
                         , (byte)0
@@ -1571,8 +1642,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1589,7 +1661,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcAnalogOutView
                         , taskNum
                         , (byte)0
@@ -1612,8 +1684,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1630,7 +1703,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcAnalogInView
                         , taskNum
                         , (byte)0
@@ -1654,8 +1727,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1672,7 +1746,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAugerView
                         , taskNum
                         , (byte)0
@@ -1696,8 +1770,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -1710,7 +1785,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderTubLevelSetpointView
                     , (byte)0
                     , (byte)0
@@ -1736,7 +1811,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Unlike most requests, this one does not recompute the percentage. The bar only
                 // moves at the next packet that does.
-                ++PacketsFinished;
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
                 return true;
             }
         }
@@ -1747,7 +1823,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderTubPaddleSetpointView
                     , (byte)0
                     , (byte)0
@@ -1773,7 +1849,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Same as the tub level request: the total is updated but the percentage is not
                 // recomputed here.
-                ++PacketsFinished;
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
                 return true;
             }
 		}
@@ -1784,7 +1861,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderStageControlView
                     , (byte)0
                     , (byte)0
@@ -1810,7 +1887,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             else
             {
                 // The percentage is left for the next packet to refresh.
-                ++PacketsFinished;
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
                 return true;
             }
 		}
@@ -1821,7 +1899,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = GetParameterPacket
+                bool answer = senderToHandler
                     ( SscpManager.BlenderHmiDisplayUnitView
                     , (byte)0
                     , (byte)0
@@ -1847,7 +1925,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             else
             {
                 // The total is updated but the percentage is not recomputed.
-                ++PacketsFinished;
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
                 return true;
             }
 		}
@@ -1862,7 +1941,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = GetParameterPacket
+                    bool answer = senderToHandler
                         ( SscpManager.BlenderAdcAlarmView
                         , taskNum
                         , (byte)0
@@ -1886,8 +1965,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -2020,7 +2100,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = SendParameterPacket
+                bool answer = senderFromHandler
                     ( SscpManager.BlenderChemicalMaxCmd
                     , (byte)0
                     , (byte)0
@@ -2044,8 +2124,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 return true;
             }
 		}
@@ -2055,17 +2136,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			for (byte chNum = 0; chNum < 14; ++chNum)
 			{
 				// The send loop covers 14 channel slots, but only channels whose bit in
-				// BitmapChimicals was set are sent. The bit is set when a chemical was read from
+				// lvalidChBitSet was set are sent. The bit is set when a chemical was read from
 				// the file or the unit. For channel 3 the mask is 0x8.
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				if ((BitmapChimicals & usedBitSet) != 0)
+				if ((lvalidChBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderChemicalNameView
                             , chNum
                             , (byte)0
@@ -2091,8 +2172,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 // Progress advances for every slot, sent or skipped, so the bar measures slots
                 // visited rather than packets sent.
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2104,13 +2186,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				if ((BitmapChimicals & usedBitSet) != 0)
+				if ((lvalidChBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderChemicalView
                             , chNum
                             , (byte)0
@@ -2135,8 +2217,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				}
 
                 // Progress moves for skipped channels too.
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2155,7 +2238,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccJobSetupView
                             , slotNum
                             , taskNum
@@ -2179,8 +2262,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                     else
                     {
-                        ++PacketsFinished;
-                        ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                        ++sscpJobProgress;
+                        BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                        BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                     }
 				}
 			}
@@ -2197,7 +2281,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderAccAlarmView
                         , chNum
                         , (byte)0
@@ -2221,8 +2305,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -2237,13 +2322,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				// loops are not written to the unit.
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				if ((BitmapPidsAcc & usedBitSet) != 0)
+				if ((avalidPidBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccPidView
                             , chNum
                             , (byte)0
@@ -2268,8 +2353,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				}
 
                 // Counts every loop index, including skipped ones.
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2281,15 +2367,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// BitmapDigitalOutsAcc is the mask filled by the ACC digital-out readers and decoder,
+				// advalidDoutBitSet is the mask filled by the ACC digital-out readers and decoder,
 				// despite its ad prefix.
-				if ((BitmapDigitalOutsAcc & usedBitSet) != 0)
+				if ((advalidDoutBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccDigitalOutView
                             , chNum
                             , (byte)0
@@ -2313,8 +2399,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2328,13 +2417,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				// channel 15 uses bit 15 and no index below 64 wraps.
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
-				if ((BitmapDigitalInsAcc & usedBitSet) != 0)
+				if ((ladvalidDinBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccDigitalInView
                             , chNum
                             , (byte)0
@@ -2358,8 +2447,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2371,15 +2463,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// Only frequency inputs flagged in BitmapFrequencyInsAcc (ACC) are sent. The loop
+				// Only frequency inputs flagged in lafvalidFinBitSet (ACC) are sent. The loop
 				// stops at 8 even though up to 12 channels can be flagged.
-				if ((BitmapFrequencyInsAcc & usedBitSet) != 0)
+				if ((lafvalidFinBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccFrequencyInView
                             , chNum
                             , (byte)0
@@ -2403,8 +2495,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2417,13 +2512,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
 				// Only ACC analog outputs flagged valid are sent, for channel indexes 0 to 7.
-				if ((BitmapAnalogOutsAcc & usedBitSet) != 0)
+				if ((laavalidAoutBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccAnalogOutView
                             , chNum
                             , (byte)0
@@ -2447,8 +2542,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2461,13 +2559,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
 				// Only ACC analog inputs flagged valid are sent, across all 24 channel indexes.
-				if ((BitmapAnalogInsAcc & usedBitSet) != 0)
+				if ((laavalidAinBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAccAnalogInView
                             , chNum
                             , (byte)0
@@ -2491,8 +2589,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2504,7 +2605,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = SendParameterPacket
+                bool answer = senderFromHandler
                     ( SscpManager.BlenderSaveToEepromCmd
                     , (byte)0
                     , (byte)0
@@ -2528,8 +2629,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
 			{
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 				return true;
 			}
 		}
@@ -2544,7 +2646,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderAdcJobSetupView
                         , taskNum
                         , (byte)0
@@ -2568,8 +2670,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
             }
 
@@ -2582,14 +2685,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// ADC PID loops are sent only when their bit is set in BitmapPids.
-				if ((BitmapPids & usedBitSet) != 0)
+				// ADC PID loops are sent only when their bit is set in dvalidPidBitSet.
+				if ((dvalidPidBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAdcPidView
                             , chNum
                             , (byte)0
@@ -2613,8 +2716,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2626,14 +2732,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// ADC digital outputs are sent only when flagged in BitmapDigitalOuts.
-				if ((BitmapDigitalOuts & usedBitSet) != 0)
+				// ADC digital outputs are sent only when flagged in dvalidDoutBitSet.
+				if ((dvalidDoutBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAdcDigitalOutView
                             , chNum
                             , (byte)0
@@ -2657,8 +2763,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2670,14 +2779,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
-				// ADC digital inputs use the 64-bit mask BitmapDigitalIns.
-				if ((BitmapDigitalIns & usedBitSet) != 0)
+				// ADC digital inputs use the 64-bit mask ldvalidDinBitSet.
+				if ((ldvalidDinBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAdcDigitalInView
                             , chNum
                             , (byte)0
@@ -2701,8 +2810,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2714,15 +2826,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// ADC frequency inputs are sent only when flagged in BitmapFrequencyIn, for
+				// ADC frequency inputs are sent only when flagged in ladfvalidFinBitSet, for
 				// indexes 0 to 7.
-				if ((BitmapFrequencyIn & usedBitSet) != 0)
+				if ((ladfvalidFinBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAdcFrequencyInView
                             , chNum
                             , (byte)0
@@ -2746,8 +2858,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2759,14 +2874,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (chNum % 16));
 
-				// This reads BitmapAnalogOuts, the mask the ADC analog-out readers set.
-				if ((BitmapAnalogOuts & usedBitSet) != 0)
+				// This reads advalidAoutBitSet, the mask the ADC analog-out readers set.
+				if ((advalidAoutBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAdcAnalogOutView
                             , chNum
                             , (byte)0
@@ -2790,8 +2905,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2803,14 +2921,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				ulong usedBitSet = (ulong)0x0000000000000001 << (chNum % 64);
 
-				// ADC analog inputs are sent only when flagged in BitmapAnalogIns.
-				if ((BitmapAnalogIns & usedBitSet) != 0)
+				// ADC analog inputs are sent only when flagged in lavalidAinBitSet.
+				if ((lavalidAinBitSet & usedBitSet) != 0)
 				{
                     DialogResult result;
                     do
                     {
                         result = DialogResult.No;
-                        bool answer = SendParameterPacket
+                        bool answer = senderFromHandler
                             ( SscpManager.BlenderAdcAnalogInView
                             , chNum
                             , (byte)0
@@ -2834,8 +2952,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 				}
 
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
 			}
 
             return true;
@@ -2854,7 +2975,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderAugerView
                         , taskNum
                         , (byte)0
@@ -2878,8 +2999,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -2896,7 +3018,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderTubLevelSetpointView
                         , (byte)0
                         , (byte)0
@@ -2920,8 +3042,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            ++PacketsFinished;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            ++sscpJobProgress;
+
+            BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+            BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
             return true;
 		}
 
@@ -2935,7 +3060,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderTubPaddleSetpointView
                         , (byte)0
                         , (byte)0
@@ -2959,8 +3084,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            ++PacketsFinished;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            ++sscpJobProgress;
+
+            BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+            BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
             return true;
 		}
 
@@ -2974,7 +3102,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.No;
-                bool answer = SendParameterPacket
+                bool answer = senderFromHandler
                     ( SscpManager.BlenderStageControlView
                     , (byte)0
                     , (byte)0
@@ -2998,8 +3126,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             else
             {
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                ++sscpJobProgress;
+                BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 return true;
             }
 		}
@@ -3013,7 +3142,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderHmiDisplayUnitView
                         , (byte)0
                         , (byte)0
@@ -3038,8 +3167,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
             }
 
-            ++PacketsFinished;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            ++sscpJobProgress;
+
+            BGWorkerJobTotalProgress = maxJobProgessForUnit;
+
+            BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
             return true;
 		}
 
@@ -3052,7 +3184,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.No;
-                    bool answer = SendParameterPacket
+                    bool answer = senderFromHandler
                         ( SscpManager.BlenderAdcAlarmView
                         , chNum
                         , (byte)0
@@ -3076,8 +3208,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 else
                 {
-                    ++PacketsFinished;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    ++sscpJobProgress;
+                    BGWorkerJobTotalProgress = maxJobProgessForUnit;
+                    BGWorkerProgrss = (int)(sscpJobProgress * 100 / maxJobProgessForUnit);
                 }
 			}
 
@@ -3085,7 +3218,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Unload a buffer with the total length by copy the value from DataBufffer[].
+        /// Unload a buffer with the total length by copy the value from sscpBuffer[].
         /// </summary>
         /// <param name="pknum">packet number</param>
         /// <param name="chnum">channel index</param>
@@ -3188,34 +3321,34 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					}
 					break;
 
-				// Receiving display units also sets DisplayUnitsAvailable, the same flag a file
+				// Receiving display units also sets calibrationPageCreated, the same flag a file
 				// read sets when the display-unit element is present.
 				case SscpManager.BlenderHmiDisplayUnitView:
-                    blenderDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(this.DataBufffer, 0);
-                    DisplayUnitsAvailable = true;
+                    blenderDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(this.sscpBuffer, 0);
+                    calibrationPageCreated = true;
                     break;
 
                 case SscpManager.BlenderAugerView:
                     if (chnum < MaxAugers)
                     {
-                        augers[chnum] = SscpManager.FromBytes<Auger>(this.DataBufffer, 0);
+                        augers[chnum] = SscpManager.FromBytes<Auger>(this.sscpBuffer, 0);
                     }
                     break;
 
 				// A value received from the unit marks the setpoint available, so a later download
 				// will send it.
 				case SscpManager.BlenderTubLevelSetpointView:
-					tubLevelSetpoint = this.DataBufffer[0];
+					tubLevelSetpoint = this.sscpBuffer[0];
 					isTubLevelSetpointAvailable = true;
 					break;
 
 				case SscpManager.BlenderTubPaddleSetpointView:
-					tubPaddleSetpoint = this.DataBufffer[0];
+					tubPaddleSetpoint = this.sscpBuffer[0];
 					isTubPaddleSetpointAvailable = true;
 					break;
 
 				case SscpManager.BlenderStageControlView:
-					stageControl = this.DataBufffer[0];
+					stageControl = this.sscpBuffer[0];
 					break;
 
 				case SscpManager.BlenderAdcAnalogInView:
@@ -3223,50 +3356,50 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					// masks decide what is sent back and what is saved to XML.
 					if (chnum < MaxBlenderAins)
 					{
-						AnalogIns[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
+						adcAios[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
 						// Bits are only ever OR-ed in here. Clearing them is left to
 						// ClearBitmapsAndFlags, which is called before each full read.
-						BitmapAnalogIns = BitmapAnalogIns | (ulong)0x0000000000000001 << (chnum % 64);
+						lavalidAinBitSet = lavalidAinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAdcAnalogOutView:
 					if (chnum < MaxBlenderAouts)
 					{
-						AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
-						BitmapAnalogOuts = BitmapAnalogOuts | (uint)(0x00000001 << (chnum % 64));
+						adcAous[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
+						advalidAoutBitSet = advalidAoutBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAdcFrequencyInView:
 					if (chnum < MaxBlenderFins)
 					{
-						FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(this.DataBufffer, 0);
-						BitmapFrequencyIn = BitmapFrequencyIn | (uint)(0x00000001 << (chnum % 64));
+						adcFios[chnum] = SscpManager.FromBytes<Fio>(this.sscpBuffer, 0);
+						ladfvalidFinBitSet = ladfvalidFinBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAdcDigitalInView:
 					if (chnum < MaxBlenderDins)
 					{
-						DigitalIns[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
-						BitmapDigitalIns = BitmapDigitalIns | (ulong)0x0000000000000001 << (chnum % 64);
+						adcDios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
+						ldvalidDinBitSet = ldvalidDinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAdcDigitalOutView:
 					if (chnum < MaxBlenderDouts)
 					{
-						DigitalOuts[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
-						BitmapDigitalOuts = BitmapDigitalOuts | (uint)(0x00000001 << (chnum % 64));
+						adcOdios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
+						dvalidDoutBitSet = dvalidDoutBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAdcPidView:
 					if (chnum < MaxBlenderPids)
 					{
-						Pids[chnum] = SscpManager.FromBytes<Pid>(this.DataBufffer, 0);
-						BitmapPids = BitmapPids | (uint)(0x00000001 << (chnum % 64));
+						adcPids[chnum] = SscpManager.FromBytes<Pid>(this.sscpBuffer, 0);
+						dvalidPidBitSet = dvalidPidBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
@@ -3281,7 +3414,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         for (int j = 0; j < 2; j += 1)
                         {
                             adcJobStages[chnum + j] = 
-                                SscpManager.FromBytes<AdcStage>(this.DataBufffer, j * adcStageMemLen);
+                                SscpManager.FromBytes<AdcStage>(this.sscpBuffer, j * adcStageMemLen);
                         }
                     }
                     break;
@@ -3289,8 +3422,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAdcAlarmView:
 					if (chnum < MaxBlenderAdcAlarm)
 					{
-						Alarms[chnum] = SscpManager.FromBytes<Alarm>(this.DataBufffer, 0);
-						BitmapAlarms = BitmapAlarms | (uint)(0x00000001 << (chnum % 64));
+						adcAlms[chnum] = SscpManager.FromBytes<Alarm>(this.sscpBuffer, 0);
+						dvalidAlarmBitSet = dvalidAlarmBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 			}
@@ -3305,48 +3438,48 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccAnalogInView:
 					if (chnum < MaxBlenderAins)
 					{
-						AnologInsAcc[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
-						BitmapAnalogInsAcc = BitmapAnalogInsAcc | (ulong)0x0000000000000001 << (chnum % 64);
+						accAios[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
+						laavalidAinBitSet = laavalidAinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAccAnalogOutView:
 					if (chnum < MaxBlenderAouts)
 					{
-						AnalogOutsAcc[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
-						BitmapAnalogOutsAcc = BitmapAnalogOutsAcc | (uint)(0x00000001 << (chnum % 64));
+						accAous[chnum] = SscpManager.FromBytes<Aio>(this.sscpBuffer, 0);
+						laavalidAoutBitSet = laavalidAoutBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAccFrequencyInView:
 					if (chnum < MaxBlenderFins)
 					{
-						FrequencyInsAcc[chnum] = SscpManager.FromBytes<Fio>(this.DataBufffer, 0);
-						BitmapFrequencyInsAcc = BitmapFrequencyInsAcc | (uint)(0x00000001 << (chnum % 64));
+						accFios[chnum] = SscpManager.FromBytes<Fio>(this.sscpBuffer, 0);
+						lafvalidFinBitSet = lafvalidFinBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAccDigitalInView:
 					if (chnum < MaxBlenderDins)
 					{
-						DigitalInsAcc[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
-						BitmapDigitalInsAcc = BitmapDigitalInsAcc | (ulong)0x0000000000000001 << (chnum % 64);
+						accDios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
+						ladvalidDinBitSet = ladvalidDinBitSet | (ulong)0x0000000000000001 << (chnum % 64);
 					}
 					break;
 
 				case SscpManager.BlenderAccDigitalOutView:
 					if (chnum < MaxBlenderDouts)
 					{
-						DigitalOutsAcc[chnum] = SscpManager.FromBytes<Dio>(this.DataBufffer, 0);
-						BitmapDigitalOutsAcc = BitmapDigitalOutsAcc | (uint)(0x00000001 << (chnum % 64));
+						accOdios[chnum] = SscpManager.FromBytes<Dio>(this.sscpBuffer, 0);
+						advalidDoutBitSet = advalidDoutBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
 				case SscpManager.BlenderAccPidView:
 					if (chnum < MaxBlenderAccPids)
 					{
-						PidsAcc[chnum] = SscpManager.FromBytes<Pid>(this.DataBufffer, 0);
-						BitmapPidsAcc = BitmapPidsAcc | (uint)(0x00000001 << (chnum % 64));
+						accPids[chnum] = SscpManager.FromBytes<Pid>(this.sscpBuffer, 0);
+						avalidPidBitSet = avalidPidBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
@@ -3357,12 +3490,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccJobSetupView:
 					if (chnum <= 15 && elenum < 3)
 					{
-						int adcStageMemLen = Marshal.SizeOf(this.AccJobStages[chnum, elenum]);
+						int adcStageMemLen = Marshal.SizeOf(this.accJobStages[chnum, elenum]);
 						int i = 0;
 
 						for (int j = 0; j < SscpManager.UDpBytesForAdcJobStage; j++)
 						{
-							AccJobStages[chnum, elenum] = SscpManager.FromBytes<AccStage>(this.DataBufffer, i);
+							accJobStages[chnum, elenum] = SscpManager.FromBytes<AccStage>(this.sscpBuffer, i);
 							i = i +  adcStageMemLen;
 							elenum = elenum + 3;
 						}
@@ -3375,14 +3508,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderChemicalNameView:
 					if (chnum < MaxBlenderChems)
 					{
-						ChemicalNames[chnum] = new byte[SscpManager.UDpMaxBytesForChemicalName];
+						blenderChemicals[chnum] = new byte[SscpManager.UDpMaxBytesForChemicalName];
 						// For a 20-byte reply into a 32-byte buffer, nameLength is 20, and bytes
 						// 0 to 19 are copied.
-						int nameLength = Math.Min(length, Math.Min(ChemicalNames[chnum].Length, this.DataBufffer.Length));
+						int nameLength = Math.Min(length, Math.Min(blenderChemicals[chnum].Length, this.sscpBuffer.Length));
 
 						for (int i = 0; i < nameLength; i = i + 1)
 						{
-							ChemicalNames[chnum][i] = this.DataBufffer[i];
+							blenderChemicals[chnum][i] = this.sscpBuffer[i];
 						}
 					} 
 					break;
@@ -3390,8 +3523,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderChemicalView:
 					if (chnum < MaxBlenderChems)
 					{
-						Chemicals[chnum] = SscpManager.FromBytes<Chemical>(this.DataBufffer, 0);
-						this.BitmapChimicals = this.BitmapChimicals | (uint)(0x00000001 << (chnum % 16));
+						chemistryStages[chnum] = SscpManager.FromBytes<Chemical>(this.sscpBuffer, 0);
+						this.lvalidChBitSet = this.lvalidChBitSet | (uint)(0x00000001 << (chnum % 16));
 					}
 					break;
 
@@ -3399,7 +3532,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // as the running offset equals the reply length, so a 24-byte reply with 2-byte
                 // values stops after 12 reads. j is the byte offset, so value j / 2 is stored.
                 case SscpManager.BlenderChemicalMaxCmd:
-					int delideryMemLen = Marshal.SizeOf(this.MaxChemicalCommand[0]);
+					int delideryMemLen = Marshal.SizeOf(this.chemistryMaxCommands[0]);
 					int t = 0;
 
 					for (int j = 0; j < SscpManager.TotalUDpBytesForBlenderChemMaxCmd; j = j + 2)
@@ -3417,8 +3550,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccAlarmView:
 					if (chnum < MaxBlenderAccAlarm)
 					{
-						AlarmsAcc[chnum] = SscpManager.FromBytes<Alarm>(this.DataBufffer, 0);
-						BitmapAlarmsAcc = BitmapAlarmsAcc | (uint)(0x00000001 << (chnum % 64));
+						accAlms[chnum] = SscpManager.FromBytes<Alarm>(this.sscpBuffer, 0);
+						avalidAlarmBitSet = avalidAlarmBitSet | (uint)(0x00000001 << (chnum % 64));
 					}
 					break;
 
@@ -3463,71 +3596,71 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
 
                 case SscpManager.BlenderHmiDisplayUnitView:
-                    length = SscpManager.GetBytes<HmiDisplayUnits>(blenderDisplayUints, this.DataBufffer);
+                    length = SscpManager.GetBytes<HmiDisplayUnits>(blenderDisplayUints, this.sscpBuffer);
                     break;
 
                 case SscpManager.BlenderAugerView:
                     if (chnum < MaxAugers)
                     {
-                        length = SscpManager.GetBytes<Auger>(augers[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Auger>(augers[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderTubLevelSetpointView:
                     // Marshal.SizeOf on a boxed byte is 1, so exactly one byte goes out.
                     length = Marshal.SizeOf((object)tubLevelSetpoint);
-                    this.DataBufffer[0] = tubLevelSetpoint;
+                    this.sscpBuffer[0] = tubLevelSetpoint;
                     break;
 
                 case SscpManager.BlenderTubPaddleSetpointView:
                     length = Marshal.SizeOf((object)tubPaddleSetpoint);
-                    this.DataBufffer[0] = tubPaddleSetpoint;
+                    this.sscpBuffer[0] = tubPaddleSetpoint;
                     break;
 
                 case SscpManager.BlenderStageControlView:
                     length = Marshal.SizeOf((object)stageControl);
-                    this.DataBufffer[0] = stageControl;
+                    this.sscpBuffer[0] = stageControl;
                     break;
 
                 case SscpManager.BlenderAdcAnalogInView:
                     if (chnum < MaxBlenderAins)
                     {
-                        length = SscpManager.GetBytes<Aio>(AnalogIns[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Aio>(adcAios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcAnalogOutView:
                     if (chnum < MaxBlenderAouts)
                     {
-                        length = SscpManager.GetBytes<Aio>(AnalogOuts[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Aio>(adcAous[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcFrequencyInView:
                     if (chnum < MaxBlenderFins)
                     {
-                        length = SscpManager.GetBytes<Fio>(FrequencyIns[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Fio>(adcFios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcDigitalInView:
                     if (chnum < MaxBlenderDins)
                     {
-                        length = SscpManager.GetBytes<Dio>(DigitalIns[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Dio>(adcDios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcDigitalOutView:
                     if (chnum < MaxBlenderDouts)
                     {
-                        length = SscpManager.GetBytes<Dio>(DigitalOuts[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Dio>(adcOdios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAdcPidView:
                     if (chnum < MaxBlenderPids)
                     {
-                        length = SscpManager.GetBytes<Pid>(Pids[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Pid>(adcPids[chnum], this.sscpBuffer);
                     }
                     break;
 
@@ -3547,7 +3680,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                             for (int m = 0; m < l; m = m + 1)
                             {
-                                this.DataBufffer[j++] = tempBuf[m];
+                                this.sscpBuffer[j++] = tempBuf[m];
                             }
 
                             chnum = chnum + 1;
@@ -3558,7 +3691,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpManager.BlenderAdcAlarmView:
                     if (chnum < MaxBlenderAdcAlarm)
                     {
-                        length = SscpManager.GetBytes<Alarm>(Alarms[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Alarm>(adcAlms[chnum], this.sscpBuffer);
                     }
                     break;
             }
@@ -3574,42 +3707,42 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpManager.BlenderAccAnalogInView:
                     if (chnum < MaxBlenderAins)
                     {
-                        length = SscpManager.GetBytes<Aio>(AnologInsAcc[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Aio>(accAios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccAnalogOutView:
                     if (chnum < MaxBlenderAouts)
                     {
-                        length = SscpManager.GetBytes<Aio>(AnalogOutsAcc[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Aio>(accAous[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccFrequencyInView:
                     if (chnum < MaxBlenderFins)
                     {
-                        length = SscpManager.GetBytes<Fio>(FrequencyInsAcc[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Fio>(accFios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccDigitalInView:
                     if (chnum < MaxBlenderDins)
                     {
-                        length = SscpManager.GetBytes<Dio>(DigitalInsAcc[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Dio>(accDios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccDigitalOutView:
                     if (chnum < MaxBlenderDouts)
                     {
-                        length = SscpManager.GetBytes<Dio>(DigitalOutsAcc[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Dio>(accOdios[chnum], this.sscpBuffer);
                     }
                     break;
 
                 case SscpManager.BlenderAccPidView:
                     if (chnum < MaxBlenderAccPids)
                     {
-                        length = SscpManager.GetBytes<Pid>(PidsAcc[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Pid>(accPids[chnum], this.sscpBuffer);
                     }
                     break;
 
@@ -3620,15 +3753,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         byte[] tempBuf = new byte[SscpManager.TotalUDpBytesForAccJobSetupView];
                         int j = 0;
-                        length = Marshal.SizeOf(this.AccJobStages[chnum, elenum]) * SscpManager.UDpBytesForAdcJobStage;
+                        length = Marshal.SizeOf(this.accJobStages[chnum, elenum]) * SscpManager.UDpBytesForAdcJobStage;
 
                         for (int i = 0; i < SscpManager.UDpBytesForAdcJobStage; i = i + 1)
                         {
-                            int l = SscpManager.GetBytes<AccStage>(AccJobStages[chnum, elenum], tempBuf);
+                            int l = SscpManager.GetBytes<AccStage>(accJobStages[chnum, elenum], tempBuf);
 
                             for (int m = 0; m < l; m = m + 1)
                             {
-                                this.DataBufffer[j++] = tempBuf[m];
+                                this.sscpBuffer[j++] = tempBuf[m];
                             }
 
                             elenum = elenum + 3;
@@ -3640,11 +3773,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     if (chnum < MaxBlenderChems)
                     {
                         // The whole name buffer is copied into DataBufffer.
-                        length = this.ChemicalNames[chnum].Length;
+                        length = this.blenderChemicals[chnum].Length;
 
                         for (int i = 0; i < length; i = i + 1)
                         {
-                            this.DataBufffer[i] = this.ChemicalNames[chnum][i];
+                            this.sscpBuffer[i] = this.blenderChemicals[chnum][i];
                         }
                     }
                     break;
@@ -3652,7 +3785,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderChemicalView:
 					if (chnum < MaxBlenderChems)
 					{
-                        length = SscpManager.GetBytes<Chemical>(Chemicals[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes<Chemical>(chemistryStages[chnum], this.sscpBuffer);
 					}
 					break;
 
@@ -3665,11 +3798,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
 					for (int i = 0; i < 12; i = i + 1)
 					{
-						int l = SscpManager.GetBytes<ushort>(MaxChemicalCommand[i], tempBufx);
+						int l = SscpManager.GetBytes<ushort>(chemistryMaxCommands[i], tempBufx);
 
 						for (int m = 0; m < l; m = m + 1)
 						{
-							this.DataBufffer[jx++] = tempBufx[m];
+							this.sscpBuffer[jx++] = tempBufx[m];
 						}
 					}
 					break;
@@ -3677,7 +3810,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				case SscpManager.BlenderAccAlarmView:
 					if (chnum < MaxBlenderAccAlarm)
 					{
-						length = SscpManager.GetBytes<Alarm>(AlarmsAcc[chnum], this.DataBufffer);
+						length = SscpManager.GetBytes<Alarm>(accAlms[chnum], this.sscpBuffer);
 					}
 					break;
 			}
@@ -3689,10 +3822,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			XmlNode paraNode = paraDoc.SelectSingleNode("/BlenderParameterFile/DispHmiDisplayUnit");
 
             // The display-unit block is optional. When it is absent, blenderDisplayUints keeps its
-            // current values and DisplayUnitsAvailable is left unchanged.
+            // current values and calibrationPageCreated is left unchanged.
             if (paraNode != null)
             {
-                this.DisplayUnitsAvailable = true;
+                this.calibrationPageCreated = true;
 
                 XmlNode unitNode = paraDoc.SelectSingleNode("/BlenderParameterFile/DispHmiDisplayUnit/SuctionDischarge");
                 blenderDisplayUints.SuctionDischarge = (unitNode != null) ? short.Parse(unitNode.InnerText) : (short)0;
@@ -3786,46 +3919,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				// Its missing fields then default to 0.
 				if (adcNode != null)
 				{
-					BitmapAnalogIns = BitmapAnalogIns | (ulong)0x0000000000000001 << (i % 64);
+					lavalidAinBitSet = lavalidAinBitSet | (ulong)0x0000000000000001 << (i % 64);
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					adcAios[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) :(byte)0);		
+					adcAios[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) :(byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcAios[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAios[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcAios[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAios[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAios[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogIns[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAios[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -3839,46 +3972,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapAnalogOuts = BitmapAnalogOuts | (uint)(0x00000001 << (i % 64));
+					advalidAoutBitSet = advalidAoutBitSet | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					adcAous[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					adcAous[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcAous[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 							
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAous[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcAous[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAous[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAous[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAous[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAous[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOuts[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcAous[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -3892,26 +4025,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapFrequencyIn = BitmapFrequencyIn | (uint)(0x00000001 << (i % 64));
+					ladfvalidFinBitSet = ladfvalidFinBitSet | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyIns[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					adcFios[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyIns[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					adcFios[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/KFactor";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyIns[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcFios[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyIns[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcFios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyIns[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					adcFios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -3925,15 +4058,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapDigitalIns = BitmapDigitalIns | (ulong)0x0000000000000001 << (i % 64);
+					ldvalidDinBitSet = ldvalidDinBitSet | (ulong)0x0000000000000001 << (i % 64);
 					
 					string adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					DigitalIns[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
+					adcDios[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/DioState";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					DigitalIns[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					adcDios[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 				}
 			}
 		}
@@ -3949,8 +4082,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					DigitalOuts[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
-					BitmapDigitalOuts = BitmapDigitalOuts | (uint)(0x00000001 << (i % 64));
+					adcOdios[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
+					dvalidDoutBitSet = dvalidDoutBitSet | (uint)(0x00000001 << (i % 64));
 				}
 			}
 		}
@@ -3964,23 +4097,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapPids = BitmapPids | (uint)(0x00000001 << (i % 64));
+					dvalidPidBitSet = dvalidPidBitSet | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/PidFeedForward";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Pids[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcPids[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKp";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Pids[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcPids[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKi";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Pids[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcPids[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKd";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Pids[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcPids[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -3994,17 +4127,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapAlarms = BitmapAlarms | (uint)(0x00000001 << (i % 64));
+					dvalidAlarmBitSet = dvalidAlarmBitSet | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/SandThd";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
 					// A missing SandThd defaults the ADC alarm high limit to -1. The ACC alarm
 					// reader uses 0.
-					Alarms[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : -1.0F;		
+					adcAlms[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : -1.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Alarms[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					adcAlms[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -4018,46 +4151,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapAnalogInsAcc = BitmapAnalogInsAcc | (ulong)0x0000000000000001 << (i % 64);
+					laavalidAinBitSet = laavalidAinBitSet | (ulong)0x0000000000000001 << (i % 64);
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accAios[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accAios[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAios[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAios[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAios[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAios[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 					
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAios[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 					
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnologInsAcc[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAios[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -4071,46 +4204,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapAnalogOutsAcc = BitmapAnalogOutsAcc | (uint)(0x00000001 << (i % 64));
+					laavalidAoutBitSet = laavalidAoutBitSet | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accAous[i].AioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accAous[i].AvgCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/Coefficient0";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAous[i].Coefficient0 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient1";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAous[i].Coefficient1 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/Coefficient2";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAous[i].Coefficient2 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/Coefficient3";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAous[i].Coefficient3 = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAous[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAous[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MaximumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAous[i].MaximumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/MinimumInEngUnit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AnalogOutsAcc[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accAous[i].MinimumInEngUnit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -4124,26 +4257,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapFrequencyInsAcc = BitmapFrequencyInsAcc | (uint)(0x00000001 << (i % 64));
+					lafvalidFinBitSet = lafvalidFinBitSet | (uint)(0x00000001 << (i % 64));
 					string adcNodePath2 = adcNodePath1 + "/AioStatus";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyInsAcc[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accFios[i].FioStatus = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyInsAcc[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accFios[i].AverageCounts = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 															
 					adcNodePath2 = adcNodePath1 + "/KFactor";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyInsAcc[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accFios[i].KFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/HighLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyInsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accFios[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					FrequencyInsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
+					accFios[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;
 				}
 			}
 		}
@@ -4157,15 +4290,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapDigitalInsAcc = BitmapDigitalInsAcc | (ulong)0x0000000000000001 << (i % 64);
+					ladvalidDinBitSet = ladvalidDinBitSet | (ulong)0x0000000000000001 << (i % 64);
 					
 					string adcNodePath2 = adcNodePath1 + "/AverageCounts";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					DigitalInsAcc[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
+					accDios[i].DebounceCount = (ushort)((adcaNode != null) ? ushort.Parse(adcaNode.InnerText) : (ushort)0);		
 					
 					adcNodePath2 = adcNodePath1 + "/DioState";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					DigitalInsAcc[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					accDios[i].DioState = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 				}
 			}
 		}
@@ -4179,8 +4312,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					DigitalOutsAcc[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
-					BitmapDigitalOutsAcc = BitmapDigitalOutsAcc | (uint)(0x00000001 << (i % 64));
+					accOdios[i].DebounceCount = ushort.Parse(adcNode.InnerText);		
+					advalidDoutBitSet = advalidDoutBitSet | (uint)(0x00000001 << (i % 64));
 				}
 			}
 		}
@@ -4194,23 +4327,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapPidsAcc = BitmapPidsAcc | (uint)(0x00000001 << (i % 64));
+					avalidPidBitSet = avalidPidBitSet | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/PidFeedForward";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					PidsAcc[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accPids[i].PidFeedForward = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKp";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					PidsAcc[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accPids[i].PidKp = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKi";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					PidsAcc[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accPids[i].PidKi = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/PidKd";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					PidsAcc[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accPids[i].PidKd = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -4226,7 +4359,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				{
 					// A chemical present in the file marks its bit. That bit decides whether its
 					// name, data and proppant 9–12 loadings are sent and saved.
-					BitmapChimicals = BitmapChimicals | (uint)(0x00000001 << (i % 64));
+					lvalidChBitSet = lvalidChBitSet | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/ChemicalName";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
@@ -4235,24 +4368,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
 						// Names are stored as ASCII bytes at the text's own length, not padded to
 						// SscpManager.UDpMaxBytesForChemicalName. Characters outside ASCII become
 						// '?'.
-						ChemicalNames[i] = System.Text.Encoding.ASCII.GetBytes(adcaNode.InnerText);
+						blenderChemicals[i] = System.Text.Encoding.ASCII.GetBytes(adcaNode.InnerText);
 					}
 					else
 					{
-						ChemicalNames[i] = System.Text.Encoding.ASCII.GetBytes(string.Empty);
+						blenderChemicals[i] = System.Text.Encoding.ASCII.GetBytes(string.Empty);
 					}
 
 					adcNodePath2 = adcNodePath1 + "/Type";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Chemicals[i].Type = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
+					chemistryStages[i].Type = (byte)((adcaNode != null) ? byte.Parse(adcaNode.InnerText) : (byte)0);		
 
 					adcNodePath2 = adcNodePath1 + "/BaseRate";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Chemicals[i].BaseRate = (sbyte)((adcaNode != null) ? sbyte.Parse(adcaNode.InnerText) : (sbyte)0);		
+					chemistryStages[i].BaseRate = (sbyte)((adcaNode != null) ? sbyte.Parse(adcaNode.InnerText) : (sbyte)0);		
 
 					adcNodePath2 = adcNodePath1 + "/BulkDensity";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Chemicals[i].BulkDensity = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					chemistryStages[i].BulkDensity = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/DeliverFactor";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
@@ -4260,29 +4393,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					// when both are present.
 					if (adcaNode != null)
 					{
-						Chemicals[i].DeliverFactor = float.Parse(adcaNode.InnerText);
+						chemistryStages[i].DeliverFactor = float.Parse(adcaNode.InnerText);
 					}
 					else 
 					{									
 						adcNodePath2 = adcNodePath1 + "/AdcfRatio";
 						adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-						Chemicals[i].DeliverFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+						chemistryStages[i].DeliverFactor = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					}
 
 					adcNodePath2 = adcNodePath1 + "/LbsPerRevolution";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					Chemicals[i].LbsPerRevolution = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					chemistryStages[i].LbsPerRevolution = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 
 					adcNodePath2 = adcNodePath1 + "/ImcAuger";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
 					if (adcaNode != null)
 					{
-						MaxChemicalCommand[i] = ushort.Parse(adcaNode.InnerText);
+						chemistryMaxCommands[i] = ushort.Parse(adcaNode.InnerText);
 					}
 					else 
 					{									
                         // Without ImcAuger, the max command falls back to SscpManager.UDpSoftMicS.
-                        this.MaxChemicalCommand[i] = (ushort)SscpManager.UDpSoftMicS;
+                        this.chemistryMaxCommands[i] = (ushort)SscpManager.UDpSoftMicS;
 					}
 				}
 			}
@@ -4349,8 +4482,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     string adcNodePath3 = adcNodePath1 + "/Proppant" + (chNum + 1).ToString(CultureInfo.InvariantCulture) + "Loading";
                     adcNode = paraDoc.SelectSingleNode(adcNodePath3);
-                    this.AccJobStages[chNum, taskNum].Loading = adcNode != null ? float.Parse(adcNode.InnerText) : 0.0F;
-                    this.AccJobStages[chNum, taskNum].Volume = this.adcJobStages[taskNum].Volume;
+                    this.accJobStages[chNum, taskNum].Loading = adcNode != null ? float.Parse(adcNode.InnerText) : 0.0F;
+                    this.accJobStages[chNum, taskNum].Volume = this.adcJobStages[taskNum].Volume;
                 }
 			}
 		}
@@ -4364,15 +4497,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				
 				if (adcNode != null)
 				{
-					BitmapAlarmsAcc = BitmapAlarmsAcc | (uint)(0x00000001 << (i % 64));
+					avalidAlarmBitSet = avalidAlarmBitSet | (uint)(0x00000001 << (i % 64));
 
 					string adcNodePath2 = adcNodePath1 + "/SandThd";
 					XmlNode adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AlarmsAcc[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAlms[i].HighLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 					
 					adcNodePath2 = adcNodePath1 + "/LowLimit";
 					adcaNode = paraDoc.SelectSingleNode(adcNodePath2);
-					AlarmsAcc[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
+					accAlms[i].LowLimit = (adcaNode != null) ? float.Parse(adcaNode.InnerText) : 0.0F;		
 				}
 			}
 		}
@@ -4483,23 +4616,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((BitmapAnalogIns & lusedBitSet) != (ulong)0)
+                if ((lavalidAinBitSet & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AdcAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					// The description is indexed by channel. A null entry is written as an empty
 					// Unit attribute by XmlWriter.
 					writer.WriteAttributeString("Unit", ainAdcDescriptions[i]);
-					writer.WriteElementString("AioStatus", AnalogIns[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", AnalogIns[i].Coefficient0.ToString("F4"));
-					writer.WriteElementString("Coefficient1", AnalogIns[i].Coefficient1.ToString("F4"));
-					writer.WriteElementString("Coefficient2", AnalogIns[i].Coefficient2.ToString("F4"));
-					writer.WriteElementString("Coefficient3", AnalogIns[i].Coefficient3.ToString("F4"));
-					writer.WriteElementString("HighLimit", AnalogIns[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", AnalogIns[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", AnalogIns[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", AnalogIns[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("AioStatus", adcAios[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", adcAios[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", adcAios[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("Coefficient1", adcAios[i].Coefficient1.ToString("F4"));
+					writer.WriteElementString("Coefficient2", adcAios[i].Coefficient2.ToString("F4"));
+					writer.WriteElementString("Coefficient3", adcAios[i].Coefficient3.ToString("F4"));
+					writer.WriteElementString("HighLimit", adcAios[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", adcAios[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", adcAios[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", adcAios[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4515,14 +4648,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapAnalogOuts & usedBitSet) != 0)
+				if ((advalidAoutBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", aoutAdcDescriptions[i]);
-					writer.WriteElementString("AioStatus", AnalogOuts[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", AnalogOuts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", AnalogOuts[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("AioStatus", adcAous[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", adcAous[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", adcAous[i].Coefficient0.ToString("F4"));
 
 					writer.WriteStartElement("Coefficient1");
 					// The empty Unit attribute is added only for outputs 1 to 8.
@@ -4530,7 +4663,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(AnalogOuts[i].Coefficient1.ToString("F4"));
+					writer.WriteString(adcAous[i].Coefficient1.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient2");
@@ -4538,7 +4671,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(AnalogOuts[i].Coefficient2.ToString("F4"));
+					writer.WriteString(adcAous[i].Coefficient2.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient3");
@@ -4546,13 +4679,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(AnalogOuts[i].Coefficient3.ToString("F4"));
+					writer.WriteString(adcAous[i].Coefficient3.ToString("F4"));
 					writer.WriteEndElement();
 
-					writer.WriteElementString("HighLimit", AnalogOuts[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", AnalogOuts[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", AnalogOuts[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", AnalogOuts[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("HighLimit", adcAous[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", adcAous[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", adcAous[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", adcAous[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4568,16 +4701,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapFrequencyIn & usedBitSet) != 0)
+				if ((ladfvalidFinBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", finAdcDescriptions[i]);
-					writer.WriteElementString("AioStatus", FrequencyIns[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("KFactor", FrequencyIns[i].KFactor.ToString("F4"));
-					writer.WriteElementString("HighLimit", FrequencyIns[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", FrequencyIns[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("AioStatus", adcFios[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", adcFios[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("KFactor", adcFios[i].KFactor.ToString("F4"));
+					writer.WriteElementString("HighLimit", adcFios[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", adcFios[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4593,13 +4726,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((BitmapDigitalIns & lusedBitSet) != (ulong)0)
+                if ((ldvalidDinBitSet & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AdcDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", dinAdcDescriptions[i]);
-					writer.WriteElementString("AverageCounts", DigitalIns[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("DioState", DigitalIns[i].DioState.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", adcDios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("DioState", adcDios[i].DioState.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4615,12 +4748,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapDigitalOuts & usedBitSet) != 0)
+				if ((dvalidDoutBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", doutAdcDescriptions[i]);
-					writer.WriteElementString("AverageCounts", DigitalOuts[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", adcOdios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4636,15 +4769,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapPids & usedBitSet) != 0)
+				if ((dvalidPidBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", pidAdcDescriptions[i]);
-					writer.WriteElementString("PidFeedForward", Pids[i].PidFeedForward.ToString("F4"));				
-					writer.WriteElementString("PidKp", Pids[i].PidKp.ToString("F4"));
-					writer.WriteElementString("PidKi", Pids[i].PidKi.ToString("F4"));
-					writer.WriteElementString("PidKd", Pids[i].PidKd.ToString("F4"));
+					writer.WriteElementString("PidFeedForward", adcPids[i].PidFeedForward.ToString("F4"));				
+					writer.WriteElementString("PidKp", adcPids[i].PidKp.ToString("F4"));
+					writer.WriteElementString("PidKi", adcPids[i].PidKi.ToString("F4"));
+					writer.WriteElementString("PidKd", adcPids[i].PidKd.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4660,13 +4793,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapAlarms & usedBitSet) != 0)
+				if ((dvalidAlarmBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AdcAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", alarmAdcDescriptions[i]);
-					writer.WriteElementString("SandThd", Alarms[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", Alarms[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("SandThd", adcAlms[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", adcAlms[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4682,21 +4815,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((BitmapAnalogInsAcc & lusedBitSet) != (ulong)0)
+                if ((laavalidAinBitSet & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AccAnalogIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", ainAccDescriptions[i]);
-					writer.WriteElementString("AioStatus", AnologInsAcc[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", AnologInsAcc[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", AnologInsAcc[i].Coefficient0.ToString("F4"));
-					writer.WriteElementString("Coefficient1", AnologInsAcc[i].Coefficient1.ToString("F4"));
-					writer.WriteElementString("Coefficient2", AnologInsAcc[i].Coefficient2.ToString("F4"));
-					writer.WriteElementString("Coefficient3", AnologInsAcc[i].Coefficient3.ToString("F4"));
-					writer.WriteElementString("HighLimit", AnologInsAcc[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", AnologInsAcc[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", AnologInsAcc[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", AnologInsAcc[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("AioStatus", accAios[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", accAios[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", accAios[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("Coefficient1", accAios[i].Coefficient1.ToString("F4"));
+					writer.WriteElementString("Coefficient2", accAios[i].Coefficient2.ToString("F4"));
+					writer.WriteElementString("Coefficient3", accAios[i].Coefficient3.ToString("F4"));
+					writer.WriteElementString("HighLimit", accAios[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", accAios[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", accAios[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", accAios[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4712,21 +4845,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapAnalogOutsAcc & usedBitSet) != 0)
+				if ((laavalidAoutBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccAnalogOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", aoutAccDescriptions[i]);
-					writer.WriteElementString("AioStatus", AnalogOutsAcc[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", AnalogOutsAcc[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("Coefficient0", AnalogOutsAcc[i].Coefficient0.ToString("F4"));
+					writer.WriteElementString("AioStatus", accAous[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", accAous[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("Coefficient0", accAous[i].Coefficient0.ToString("F4"));
 
 					writer.WriteStartElement("Coefficient1");
 					if (i < 8)
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(AnalogOutsAcc[i].Coefficient1.ToString("F4"));
+					writer.WriteString(accAous[i].Coefficient1.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient2");
@@ -4734,7 +4867,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(AnalogOutsAcc[i].Coefficient2.ToString("F4"));
+					writer.WriteString(accAous[i].Coefficient2.ToString("F4"));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("Coefficient3");
@@ -4742,13 +4875,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 					{
 						writer.WriteAttributeString("Unit", "");
 					}
-					writer.WriteString(AnalogOutsAcc[i].Coefficient3.ToString("F4"));
+					writer.WriteString(accAous[i].Coefficient3.ToString("F4"));
 					writer.WriteEndElement();
 
-					writer.WriteElementString("HighLimit", AnalogOutsAcc[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", AnalogOutsAcc[i].LowLimit.ToString("F4"));
-					writer.WriteElementString("MaximumInEngUnit", AnalogOutsAcc[i].MaximumInEngUnit.ToString("F4"));
-					writer.WriteElementString("MinimumInEngUnit", AnalogOutsAcc[i].MinimumInEngUnit.ToString("F4"));
+					writer.WriteElementString("HighLimit", accAous[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", accAous[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("MaximumInEngUnit", accAous[i].MaximumInEngUnit.ToString("F4"));
+					writer.WriteElementString("MinimumInEngUnit", accAous[i].MinimumInEngUnit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4764,16 +4897,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapFrequencyInsAcc & usedBitSet) != 0)
+				if ((lafvalidFinBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccFrequencyIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", finAccDescriptions[i]);
-					writer.WriteElementString("AioStatus", FrequencyInsAcc[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("AverageCounts", FrequencyInsAcc[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("KFactor", FrequencyInsAcc[i].KFactor.ToString("F4"));
-					writer.WriteElementString("HighLimit", FrequencyInsAcc[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", FrequencyInsAcc[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("AioStatus", accFios[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", accFios[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("KFactor", accFios[i].KFactor.ToString("F4"));
+					writer.WriteElementString("HighLimit", accFios[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", accFios[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4789,13 +4922,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 ulong lusedBitSet = (ulong)0x0000000000000001 << (i % 64);
 
-                if ((BitmapDigitalInsAcc & lusedBitSet) != (ulong)0)
+                if ((ladvalidDinBitSet & lusedBitSet) != (ulong)0)
 				{
                     string adcNodePath1 = "AccDigitalIn" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", dinAccDescriptions[i]);
-					writer.WriteElementString("AverageCounts", DigitalInsAcc[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
-					writer.WriteElementString("DioState", DigitalInsAcc[i].DioState.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", accDios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("DioState", accDios[i].DioState.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4811,12 +4944,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapDigitalOutsAcc & usedBitSet) != 0)
+				if ((advalidDoutBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccDigitalOut" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", doutAccDescriptions[i]);
-					writer.WriteElementString("AverageCounts", DigitalOutsAcc[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+					writer.WriteElementString("AverageCounts", accOdios[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 				}
 			}
@@ -4832,17 +4965,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapPidsAcc & usedBitSet) != 0)
+				if ((avalidPidBitSet & usedBitSet) != 0)
 				{
                     // ACC PID loops are written under the same PidController element names as the
                     // ADC loops, inside the AccPidParameters wrapper.
                     string adcNodePath1 = "PidController" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", pidAccDescriptions[i]);
-					writer.WriteElementString("PidFeedForward", PidsAcc[i].PidFeedForward.ToString("F4"));				
-					writer.WriteElementString("PidKp", PidsAcc[i].PidKp.ToString("F4"));
-					writer.WriteElementString("PidKi", PidsAcc[i].PidKi.ToString("F4"));
-					writer.WriteElementString("PidKd", PidsAcc[i].PidKd.ToString("F4"));
+					writer.WriteElementString("PidFeedForward", accPids[i].PidFeedForward.ToString("F4"));				
+					writer.WriteElementString("PidKp", accPids[i].PidKp.ToString("F4"));
+					writer.WriteElementString("PidKi", accPids[i].PidKi.ToString("F4"));
+					writer.WriteElementString("PidKd", accPids[i].PidKd.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4858,7 +4991,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
                 uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-                if ((BitmapChimicals & usedBitSet) != 0)
+                if ((lvalidChBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "Chemical" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
@@ -4878,23 +5011,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
 					writer.WriteStartElement("Type");
 					writer.WriteAttributeString("Unit", "0 = A, 1 = B, 2 = C, 3 = D, 4 = E, 5 = F, 6 = G, 7 = H");
-					writer.WriteString(Chemicals[i].Type.ToString(CultureInfo.InvariantCulture));
+					writer.WriteString(chemistryStages[i].Type.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 
 					writer.WriteStartElement("BaseRate");
 					writer.WriteAttributeString("Unit", "0 = Liquid, 1 = Dry");
-					writer.WriteString(Chemicals[i].BaseRate.ToString(CultureInfo.InvariantCulture));
+					writer.WriteString(chemistryStages[i].BaseRate.ToString(CultureInfo.InvariantCulture));
 					writer.WriteEndElement();
 
-					writer.WriteElementString("BulkDensity", Chemicals[i].BulkDensity.ToString("F4"));
+					writer.WriteElementString("BulkDensity", chemistryStages[i].BulkDensity.ToString("F4"));
 					
-					writer.WriteElementString("DeliverFactor", Chemicals[i].DeliverFactor.ToString("F4"));
+					writer.WriteElementString("DeliverFactor", chemistryStages[i].DeliverFactor.ToString("F4"));
 					
-					writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("F4"));
+					writer.WriteElementString("LbsPerRevolution", chemistryStages[i].LbsPerRevolution.ToString("F4"));
 					
 					// ImcAuger is written with ToString() in the current culture and read back
 					// with ushort.Parse.
-					writer.WriteElementString("ImcAuger", this.MaxChemicalCommand[i].ToString());
+					writer.WriteElementString("ImcAuger", this.chemistryMaxCommands[i].ToString());
 					writer.WriteEndElement();
 				}
 			}
@@ -4910,13 +5043,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
 			{
 				uint usedBitSet = (uint)(0x00000001 << (i % 64));
 
-				if ((BitmapAlarmsAcc & usedBitSet) != 0)
+				if ((avalidAlarmBitSet & usedBitSet) != 0)
 				{
                     string adcNodePath1 = "AccAlarm" + (i + 1).ToString(CultureInfo.InvariantCulture);
 					writer.WriteStartElement(adcNodePath1);
 					writer.WriteAttributeString("Unit", alarmDescriptions[i]);
-					writer.WriteElementString("SandThd", AlarmsAcc[i].HighLimit.ToString("F4"));
-					writer.WriteElementString("LowLimit", AlarmsAcc[i].LowLimit.ToString("F4"));
+					writer.WriteElementString("SandThd", accAlms[i].HighLimit.ToString("F4"));
+					writer.WriteElementString("LowLimit", accAlms[i].LowLimit.ToString("F4"));
 					writer.WriteEndElement();
 				}
 			}
@@ -4953,31 +5086,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
 				writer.WriteElementString("EndDens", this.adcJobStages[i].EndDen.ToString("F4"));
 
                 // Proppants 1 to 8 are always written. Proppants 9 to 12 are written only when the
-                // matching chemical channel bit is set in BitmapChimicals.
-                writer.WriteElementString("Proppant1Loading", this.AccJobStages[0, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant2Loading", this.AccJobStages[1, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant3Loading", this.AccJobStages[2, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant4Loading", this.AccJobStages[3, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant5Loading", this.AccJobStages[4, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant6Loading", this.AccJobStages[5, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant7Loading", this.AccJobStages[6, i].Loading.ToString("F4"));
-                writer.WriteElementString("Proppant8Loading", this.AccJobStages[7, i].Loading.ToString("F4"));
+                // matching chemical channel bit is set in lvalidChBitSet.
+                writer.WriteElementString("Proppant1Loading", this.accJobStages[0, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant2Loading", this.accJobStages[1, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant3Loading", this.accJobStages[2, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant4Loading", this.accJobStages[3, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant5Loading", this.accJobStages[4, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant6Loading", this.accJobStages[5, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant7Loading", this.accJobStages[6, i].Loading.ToString("F4"));
+                writer.WriteElementString("Proppant8Loading", this.accJobStages[7, i].Loading.ToString("F4"));
 
-                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh08) != 0)
+                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh08) != 0)
                 {
-                    writer.WriteElementString("Proppant9Loading", this.AccJobStages[8, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant9Loading", this.accJobStages[8, i].Loading.ToString("F4"));
                 }
-                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh09) != 0)
+                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh09) != 0)
                 {
-                    writer.WriteElementString("Proppant10Loading", this.AccJobStages[9, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant10Loading", this.accJobStages[9, i].Loading.ToString("F4"));
                 }
-                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh10) != 0)
+                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh10) != 0)
                 {
-                    writer.WriteElementString("Proppant11Loading", this.AccJobStages[10, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant11Loading", this.accJobStages[10, i].Loading.ToString("F4"));
                 }
-                if ((this.BitmapChimicals & SscpManager.ValidBitSetForCh11) != 0)
+                if ((this.lvalidChBitSet & SscpManager.ValidBitSetForCh11) != 0)
                 {
-                    writer.WriteElementString("Proppant12Loading", this.AccJobStages[11, i].Loading.ToString("F4"));
+                    writer.WriteElementString("Proppant12Loading", this.accJobStages[11, i].Loading.ToString("F4"));
                 }
 
 				writer.WriteEndElement();
