@@ -255,6 +255,36 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private byte[] systemLogBytes;
         private readonly byte[] canPerformance = new byte[ControllerSscpSww.RXDBLEN];
+        #region Joined names
+        // These join this file's names to the base members of AbstractFracUnit.
+        private int questCount { get { return PacketsFinished; } set { PacketsFinished = value; } }
+        private int numOfSteps { get { return PacketsTotal; } set { PacketsTotal = value; } }
+        private int progress { set { ReportProgress((short)(value * 100)); } }
+        private Byte[] dataItems { get { return DataBufffer; } set { DataBufffer = value; } }
+        private Aio[] Ains { get { return AnalogIns; } set { AnalogIns = value; } }
+        private Aio[] Aouts { get { return AnalogOuts; } set { AnalogOuts = value; } }
+        private Fio[] Fins { get { return FrequencyIns; } set { FrequencyIns = value; } }
+        private Dio[] Dins { get { return DigitalIns; } set { DigitalIns = value; } }
+        private Dio[] Douts { get { return DigitalOuts; } set { DigitalOuts = value; } }
+        private AccStage[ , ] Loadings { get { return AccJobStages; } set { AccJobStages = value; } }
+        private UInt16[] ChemCyclesPerSecond { get { return MaxChemicalCommand; } set { MaxChemicalCommand = value; } }
+        private Byte[][] ChemNames { get { return ChemicalNames; } set { ChemicalNames = value; } }
+        private ulong Aus { get { return BitmapAnalogIns; } set { BitmapAnalogIns = value; } }
+        private ulong Dis { get { return BitmapDigitalIns; } set { BitmapDigitalIns = value; } }
+        private UInt32 TurnedOnAouts { get { return BitmapAnalogOuts; } set { BitmapAnalogOuts = value; } }
+        private UInt32 TurnedOnFins { get { return BitmapFrequencyIn; } set { BitmapFrequencyIn = value; } }
+        private UInt32 TurnedOnDouts { get { return BitmapDigitalOuts; } set { BitmapDigitalOuts = value; } }
+        private UInt32 TurnedOnPids { get { return BitmapPids; } set { BitmapPids = value; } }
+        private UInt32 TurnedOnChems { get { return BitmapChimicals; } set { BitmapChimicals = value; } }
+        private UInt32 TurnedOnAlarms { get { return BitmapAlarms; } set { BitmapAlarms = value; } }
+        private bool watchDogAvailable { get { return DisplayUnitsAvailable; } set { DisplayUnitsAvailable = value; } }
+        private ushort UnitType { get { return UnitTypeIdSaved; } set { UnitTypeIdSaved = value; } }
+        private String SettingFile { get { return XmlFileName; } set { XmlFileName = value; } }
+        private TaskSwitchingData[] allTraceHistory { get { return ControllerTaskSwitchTrace; } set { ControllerTaskSwitchTrace = value; } }
+        private TaskStatData[] taskStatList { get { return ControllerTasksStat; } set { ControllerTasksStat = value; } }
+        private bool GetStw(byte pknum, byte chnum, byte elnum, byte addr) { return GetParameterPacket(pknum, chnum, elnum, addr); }
+        private bool SendPacket(byte pknum, byte chnum, byte elenum, byte addr) { return SendParameterPacket(pknum, chnum, elenum, addr); }
+        #endregion
         /// <summary>
         /// The description tables are exposed as virtual properties so derived unit types can
         /// supply their own labels without touching the save code.
@@ -276,7 +306,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // If unitType matches none of the cases below, UnitName and AlternateUnitName keep
             // their inherited values, and FirmwareFileName is built from those.
-            UnitTypeIdSaved = unitType;
+            UnitType = unitType;
             switch ((DeviceType) unitType)
             {
                 case DeviceType.StasCas:
@@ -321,12 +351,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
         /// <summary>
         /// Writes the HmiDisplayUnits element. The child values appear only when display units are
-        /// known (DisplayUnitsAvailable). Otherwise an empty element is written.
+        /// known (watchDogAvailable). Otherwise an empty element is written.
         /// </summary>
         private void SaveCasHmiDisplayUnits(XmlWriter writer)
         {
             writer.WriteStartElement("HmiDisplayUnits");
-            if (DisplayUnitsAvailable)
+            if (watchDogAvailable)
             {
                 writer.WriteStartElement("SuctionDischarge");
                 writer.WriteAttributeString("description", "TRUE");
@@ -377,7 +407,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one AinN element per analog input whose bit is set in BitmapAnalogIns. N is one-based:
+        /// Writes one AinN element per analog input whose bit is set in Aus. N is one-based:
         /// channel 0 becomes Ain1.
         /// </summary>
         private void SaveCasAnalogInSetting(XmlWriter writer)
@@ -385,26 +415,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("Ains");
             for (int i = 0; i < MaxCasAins; i++)
             {
-                // Bit i marks analog input i as present. BitmapAnalogIns is a ulong, but the shift
-                // amount is kept below 32.
+                // Bit i marks analog input i as present. Aus is a ulong, but the shift amount is
+                // kept below 32.
                 ulong ulValue = 1UL << (i % 32);
-                if ((BitmapAnalogIns & ulValue) != 0)
+                if ((Aus & ulValue) != 0)
                 {
                     string sKey = "Ain" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", AinDescriptions[i]);
-                    writer.WriteElementString("AioStatus", AnalogIns[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AvgCounts", AnalogIns[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AioStatus", Ains[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", Ains[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     // The "R" round-trip format writes each float with enough digits to reload the
                     // identical value.
-                    writer.WriteElementString("Coefficient0", AnalogIns[i].Coefficient0.ToString("R"));
-                    writer.WriteElementString("Coefficient1", AnalogIns[i].Coefficient1.ToString("R"));
-                    writer.WriteElementString("Coefficient2", AnalogIns[i].Coefficient2.ToString("R"));
-                    writer.WriteElementString("Coefficient3", AnalogIns[i].Coefficient3.ToString("R"));
-                    writer.WriteElementString("HighLimit", AnalogIns[i].HighLimit.ToString("R"));
-                    writer.WriteElementString("LowLimit", AnalogIns[i].LowLimit.ToString("R"));
-                    writer.WriteElementString("MaximumInEngUnit", AnalogIns[i].MaximumInEngUnit.ToString("R"));
-                    writer.WriteElementString("MinimumInEngUnit", AnalogIns[i].MinimumInEngUnit.ToString("R"));
+                    writer.WriteElementString("Coefficient0", Ains[i].Coefficient0.ToString("R"));
+                    writer.WriteElementString("Coefficient1", Ains[i].Coefficient1.ToString("R"));
+                    writer.WriteElementString("Coefficient2", Ains[i].Coefficient2.ToString("R"));
+                    writer.WriteElementString("Coefficient3", Ains[i].Coefficient3.ToString("R"));
+                    writer.WriteElementString("HighLimit", Ains[i].HighLimit.ToString("R"));
+                    writer.WriteElementString("LowLimit", Ains[i].LowLimit.ToString("R"));
+                    writer.WriteElementString("MaximumInEngUnit", Ains[i].MaximumInEngUnit.ToString("R"));
+                    writer.WriteElementString("MinimumInEngUnit", Ains[i].MinimumInEngUnit.ToString("R"));
 
                     writer.WriteEndElement();
                 }
@@ -412,7 +442,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one AoutN element per analog output whose bit is set in BitmapAnalogOuts.
+        /// Writes one AoutN element per analog output whose bit is set in TurnedOnAouts.
         /// </summary>
         private void SaveCasAnalogOutSetting(XmlWriter writer)
         {
@@ -420,14 +450,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasAouts; i++)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((BitmapAnalogOuts & uiValue) != 0)
+                if ((TurnedOnAouts & uiValue) != 0)
                 {
                     string sKey = "Aout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", AoutDescriptions[i]);
-                    writer.WriteElementString("AioStatus", AnalogOuts[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AvgCounts", AnalogOuts[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("Coefficient0", AnalogOuts[i].Coefficient0.ToString("R"));
+                    writer.WriteElementString("AioStatus", Aouts[i].AioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", Aouts[i].AvgCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("Coefficient0", Aouts[i].Coefficient0.ToString("R"));
                     writer.WriteStartElement("Coefficient1");
                     // Coefficients 1 to 3 get a description attribute only when the output's own
                     // description does not contain Branding.EmptySlot.
@@ -435,26 +465,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         writer.WriteAttributeString("description", Branding.EmptySlot);
                     }
-                    writer.WriteString(AnalogOuts[i].Coefficient1.ToString("R"));
+                    writer.WriteString(Aouts[i].Coefficient1.ToString("R"));
                     writer.WriteEndElement();
                     writer.WriteStartElement("Coefficient2");
                     if (!AoutDescriptions[i].Contains(Branding.EmptySlot))
                     {
                         writer.WriteAttributeString("description", Branding.EmptySlot);
                     }
-                    writer.WriteString(AnalogOuts[i].Coefficient2.ToString("R"));
+                    writer.WriteString(Aouts[i].Coefficient2.ToString("R"));
                     writer.WriteEndElement();
                     writer.WriteStartElement("Coefficient3");
                     if (!AoutDescriptions[i].Contains(Branding.EmptySlot))
                     {
                         writer.WriteAttributeString("description", Branding.EmptySlot);
                     }
-                    writer.WriteString(AnalogOuts[i].Coefficient3.ToString("R"));
+                    writer.WriteString(Aouts[i].Coefficient3.ToString("R"));
                     writer.WriteEndElement();
-                    writer.WriteElementString("HighLimit", AnalogOuts[i].HighLimit.ToString("R"));
-                    writer.WriteElementString("LowLimit", AnalogOuts[i].LowLimit.ToString("R"));
-                    writer.WriteElementString("MaximumInEngUnit", AnalogOuts[i].MaximumInEngUnit.ToString("R"));
-                    writer.WriteElementString("MinimumInEngUnit", AnalogOuts[i].MinimumInEngUnit.ToString("R"));
+                    writer.WriteElementString("HighLimit", Aouts[i].HighLimit.ToString("R"));
+                    writer.WriteElementString("LowLimit", Aouts[i].LowLimit.ToString("R"));
+                    writer.WriteElementString("MaximumInEngUnit", Aouts[i].MaximumInEngUnit.ToString("R"));
+                    writer.WriteElementString("MinimumInEngUnit", Aouts[i].MinimumInEngUnit.ToString("R"));
                     writer.WriteEndElement();
 
                 }
@@ -471,24 +501,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasFins; ++i)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((BitmapFrequencyIn & uiValue) != 0)
+                if ((TurnedOnFins & uiValue) != 0)
                 {
                     string sKey = "Fin" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", FinDescriptions[i]);
-                    writer.WriteElementString("AioStatus", FrequencyIns[i].FioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AvgCounts", FrequencyIns[i].AverageCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("KFactor", FrequencyIns[i].KFactor.ToString("R"));
-                    writer.WriteElementString("HighLimit", FrequencyIns[i].HighLimit.ToString("R"));
-                    writer.WriteElementString("LowLimit", FrequencyIns[i].LowLimit.ToString("R"));
+                    writer.WriteElementString("AioStatus", Fins[i].FioStatus.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", Fins[i].AverageCounts.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("KFactor", Fins[i].KFactor.ToString("R"));
+                    writer.WriteElementString("HighLimit", Fins[i].HighLimit.ToString("R"));
+                    writer.WriteElementString("LowLimit", Fins[i].LowLimit.ToString("R"));
                     writer.WriteEndElement();
                 }
             }
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one DinN element per digital input whose bit is set in BitmapDigitalIns. The debounce
-        /// count is stored under the element name AvgCounts, and the reader uses that same name.
+        /// Writes one DinN element per digital input whose bit is set in Dis. The debounce count is
+        /// stored under the element name AvgCounts, and the reader uses that same name.
         /// </summary>
         private void SaveCasDigitalInSetting(XmlWriter writer)
         {
@@ -496,13 +526,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasDins; i++)
             {
                 ulong ulValue = 1UL << (i % 32);
-                if ((BitmapDigitalIns & ulValue) != 0)
+                if ((Dis & ulValue) != 0)
                 {
                     string sKey = "Din" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", DinDescriptions[i]);
-                    writer.WriteElementString("AvgCounts", DigitalIns[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    writer.WriteElementString("DioState", DigitalIns[i].DioState.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", Dins[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("DioState", Dins[i].DioState.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -518,19 +548,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasDouts; i++)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((BitmapDigitalOuts & uiValue) != 0)
+                if ((TurnedOnDouts & uiValue) != 0)
                 {
                     string sKey = "Dout" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
                     writer.WriteAttributeString("description", DoutDescriptions[i]);
-                    writer.WriteElementString("AvgCounts", DigitalOuts[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AvgCounts", Douts[i].DebounceCount.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one PIDN element per PID whose bit is set in BitmapPids.
+        /// Writes one PIDN element per PID whose bit is set in TurnedOnPids.
         /// </summary>
         private void SaveCasPidParameters(XmlWriter writer)
         {
@@ -538,7 +568,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxCasPids; ++i)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((BitmapPids & uiValue) != 0)
+                if ((TurnedOnPids & uiValue) != 0)
                 {
                     string sKey = "PID" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
@@ -546,7 +576,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // MaxRate is included only for DrygelCas, matching the reader, which parses
                     // MaxRate only for that unit type. Both branches close the PIDN element
                     // themselves.
-                    if (UnitTypeIdSaved == (ushort)DeviceType.DrygelCas)
+                    if (UnitType == (ushort)DeviceType.DrygelCas)
                     {
                         writer.WriteElementString("MaxRate", Pids[i].MaxRate.ToString());
                         writer.WriteElementString("PidFeedForward", Pids[i].PidFeedForward.ToString("R"));
@@ -568,7 +598,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteEndElement();
         }
         /// <summary>
-        /// Writes one ChemicalN element per chemical whose bit is set in BitmapChimicals.
+        /// Writes one ChemicalN element per chemical whose bit is set in TurnedOnChems.
         /// </summary>
         private void SaveCasChemicalSetting(XmlWriter writer)
         {
@@ -577,7 +607,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // The mask with 0x1F is equivalent to % 32 for these non-negative indices.
                 uint uiValue = (uint)(1 << (i & 0x1F));
-                if ((BitmapChimicals & uiValue) != 0)
+                if ((TurnedOnChems & uiValue) != 0)
                 {
                     string sKey = "Chemical" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
@@ -601,7 +631,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("R"));
                     // The cycles-per-second value comes from the separate max-commands packet, not
                     // from the Chemical record itself.
-                    writer.WriteElementString("RevolutionsPerSec", MaxChemicalCommand[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteElementString("RevolutionsPerSec", ChemCyclesPerSecond[i].ToString(System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -626,29 +656,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteStartElement("Sand");
                 writer.WriteAttributeString("unit", "tons");
                 // The sand amount is taken from channel 1's Volume field.
-                writer.WriteString(AccJobStages[1, i].Volume.ToString("R"));
+                writer.WriteString(Loadings[1, i].Volume.ToString("R"));
                 writer.WriteEndElement();
                 // Channels 1 to 12 are written under fixed element names. Channel 0 is never
                 // written.
-                writer.WriteElementString("MV-S510", AccJobStages[1, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S511", AccJobStages[2, i].Loading.ToString("R"));
-                writer.WriteElementString("CSG-S512", AccJobStages[3, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S710", AccJobStages[4, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S711", AccJobStages[5, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S810", AccJobStages[6, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S811", AccJobStages[7, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S610", AccJobStages[8, i].Loading.ToString("R"));
-                writer.WriteElementString("MV-S611", AccJobStages[9, i].Loading.ToString("R"));
-                writer.WriteElementString("Channel10", AccJobStages[10, i].Loading.ToString("R"));
-                writer.WriteElementString("Channel11", AccJobStages[11, i].Loading.ToString("R"));
-                writer.WriteElementString("Channel12", AccJobStages[12, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S510", Loadings[1, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S511", Loadings[2, i].Loading.ToString("R"));
+                writer.WriteElementString("CSG-S512", Loadings[3, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S710", Loadings[4, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S711", Loadings[5, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S810", Loadings[6, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S811", Loadings[7, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S610", Loadings[8, i].Loading.ToString("R"));
+                writer.WriteElementString("MV-S611", Loadings[9, i].Loading.ToString("R"));
+                writer.WriteElementString("Channel10", Loadings[10, i].Loading.ToString("R"));
+                writer.WriteElementString("Channel11", Loadings[11, i].Loading.ToString("R"));
+                writer.WriteElementString("Channel12", Loadings[12, i].Loading.ToString("R"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
         }
 
         /// <summary>
-        /// Writes one AlarmN element per alarm whose bit is set in BitmapAlarms.
+        /// Writes one AlarmN element per alarm whose bit is set in TurnedOnAlarms.
         /// </summary>
         private void SaveCasAlarmPacket(XmlWriter writer)
         {
@@ -656,7 +686,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxAlarms; i++)
             {
                 uint uiValue = (uint)(1 << (i % 32));
-                if ((BitmapAlarms & uiValue) != 0)
+                if ((TurnedOnAlarms & uiValue) != 0)
                 {
                     string sKey = "Alarm" + (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     writer.WriteStartElement(sKey);
@@ -680,7 +710,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // This flag gates both SaveCasHmiDisplayUnits and SendCasHmiDisplayUnitsPacket, so
                 // a file without the element will not overwrite the device's display units.
-                DisplayUnitsAvailable = true;
+                watchDogAvailable = true;
 
                 XmlNode jNode = paraDoc.SelectSingleNode("/BriviLix3000/HmiDisplayUnits/SuctionDischarge");
                 casDisplayUints.SuctionDischarge = jNode != null ? short.Parse(jNode.InnerText) : (short)0;
@@ -735,40 +765,40 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    BitmapAnalogIns |= (ulong)1 << (i % 32);
+                    Aus |= (ulong)1 << (i % 32);
                     string key = sKey + "/AioStatus";
                     var node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
+                    Ains[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
                     key = sKey + "/AvgCounts";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
+                    Ains[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
                     key = sKey + "/Coefficient0";
                     node = paraDoc.SelectSingleNode(key);
                     // float.Parse uses the current culture here, while the writer uses "R". Files
                     // therefore reload correctly only when both sides use the same decimal
                     // separator.
-                    AnalogIns[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
+                    Ains[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient1";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 3.125E-5f;
+                    Ains[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 3.125E-5f;
                     key = sKey + "/Coefficient2";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
+                    Ains[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient3";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
+                    Ains[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/HighLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].HighLimit = node != null ? float.Parse(node.InnerText) : 5000;
+                    Ains[i].HighLimit = node != null ? float.Parse(node.InnerText) : 5000;
                     key = sKey + "/LowLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
+                    Ains[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/MaximumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
+                    Ains[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
                     key = sKey + "/MinimumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogIns[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0; 
+                    Ains[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0; 
                 }
             }
         }
@@ -784,37 +814,37 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    BitmapAnalogOuts |= (uint)1 << (i % 32);
+                    TurnedOnAouts |= (uint)1 << (i % 32);
                     string key = sKey + "/AioStatus";
                     var node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
+                    Aouts[i].AioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
                     key = sKey + "/AvgCounts";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
+                    Aouts[i].AvgCounts = node != null ? byte.Parse(node.InnerText) : (byte)255;
                     key = sKey + "/Coefficient0";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
+                    Aouts[i].Coefficient0 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient1";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 0.15625f;
+                    Aouts[i].Coefficient1 = node != null ? float.Parse(node.InnerText) : 0.15625f;
                     key = sKey + "/Coefficient2";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
+                    Aouts[i].Coefficient2 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/Coefficient3";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
+                    Aouts[i].Coefficient3 = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/HighLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].HighLimit = node != null ? float.Parse(node.InnerText) : 100;
+                    Aouts[i].HighLimit = node != null ? float.Parse(node.InnerText) : 100;
                     key = sKey + "/LowLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
+                    Aouts[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0;
                     key = sKey + "/MaximumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
+                    Aouts[i].MaximumInEngUnit = node != null ? float.Parse(node.InnerText) : 10000;
                     key = sKey + "/MinimumInEngUnit";
                     node = paraDoc.SelectSingleNode(key);
-                    AnalogOuts[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0;
+                    Aouts[i].MinimumInEngUnit = node != null ? float.Parse(node.InnerText) : 0;
                 }
             }
         }
@@ -830,22 +860,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    BitmapFrequencyIn |= (uint)1 << (i % 32);
+                    TurnedOnFins |= (uint)1 << (i % 32);
                     string key = sKey + "/AioStatus";
                     var node = paraDoc.SelectSingleNode(key);
-                    FrequencyIns[i].FioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
+                    Fins[i].FioStatus = node != null ? byte.Parse(node.InnerText) : (byte)0;
                     key = sKey + "/AvgCounts";
                     node = paraDoc.SelectSingleNode(key);
-                    FrequencyIns[i].AverageCounts = node != null ? byte.Parse(node.InnerText) : (byte)128;
+                    Fins[i].AverageCounts = node != null ? byte.Parse(node.InnerText) : (byte)128;
                     key = sKey + "/KFactor";
                     node = paraDoc.SelectSingleNode(key);
-                    FrequencyIns[i].KFactor = node != null ? float.Parse(node.InnerText) : 1000f;
+                    Fins[i].KFactor = node != null ? float.Parse(node.InnerText) : 1000f;
                     key = sKey + "/HighLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    FrequencyIns[i].HighLimit = node != null ? float.Parse(node.InnerText) : 109f;
+                    Fins[i].HighLimit = node != null ? float.Parse(node.InnerText) : 109f;
                     key = sKey + "/LowLimit";
                     node = paraDoc.SelectSingleNode(key);
-                    FrequencyIns[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0f;
+                    Fins[i].LowLimit = node != null ? float.Parse(node.InnerText) : 0f;
                 }
             }
         }
@@ -860,13 +890,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(key);
                 if (iNode != null)
                 {
-                    BitmapDigitalIns |= (ulong)1 << (i % 32);
+                    Dis |= (ulong)1 << (i % 32);
                     string sKey = key + "/AvgCounts";
                     var xmlNode = paraDoc.SelectSingleNode(sKey);
-                    DigitalIns[i].DebounceCount = xmlNode != null ? ushort.Parse(xmlNode.InnerText) : (ushort)0;
+                    Dins[i].DebounceCount = xmlNode != null ? ushort.Parse(xmlNode.InnerText) : (ushort)0;
                     sKey = key + "/DioState";
                     xmlNode = paraDoc.SelectSingleNode(sKey);
-                    DigitalIns[i].DioState = xmlNode != null ? byte.Parse(xmlNode.InnerText) : (byte)0;
+                    Dins[i].DioState = xmlNode != null ? byte.Parse(xmlNode.InnerText) : (byte)0;
                 }
             }
         }
@@ -882,8 +912,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(key);
                 if (iNode != null)
                 {
-                    DigitalOuts[i].DebounceCount = ushort.Parse(iNode.InnerText);
-                    BitmapDigitalOuts |= (uint)1 << (i % 32);
+                    Douts[i].DebounceCount = ushort.Parse(iNode.InnerText);
+                    TurnedOnDouts |= (uint)1 << (i % 32);
                 }
             }
         }
@@ -899,8 +929,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    BitmapPids |= (uint)1 << (i % 32);
-                    if (UnitTypeIdSaved == (ushort)DeviceType.DrygelCas)
+                    TurnedOnPids |= (uint)1 << (i % 32);
+                    if (UnitType == (ushort)DeviceType.DrygelCas)
                     {
                         string key = sKey + "/MaxRate";
                         var node = paraDoc.SelectSingleNode(key);
@@ -955,7 +985,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    BitmapChimicals |= (uint)1 << (i % 32);
+                    TurnedOnChems |= (uint)1 << (i % 32);
                     string key = sKey + "/ChemicalName";
                     var node = paraDoc.SelectSingleNode(key);
                     if (node != null)
@@ -999,11 +1029,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     node = paraDoc.SelectSingleNode(key);
                     if (node != null)
                     {
-                        MaxChemicalCommand[i] = ushort.Parse(node.InnerText);
+                        ChemCyclesPerSecond[i] = ushort.Parse(node.InnerText);
                     }
                     else
                     {
-                        MaxChemicalCommand[i] = ushort.MaxValue;
+                        ChemCyclesPerSecond[i] = ushort.MaxValue;
                     }
                 }
             }
@@ -1029,8 +1059,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     xNode = node + "/" + channelNames[j];
                     nNode = paraDoc.SelectSingleNode(xNode);
-                    AccJobStages[j, i].Loading = nNode != null ? float.Parse(nNode.InnerText) : 0f;
-                    AccJobStages[j, i].Volume = sandVolume;
+                    Loadings[j, i].Loading = nNode != null ? float.Parse(nNode.InnerText) : 0f;
+                    Loadings[j, i].Volume = sandVolume;
                 }
             }
 
@@ -1056,7 +1086,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode iNode = paraDoc.SelectSingleNode(sKey);
                 if (iNode != null)
                 {
-                    BitmapAlarms |= (uint)1 << (i % 32);
+                    TurnedOnAlarms |= (uint)1 << (i % 32);
                     var key = sKey + "/HighLimit";
                     var node = paraDoc.SelectSingleNode(key);
                     Alarms[i].HighLimit = node != null ? float.Parse(node.InnerText) : 1.0f;
@@ -1090,7 +1120,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             XmlDocument paraDoc = new XmlDocument();
             try
             {
-                paraDoc.Load(XmlFileName);
+                paraDoc.Load(SettingFile);
             }
             catch (Exception e)
             {
@@ -1140,7 +1170,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 NewLineChars = "\r\n",
                 NewLineHandling = NewLineHandling.Replace
             };
-            using (var writer = XmlWriter.Create(XmlFileName, xmlSettings))
+            using (var writer = XmlWriter.Create(SettingFile, xmlSettings))
             {
                 writer.WriteStartDocument();
                 SaveAuthorInfoAndDate(writer);
@@ -1174,12 +1204,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            // PacketsTotal should equal the number of PacketsFinished increments, so progress ends at
-            // 10000. The fixed channel tables contribute 30 + 16 + 24 + 24 + 4 + 20 + 2*12 + 16 =
+            // numOfSteps should equal the number of questCount increments, so progress ends at
+            // 100. The fixed channel tables contribute 30 + 16 + 24 + 24 + 4 + 20 + 2*12 + 16 =
             // 158 steps, on top of the constant and the job-by-channel loadings.
             PacketsTotal = 8 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
                 + ((byte)DeviceData.LastJobNum + 1) * (byte)DeviceData.MaxChanNum + MaxAlarms;
-            PacketsFinished = 0;
+            questCount = 0;
             // The bitmasks are cleared first, so that only slots the device actually answers are
             // marked as present.
             ClearBitmapsAndFlags();
@@ -1229,9 +1259,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // There is one fewer constant step than in the read, because the hardware and firmware
             // version packets are not sent.
-            PacketsTotal = 6 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
+            numOfSteps = 6 + MaxCasAins + MaxCasAouts + MaxCasFins + MaxCasDins + MaxCasDouts + MaxCasPids + 2 * MaxCasChems
                 + (byte)DeviceData.MaxJobNum * (byte)DeviceData.MaxChanNum + MaxAlarms;
-            PacketsFinished = 0;
+            questCount = 0;
             if (!SendCasHmiDisplayUnitsPacket(token))
                 return false;
             if (!SendCasTankLevelPacket(token))
@@ -1288,13 +1318,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // task 1. UnloadBuffer recombines the pair as chnum * 2 + elenum.
                 var parentTypeIndex = (byte)(i / 2);
                 var taskIndex = (byte)(i % 2);
-                if (!GetParameterPacket((byte)SscpApplicationCode.RootStwTaskswitchingTrace, parentTypeIndex, taskIndex, (byte)Addr1.CAS))
+                if (!GetStw((byte)SscpApplicationCode.RootStwTaskswitchingTrace, parentTypeIndex, taskIndex, (byte)Addr1.CAS))
                 {
                     return false;
                 }
                 token.ThrowIfCancellationRequested();
                 // Progress uses a fixed divisor of 26, so index 13 reports 50 percent.
-                ReportProgress((short)(index * 10000 / 26));
+                progress = (short)(index * 100 / 26);
             }
             return true;
         }
@@ -1326,7 +1356,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             EdutorTargetWaterRateAvailable = false;
         }
         /// <summary>
-        /// The payload is built into DataBufffer first. Its length is then handed to the packet
+        /// The payload is built into dataItems first. Its length is then handed to the packet
         /// layer.
         /// </summary>
         protected override bool SendParameterPacket(byte pknum, byte chnum, byte elenum, byte addr)
@@ -1376,7 +1406,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
+                bool fRet = GetStw((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query, database version {2}",
@@ -1400,7 +1430,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
+                bool fRet = GetStw((byte)SscpApplicationCode.HmiBlendVersion, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query, database version {2}",
@@ -1416,7 +1446,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // Cancellation is checked only after the block has been handled, so a block that is in
             // progress is never cut off halfway.
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
+            questCount += 1;
             ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
@@ -1427,7 +1457,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
+                bool fRet = GetStw((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS",
@@ -1441,8 +1471,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         private bool RequestCasTankLevelPacket(CancellationToken token)
@@ -1451,7 +1481,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
+                bool fRet = GetStw((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS", "TankLevelPacket");
@@ -1464,8 +1494,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         /// <summary>
@@ -1480,7 +1510,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = $"No response from {"CAS"} to {"AinPacket"} {iLine + 1} query.";
@@ -1493,8 +1523,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1506,7 +1536,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "AoutPacket " + (iLine + 1));
@@ -1519,8 +1549,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1532,7 +1562,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "FinPacket " + (iLine + 1));
@@ -1545,8 +1575,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1558,7 +1588,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "DinPacket " + (iLine + 1));
@@ -1571,8 +1601,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1584,7 +1614,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "DoutPacket " + (iLine + 1));
@@ -1597,8 +1627,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1610,7 +1640,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "PidPacket " + (iLine + 1));
@@ -1623,8 +1653,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1636,7 +1666,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "ChemicalPacket " + (iLine + 1));
@@ -1649,8 +1679,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1662,7 +1692,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "ChemicalNamePacket " + (iLine + 1));
@@ -1675,14 +1705,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
         /// <summary>
         /// Loops over jobs 0 through LastJobNum inclusive and over every channel. This step count
-        /// must match the term ((LastJobNum + 1) * MaxChanNum) in PacketsTotal.
+        /// must match the term ((LastJobNum + 1) * MaxChanNum) in numOfSteps.
         /// </summary>
         private bool RequestCasJobSetupPackets(CancellationToken token)
         {
@@ -1696,7 +1726,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         result = DialogResult.OK;
                         // The channel travels in the chnum byte and the job in the elenum byte.
                         // UnloadBuffer and LoadBuffer read them back in that order.
-                        bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
+                        bool fRet = GetStw((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1}.{2}({3, 2}){4} query.",
@@ -1711,8 +1741,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 
                     token.ThrowIfCancellationRequested();
-                    PacketsFinished += 1;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    questCount += 1;
+                    progress = (short)(questCount * 100 / numOfSteps);
                 }
             }
             return true;
@@ -1723,7 +1753,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
+                bool fRet = GetStw((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS", "MaxCommandPacket");
@@ -1736,8 +1766,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         private bool RequestCasStageFlowPacket(CancellationToken token)
@@ -1746,7 +1776,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
+                bool fRet = GetStw((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} query", "CAS", "StageFlowPacket");
@@ -1759,8 +1789,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         private bool RequestCasAlarmPacket(CancellationToken token)
@@ -1771,7 +1801,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = GetParameterPacket((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
+                    bool fRet = GetStw((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} query", "CAS", "AlarmPacket " + (iLine + 1));
@@ -1784,25 +1814,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
 
         /// <summary>
         /// The display-unit packet is sent only when display units were obtained. The step is
-        /// counted either way so progress stays aligned with PacketsTotal.
+        /// counted either way so progress stays aligned with numOfSteps.
         /// </summary>
         private bool SendCasHmiDisplayUnitsPacket(CancellationToken token)
         {
-            if (DisplayUnitsAvailable)
+            if (watchDogAvailable)
             {
                 DialogResult result;
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
+                    bool fRet = SendPacket((byte)SscpApplicationCode.HmiHmiDisplayUnits, 0, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} set.",
@@ -1819,7 +1849,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
+            questCount += 1;
             ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
@@ -1835,7 +1865,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.OK;
-                    bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
+                    bool fRet = SendPacket((byte)SscpApplicationCode.HmiTankControl, 0, 0, (byte)Addr1.CAS);
                     if (!fRet)
                     {
                         string error = string.Format("No response from {0} to {1} set.",
@@ -1851,7 +1881,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
+            questCount += 1;
             ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             return true;
         }
@@ -1863,13 +1893,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasAins; ++iLine)
             {
                 ulong ulValue = (ulong)1 << (iLine % 32);
-                if ((BitmapAnalogIns & ulValue) != 0)
+                if ((Aus & ulValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiAins, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1884,10 +1914,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 
                 }
-                // This step is counted even for skipped slots, because PacketsTotal includes all
+                // This step is counted even for skipped slots, because numOfSteps includes all
                 // MaxCasAins slots.
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
+                questCount += 1;
                 ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
             }
             return true;
@@ -1897,13 +1927,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasAouts; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapAnalogOuts & uiValue) != 0)
+                if ((TurnedOnAouts & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiAouts, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.", "CAS", "Aout", iLine + 1);
@@ -1918,8 +1948,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1928,13 +1958,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasFins; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapFrequencyIn & uiValue) != 0)
+                if ((TurnedOnFins & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiFins, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1950,8 +1980,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1960,13 +1990,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasDins; ++iLine)
             {
                 ulong ulValue = (ulong)1 << (iLine % 32);
-                if ((BitmapDigitalIns & ulValue) != 0)
+                if ((Dis & ulValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiDins, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -1982,8 +2012,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -1992,13 +2022,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasDouts; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapDigitalOuts & uiValue) != 0)
+                if ((TurnedOnDouts & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiDoutsAndStatuses, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2014,8 +2044,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -2024,13 +2054,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasPids; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapPids & uiValue) != 0)
+                if ((TurnedOnPids & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiPid, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2046,8 +2076,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -2056,13 +2086,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasChems; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapChimicals & uiValue) != 0)
+                if ((TurnedOnChems & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiChems, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2078,8 +2108,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -2092,13 +2122,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxCasChems; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapChimicals & uiValue) != 0)
+                if ((TurnedOnChems & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiChemNames, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2114,8 +2144,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -2134,7 +2164,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiResponseLoadings, chanum, jobnum, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1}.{2}({3, 2}){4} query.",
@@ -2150,8 +2180,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
 
                     token.ThrowIfCancellationRequested();
-                    PacketsFinished += 1;
-                    ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                    questCount += 1;
+                    progress = (short)(questCount * 100 / numOfSteps);
                 }
             }
             return true;
@@ -2162,7 +2192,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
+                bool fRet = SendPacket((byte)SscpApplicationCode.HmiMaxCommands, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} set.",
@@ -2177,8 +2207,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         private bool SendCasStageFlowPacket(CancellationToken token)
@@ -2187,7 +2217,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             do
             {
                 result = DialogResult.OK;
-                bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
+                bool fRet = SendPacket((byte)SscpApplicationCode.HmiStage_Mode, 0, 0, (byte)Addr1.CAS);
                 if (!fRet)
                 {
                     string error = string.Format("No response from {0} to {1} set.",
@@ -2202,8 +2232,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         private bool SendCasAlarmPacket(CancellationToken token)
@@ -2211,13 +2241,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte iLine = 0; iLine < MaxAlarms; ++iLine)
             {
                 uint uiValue = (uint)(1 << (iLine % 32));
-                if ((BitmapAlarms & uiValue) != 0)
+                if ((TurnedOnAlarms & uiValue) != 0)
                 {
                     DialogResult result;
                     do
                     {
                         result = DialogResult.OK;
-                        bool fRet = SendParameterPacket((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
+                        bool fRet = SendPacket((byte)SscpApplicationCode.HmiAlarms, iLine, 0, (byte)Addr1.CAS);
                         if (!fRet)
                         {
                             string error = string.Format("No response from {0} to {1} {2} set.",
@@ -2233,8 +2263,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 }
                 token.ThrowIfCancellationRequested();
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                questCount += 1;
+                progress = (short)(questCount * 100 / numOfSteps);
             }
             return true;
         }
@@ -2258,20 +2288,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // 63.
                     if (chnum * 2 + elenum >= (byte)TaskName.End)
                         break;
-                    int unitSize = Marshal.SizeOf(ControllerTaskSwitchTrace[0]);
+                    int unitSize = Marshal.SizeOf(allTraceHistory[0]);
                     for (int i = 0; i < 8; ++i)
                     {
-                        ControllerTaskSwitchTrace[i + 8 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, i * unitSize);
+                        allTraceHistory[i + 8 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(dataItems, i * unitSize);
                     }
                     break;
                 case SscpApplicationCode.RootStwTaskStatistics:
                     switch (chnum)
                     {
                         case SscpManager.UPROF_FETCH_TASK:
-                            int unSize1 = Marshal.SizeOf(ControllerTasksStat[0]);
+                            int unSize1 = Marshal.SizeOf(taskStatList[0]);
                             for (int i = 0; i < 6; ++i)
                             {
-                                ControllerTasksStat[i] = SscpManager.FromBytes<TaskStatData>(DataBufffer, i * unSize1);
+                                taskStatList[i] = SscpManager.FromBytes<TaskStatData>(dataItems, i * unSize1);
                             }
                             break;
                         case SscpManager.UPROF_FETCH_SLOT_BOT:
@@ -2293,7 +2323,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     systemLogBytes = new Byte[length];
                     for (int i = 0; i < length; ++i)
                     {
-                        systemLogBytes[i] = DataBufffer[i];
+                        systemLogBytes[i] = dataItems[i];
                     }
                     break;
                 case SscpApplicationCode.RootStwIpConfig:
@@ -2324,7 +2354,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // reply is truncated rather than overflowing.
                     for (int i = 0; i < length && i < canPerformance.Length; ++i)
                     {
-                        canPerformance[i] = DataBufffer[i];
+                        canPerformance[i] = dataItems[i];
                     }
                     break;
                 case SscpApplicationCode.RootStwEb07Version:
@@ -2343,61 +2373,61 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                     break;
                 case SscpApplicationCode.HmiHmiDisplayUnits:
-                    casDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(DataBufffer, 0);
+                    casDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(dataItems, 0);
                     // Receiving display units from the device enables saving them and sending them
                     // back.
-                    DisplayUnitsAvailable = true;
+                    watchDogAvailable = true;
                     break;
                 case SscpApplicationCode.HmiAlarms:
                     if (chnum >= (byte)MaxAlarms)
                         break;
-                    Alarms[chnum] = SscpManager.FromBytes<Alarm>(DataBufffer, 0);
-                    BitmapAlarms |= (uint)(1 << (chnum & 0x1F));
+                    Alarms[chnum] = SscpManager.FromBytes<Alarm>(dataItems, 0);
+                    TurnedOnAlarms |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiTankControl:
                     // The setpoint is the first payload byte.
-                    tankLevelSetpoint = DataBufffer[0];
+                    tankLevelSetpoint = dataItems[0];
                     isTankLevelSetpointAvailable = true;
                     break;
                 case SscpApplicationCode.HmiDesireRate:
-                    EductorTargetWaterRate = SscpManager.FromBytes<float>(DataBufffer, 0);
+                    EductorTargetWaterRate = SscpManager.FromBytes<float>(dataItems, 0);
                     EdutorTargetWaterRateAvailable = true;
                     break;
                 case SscpApplicationCode.HmiAins:
                     if (chnum >= (byte)MaxCasAins)
                         break;
-                    AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
-                    BitmapAnalogIns |= (ulong)1 << (chnum & 0x1F);
+                    Ains[chnum] = SscpManager.FromBytes<Aio>(dataItems, 0);
+                    Aus |= (ulong)1 << (chnum & 0x1F);
                     break;
                 case SscpApplicationCode.HmiAouts:
                     if (chnum >= (byte)MaxCasAouts)
                         break;
-                    AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
-                    BitmapAnalogOuts |= (uint)(1 << (chnum & 0x1F));
+                    Aouts[chnum] = SscpManager.FromBytes<Aio>(dataItems, 0);
+                    TurnedOnAouts |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiFins:
                     if (chnum >= (byte)MaxCasFins)
                         break;
-                    FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
-                    BitmapFrequencyIn |= (uint)(1 << (chnum & 0x1F));
+                    Fins[chnum] = SscpManager.FromBytes<Fio>(dataItems, 0);
+                    TurnedOnFins |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiDins:
                     if (chnum >= (byte)MaxCasDins)
                         break;
-                    DigitalIns[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
-                    BitmapDigitalIns |= (ulong)1 << (chnum & 0x1F);
+                    Dins[chnum] = SscpManager.FromBytes<Dio>(dataItems, 0);
+                    Dis |= (ulong)1 << (chnum & 0x1F);
                     break;
                 case SscpApplicationCode.HmiDoutsAndStatuses:
                     if (chnum >= (byte)MaxCasDouts)
                         break;
-                    DigitalOuts[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
-                    BitmapDigitalOuts |= (uint)(1 << (chnum & 0x1F));
+                    Douts[chnum] = SscpManager.FromBytes<Dio>(dataItems, 0);
+                    TurnedOnDouts |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiPid:
                     if (chnum >= (byte)MaxCasPids)
                         break;
-                    Pids[chnum] = SscpManager.FromBytes<Pid>(DataBufffer, 0);
-                    BitmapPids |= (uint)(1 << (chnum & 0x1F));
+                    Pids[chnum] = SscpManager.FromBytes<Pid>(dataItems, 0);
+                    TurnedOnPids |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiResponseLoadings:
                     // One loadings reply holds successive AccStage records for a single channel.
@@ -2405,11 +2435,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // steps by 5.
                     if (chnum >= (byte)DeviceData.MaxChanNum || elenum > (byte)DeviceData.Job25)
                         break;
-                    var size = Marshal.SizeOf(AccJobStages[(uint)DeviceData.Sand, (uint)DeviceData.LastJobNum]);
+                    var size = Marshal.SizeOf(Loadings[(uint)DeviceData.Sand, (uint)DeviceData.LastJobNum]);
                     var ptr = 0;
                     for (int i = (byte)DeviceData.Sand; i < (byte)DeviceData.JobOver / 5; ++i)
                     {
-                        AccJobStages[chnum, elenum] = SscpManager.FromBytes<AccStage>(DataBufffer, ptr);
+                        Loadings[chnum, elenum] = SscpManager.FromBytes<AccStage>(dataItems, ptr);
                         ptr += size;
                         elenum += 5;
                     }
@@ -2417,8 +2447,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpApplicationCode.HmiChems:
                     if (chnum >= (byte)MaxCasChems)
                         break;
-                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(DataBufffer, 0);
-                    BitmapChimicals |= (uint)(1 << (chnum & 0x1F));
+                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(dataItems, 0);
+                    TurnedOnChems |= (uint)(1 << (chnum & 0x1F));
                     break;
                 case SscpApplicationCode.HmiChemNames:
                     if (chnum >= (byte)MaxCasChems)
@@ -2426,9 +2456,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // A fresh zeroed buffer ensures that a shorter name leaves no bytes from a
                     // previous name behind.
                     ChemicalNames[chnum] = new byte[MaxChemDescSize];
-                    for (int i = 0; i < length && i < ChemicalNames[chnum].Length; ++i)
+                    for (int i = 0; i < length && i < ChemNames[chnum].Length; ++i)
                     {
-                        ChemicalNames[chnum][i] = (DataBufffer[i]);
+                        ChemNames[chnum][i] = (dataItems[i]);
                     }
                     break;
                 case SscpApplicationCode.HmiMaxCommands:
@@ -2436,11 +2466,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // The payload is packed ushort values, one per chemical. The loop stops once
                     // the consumed bytes reach the reply length, so a short reply leaves later
                     // chemicals unchanged.
-                    var size1 = Marshal.SizeOf(MaxChemicalCommand[0]);
+                    var size1 = Marshal.SizeOf(ChemCyclesPerSecond[0]);
                     var index = 0;
                     for (int i = 0; i < MaxCasChems; ++i)
                     {
-                        MaxChemicalCommand[i] = SscpManager.FromBytes<UInt16>(DataBufffer, index);
+                        ChemCyclesPerSecond[i] = SscpManager.FromBytes<UInt16>(dataItems, index);
                         index += size1;
                         if (index == length)
                             break;
@@ -2448,14 +2478,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
                 case SscpApplicationCode.HmiStage_Mode:
                     // The stage flow mode is the first payload byte.
-                    stageFlow = DataBufffer[0];
+                    stageFlow = dataItems[0];
                     break;
                 default:
                     break;
             }
         }
         /// <summary>
-        /// Serializes the field chosen by pknum and chnum into DataBufffer and returns the byte
+        /// Serializes the field chosen by pknum and chnum into dataItems and returns the byte
         /// count. An unknown code or an out-of-range channel returns 0.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum, byte elenum)
@@ -2465,7 +2495,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 case SscpApplicationCode.RootStw_ENABLE_DATAFLOW_TRACE:
                     {
-                        // The single payload byte is left as whatever DataBufffer already holds.
+                        // The single payload byte is left as whatever dataItems already holds.
                         dataLenth = 1;
                     }
                     break;
@@ -2476,7 +2506,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 case SscpApplicationCode.HmiHmiDisplayUnits:
                     {
-                        dataLenth = SscpManager.GetBytes<HmiDisplayUnits>(casDisplayUints, DataBufffer);
+                        dataLenth = SscpManager.GetBytes<HmiDisplayUnits>(casDisplayUints, dataItems);
                         break;
                     }
                 case SscpApplicationCode.HmiTankControl:
@@ -2484,20 +2514,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // Marshal.SizeOf of a byte is 1, so the payload is exactly the setpoint
                         // byte.
                         dataLenth = Marshal.SizeOf(tankLevelSetpoint);
-                        DataBufffer[0] = tankLevelSetpoint;
+                        dataItems[0] = tankLevelSetpoint;
                         break;
                     }
                 case SscpApplicationCode.HmiAlarms:
                     {
                         if (chnum >= (byte)MaxAlarms)
                             break;
-                        dataLenth = SscpManager.GetBytes<Alarm>(Alarms[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Alarm>(Alarms[chnum], dataItems);
 
                     }
                     break;
                 case SscpApplicationCode.HmiDesireRate:
                     {
-                        dataLenth = SscpManager.GetBytes<float>(EductorTargetWaterRate, DataBufffer);
+                        dataLenth = SscpManager.GetBytes<float>(EductorTargetWaterRate, dataItems);
 
                     }
                     break;
@@ -2505,7 +2535,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         if (chnum >= (byte)MaxCasAins)
                             break;
-                        dataLenth = SscpManager.GetBytes<Aio>(AnalogIns[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Aio>(Ains[chnum], dataItems);
 
                     }
                     break;
@@ -2513,35 +2543,35 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         if (chnum >= (byte)MaxCasAouts)
                             break;
-                        dataLenth = SscpManager.GetBytes<Aio>(AnalogOuts[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Aio>(Aouts[chnum], dataItems);
                     }
                     break;
                 case SscpApplicationCode.HmiFins:
                     {
                         if (chnum >= (byte)MaxCasFins)
                             break;
-                        dataLenth = SscpManager.GetBytes<Fio>(FrequencyIns[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Fio>(Fins[chnum], dataItems);
                     }
                     break;
                 case SscpApplicationCode.HmiDins:
                     {
                         if (chnum >= (byte)MaxCasDins)
                             break;
-                        dataLenth = SscpManager.GetBytes<Dio>(DigitalIns[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Dio>(Dins[chnum], dataItems);
                     }
                     break;
                 case SscpApplicationCode.HmiDoutsAndStatuses:
                     {
                         if (chnum >= (byte)MaxCasDouts)
                             break;
-                        dataLenth = SscpManager.GetBytes<Dio>(DigitalOuts[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Dio>(Douts[chnum], dataItems);
                     }
                     break;
                 case SscpApplicationCode.HmiPid:
                     {
                         if (chnum >= (byte)MaxCasPids)
                             break;
-                        dataLenth = SscpManager.GetBytes<Pid>(Pids[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Pid>(Pids[chnum], dataItems);
                     }
                     break;
                 case SscpApplicationCode.HmiResponseLoadings:
@@ -2552,15 +2582,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         int index = 0;
                         // The declared length is always 25 AccStage records, whatever the loop
                         // copies.
-                        dataLenth = Marshal.SizeOf(AccJobStages[chnum, elenum]) * 25;
+                        dataLenth = Marshal.SizeOf(Loadings[chnum, elenum]) * 25;
                         // The job index steps by 5 per record, mirroring the layout that
                         // UnloadBuffer decodes.
                         for (int i = (byte)DeviceData.Sand; i < (byte)DeviceData.JobOver / 5; ++i)
                         {
-                            var size = SscpManager.GetBytes<AccStage>(AccJobStages[chnum, elenum], buffer);
+                            var size = SscpManager.GetBytes<AccStage>(Loadings[chnum, elenum], buffer);
                             for (int j = 0; j < size; ++j)
                             {
-                                DataBufffer[index] = (buffer[j]);
+                                dataItems[index] = (buffer[j]);
                                 index++;
                             }
                             elenum += 5;
@@ -2571,7 +2601,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         if (chnum >= (byte)MaxCasChems)
                             break;
-                        dataLenth = SscpManager.GetBytes<Chemical>(Chemicals[chnum], DataBufffer);
+                        dataLenth = SscpManager.GetBytes<Chemical>(Chemicals[chnum], dataItems);
 
                     }
                     break;
@@ -2580,10 +2610,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         if (chnum >= (byte)MaxCasChems)
                             break;
                         // The whole name buffer is sent, including the terminator and padding.
-                        dataLenth = ChemicalNames[chnum].Length;
+                        dataLenth = ChemNames[chnum].Length;
                         for (int i = 0; i < dataLenth; ++i)
                         {
-                            DataBufffer[i] = (ChemicalNames[chnum][i]);
+                            dataItems[i] = (ChemNames[chnum][i]);
                         }
                     }
                     break;
@@ -2594,13 +2624,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         var index = 0;
                         // The length is 12 chemicals times 2 bytes, which is 24 bytes of packed
                         // cycles-per-second values.
-                        dataLenth = Marshal.SizeOf(MaxChemicalCommand[0]) * MaxCasChems;
+                        dataLenth = Marshal.SizeOf(ChemCyclesPerSecond[0]) * MaxCasChems;
                         for (int i = 0; i < MaxCasChems; ++i)
                         {
-                            var numBytes = SscpManager.GetBytes<ushort>(MaxChemicalCommand[i], buffer);
+                            var numBytes = SscpManager.GetBytes<ushort>(ChemCyclesPerSecond[i], buffer);
                             for (int j = 0; j < numBytes; ++j)
                             {
-                                DataBufffer[index] = (buffer[j]);
+                                dataItems[index] = (buffer[j]);
                                 index++;
                             }
                         }
@@ -2609,7 +2639,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case SscpApplicationCode.HmiStage_Mode:
                     {
                         dataLenth = Marshal.SizeOf(stageFlow);
-                        DataBufffer[0] = stageFlow;
+                        dataItems[0] = stageFlow;
                         break;
                     }
                 default:
@@ -2619,20 +2649,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
         /// <summary>
         /// Placeholder for unit types without a vacuum alarm. It still counts its step so progress
-        /// matches PacketsTotal.
+        /// matches numOfSteps.
         /// </summary>
         protected virtual bool RequestDrygelVacuumAlarmPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         protected virtual bool SendDrygelVacuumAlarmPacket(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         protected virtual void SaveDrygelVacuumAlarmSetting(XmlWriter writer) { }
@@ -2644,15 +2674,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
         protected virtual bool RequestEductorTargetWaterRate(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         protected virtual bool SendEductorTargetWaterRate(CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            questCount += 1;
+            progress = (short)(questCount * 100 / numOfSteps);
             return true;
         }
         protected virtual void SaveEductorTargetWaterRate(XmlWriter writer) { }
