@@ -109,6 +109,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private readonly byte[] debugTrace = new byte[ControllerSscpSww.RXDBLEN];
 
+        // These join this file's names to the base members (AbstractFracUnit.cs).
+        private Aio[] aios { get { return AnalogIns; } set { AnalogIns = value; } }
+        private Fio[] fios { get { return FrequencyIns; } set { FrequencyIns = value; } }
+        private byte[] migBuffer { get { return DataBufffer; } set { DataBufffer = value; } }
+        private ulong aioExists { get { return BitmapAnalogIns; } set { BitmapAnalogIns = value; } }
+        private uint fioExists { get { return BitmapFrequencyIn; } set { BitmapFrequencyIn = value; } }
+        private uint pidExists { get { return BitmapPids; } set { BitmapPids = value; } }
+        private ulong dinExists { get { return BitmapDigitalIns; } set { BitmapDigitalIns = value; } }
+        private bool IsHmiDisplayUnitsExists { get { return DisplayUnitsAvailable; } set { DisplayUnitsAvailable = value; } }
+        private string fileName { get { return XmlFileName; } set { XmlFileName = value; } }
+        private TaskSwitchingData[] taskSwitchingDatas { get { return ControllerTaskSwitchTrace; } set { ControllerTaskSwitchTrace = value; } }
+        private TaskStatData[] taskStatDatas { get { return ControllerTasksStat; } set { ControllerTasksStat = value; } }
+        private SlotStatData[] slotStatDatas { get { return ControllerSlotsStat; } set { ControllerSlotsStat = value; } }
+        private ushort UnitsOnline { get { return SscpManager.UnitTypeId; } }
+        private int CurrentStep { get { return PacketsFinished; } set { PacketsFinished = value; } }
+        private int CompletedStep { get { return PacketsFinished; } set { PacketsFinished = value; } }
+        private int TotalStep { get { return PacketsTotal; } set { PacketsTotal = value; } }
+        private int ProgressValue { set { ReportProgress((short)(value * 100)); } }
+        private void ClearNonHmiSettingParameters() { ClearBitmapsAndFlags(); }
+
         public TwinPumper(MainForm context, ushort unitType, SynchronizationContext uicontext)
             : base(context, uicontext)
         {
@@ -123,7 +143,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // The element is written only when a display unit was read from a file or received
             // from the unit, so a file without one stays without one.
-            if (DisplayUnitsAvailable)
+            if (IsHmiDisplayUnitsExists)
             {
                 writer.WriteStartElement(Resources.HMIDISPLAYUNIT_ELEMENT_XML);
                 writer.WriteAttributeString(Resources.ATTR_NAME_XML, Resources.HMI_DISPLAY_UNIT_LABEL);
@@ -137,25 +157,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement(Resources.AIN_SETTING_XML);
             for (var ainchnum = 0; ainchnum < MaxTwinPumperAins; ainchnum++)
             {
-                // A set bit in BitmapAnalogIns means channel ainchnum holds data; channels whose
-                // bit is clear are left out of the file entirely, so the item numbers can have
-                // gaps. The mask with 0x3f stays in range of the 64-bit shift.
+                // A set bit in aioExists means channel ainchnum holds data; channels whose bit is
+                // clear are left out of the file entirely, so the item numbers can have gaps. The
+                // mask with 0x3f stays in range of the 64-bit shift.
                 var ainflag = (ulong)1 << (ainchnum & 0x3f);
-                if ((BitmapAnalogIns & ainflag) == 0)
+                if ((aioExists & ainflag) == 0)
                     continue;
                 // Item names are 1-based: channel 0 is written as the description item name
                 // followed by 1.
                 var itemname = Resources.DESCRIPTION_ITEM_XML + (ainchnum + 1);
                 writer.WriteStartElement(itemname);
                 writer.WriteAttributeString(Resources.ATTR_NAME_XML, AinDescriptions[ainchnum]);
-                writer.WriteElementString(Resources.AIO_TYPE_XML, AnalogIns[ainchnum].AioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.FILTER_ORDER_XML, AnalogIns[ainchnum].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.AIN_COEFF0_SETTING_XML, AnalogIns[ainchnum].Coefficient0.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.AIN_COEFF1_SETTING_XML, AnalogIns[ainchnum].Coefficient1.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.AIN_COEFF2_SETTING_XML, AnalogIns[ainchnum].Coefficient2.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.AIN_COEFF3_SETTING_XML, AnalogIns[ainchnum].Coefficient3.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, AnalogIns[ainchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, AnalogIns[ainchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIO_TYPE_XML, aios[ainchnum].AioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.FILTER_ORDER_XML, aios[ainchnum].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.AIN_COEFF0_SETTING_XML, aios[ainchnum].Coefficient0.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIN_COEFF1_SETTING_XML, aios[ainchnum].Coefficient1.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIN_COEFF2_SETTING_XML, aios[ainchnum].Coefficient2.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIN_COEFF3_SETTING_XML, aios[ainchnum].Coefficient3.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, aios[ainchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, aios[ainchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
                 writer.WriteEndElement();
             }
 
@@ -167,19 +187,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement(Resources.FREQUENCY_INPUT_SETTING_XML);
             for (var finchnum = 0; finchnum < MaxTwinPumperFins; finchnum++)
             {
-                // BitmapFrequencyIn is 32 bits wide, so the shift is masked with 0x1f; bit n stands
-                // for frequency channel n.
+                // fioExists is 32 bits wide, so the shift is masked with 0x1f; bit n stands for
+                // frequency channel n.
                 uint finflag = 0x00000001U << (finchnum & 0x1f);
-                if ((BitmapFrequencyIn & finflag) == 0)
+                if ((fioExists & finflag) == 0)
                     continue;
                 var itemname = Resources.DESCRIPTION_ITEM_XML + (finchnum + 1);
                 writer.WriteStartElement(itemname);
                 writer.WriteAttributeString(Resources.ATTR_NAME_XML, FinDescriptions[finchnum]);
-                writer.WriteElementString(Resources.AIO_TYPE_XML, FrequencyIns[finchnum].FioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.FILTER_ORDER_XML, FrequencyIns[finchnum].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString(Resources.K_FACTOR_SETTING_XML, FrequencyIns[finchnum].KFactor.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, FrequencyIns[finchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
-                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, FrequencyIns[finchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.AIO_TYPE_XML, fios[finchnum].FioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.FILTER_ORDER_XML, fios[finchnum].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString(Resources.K_FACTOR_SETTING_XML, fios[finchnum].KFactor.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_HIGH_LIMIT_XML, fios[finchnum].HighLimit.ToString(Resources.FLOAT_STRING_FORMAT));
+                writer.WriteElementString(Resources.FIO_LOW_LIMIT_XML, fios[finchnum].LowLimit.ToString(Resources.FLOAT_STRING_FORMAT));
                 writer.WriteEndElement();
             }
 
@@ -192,7 +212,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (var pidchnum = 0; pidchnum < MaxTwinPumperPids; pidchnum++)
             {
                 uint pidflag = 0x00000001U << (pidchnum & 0x1f);
-                if ((BitmapPids & pidflag) == 0)
+                if ((pidExists & pidflag) == 0)
                     continue;
                 var itemname = Resources.DESCRIPTION_ITEM_XML + (pidchnum + 1);
                 writer.WriteStartElement(itemname);
@@ -232,7 +252,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // din uses a 64-bit mask in the same way as ain, and only 16 bits are ever used.
                 var dinflag = (ulong)1 << (dinchnum & 0x3f);
-                if ((BitmapDigitalIns & dinflag) == 0)
+                if ((dinExists & dinflag) == 0)
                     continue;
                 // Digital items are named with the DIN prefix, not with the description item
                 // prefix the other sections use.
@@ -253,7 +273,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var node = paraDoc.SelectSingleNode("A1/IDA");
             if (node != null)
             {
-                DisplayUnitsAvailable = true;
+                IsHmiDisplayUnitsExists = true;
                 // short.Parse uses the current culture and throws on text that is not a number;
                 // ReadParameterFile catches the exception and returns false.
                 displayUint = short.Parse(node.InnerText);
@@ -270,46 +290,46 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     continue;
                 // The channel is marked present as soon as its item node exists, even when every
                 // child is missing and falls back to its default.
-                BitmapAnalogIns |= (ulong)1 << (ainchnum & 0x3f);
+                aioExists |= (ulong)1 << (ainchnum & 0x3f);
 
                 var nodestring = itemstring + Resources.TYPE_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
-                AnalogIns[ainchnum].AioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
+                aios[ainchnum].AioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
 
                 nodestring = itemstring + Resources.IAOVC_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
                 // When the filter count is missing it defaults to 1, not 0, unlike the other
                 // fields.
-                AnalogIns[ainchnum].AvgCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
+                aios[ainchnum].AvgCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
 
                 nodestring = itemstring + Resources.AIN_COEFF0_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
                 // float.Parse uses the current culture here, while the save side formats with
                 // FLOAT_STRING_FORMAT; with a comma-decimal culture a file may not load back the
                 // way it was written.
-                AnalogIns[ainchnum].Coefficient0 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                aios[ainchnum].Coefficient0 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.AIN_COEFF1_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                AnalogIns[ainchnum].Coefficient1 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                aios[ainchnum].Coefficient1 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.AIN_COEFF2_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                AnalogIns[ainchnum].Coefficient2 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                aios[ainchnum].Coefficient2 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.AIN_COEFF3_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                AnalogIns[ainchnum].Coefficient3 = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                aios[ainchnum].Coefficient3 = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 // The reader uses the ANI_* limit names and the writer the FIO_* limit names, so
                 // both resources have to resolve to element paths that match.
                 nodestring = itemstring + Resources.ANI_HIGH_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                AnalogIns[ainchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                aios[ainchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.ANI_LOW_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                AnalogIns[ainchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                aios[ainchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
             }
         }
 
@@ -322,28 +342,28 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (node == null)
                     continue;
                 // Only bits are ever OR'd in; clearing the masks depends on
-                // ClearBitmapsAndFlags running before the read.
-                BitmapFrequencyIn |= (uint)1 << (finchnum & 0x1f);
+                // ClearNonHmiSettingParameters running before the read.
+                fioExists |= (uint)1 << (finchnum & 0x1f);
 
                 var nodestring = itemstring + Resources.TYPE_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
-                FrequencyIns[finchnum].FioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
+                fios[finchnum].FioStatus = (snode != null) ? byte.Parse(snode.InnerText) : (byte)0;
 
                 nodestring = itemstring + Resources.IAOVC_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                FrequencyIns[finchnum].AverageCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
+                fios[finchnum].AverageCounts = (snode != null) ? byte.Parse(snode.InnerText) : (byte)1;
 
                 nodestring = itemstring + Resources.K_FACTOR_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                FrequencyIns[finchnum].KFactor = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                fios[finchnum].KFactor = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.ANI_HIGH_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                FrequencyIns[finchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                fios[finchnum].HighLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
 
                 nodestring = itemstring + Resources.ANI_LOW_LIMIT_XML;
                 snode = paraDoc.SelectSingleNode(nodestring);
-                FrequencyIns[finchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
+                fios[finchnum].LowLimit = (snode != null) ? float.Parse(snode.InnerText) : 0;
             }
         }
 
@@ -355,7 +375,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 var node = paraDoc.SelectSingleNode(itemstring);
                 if (node == null)
                     continue;
-                BitmapPids |= (uint)1 << (pidchnum & 0x1f);
+                pidExists |= (uint)1 << (pidchnum & 0x1f);
 
                 var nodestring = itemstring + Resources.PID_FEEDFORWARD_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
@@ -403,7 +423,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 var node = paraDoc.SelectSingleNode(itemstring);
                 if (node == null)
                     continue;
-                BitmapDigitalIns |= (ulong)1 << (dinchnum & 0x3f);
+                dinExists |= (ulong)1 << (dinchnum & 0x3f);
 
                 var nodestring = itemstring + Resources.IAOVC_XML;
                 var snode = paraDoc.SelectSingleNode(nodestring);
@@ -413,9 +433,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Decodes one received record from DataBufffer into the state for its packet. A zero
-        /// length leaves everything unchanged. A channel outside the range of its array is ignored,
-        /// so a stray reply cannot index past the end.
+        /// Decodes one received record from migBuffer into the state for its packet. A zero length
+        /// leaves everything unchanged. A channel outside the range of its array is ignored, so a
+        /// stray reply cannot index past the end.
         /// </summary>
         private void UnloadBuffer(byte pknum, byte chnum, byte elenum, byte length)
         {
@@ -431,32 +451,32 @@ namespace ParameterLoadingUtility.BrivilixUnits
                             break;
                         // Each AIN reply fills channel chnum from offset 0 and sets that channel's
                         // exists bit, so a later save or send includes it.
-                        AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
-                        BitmapAnalogIns |= ((ulong)0x1 << (chnum & 0x3f));
+                        aios[chnum] = SscpManager.FromBytes<Aio>(migBuffer, 0);
+                        aioExists |= ((ulong)0x1 << (chnum & 0x3f));
                     }
                     break;
                 case 0x10:
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperFins)
                             break;
-                        FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
-                        BitmapFrequencyIn |= (0x00000001U << (chnum & 0x1f));
+                        fios[chnum] = SscpManager.FromBytes<Fio>(migBuffer, 0);
+                        fioExists |= (0x00000001U << (chnum & 0x1f));
                     }
                     break;
                 case 0x17:
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperPids)
                             break;
-                        twinPumperPids[chnum] = SscpManager.FromBytes<PidVersion2>(DataBufffer, 0);
-                        BitmapPids |= (0x00000001U << (chnum & 0x1f));
+                        twinPumperPids[chnum] = SscpManager.FromBytes<PidVersion2>(migBuffer, 0);
+                        pidExists |= (0x00000001U << (chnum & 0x1f));
                     }
                     break;
                 case 0x1a:
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperDins)
                             break;
-                        twinPumperDins[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
-                        BitmapDigitalIns |= ((ulong)0x1 << (chnum & 0x3f));
+                        twinPumperDins[chnum] = SscpManager.FromBytes<Dio>(migBuffer, 0);
+                        dinExists |= ((ulong)0x1 << (chnum & 0x3f));
                     }
                     break;
                 case 0x00:
@@ -466,12 +486,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // slots 300..399. The guard keeps the block within the trace.
                         if (chnum * 2 + elenum >= TraceLength / 100)
                             break;
-                        int taskdatasize = Marshal.SizeOf(ControllerTaskSwitchTrace[0]);
+                        int taskdatasize = Marshal.SizeOf(taskSwitchingDatas[0]);
                         for (i = 0; i < 100; i++)
                         {
                             // Records are laid out back to back, each
                             // Marshal.SizeOf(TaskSwitchingData) bytes long.
-                            ControllerTaskSwitchTrace[i + 100 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, i * taskdatasize);
+                            taskSwitchingDatas[i + 100 * (chnum * 2 + elenum)] = SscpManager.FromBytes<TaskSwitchingData>(migBuffer, i * taskdatasize);
                         }
                     }
                     break;
@@ -481,10 +501,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         {
                             case 0:
                                 {
-                                    int taskstatsize = Marshal.SizeOf(ControllerTasksStat[0]);
+                                    int taskstatsize = Marshal.SizeOf(taskStatDatas[0]);
                                     for (int taskchnum = 0; taskchnum < 2; taskchnum++)
                                     {
-                                        ControllerTasksStat[taskchnum] = SscpManager.FromBytes<TaskStatData>(DataBufffer, taskchnum * taskstatsize);
+                                        taskStatDatas[taskchnum] = SscpManager.FromBytes<TaskStatData>(migBuffer, taskchnum * taskstatsize);
                                     }
                                 }
                                 break;
@@ -494,10 +514,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                                     // the block: elenum 1 fills slots 10..19.
                                     if (elenum >= 2)
                                         break;
-                                    int slotstatsize = Marshal.SizeOf(ControllerSlotsStat[0]);
+                                    int slotstatsize = Marshal.SizeOf(slotStatDatas[0]);
                                     for (int slotchnum = 0; slotchnum < 10; slotchnum++)
                                     {
-                                        ControllerSlotsStat[slotchnum + 10 * elenum] = SscpManager.FromBytes<SlotStatData>(DataBufffer, slotchnum * slotstatsize);
+                                        slotStatDatas[slotchnum + 10 * elenum] = SscpManager.FromBytes<SlotStatData>(migBuffer, slotchnum * slotstatsize);
                                     }
                                 }
                                 break;
@@ -519,7 +539,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // Copies the raw bytes, as many as length; debugTrace has to hold at least
                         // length bytes, and length is at most 255.
                         for (i = 0; i < length; i++)
-                            debugTrace[i] = DataBufffer[i];
+                            debugTrace[i] = migBuffer[i];
                     }
                     break;
                 case 0x07:
@@ -531,16 +551,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
                 case 0x09:
                     {
-                        displayUint = SscpManager.FromBytes<short>(DataBufffer, 0);
-                        DisplayUnitsAvailable = true;
+                        displayUint = SscpManager.FromBytes<short>(migBuffer, 0);
+                        IsHmiDisplayUnitsExists = true;
                     }
                     break;
             }
         }
 
         /// <summary>
-        /// Serialises the outgoing record for a packet into DataBufffer and returns its length. An
-        /// unknown packet, or a channel out of range, returns 0 and leaves DataBufffer as it was.
+        /// Serialises the outgoing record for a packet into migBuffer and returns its length. An
+        /// unknown packet, or a channel out of range, returns 0 and leaves migBuffer as it was.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum)
         {
@@ -554,31 +574,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
                 case 0x09:  // packet 9, hmi display units
                     {
-                        migBufferLen = SscpManager.GetBytes(displayUint,  DataBufffer);
+                        migBufferLen = SscpManager.GetBytes(displayUint,  migBuffer);
                     }
                     break;
                 case 0x0a:  // packet 10
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperAins) break;
-                        migBufferLen = SscpManager.GetBytes(AnalogIns[chnum], DataBufffer);
+                        migBufferLen = SscpManager.GetBytes(aios[chnum], migBuffer);
                     }
                     break;
                 case 0x10:  // packet 16
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperFins) break;
-                        migBufferLen = SscpManager.GetBytes(FrequencyIns[chnum], DataBufffer);
+                        migBufferLen = SscpManager.GetBytes(fios[chnum], migBuffer);
                     }
                     break;
                 case 0x17:  // packet 23
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperPids) break;
-                        migBufferLen = SscpManager.GetBytes(twinPumperPids[chnum], DataBufffer);
+                        migBufferLen = SscpManager.GetBytes(twinPumperPids[chnum], migBuffer);
                     }
                     break;
                 case 0x1a:  // packet 26
                     {
                         if (chnum >= TwinPumper.MaxTwinPumperDins)break;
-                        migBufferLen = SscpManager.GetBytes(twinPumperDins[chnum], DataBufffer);
+                        migBufferLen = SscpManager.GetBytes(twinPumperDins[chnum], migBuffer);
                     }
                     break;
             }
@@ -615,13 +635,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var type = unitType;
             if (type == (ushort) NetApp.TwinPumperType)
             {
-                if (SscpManager.UnitTypeId == (ushort) NetApp.ExactafracType)
+                if (UnitsOnline == (ushort) NetApp.ExactafracType)
                     return true;
 
                 return false;
             }
 
-            if (SscpManager.UnitTypeId == (ushort) NetApp.TwinPumperType3)
+            if (UnitsOnline == (ushort) NetApp.TwinPumperType3)
                 return true;
 
             return false;
@@ -672,7 +692,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             var paraDoc = new XmlDocument();
             try
             {
-                paraDoc.Load(XmlFileName);
+                paraDoc.Load(fileName);
             }
             catch (Exception e)
             {
@@ -683,7 +703,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // The file is parsed in full before anything is cleared, so a file that fails to load
             // leaves the current parameters untouched.
-            ClearBitmapsAndFlags();
+            ClearNonHmiSettingParameters();
 
             try
             {
@@ -712,7 +732,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 NewLineHandling = NewLineHandling.Replace
             };
 
-            using (var writer = XmlWriter.Create(XmlFileName, settings))
+            using (var writer = XmlWriter.Create(fileName, settings))
             {
                 writer.WriteStartDocument();
 
@@ -737,11 +757,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override bool RequestStwParameters(CancellationToken token)
         {
             // The steps are counted once for each packet request: 1 firmware, 1 HMI, 8 AIN, 8 FIN,
-            // 8 PID and 16 DIN, 42 in all. PacketsTotal has to be nonzero, or the progress division
+            // 8 PID and 16 DIN, 42 in all. TotalStep has to be nonzero, or the progress division
             // throws.
-            PacketsFinished = 0;
-            PacketsTotal = PcProgress.PC_TRANSFER_PROGRESS;
-            ClearBitmapsAndFlags();
+            CurrentStep = CompletedStep = 0;
+            TotalStep = PcProgress.PC_TRANSFER_PROGRESS;
+            ClearNonHmiSettingParameters();
             // Request firmware version for transfer file and present rx/tx packet versions
             if (!RequestTwinPumperFirmwareVersionPacket(token))
                 return false;
@@ -766,11 +786,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         public override bool SetStwParameters(CancellationToken token)
         {
-            PacketsFinished = 0;
+            CurrentStep = CompletedStep = 0;
             // When sending, steps are counted only for channels whose exists bit is set, plus one
-            // HMI step that is counted even when no display unit is present, so PacketsTotal has to
+            // HMI step that is counted even when no display unit is present, so TotalStep has to
             // be computed the same way.
-            PacketsTotal = GetFracfitUnitProgressStep();
+            TotalStep = GetFracfitUnitProgressStep();
             // Set  display units
             if (!SendTwinPumperHmiDisplayUnitsPacket(token))
                 return false;
@@ -843,7 +863,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     token.ThrowIfCancellationRequested();
                     // progress goes up by 10 each time through the loop and reaches 200 after 20
                     // slots, so the value runs 5, 10, … 100.
-                    ReportProgress((short)(progress * 10000 / 200));
+                    ProgressValue = (short)(progress * 100 / 200);
                 }
             }
 
@@ -865,7 +885,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             byte recordlen;
             SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elenum,
-                                      out addr, DataBufffer, out recordlen);
+                                      out addr, migBuffer, out recordlen);
             if (recordlen == 0)
             {
                 // An empty record on packet 0x08 or 0x0b counts as a failure; empty records on any
@@ -886,7 +906,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// This overload has no cancellation token and does not update the progress; it is used
+        /// This overload has no cancellation token and does not update ProgressValue; it is used
         /// for a standalone firmware query.
         /// </summary>
         private bool RequestTwinPumperFirmwareVersionPacket()
@@ -907,7 +927,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             } while (isretry == DialogResult.Yes);
             if (isretry == DialogResult.No)
                 return false;
-            ++PacketsFinished;
+            CurrentStep = ++CompletedStep;
             return true;
         }
 
@@ -928,8 +948,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             } while (isretry == DialogResult.Yes);
             if (isretry == DialogResult.No)
                 return false;
-            ++PacketsFinished;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            CurrentStep = ++CompletedStep;
+            ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             return true;
         }
 
@@ -952,8 +972,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             } while (isretry == DialogResult.Yes);
             if (isretry == DialogResult.No)
                 return false;
-            ++PacketsFinished;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            CurrentStep = ++CompletedStep;
+            ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             return true;
         }
 
@@ -976,8 +996,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
 
             return true;
@@ -1002,8 +1022,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
 
             return true;
@@ -1028,8 +1048,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
 
             return true;
@@ -1055,8 +1075,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
 
             return true;
@@ -1064,7 +1084,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private bool SendTwinPumperHmiDisplayUnitsPacket(CancellationToken token)
         {
-            if (DisplayUnitsAvailable)
+            if (IsHmiDisplayUnitsExists)
             {
                 DialogResult isretry;
                 do
@@ -1082,8 +1102,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (isretry == DialogResult.No)
                     return false;
             }
-            ++PacketsFinished;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            CurrentStep = ++CompletedStep;
+            ProgressValue = (short) (CurrentStep*100/TotalStep);
             return true;
         }
 
@@ -1092,7 +1112,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte aioidx = 0; aioidx < TwinPumper.MaxTwinPumperAins; aioidx++)
             {
                 var flag = (ulong)1 << (aioidx & 0x3f);
-                if ((BitmapAnalogIns & flag) == 0)
+                if ((aioExists & flag) == 0)
                     continue;
                 DialogResult isretry;
                 do
@@ -1109,8 +1129,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
             return true;
         }
@@ -1120,7 +1140,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte finidx = 0; finidx < TwinPumper.MaxTwinPumperFins; finidx++)
             {
                 uint finflag = 0x00000001U << (finidx & 0x1f);
-                if ((BitmapFrequencyIn & finflag) == 0)
+                if ((fioExists & finflag) == 0)
                     continue;
                 DialogResult isretry;
                 do
@@ -1137,8 +1157,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
             return true;
         }
@@ -1151,7 +1171,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pididx = 0; pididx < TwinPumper.MaxTwinPumperPids; pididx++)
             {
                 uint pidflag = 0x00000001U << (pididx & 0x1f);
-                if ((BitmapPids & pidflag) == 0)
+                if ((pidExists & pidflag) == 0)
                     continue;
                 DialogResult isretry;
                 do
@@ -1168,8 +1188,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
             return true;
         }
@@ -1179,7 +1199,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte dinidx = 0; dinidx < TwinPumper.MaxTwinPumperDins; dinidx++)
             {
                 var flag = (ulong)1 << (dinidx & 0x3f);
-                if ((BitmapDigitalIns & flag) == 0)
+                if ((dinExists & flag) == 0)
                     continue;
                 DialogResult isretry;
                 do
@@ -1196,8 +1216,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 } while (isretry == DialogResult.Yes);
                 if (isretry == DialogResult.No)
                     return false;
-                ++PacketsFinished;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                CurrentStep = ++CompletedStep;
+                ProgressValue = (short)(CurrentStep * 100 / TotalStep);
             }
             return true;
         }
