@@ -145,6 +145,13 @@ public Byte[] Eb07VerBytes                                     { get { return Eb
 public Byte[] HmiIpAddressesBytes                              { get { return HmiIpsBytes; } }
 public MultiCanStatus UnitMultiCanStatus                       { get { return UnitCanStatus; } }
 
+// The main window's and the IP dialog's own names for the members above.
+public String LoadXmlFiledir                                   { get { return XmlFileName; } set { XmlFileName = value; } }
+public UInt32 ControllerIpAddress                              { get { return UnitIpAddress; } set { UnitIpAddress = value; } }
+public String VersionName                                      { get { return UnitTypeName; } }
+public Byte[] IpAddress                                        { get { return HmiIpAddressesBytes; } }
+public FiveMsTaskMisses FiveMsMisses                           { get { return Task5MsMisses; } }
+
 public String UnitFirmwareVersion
     {
     get

@@ -46,12 +46,12 @@ namespace ParameterLoadingUtility.Forms
       newIpAddr32 = (newIpAddr32 << 8) + octet3;
       newIpAddr32 = (newIpAddr32 << 8) + octet4;
 
-      if (connectedFracUnit.UnitIpAddress == newIpAddr32) {
+      if (connectedFracUnit.ControllerIpAddress == newIpAddr32) {
         // There's no change in the value, so there's no need to sent anything.
         return;
       }
 
-      connectedFracUnit.UnitIpAddress = newIpAddr32;
+      connectedFracUnit.ControllerIpAddress = newIpAddr32;
       var answer = DevExpress.XtraEditors.XtraMessageBox.Show(DevExpress.LookAndFeel.UserLookAndFeel.Default,
                                                               "Your new IP address has been stored in the network parameters. Would you like to write the network parameters to the PC to program now?",
                                                               "Question",
@@ -119,10 +119,10 @@ namespace ParameterLoadingUtility.Forms
       EnableMouseClicks();
 
       if (transSuccessful) {
-        octet4Textbox.Text = (connectedFracUnit.UnitIpAddress & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-        octet3Textbox.Text = ((connectedFracUnit.UnitIpAddress >> 8) & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-        octet2Textbox.Text = ((connectedFracUnit.UnitIpAddress >> 16) & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-        octet1Textbox.Text = ((connectedFracUnit.UnitIpAddress >> 24) & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+        octet4Textbox.Text = (connectedFracUnit.ControllerIpAddress & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+        octet3Textbox.Text = ((connectedFracUnit.ControllerIpAddress >> 8) & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+        octet2Textbox.Text = ((connectedFracUnit.ControllerIpAddress >> 16) & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+        octet1Textbox.Text = ((connectedFracUnit.ControllerIpAddress >> 24) & 0xFF).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
       } else {
         octet4Textbox.Text = "-";
         octet3Textbox.Text = "-";

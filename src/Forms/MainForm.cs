@@ -21,6 +21,7 @@ namespace ParameterLoadingUtility.Forms
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
+    using BrivilixUnit = ParameterLoadingUtility.BrivilixUnits.NullObjectUnit;
 
     public class MainForm : XtraForm
     {
@@ -1174,7 +1175,7 @@ namespace ParameterLoadingUtility.Forms
             DialogResult dr = XtraMessageBox.Show(this.LookAndFeel, strMessage, "Search Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
             // The status bar shows the version name and falls back to the IP address string when
             // VersionName is null.
-            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
+            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
 
             // The message is split on CR and LF with empty entries removed, so CRLF pairs and
             // blank lines do not add empty rows.
@@ -1416,7 +1417,7 @@ namespace ParameterLoadingUtility.Forms
                 this.DisplayPcanResetFailed();
                 // A unit created with false is still assigned, so fracUnit is never null once the
                 // form is shown, even when the CAN setup fails.
-                this.State = new NullObjectUnit(this, false, this.uiContext);
+                this.State = new BrivilixUnit(this, false, this.uiContext);
             }
             else
             {
@@ -1427,7 +1428,7 @@ namespace ParameterLoadingUtility.Forms
                 this.DisplayTextMessage("Searching for Brivilix Controller...");
                 this.ClearProgressBar();
 
-                this.State = new NullObjectUnit(this, true, this.uiContext);
+                this.State = new BrivilixUnit(this, true, this.uiContext);
                 // The first search runs on its own thread so the form stays responsive. Results
                 // come back through DisplaySearchResultMessage.
                 this.workerThread = new Thread(() => this.fracUnit.SearchForConnectedFracUnit())
@@ -1481,7 +1482,7 @@ namespace ParameterLoadingUtility.Forms
 
             if (this.openFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                this.fracUnit.XmlFileName = this.openFileDialog1.FileName;
+                this.fracUnit.LoadXmlFiledir = this.openFileDialog1.FileName;
                 this.xmlParameterFile = this.openFileDialog1.FileName;
                 this.currFolder = Path.GetDirectoryName(this.xmlParameterFile);
                 this.DisplayTextMessage("Parameter file: " + this.fracUnit.XmlFileName);
@@ -1562,7 +1563,7 @@ namespace ParameterLoadingUtility.Forms
             }
             else if (antecedent.Result)
             {
-                this.SetFileNameLabel("Load successful: " + this.fracUnit.XmlFileName);
+                this.SetFileNameLabel("Load successful: " + this.fracUnit.LoadXmlFiledir);
                 this.progressBar1.EditValue = this.progressBar1.Properties.Maximum;
                 DialogResult dr = XtraMessageBox.Show(this.LookAndFeel, "Parameters successfully loaded to Brivilix Controller!\n\nWould you like to verify the parameters?", "Parameter Loader", MessageBoxButtons.YesNo, MessageBoxIcon.Information);
                 this.DisplayTextMessageLine("Parameters successfully loaded to Brivilix Controller.");
@@ -1634,13 +1635,13 @@ namespace ParameterLoadingUtility.Forms
 
             if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                this.fracUnit.XmlFileName = this.saveFileDialog1.FileName;
+                this.fracUnit.LoadXmlFiledir = this.saveFileDialog1.FileName;
                 this.xmlParameterFile = this.saveFileDialog1.FileName;
                 this.currFolder = Path.GetDirectoryName(this.xmlParameterFile);
                 // LoadXmlFiledir has to be set to the chosen path before SaveParameterFile runs.
                 this.fracUnit.SaveParameterFile();
                 XtraMessageBox.Show(this.LookAndFeel, "Parameter retrieval successful. File saved.", "Parameter Retriever", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.XmlFileName);
+                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.LoadXmlFiledir);
                 this.DisplayTextMessageLine("Data successfully retrieved from Brivilix Controller.");
             }
             else
@@ -1731,7 +1732,7 @@ namespace ParameterLoadingUtility.Forms
             // marked false replaces the current one and no search is made.
             if (!this.ResetPcan(false))
             {
-                this.State = new NullObjectUnit(this, false, this.uiContext);
+                this.State = new BrivilixUnit(this, false, this.uiContext);
                 return;
             }
 
@@ -1773,16 +1774,16 @@ namespace ParameterLoadingUtility.Forms
 
         private void DisplayPcanResetFailed()
         {
-            this.State = new NullObjectUnit(this, false, this.uiContext);
-            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
+            this.State = new BrivilixUnit(this, false, this.uiContext);
+            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
             this.SetFileNameLabel(string.Empty);
             this.DisplayTextMessageLine("PCAN USB Controls failed to Initialize");
         }
 
         private void DisplayPcanResetSuccessful()
         {
-            this.State = new NullObjectUnit(this, true, this.uiContext);
-            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
+            this.State = new BrivilixUnit(this, true, this.uiContext);
+            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
             this.DisplayTextMessage("PCAN USB Controls successfully initialized");
             this.DisplayTextMessage("PCAN USB #1 intialized...");
             this.DisplayTextMessageLine("PCAN USB #2 intialized...");
@@ -1790,8 +1791,8 @@ namespace ParameterLoadingUtility.Forms
 
         private void DisplayReleasePcanSuccessful()
         {
-            this.State = new NullObjectUnit(this, false, this.uiContext);
-            this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
+            this.State = new BrivilixUnit(this, false, this.uiContext);
+            this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
             this.DisplayTextMessageLine("Usage of PCAN USB Controls is successfully released");
         }
 
@@ -2008,12 +2009,12 @@ namespace ParameterLoadingUtility.Forms
 
             if (this.ResetPcan(true))
             {
-                this.State = new NullObjectUnit(this, true, this.uiContext);
+                this.State = new BrivilixUnit(this, true, this.uiContext);
                 this.DisplayTextMessageLine("PCAN USB Controls reset");
             }
             else
             {
-                this.State = new NullObjectUnit(this, false, this.uiContext);
+                this.State = new BrivilixUnit(this, false, this.uiContext);
             }
         }
 
@@ -2078,8 +2079,8 @@ namespace ParameterLoadingUtility.Forms
 
             if (dr == DialogResult.OK)
             {
-                this.State = new NullObjectUnit(this, true, this.uiContext);
-                this.SetUnitFoundLabel(this.fracUnit.UnitTypeName ?? this.fracUnit.IpAddressString);
+                this.State = new BrivilixUnit(this, true, this.uiContext);
+                this.SetUnitFoundLabel(this.fracUnit.VersionName ?? this.fracUnit.IpAddressString);
                 this.ClearProgressBar();
                 this.DisplayTextMessageLine("Controller IP Address successfully reconfigured");
             }
@@ -2099,20 +2100,20 @@ namespace ParameterLoadingUtility.Forms
                 int i = 0;
                 // IpAddress holds zero-terminated ASCII entries, each starting on a 48-byte
                 // boundary; each one is copied into varData and shown as its own line.
-                for (int j = 0; j < this.fracUnit.HmiIpAddressesBytes.Length; j++)
+                for (int j = 0; j < this.fracUnit.IpAddress.Length; j++)
                 {
-                    if (i == 0 && this.fracUnit.HmiIpAddressesBytes[j] == 0)
+                    if (i == 0 && this.fracUnit.IpAddress[j] == 0)
                     {
                         continue;
                     }
 
-                    varData[i] = this.fracUnit.HmiIpAddressesBytes[j];
+                    varData[i] = this.fracUnit.IpAddress[j];
                     i++;
                     // A zero byte ends the entry. j then jumps to the last index of the current
                     // 48-byte block, and the loop's j++ lands on the next block. For example, a
                     // terminator at j = 40 gives (40 / 48 + 1) * 48 - 1 = 47, so scanning resumes
                     // at 48.
-                    if (this.fracUnit.HmiIpAddressesBytes[j] == 0)
+                    if (this.fracUnit.IpAddress[j] == 0)
                     {
                         string temp = SscpManager.ByteArrayToStr(varData, varData.Length, System.Text.Encoding.ASCII);
                         temp = " " + temp;
@@ -2277,9 +2278,9 @@ namespace ParameterLoadingUtility.Forms
             {
                 // The trace file path goes through LoadXmlFiledir, which
                 // SaveTaskSwitchingTraceRecord writes to.
-                this.fracUnit.XmlFileName = this.saveFileDialog1.FileName;
+                this.fracUnit.LoadXmlFiledir = this.saveFileDialog1.FileName;
                 this.fracUnit.SaveTaskesSwitchingTraceFile();
-                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.XmlFileName);
+                this.SetFileNameLabel("File successfully saved: " + this.fracUnit.LoadXmlFiledir);
                 this.DisplayTextMessageLine("Data successfully retrieved from Brivilix Controller.");
             }
             else
@@ -2333,14 +2334,14 @@ namespace ParameterLoadingUtility.Forms
         {
             if (this.fracUnit.Request5MsTaskMissCount())
             {
-                string strTotal = "\n5ms Task Total Cycles:            " + String.Format("{0,10}", this.fracUnit.Task5MsMisses.TotalMeasure);
+                string strTotal = "\n5ms Task Total Cycles:            " + String.Format("{0,10}", this.fracUnit.FiveMsMisses.TotalMeasure);
                 this.DisplayTextMessage(strTotal);
-                string strMiss = "5ms Task #Miss:                 " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.MissCount);
+                string strMiss = "5ms Task #Miss:                 " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.MissCount);
 
                 this.DisplayTextMessage(strMiss);
-                this.DisplayTextMessage("5ms Task Max Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.MaxMissTime));
-                this.DisplayTextMessage("5ms Task Min Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.MinMissTime));
-                this.DisplayTextMessageLine("5ms Task Avg Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.Task5MsMisses.AvgMissTime));
+                this.DisplayTextMessage("5ms Task Max Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.MaxMissTime));
+                this.DisplayTextMessage("5ms Task Min Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.MinMissTime));
+                this.DisplayTextMessageLine("5ms Task Avg Miss [usec]:    " + string.Format("{0,10}", this.fracUnit.FiveMsMisses.AvgMissTime));
             }
             else
             {

@@ -39,6 +39,13 @@ namespace ParameterLoadingUtility.Interfaces
         ParameterLoadingUtility.Communications.MultiCanStatus UnitMultiCanStatus { get; }
         string UnitSubTypeName { get; set; }
 
+        // the main window's and the IP dialog's own names for members above
+        string LoadXmlFiledir { get; set; }
+        UInt32 ControllerIpAddress { get; set; }
+        string VersionName { get; }
+        byte[] IpAddress { get; }
+        ParameterLoadingUtility.Communications.FiveMsTaskMisses FiveMsMisses { get; }
+
         // main GUI access to Ifrac-TypeName tables
         bool UnitTypesMatch();
 
