@@ -93,10 +93,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected const int IpcCalibrationSettingsBitmap = 1;
 
+        /// <summary>
+        /// The element byte of a ValdeNor packet. A limit is set and asked for on the same element,
+        /// because the command or query kind of the packet already tells the two apart.
+        /// </summary>
         protected enum ValdeNorCommands : byte
         {
             GetAlarmShutdownCommand = 0x01,
-            SetAlarmShutdownCommand = 0x02,
+            SetAlarmShutdownCommand = 0x01,
             SetStwIpSettingsCommand = 0x03
         }
 

@@ -45,9 +45,9 @@ namespace ParameterLoadingUtility.Tests
 
                 Assert.True(driver.Form.State.UnitTypesMatch());
                 Assert.Equal(Bytes(new byte[] { 5 }, 1f, 7.5f, 5.25f, 0.85f), Stored(0x1B, 0, 0));
-                Assert.Equal(Bytes(7.5f, 0f), Stored(0x1E, 2, 2));
-                Assert.Equal(Bytes(0f, 2.5f), Stored(0x1E, 19, 2));
-                Assert.Empty(Stored(0x1E, 3, 2));
+                Assert.Equal(Bytes(7.5f, 0f), Stored(0x1E, 2, 1));
+                Assert.Equal(Bytes(0f, 2.5f), Stored(0x1E, 19, 1));
+                Assert.Empty(Stored(0x1E, 3, 1));
                 Assert.Equal(10000, progress.Last());
             }
         }
@@ -65,27 +65,27 @@ namespace ParameterLoadingUtility.Tests
         }
 
         [Fact]
-        public void RetrieveSavesAFileThatLoadAndRetrieveGiveBack()
+        public void RetrieveSavesAFileWhoseEditedPumpDataAndLimitsLoadAndANewSearchAndRetrieveGiveBack()
         {
-            string first;
             using (var driver = new MainFormDriver(Memory()))
             {
                 var progress = driver.Progress();
-                first = driver.Retrieve();
+                var first = driver.Retrieve();
                 Assert.Equal(10000, progress.Last());
-            }
+                foreach (var expected in new[] { "<NumberOfPlungers>3</NumberOfPlungers>", "<PumpGearRatio>4.50</PumpGearRatio>", "<ID1 Description=\"Motor Phase A/B RMS Current\">",
+                                                 "<Shutdown_Limit>102.00</Shutdown_Limit>", "<ID32 Description=\"\">", "<Alarm_Limit>121.00</Alarm_Limit>", "product type: V808" })
+                {
+                    Assert.Contains(expected, first);
+                }
 
-            foreach (var expected in new[] { "<NumberOfPlungers>3</NumberOfPlungers>", "<PumpGearRatio>4.50</PumpGearRatio>", "<ID1 Description=\"Motor Phase A/B RMS Current\">",
-                                             "<Shutdown_Limit>100.00</Shutdown_Limit>", "<ID32 Description=\"\">", "<Alarm_Limit>121.00</Alarm_Limit>", "product type: V808" })
-            {
-                Assert.Contains(expected, first);
-            }
+                var edited = first.Replace("<NumberOfPlungers>3<", "<NumberOfPlungers>5<").Replace("<Shutdown_Limit>102.00<", "<Shutdown_Limit>7.50<")
+                                  .Replace("<Alarm_Limit>121.00<", "<Alarm_Limit>2.50<");
+                Assert.True(driver.Load(edited, CancellationToken.None));
+                var loaded = driver.Form.State;
+                driver.Click("Search");
 
-            using (var driver = new MainFormDriver(Found))
-            {
-                Assert.True(driver.Load(first, CancellationToken.None));
-                Assert.Equal(Undated(first), Undated(driver.Retrieve()));
-                Assert.NotEqual(first, Undated(first));
+                Assert.NotSame(loaded, driver.Form.State);
+                Assert.Equal(Undated(edited), Undated(driver.Retrieve()));
             }
         }
 

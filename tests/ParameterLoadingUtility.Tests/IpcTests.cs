@@ -42,7 +42,7 @@ namespace ParameterLoadingUtility.Tests
 
         [Theory]
         [InlineData(1, true, "<pumpid>PUMP-09</pumpid><pumpcontrolparams><numberofplungers>5</numberofplungers></pumpcontrolparams><pids><pid8><kp>2.5</kp></pid8></pids>", 0x1F, 7, 0, "00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 20 40 00 00 00 00 00 00 00 00")]
-        [InlineData(3, true, "<pumpid>PUMP-09</pumpid><EFlow2><Stroke>7.5</Stroke></EFlow2><AlarmAndShutdownLimits><ID20><Shutdown_Limit>7.5</Shutdown_Limit></ID20></AlarmAndShutdownLimits>", 0x1E, 19, 2, "00 00 F0 40 00 00 00 00")]
+        [InlineData(3, true, "<pumpid>PUMP-09</pumpid><EFlow2><Stroke>7.5</Stroke></EFlow2><AlarmAndShutdownLimits><ID20><Shutdown_Limit>7.5</Shutdown_Limit></ID20></AlarmAndShutdownLimits>", 0x1E, 19, 1, "00 00 F0 40 00 00 00 00")]
         [InlineData(4, true, "<PumpId>Q9-é</PumpId><pumpcontrolparams/>", 0x20, 0, 0, "51 00 39 00 2D 00 E9 00 00")]
         [InlineData(5, false, "<PumpID>Q9-é</PumpID><pumpcontrolparams/>", 0x20, 0, 0, "51 00 39 00 2D 00 E9 00 00")]
         public void LoadSendsTheFileAndEndsWithTheEepromSave(int type, bool typesMatch, string own, int pk, int ch, int el, string payload)
@@ -92,9 +92,15 @@ namespace ParameterLoadingUtility.Tests
                 Assert.Contains(saved, first);
                 Assert.Equal(10000, progress.Last());
 
-                Assert.True(driver.Load(first.Replace(pumpId, newPumpId), CancellationToken.None));
+                // The IpcElectric file also gets two limits edited.
+                var edited = first.Replace(pumpId, newPumpId).Replace("<Shutdown_Limit>102.00<", "<Shutdown_Limit>7.50<").Replace("<Alarm_Limit>121.00<", "<Alarm_Limit>2.50<");
+                Assert.Equal(type == 3, edited.Contains("<Shutdown_Limit>7.50<") && edited.Contains("<Alarm_Limit>2.50<"));
+                Assert.True(driver.Load(edited, CancellationToken.None));
+                var loaded = driver.Form.State;
+                driver.Click("Search");
 
-                Assert.Equal(Undated(first.Replace(pumpId, newPumpId)), Undated(driver.Retrieve()));
+                Assert.NotSame(loaded, driver.Form.State);
+                Assert.Equal(Undated(edited), Undated(driver.Retrieve()));
             }
         }
 
@@ -185,7 +191,8 @@ namespace ParameterLoadingUtility.Tests
             };
             if (type == 3)
             {
-                records.AddRange(new[] { Record(0x1B, 0, 0, 0, new byte[] { 3 }, 4.5f, 8f, 5.25f, 0.85f), Record(0x1E, 19, 1, 0, 95f, 85f) });
+                records.AddRange(new[] { Record(0x1B, 0, 0, 0, new byte[] { 3 }, 4.5f, 8f, 5.25f, 0.85f) });
+                records.AddRange(Enumerable.Range(0, 32).Select(i => Record(0x1E, i, 1, 0, 100f + i, 90f + i)));
             }
             else
             {

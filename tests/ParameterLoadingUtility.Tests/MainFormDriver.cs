@@ -61,7 +61,8 @@ namespace ParameterLoadingUtility.Tests
                     Messages.Add(text);
                 }
 
-                return buttons == MessageBoxButtons.OKCancel ? DialogResult.OK : buttons == MessageBoxButtons.YesNo ? DialogResult.No : buttons == MessageBoxButtons.RetryCancel ? DialogResult.Cancel : DialogResult.OK;
+                return buttons == MessageBoxButtons.OKCancel ? DialogResult.OK : buttons == MessageBoxButtons.YesNo ? DialogResult.No : buttons == MessageBoxButtons.RetryCancel ? DialogResult.Cancel :
+                       buttons == MessageBoxButtons.AbortRetryIgnore ? DialogResult.Abort : DialogResult.OK;
             };
 
             var shown = new ManualResetEventSlim();
