@@ -45,6 +45,36 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         byte UnitId { get; set; }
 
+    #region joined names
+
+        // These join this file's names to the base members of AbstractFracUnit.
+        private Aio[] BufferAio { get { return this.AnalogIns; } set { this.AnalogIns = value; } }
+        private Fio[] BufferFio { get { return this.FrequencyIns; } set { this.FrequencyIns = value; } }
+        private Alarm[] BufferAlarm { get { return this.Alarms; } set { this.Alarms = value; } }
+        private ulong bitmapAio { get { return this.BitmapAnalogIns; } set { this.BitmapAnalogIns = value; } }
+        private uint bitmapFio { get { return this.BitmapFrequencyIn; } set { this.BitmapFrequencyIn = value; } }
+        private uint bitmapAlarm { get { return this.BitmapAlarms; } set { this.BitmapAlarms = value; } }
+        private byte[] bufferall { get { return this.DataBufffer; } set { this.DataBufffer = value; } }
+        private string FilenameString { get { return this.XmlFileName; } set { this.XmlFileName = value; } }
+        private StwIpConfig StwIpConfig { get { return this.UnitIpConfig; } set { this.UnitIpConfig = value; } }
+        private void PrepareLoadingFracunitParameter() { this.ClearBitmapsAndFlags(); }
+        private int VirtualPacketsPerUnit { get { return this.PacketsFinished; } set { this.PacketsFinished = value; } }
+        private int TotalPackets { get { return this.PacketsTotal; } set { this.PacketsTotal = value; } }
+        private SharedProgress SharedData { get { return new SharedProgress(this); } }
+
+        // SharedData.Instance joins the shared progress values to this unit's base members; the
+        // percentage is reported in hundredths, as the base counts them.
+        private sealed class SharedProgress
+        {
+            readonly Das unit;
+            public SharedProgress(Das unit) { this.unit = unit; }
+            public SharedProgress Instance { get { return this; } }
+            public int PacketAccumulator { get { return this.unit.PacketsFinished; } set { this.unit.PacketsFinished = value; } }
+            public int ProgressPercentage { set { this.unit.ReportProgress((short)(value * 100)); } }
+        }
+
+    #endregion
+
         /// <summary>
         /// The UnitId in the status text is whatever the base constructor left there.
         /// </summary>
@@ -126,7 +156,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             paraDoc.XmlResolver = null;
             try
             {
-                paraDoc.Load(this.XmlFileName);
+                paraDoc.Load(this.FilenameString);
             }
             catch (Exception e)
             {
@@ -141,7 +171,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             // This runs only after the file has loaded, so an unreadable file leaves the current
             // settings untouched.
-            this.ClearBitmapsAndFlags();
+            this.PrepareLoadingFracunitParameter();
 
             // A malformed or out-of-range value throws from byte.Parse or Single.Parse and ends
             // here with false and no message. Groups read before the failure keep their new values
@@ -170,7 +200,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             setting.NewLineChars = "\r\n";
             setting.NewLineHandling = NewLineHandling.Replace;
             // XmlWriter.Create overwrites an existing file at this path.
-            XmlWriter writer = XmlWriter.Create(this.XmlFileName, setting);
+            XmlWriter writer = XmlWriter.Create(this.FilenameString, setting);
             using (writer)
             {
                 writer.WriteStartDocument();
@@ -197,12 +227,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            // The progress counters are reset so the bar starts from zero for this run. Each analog,
-            // frequency, channel and alarm index and the firmware version count one step.
-            this.PacketsFinished = 0;
+            // The shared progress counters are reset so the bar starts from zero for this run.
+            SharedData.Instance.PacketAccumulator = 0;
+            // Each analog, frequency, channel and alarm index and the firmware version count one
+            // step.
             this.PacketsTotal = 24 + 20 + 20 + 20 + 1;
 
-            this.ClearBitmapsAndFlags();
+            this.PrepareLoadingFracunitParameter();
 
             if (this.RequestDasAnalogInPackets(token) == false)
             {
@@ -248,8 +279,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool SetStwParameters(CancellationToken token)
         {
+            SharedData.Instance.PacketAccumulator = 0;
             // Each send loop counts all 32 positions, sent or not.
-            this.PacketsFinished = 0;
             this.PacketsTotal = 4 * 32;
 
             if (this.SendDasAnalogInPackets(token) == false)
@@ -318,7 +349,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 chnum, 
                 elenum,
                 addr,
-                this.DataBufffer,
+                this.bufferall,
                 length);
         }
 
@@ -352,22 +383,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // The shift count is masked to 0 to 31. All 24 analog indices fit within that
                 // range.
                 ulong bit1 = (ulong)0x01 << (i & 0x1F);
-                if ((this.BitmapAnalogIns & bit1) != 0)
+                if ((this.bitmapAio & bit1) != 0)
                 {
                     writer.WriteStartElement("DAS_AIO_" + (i + 1).ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AIO_STATUS", this.AnalogIns[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("AIO_AVG_COUNTS", this.AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AIO_STATUS", this.BufferAio[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("AIO_AVG_COUNTS", this.BufferAio[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
                     // G9 gives nine significant digits, enough for a float to read back to the
                     // same value. The text uses the current culture, as does Single.Parse when
                     // reading.
-                    writer.WriteElementString("AIO_COEFFICIENT_0", this.AnalogIns[i].Coefficient0.ToString("G9"));
-                    writer.WriteElementString("AIO_COEFFICIENT_1", this.AnalogIns[i].Coefficient1.ToString("G9"));
-                    writer.WriteElementString("AIO_COEFFICIENT_2", this.AnalogIns[i].Coefficient2.ToString("G9"));
-                    writer.WriteElementString("AIO_COEFFICIENT_3", this.AnalogIns[i].Coefficient3.ToString("G9"));
-                    writer.WriteElementString("AIO_HIGH_LIMIT", this.AnalogIns[i].HighLimit.ToString("G9"));
-                    writer.WriteElementString("AIO_LOW_LIMIT", this.AnalogIns[i].LowLimit.ToString("G9"));
-                    writer.WriteElementString("AIO_MAX_ENG_UNIT", this.AnalogIns[i].MaximumInEngUnit.ToString("G9"));
-                    writer.WriteElementString("AIO_MIN_ENG_UNIT", this.AnalogIns[i].MinimumInEngUnit.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_0", this.BufferAio[i].Coefficient0.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_1", this.BufferAio[i].Coefficient1.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_2", this.BufferAio[i].Coefficient2.ToString("G9"));
+                    writer.WriteElementString("AIO_COEFFICIENT_3", this.BufferAio[i].Coefficient3.ToString("G9"));
+                    writer.WriteElementString("AIO_HIGH_LIMIT", this.BufferAio[i].HighLimit.ToString("G9"));
+                    writer.WriteElementString("AIO_LOW_LIMIT", this.BufferAio[i].LowLimit.ToString("G9"));
+                    writer.WriteElementString("AIO_MAX_ENG_UNIT", this.BufferAio[i].MaximumInEngUnit.ToString("G9"));
+                    writer.WriteElementString("AIO_MIN_ENG_UNIT", this.BufferAio[i].MinimumInEngUnit.ToString("G9"));
                     writer.WriteEndElement();
                 }
             }
@@ -382,14 +413,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Frequency, alarm and channel groups use 32-bit bitmaps. Indices 0 to 19 are
                 // used.
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.BitmapFrequencyIn & bit1) != 0)
+                if ((this.bitmapFio & bit1) != 0)
                 {
                     writer.WriteStartElement("DAS_FIO_" + (i + 1).ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("FIO_STATUS", this.FrequencyIns[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("FIO_AVG_COUNTS", this.FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("FIO_K_FACTOR", this.FrequencyIns[i].KFactor.ToString("G9"));
-                    writer.WriteElementString("FIO_HIGH_LIMIT", this.FrequencyIns[i].HighLimit.ToString("G9"));
-                    writer.WriteElementString("FIO_LOW_LIMIT", this.FrequencyIns[i].LowLimit.ToString("G9"));
+                    writer.WriteElementString("FIO_STATUS", this.BufferFio[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("FIO_AVG_COUNTS", this.BufferFio[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("FIO_K_FACTOR", this.BufferFio[i].KFactor.ToString("G9"));
+                    writer.WriteElementString("FIO_HIGH_LIMIT", this.BufferFio[i].HighLimit.ToString("G9"));
+                    writer.WriteElementString("FIO_LOW_LIMIT", this.BufferFio[i].LowLimit.ToString("G9"));
                     writer.WriteEndElement();
                 }
             }
@@ -402,12 +433,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < 20; i++)
             {
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.BitmapAlarms & bit1) != 0)
+                if ((this.bitmapAlarm & bit1) != 0)
                 {
                     string st = "DAS_DIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
                     writer.WriteStartElement(st);
-                    writer.WriteElementString("ALARM_HIGH_LIMIT", this.Alarms[i].HighLimit.ToString("G9"));
-                    writer.WriteElementString("ALARM_LOW_LIMIT", this.Alarms[i].LowLimit.ToString("G9"));
+                    writer.WriteElementString("ALARM_HIGH_LIMIT", this.BufferAlarm[i].HighLimit.ToString("G9"));
+                    writer.WriteElementString("ALARM_LOW_LIMIT", this.BufferAlarm[i].LowLimit.ToString("G9"));
                     writer.WriteEndElement();
                 }
             }
@@ -437,7 +468,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         private void ReadAinsSettings(XmlDocument paraDoc)
         {
-            // A missing DAS_AIO_n node leaves bit n clear and AnalogIns[n] unchanged.
+            // A missing DAS_AIO_n node leaves bit n clear and BufferAio[n] unchanged.
             for (byte i = 0; i < 24; i++)
             {
                 string nodeName = "/DAS_FRAC_UNIT_PARAMETER/DAS_FRAC_UNIT_AIO_CONFIG/DAS_AIO_" + (i + 1).ToString(CultureInfo.InvariantCulture);
@@ -446,51 +477,51 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // The bit is set before the children are parsed. If a later parse throws, the
                     // bit stays set over a partly updated entry.
-                    this.BitmapAnalogIns |= (ulong)0x01 << (i & 0x1F);
+                    this.bitmapAio |= (ulong)0x01 << (i & 0x1F);
                     string xmlPath = nodeName + "/AIO_STATUS";
                     XmlNode childNode = paraDoc.SelectSingleNode(xmlPath);
                     // A missing child element yields 0. Text that is not a 0 to 255 integer throws
                     // FormatException or OverflowException, which ReadParameterFile turns into
                     // false.
-                    this.AnalogIns[i].AioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.BufferAio[i].AioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/AIO_AVG_COUNTS";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].AvgCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.BufferAio[i].AvgCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_0";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
                     // Parsing uses the current culture, so the decimal separator must match the
                     // machine that saved the file.
-                    this.AnalogIns[i].Coefficient0 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].Coefficient0 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_1";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].Coefficient1 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].Coefficient1 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_2";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].Coefficient2 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].Coefficient2 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_COEFFICIENT_3";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].Coefficient3 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].Coefficient3 = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_HIGH_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_LOW_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_MAX_ENG_UNIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].MaximumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].MaximumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/AIO_MIN_ENG_UNIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.AnalogIns[i].MinimumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAio[i].MinimumInEngUnit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
                 }
             }
         }
@@ -505,26 +536,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // The bit marks FIO entry i as present even if none of its child elements
                     // exist. All such fields then read as 0.
-                    this.BitmapFrequencyIn |= (uint)(0x01 << (i & 0x1F));
+                    this.bitmapFio |= (uint)(0x01 << (i & 0x1F));
                     string xmlPath = nodeName + "/FIO_STATUS";
                     XmlNode childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.FrequencyIns[i].FioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.BufferFio[i].FioStatus = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/FIO_AVG_COUNTS";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.FrequencyIns[i].AverageCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
+                    this.BufferFio[i].AverageCounts = (byte)(childNode != null ? byte.Parse(childNode.InnerText) : 0);
 
                     xmlPath = nodeName + "/FIO_K_FACTOR";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.FrequencyIns[i].KFactor = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferFio[i].KFactor = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/FIO_HIGH_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.FrequencyIns[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferFio[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/FIO_LOW_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.FrequencyIns[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferFio[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
                 }
             }
         }
@@ -585,14 +616,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode node = paraDoc.SelectSingleNode(nodeName);
                 if (node != null)
                 {
-                    this.BitmapAlarms |= (uint)(0x01 << (i & 0x1F));
+                    this.bitmapAlarm |= (uint)(0x01 << (i & 0x1F));
                     string xmlPath = nodeName + "/ALARM_HIGH_LIMIT";
                     XmlNode childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.Alarms[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAlarm[i].HighLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
 
                     xmlPath = nodeName + "/ALARM_LOW_LIMIT";
                     childNode = paraDoc.SelectSingleNode(xmlPath);
-                    this.Alarms[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
+                    this.BufferAlarm[i].LowLimit = childNode != null ? Single.Parse(childNode.InnerText) : 0.0f;
                 }
             }
         }
@@ -652,7 +683,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             token.ThrowIfCancellationRequested();
             ++this.PacketsFinished;
-            this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+            SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
 
             return true;
         }
@@ -687,7 +718,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Cancellation is checked only between indices, never inside the retry loop.
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
                 
             }
             return true;
@@ -720,7 +751,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));            
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);            
             }
             return true;
         }
@@ -754,7 +785,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
 
             }
             return true;
@@ -787,7 +818,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
             }
             return true;
         }
@@ -799,7 +830,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte i = 0; i < 32; i++)
             {
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.BitmapAlarms & bit1) != 0)
+                if ((this.bitmapAlarm & bit1) != 0)
                 {
                     DialogResult result;
                     do
@@ -826,7 +857,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
             }
             return true;
         }
@@ -836,7 +867,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte i = 0; i < 32; i++)
             {
                 uint bit1 = (uint)(0x01 << (i & 0x1F));
-                if ((this.BitmapFrequencyIn & bit1) != 0)
+                if ((this.bitmapFio & bit1) != 0)
                 {
                     DialogResult result;
                     do
@@ -862,7 +893,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
             }
             return true;
         }
@@ -871,10 +902,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             for (byte i = 0; i < 32; i++)
             {
-                // The shift is masked to 0 to 31, so only the low 32 bits of BitmapAnalogIns are ever
+                // The shift is masked to 0 to 31, so only the low 32 bits of bitmapAio are ever
                 // tested.
                 ulong bit1 = (ulong)0x01 << (i & 0x1F);
-                if ((this.BitmapAnalogIns & bit1) != 0)
+                if ((this.bitmapAio & bit1) != 0)
                 {
                     DialogResult result;
                     do
@@ -900,7 +931,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
             }
             return true;
         }
@@ -935,7 +966,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
                 token.ThrowIfCancellationRequested();
                 ++this.PacketsFinished;
-                this.ReportProgress((short)(this.PacketsFinished * 10000 / this.PacketsTotal));
+                SharedData.Instance.ProgressPercentage = (short)(this.VirtualPacketsPerUnit * 100 / this.TotalPackets);
             }
             return true;
         }
@@ -956,21 +987,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         this.AnalogIns[chnum] = SscpManager.FromBytes<Aio>(this.DataBufffer, 0);
                         // The bit is set only after the struct is stored, so a set bit always
                         // matches filled data.
-                        this.BitmapAnalogIns |= (ulong)0x01 << (chnum & 0x1F);
+                        this.bitmapAio |= (ulong)0x01 << (chnum & 0x1F);
                     }
                     break;
                 case 0x03: // Read DAS FIO parameters
                     if (chnum < 20)
                     {
                         this.FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(this.DataBufffer, 0);
-                        this.BitmapFrequencyIn |= (uint)(0x01 << (chnum & 0x1F));
+                        this.bitmapFio |= (uint)(0x01 << (chnum & 0x1F));
                     }
                     break;
                 case 0x05: // Read DAS Alarm parameters
                     if (chnum < 20)
                     {
                         this.Alarms[chnum] = SscpManager.FromBytes<Alarm>(this.DataBufffer, 0);
-                        this.BitmapAlarms |= (uint)(0x01 << (chnum & 0x1F));
+                        this.bitmapAlarm |= (uint)(0x01 << (chnum & 0x1F));
                     }
                     break;
                 case 0x04: // Read DAS channel ID's
@@ -1011,7 +1042,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// This packs the selected record into DataBufffer and returns its byte length. It returns 0
+        /// This packs the selected record into bufferall and returns its byte length. It returns 0
         /// for unknown packet numbers or out-of-range channels.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum)
@@ -1023,33 +1054,33 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case 0x01: // Send DAS Analog In parameters
                     if (chnum < 24)
                     {
-                        length = SscpManager.GetBytes(this.AnalogIns[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes(this.BufferAio[chnum], this.bufferall);
                     }
                     break;
                 case 0x03: // Send DAS Frequency In parameters
                     if (chnum < 20)
                     {
-                        length = SscpManager.GetBytes(this.FrequencyIns[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes(this.BufferFio[chnum], this.bufferall);
                     }
                     break;
                 case 0x04: // Send DAS channel ID's
                     if (chnum < 20)
                     {
-                        length = SscpManager.GetBytes(this.dasChannels[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes(this.dasChannels[chnum], this.bufferall);
                     }
                     break;
                 case 0x05: // Send DAS Alarm parameters
                     if (chnum < 20)
                     {
-                        length = SscpManager.GetBytes(this.Alarms[chnum], this.DataBufffer);
+                        length = SscpManager.GetBytes(this.BufferAlarm[chnum], this.bufferall);
                     }
                     break;
 
                 case 0x06: // Send the STW IP configuration
-                    length = SscpManager.GetBytes(this.UnitIpConfig, this.DataBufffer);
+                    length = SscpManager.GetBytes(this.StwIpConfig, this.bufferall);
                     break;
 
-                // A one-byte length is reported without writing DataBufffer, so whatever the first
+                // A one-byte length is reported without writing bufferall, so whatever the first
                 // byte already holds is sent.
                 case 0x0B:
                     length = 1;
