@@ -269,6 +269,42 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private uint pumpAddress;
 
+        #region Joined names
+        // These join this file's own names to the base unit's members (AbstractFracUnit); Comm is this unit.
+        private int packetCount { get { return PacketsFinished; } set { PacketsFinished = value; } }
+        private int TotalPackets { get { return PacketsTotal; } set { PacketsTotal = value; } }
+        private int processPercentage { set { ReportProgress((short)(value * 100)); } }
+        private Byte[] SharedBin_func { get { return DataBufffer; } set { DataBufffer = value; } }
+        private Ipc Comm { get { return this; } }
+        private bool ParameterRequest(byte pknum, byte chnum, byte elnum, byte addr) { return GetParameterPacket(pknum, chnum, elnum, addr); }
+        private bool SendToTarget(byte pknum, byte chnum, byte elenum, byte addr) { return SendParameterPacket(pknum, chnum, elenum, addr); }
+        private bool ParameterSend(byte pknum, byte chnum, byte elenum, byte addr, byte[] load, byte len) { return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, load, len); }
+        private bool GetCommandPacket(byte pknum, byte chnum, byte elnum, byte addr) { return SscpManager.SendSscpQuery(pknum, chnum, elnum, addr); }
+        private void UnpackPacket(out byte pknum, out byte chnum, out byte elnum, out byte addr, byte[] buffer, out byte len) { SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elnum, out addr, buffer, out len); }
+        private string Caption { get { return RetrieveCaptionString; } }
+        private string CommandCap { get { return LoadCaptionString; } }
+        private Aio[] ains { get { return AnalogIns; } set { AnalogIns = value; } }
+        private Aio[] aouts { get { return AnalogOuts; } set { AnalogOuts = value; } }
+        private Fio[] fins { get { return FrequencyIns; } set { FrequencyIns = value; } }
+        private Dio[] dins { get { return DigitalIns; } set { DigitalIns = value; } }
+        private Dio[] douts { get { return DigitalOuts; } set { DigitalOuts = value; } }
+        private Communications.Pid[] pids { get { return Pids; } set { Pids = value; } }
+        private Communications.Alarm[] alarms { get { return Alarms; } set { Alarms = value; } }
+        private UInt32 bitmapAlarms { get { return BitmapAlarms; } set { BitmapAlarms = value; } }
+        private UInt32 bitmapDout { get { return BitmapDigitalOuts; } set { BitmapDigitalOuts = value; } }
+        private ulong bitmapDin { get { return BitmapDigitalIns; } set { BitmapDigitalIns = value; } }
+        private UInt32 bitmapFin { get { return BitmapFrequencyIn; } set { BitmapFrequencyIn = value; } }
+        private UInt32 bitmapAout { get { return BitmapAnalogOuts; } set { BitmapAnalogOuts = value; } }
+        private ulong bitmapAin { get { return BitmapAnalogIns; } set { BitmapAnalogIns = value; } }
+        private UInt32 bitmapPid { get { return BitmapPids; } set { BitmapPids = value; } }
+        private TaskSwitchingData[] tasksTrace { get { return ControllerTaskSwitchTrace; } set { ControllerTaskSwitchTrace = value; } }
+        private TaskStatData[] taskStats { get { return ControllerTasksStat; } set { ControllerTasksStat = value; } }
+        private SlotStatData[] slots { get { return ControllerSlotsStat; } set { ControllerSlotsStat = value; } }
+        private String FileName { get { return XmlFileName; } set { XmlFileName = value; } }
+        private Byte[] deviceVersion { get { return FirmwareVer; } set { FirmwareVer = value; } }
+        private StwIpConfig IpHmiAddressInfo { get { return UnitIpConfig; } set { UnitIpConfig = value; } }
+        private Byte[] Eb07Version { get { return Eb07VersionBytes; } set { Eb07VersionBytes = value; } }
+        #endregion
 
         #region Constructors
         public Ipc (MainForm context, SynchronizationContext uicontext) 
@@ -297,18 +333,18 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // The presence of the alarm element alone marks the channel for saving and
                     // sending. Limits missing inside it default to 0.
-                    this.BitmapAlarms |= (uint)(1 << (i & 0x0f));
+                    this.bitmapAlarms |= (uint)(1 << (i & 0x0f));
 
                     string alarmhilimit = alarm + "/highLimit";
                     XmlNode nodehilimit = paraDoc.SelectSingleNode(alarmhilimit);
                     // Single.Parse uses the current culture, which matches the unformatted-culture
                     // "0.000000" used when saving. A file is therefore read back correctly on a
                     // machine with the same decimal separator.
-                    Alarms[i].HighLimit = nodehilimit != null ? Single.Parse(nodehilimit.InnerText) : 0;
+                    alarms[i].HighLimit = nodehilimit != null ? Single.Parse(nodehilimit.InnerText) : 0;
 
                     string alarmlolimit = alarm + "/lowLimit";
                     XmlNode nodelolimit = paraDoc.SelectSingleNode(alarmlolimit);
-                    Alarms[i].LowLimit = nodelolimit != null ? Single.Parse(nodelolimit.InnerText) : 0;
+                    alarms[i].LowLimit = nodelolimit != null ? Single.Parse(nodelolimit.InnerText) : 0;
                 }
             }
         }
@@ -327,8 +363,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (node != null)
                 {
                     // UInt16.Parse throws on values above 65535, which ends the whole file load.
-                    DigitalOuts[i].DebounceCount = UInt16.Parse(node.InnerText);
-                    BitmapDigitalOuts |= (uint)(1 << (i & 0x3f));
+                    douts[i].DebounceCount = UInt16.Parse(node.InnerText);
+                    bitmapDout |= (uint)(1 << (i & 0x3f));
                 }
             }
         }
@@ -344,10 +380,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 if (node != null)
                 {
-                    DigitalIns[i].DebounceCount = UInt16.Parse(node.InnerText);
+                    dins[i].DebounceCount = UInt16.Parse(node.InnerText);
                     // Discrete inputs use a 64-bit bitmap, so the 0x3f mask covers shifts up to
                     // 63.
-                    BitmapDigitalIns |= 1ul << (i & 0x3f);
+                    bitmapDin |= 1ul << (i & 0x3f);
                 }
             }
         }
@@ -365,24 +401,24 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // Frequency inputs are marked present by the element itself. Fields missing
                     // inside it default to 0.
-                    BitmapFrequencyIn |= (uint)(1 << (i & 0x1f));
+                    bitmapFin |= (uint)(1 << (i & 0x1f));
 
                     string ffindebouncecountdebouncecount = ffindebouncecount + "/avgCounts";
                     XmlNode nodefred = paraDoc.SelectSingleNode(ffindebouncecountdebouncecount);
                     // Byte.Parse limits avgCounts to 0 through 255, and larger values throw.
-                    FrequencyIns[i].AverageCounts = (byte)(nodefred != null ? Byte.Parse(nodefred.InnerText) : 0);
+                    fins[i].AverageCounts = (byte)(nodefred != null ? Byte.Parse(nodefred.InnerText) : 0);
 
                     string ffindebouncecountkfactor = ffindebouncecount + "/kFactor";
                     XmlNode nodequantity = paraDoc.SelectSingleNode(ffindebouncecountkfactor);
-                    FrequencyIns[i].KFactor = nodequantity != null ? Single.Parse(nodequantity.InnerText) : 0;
+                    fins[i].KFactor = nodequantity != null ? Single.Parse(nodequantity.InnerText) : 0;
 
                     string ffindebouncecounthighlimit = ffindebouncecount + "/highLimit";
                     XmlNode nodehlimit = paraDoc.SelectSingleNode(ffindebouncecounthighlimit);
-                    FrequencyIns[i].HighLimit = nodehlimit != null ? Single.Parse(nodehlimit.InnerText) : 0;
+                    fins[i].HighLimit = nodehlimit != null ? Single.Parse(nodehlimit.InnerText) : 0;
 
                     string ffindebouncecountlowlimit = ffindebouncecount + "/lowLimit";
                     XmlNode nodellimit = paraDoc.SelectSingleNode(ffindebouncecountlowlimit);
-                    FrequencyIns[i].LowLimit = nodellimit != null ? Single.Parse(nodellimit.InnerText) : 0;
+                    fins[i].LowLimit = nodellimit != null ? Single.Parse(nodellimit.InnerText) : 0;
                 }
             }
         }
@@ -400,43 +436,43 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // An analog output element marks its channel present. Every missing field
                     // inside it defaults to 0.
-                    this.BitmapAnalogOuts |= (uint)(1 << (i & 0x1f));
+                    this.bitmapAout |= (uint)(1 << (i & 0x1f));
 
                     string val = aout + "/avgCounts";
                     XmlNode node0 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
+                    aouts[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
 
                     val = aout + "/coeff0";
                     XmlNode node1 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
+                    aouts[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
 
                     val = aout + "/coeff1";
                     XmlNode node2 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
+                    aouts[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
 
                     val = aout + "/coeff2";
                     XmlNode node3 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
+                    aouts[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
 
                     val = aout + "/coeff3";
                     XmlNode node4= paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
+                    aouts[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
 
                     val = aout + "/highLimit";
                     XmlNode node5 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
+                    aouts[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
 
                     val = aout + "/lowLimit";
                     XmlNode node6= paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
+                    aouts[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
 
                     val = aout + "/maxInEngUnits";
                     XmlNode node7 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
+                    aouts[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
 
                     val = aout + "/minInEngUnits";
                     XmlNode node8 = paraDoc.SelectSingleNode(val);
-                    AnalogOuts[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
+                    aouts[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
                 }
             }
         }
@@ -453,43 +489,43 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if(node != null)
                 {
                     // Analog inputs keep a 64-bit bitmap.
-                    BitmapAnalogIns |= 1ul << (i & 0x0f);
+                    bitmapAin |= 1ul << (i & 0x0f);
 
                     string val = ain + "/avgCounts";
                     XmlNode node0 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
+                    ains[i].AvgCounts = (byte)(node0 != null ? Byte.Parse(node0.InnerText) : 0);
 
                     val = ain + "/coeff0";
                     XmlNode node1 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
+                    ains[i].Coefficient0 = node1 != null ? Single.Parse(node1.InnerText) : 0;
 
                     val = ain + "/coeff1";
                     XmlNode node2 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
+                    ains[i].Coefficient1 = node2 != null ? Single.Parse(node2.InnerText) : 0;
 
                     val = ain + "/coeff2";
                     XmlNode node3 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
+                    ains[i].Coefficient2 = node3 != null ? Single.Parse(node3.InnerText) : 0;
 
                     val = ain + "/coeff3";
                     XmlNode node4 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
+                    ains[i].Coefficient3 = node4 != null ? Single.Parse(node4.InnerText) : 0;
 
                     val = ain + "/highLimit";
                     XmlNode node5 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
+                    ains[i].HighLimit = node5 != null ? Single.Parse(node5.InnerText) : 0;
 
                     val = ain + "/lowLimit";
                     XmlNode node6 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
+                    ains[i].LowLimit = node6 != null ? Single.Parse(node6.InnerText) : 0;
 
                     val = ain + "/maxInEngUnits";
                     XmlNode node7 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
+                    ains[i].MaximumInEngUnit = node7 != null ? Single.Parse(node7.InnerText) : 0;
 
                     val = ain + "/minInEngUnits";
                     XmlNode node8 = paraDoc.SelectSingleNode(val);
-                    AnalogIns[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
+                    ains[i].MinimumInEngUnit = node8 != null ? Single.Parse(node8.InnerText) : 0;
                 }
             }
         }
@@ -535,7 +571,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Alarm.Ain_Trip_C1; i < (int)Alarm.Totalalarm; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x0f));
-                if ((this.BitmapAlarms & indb) != 0)
+                if ((this.bitmapAlarms & indb) != 0)
                 {
                     string str = "alarm" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
@@ -544,8 +580,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     writer.WriteAttributeString("units", AlarmDescriptions[i]);
                     // The current-culture "0.000000" format keeps six decimals. Values are rounded
                     // to that, so 1.2345678 is stored as 1.234568.
-                    writer.WriteElementString("highLimit", Alarms[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", Alarms[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", alarms[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", alarms[i].LowLimit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -558,14 +594,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Dout.DO1; i < (int)Dout.Edout_NA; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x3f));
-                if ((this.BitmapDigitalOuts & indb) != 0)
+                if ((this.bitmapDout & indb) != 0)
                 {
                     string str = "discoutput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     writer.WriteAttributeString("units", DoutDescriptions[i]);
                     // Integer counts use the invariant culture, while floats use the current
                     // culture.
-                    writer.WriteElementString("avgCounts", DigitalOuts[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("avgCounts", douts[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -578,12 +614,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Din.D1; i < (int)Din.EDin_NA; ++i)
             {
                 ulong indb = 1ul << (i & 0x3f);
-                if ((this.BitmapDigitalIns & indb) != 0)
+                if ((this.bitmapDin & indb) != 0)
                 {
                     string str = "disinput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     writer.WriteAttributeString("units", DinDescriptions[i]);
-                    writer.WriteElementString("avgCounts", DigitalIns[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("avgCounts", dins[i].DebounceCount.ToString(CultureInfo.InvariantCulture));
                     writer.WriteEndElement();
                 }
             }
@@ -596,15 +632,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Fin.F1; i < (int)Fin.EFin_NA; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x1f));
-                if ((this.BitmapFrequencyIn & indb) != 0)
+                if ((this.bitmapFin & indb) != 0)
                 {
                     string str = "finput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     writer.WriteAttributeString("units", FinDescriptions[i]);
-                    writer.WriteElementString("avgCounts", FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("kFactor", FrequencyIns[i].KFactor.ToString("0.000000"));
-                    writer.WriteElementString("highLimit", FrequencyIns[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", FrequencyIns[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("avgCounts", fins[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("kFactor", fins[i].KFactor.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", fins[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", fins[i].LowLimit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -617,20 +653,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Aout.A1; i < (int)Aout.Eaout_NA; ++i)
             {
                 uint indb = (uint)(1 << (i & 0x1f));
-                if ((this.BitmapAnalogOuts & indb) != 0)
+                if ((this.bitmapAout & indb) != 0)
                 {
                     string str = "aoutput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     writer.WriteAttributeString("units", AoutDescriptions[i]);
-                    writer.WriteElementString("avgCounts", AnalogOuts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("coeff0", AnalogOuts[i].Coefficient0.ToString("0.000000"));
-                    writer.WriteElementString("coeff1", AnalogOuts[i].Coefficient1.ToString("0.000000"));
-                    writer.WriteElementString("coeff2", AnalogOuts[i].Coefficient2.ToString("0.000000"));
-                    writer.WriteElementString("coeff3", AnalogOuts[i].Coefficient3.ToString("0.000000"));
-                    writer.WriteElementString("highLimit", AnalogOuts[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", AnalogOuts[i].LowLimit.ToString("0.000000"));
-                    writer.WriteElementString("maxInEngUnits", AnalogOuts[i].MaximumInEngUnit.ToString("0.000000"));
-                    writer.WriteElementString("minInEngUnits", AnalogOuts[i].MinimumInEngUnit.ToString("0.000000"));
+                    writer.WriteElementString("avgCounts", aouts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("coeff0", aouts[i].Coefficient0.ToString("0.000000"));
+                    writer.WriteElementString("coeff1", aouts[i].Coefficient1.ToString("0.000000"));
+                    writer.WriteElementString("coeff2", aouts[i].Coefficient2.ToString("0.000000"));
+                    writer.WriteElementString("coeff3", aouts[i].Coefficient3.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", aouts[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", aouts[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("maxInEngUnits", aouts[i].MaximumInEngUnit.ToString("0.000000"));
+                    writer.WriteElementString("minInEngUnits", aouts[i].MinimumInEngUnit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -643,20 +679,20 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Ain.A1; i < (int)Ain.EAin_NA; ++i)
             {
                 ulong indb = 1ul << (i & 0x0f);
-                if ((this.BitmapAnalogIns & indb) != 0)
+                if ((this.bitmapAin & indb) != 0)
                 {
                     string str = "ainput" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     writer.WriteAttributeString("units", AinDescriptions[i]);
-                    writer.WriteElementString("avgCounts", AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                    writer.WriteElementString("coeff0", AnalogIns[i].Coefficient0.ToString("0.000000"));
-                    writer.WriteElementString("coeff1", AnalogIns[i].Coefficient1.ToString("0.000000"));
-                    writer.WriteElementString("coeff2", AnalogIns[i].Coefficient2.ToString("0.000000"));
-                    writer.WriteElementString("coeff3", AnalogIns[i].Coefficient3.ToString("0.000000"));
-                    writer.WriteElementString("highLimit", AnalogIns[i].HighLimit.ToString("0.000000"));
-                    writer.WriteElementString("lowLimit", AnalogIns[i].LowLimit.ToString("0.000000"));
-                    writer.WriteElementString("maxInEngUnits", AnalogIns[i].MaximumInEngUnit.ToString("0.000000"));
-                    writer.WriteElementString("minInEngUnits", AnalogIns[i].MinimumInEngUnit.ToString("0.000000"));
+                    writer.WriteElementString("avgCounts", ains[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteElementString("coeff0", ains[i].Coefficient0.ToString("0.000000"));
+                    writer.WriteElementString("coeff1", ains[i].Coefficient1.ToString("0.000000"));
+                    writer.WriteElementString("coeff2", ains[i].Coefficient2.ToString("0.000000"));
+                    writer.WriteElementString("coeff3", ains[i].Coefficient3.ToString("0.000000"));
+                    writer.WriteElementString("highLimit", ains[i].HighLimit.ToString("0.000000"));
+                    writer.WriteElementString("lowLimit", ains[i].LowLimit.ToString("0.000000"));
+                    writer.WriteElementString("maxInEngUnits", ains[i].MaximumInEngUnit.ToString("0.000000"));
+                    writer.WriteElementString("minInEngUnits", ains[i].MinimumInEngUnit.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -863,23 +899,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (node != null)
                 {
                     // This bit decides whether SendIpcPidPackets sends the loop.
-                    this.BitmapPids |= (uint)(1 << (i & 0x3f));
+                    this.bitmapPid |= (uint)(1 << (i & 0x3f));
 
                     string str = baseVal + "/feedForward";
                     XmlNode node0 = paraDoc.SelectSingleNode(str);
-                    Pids[i].PidFeedForward = (node0 != null ? Single.Parse(node0.InnerText) : 0);
+                    pids[i].PidFeedForward = (node0 != null ? Single.Parse(node0.InnerText) : 0);
 
                     str = baseVal + "/kp";
                     XmlNode node1 = paraDoc.SelectSingleNode(str);
-                    Pids[i].PidKp = (node1 != null ? Single.Parse(node1.InnerText) : 0);
+                    pids[i].PidKp = (node1 != null ? Single.Parse(node1.InnerText) : 0);
 
                     str = baseVal + "/ki";
                     XmlNode node2 = paraDoc.SelectSingleNode(str);
-                    Pids[i].PidKi = (node2 != null ? Single.Parse(node2.InnerText) : 0);
+                    pids[i].PidKi = (node2 != null ? Single.Parse(node2.InnerText) : 0);
 
                     str = baseVal + "/kd";
                     XmlNode node3 = paraDoc.SelectSingleNode(str);
-                    Pids[i].PidKd = (node3 != null ? Single.Parse(node3.InnerText) : 0);
+                    pids[i].PidKd = (node3 != null ? Single.Parse(node3.InnerText) : 0);
                 }
             }
 
@@ -1047,15 +1083,15 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = (int)Pid.Pid1; (i < (int)Pid.EPid_NA); ++i)
             {
                 uint indb = (uint)(1 << (i & 0x3f));
-                if ((this.BitmapPids & indb) != 0)
+                if ((this.bitmapPid & indb) != 0)
                 {
                     string str = "pid" + Convert.ToString(i + 1);
                     writer.WriteStartElement(str);
                     writer.WriteAttributeString("units", PidDescriptions[i]);
-                    writer.WriteElementString("feedForward", Pids[i].PidFeedForward.ToString("0.000000"));
-                    writer.WriteElementString("kp", Pids[i].PidKp.ToString("0.000000"));
-                    writer.WriteElementString("ki", Pids[i].PidKi.ToString("0.000000"));
-                    writer.WriteElementString("kd", Pids[i].PidKd.ToString("0.000000"));
+                    writer.WriteElementString("feedForward", pids[i].PidFeedForward.ToString("0.000000"));
+                    writer.WriteElementString("kp", pids[i].PidKp.ToString("0.000000"));
+                    writer.WriteElementString("ki", pids[i].PidKi.ToString("0.000000"));
+                    writer.WriteElementString("kd", pids[i].PidKd.ToString("0.000000"));
                     writer.WriteEndElement();
                 }
             }
@@ -1111,10 +1147,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
                 {
                     string str = String.Format("Timeout requesting Shift configuration from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     // The token is checked only after a failed request and its dialog, so
                     // cancelling throws OperationCanceledException there rather than returning
                     // false.
@@ -1127,10 +1163,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            // Progress is in hundredths of a percent of PacketsTotal. For example, packet 3 of 8
-            // shows 30000 / 8 = 3750. PacketsTotal must not be zero.
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            // Progress is integer percent of TotalPackets. For example, packet 3 of 8 shows 300 /
+            // 8 = 37. TotalPackets must not be zero.
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1142,10 +1178,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
                 {
                     string str = String.Format("Timeout requesting Safety Start configuration from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption, MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
             } while (result == DialogResult.Retry);
@@ -1155,8 +1191,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1178,10 +1214,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
                     {
                         string str = string.Format("Timeout requesting PIDS #{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1193,8 +1229,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1208,10 +1244,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
                 {
                     string str = String.Format("Timeout requesting Pump Address from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString, 
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption, 
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1223,8 +1259,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1240,10 +1276,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting Firmware Version from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                 }
             } while (result == DialogResult.Retry);
@@ -1263,10 +1299,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressVersion, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting Firmware Version from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1277,8 +1313,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1290,10 +1326,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting IP Display Unit from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1304,8 +1340,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1321,10 +1357,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Alarm#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1335,8 +1371,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1353,10 +1389,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Digital Output#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1367,8 +1403,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1385,10 +1421,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Digital Input#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1399,8 +1435,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1417,10 +1453,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Frequency Input#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1431,8 +1467,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1449,10 +1485,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Analog Output#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1463,8 +1499,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1481,10 +1517,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Analog Input#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1495,8 +1531,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1506,7 +1542,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Sends
         /// <summary>
-        /// Writes use LoadCaptionString as the dialog caption, while reads use Caption.
+        /// Writes use CommandCap as the dialog caption, while reads use Caption.
         /// </summary>
         protected virtual bool SendIpcShiftPacket(CancellationToken token)
         {
@@ -1516,10 +1552,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendParameterPacket((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
+                if (!SendToTarget((byte)ParameterPacket.AddressShiftenabled, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout writing Shift config packet to device fail.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1532,8 +1568,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1545,10 +1581,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendParameterPacket((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
+                if (!SendToTarget((byte)ParameterPacket.AddressSafetystartenabled, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout writing Safety Start packet to device fail.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1561,8 +1597,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1580,7 +1616,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x3f));
 
-                if ((BitmapPids & indb) != 0)
+                if ((bitmapPid & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1588,10 +1624,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressPids, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing PIDS #{0} packet to device.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString, 
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap, 
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1605,8 +1641,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
                 // This is counted for skipped channels too, so GetTotalPacketsTobeSent must
                 // include every index for the total to reach 100.
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1620,10 +1656,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendParameterPacket((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
+                if (!SendToTarget((byte)ParameterPacket.AddressPumpaddress, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout writing Pump Address packet to device fail.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1636,8 +1672,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1649,12 +1685,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendParameterPacket((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
+                if (!SendToTarget((byte)ParameterPacket.AddressIppumpDisplayUnit, 0x00, 0x00, 0x00))
                 {
                     String str = String.Format("Timeout writing IP Display packet to device fail.");
 
 
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1667,8 +1703,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount*100/TotalPackets);
             return true;
         }
 
@@ -1680,7 +1716,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // for alarms.
                 var indb = (uint)(1 << (ch & 0x0f));
 
-                if ((this.BitmapAlarms & indb) != 0)
+                if ((this.bitmapAlarms & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1688,10 +1724,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte) ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte) ParameterPacket.AddressAlarms, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Alarm#{0} packet to device.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString, 
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap, 
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1703,8 +1739,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount*100/TotalPackets);
             }
 
             return true;
@@ -1716,7 +1752,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x3f));
 
-                if ((this.BitmapDigitalOuts & indb) != 0)
+                if ((this.bitmapDout & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1724,10 +1760,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressDouts, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Digital Output#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1739,8 +1775,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1753,7 +1789,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // A 64-bit mask matches the ulong discrete-input bitmap.
                 ulong indb = (ulong)1 << (ch & 0x3f);
 
-                if ((BitmapDigitalIns & indb) != 0)
+                if ((bitmapDin & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1761,10 +1797,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressDins, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Digital Input#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1776,8 +1812,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1790,7 +1826,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x1f));
 
-                if ((BitmapFrequencyIn & indb) != 0)
+                if ((bitmapFin & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1798,10 +1834,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressFins, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Frequency Input#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1813,8 +1849,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1827,7 +1863,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 var indb = (uint)(1 << (ch & 0x1f));
 
-                if ((BitmapAnalogOuts & indb) != 0)
+                if ((bitmapAout & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1835,10 +1871,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressAouts, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Analog Output#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1850,8 +1886,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1864,7 +1900,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 ulong indb = (ulong)1 << (ch & 0x0f);
 
-                if ((BitmapAnalogIns & indb) != 0)
+                if ((bitmapAin & indb) != 0)
                 {
                     DialogResult result;
 
@@ -1872,10 +1908,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressAins, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Analog Input#{0} packet to device fail.", ch + 1);
-                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                            result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                 MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -1887,8 +1923,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
             
             return true;
@@ -1906,12 +1942,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!SendParameterPacket((byte)ParameterPacket.AddressFactoryCommand,
+                if (!SendToTarget((byte)ParameterPacket.AddressFactoryCommand,
                     (byte)Command.EepromSave, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout writing Save To Eeprom Packet to device fail.");
 
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
 
                     token.ThrowIfCancellationRequested();
@@ -1924,8 +1960,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
         #endregion
@@ -1941,10 +1977,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!GetParameterPacket((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
+                    if (!Comm.ParameterRequest((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout requesting Trip#{0} from device.", ch + 1);
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -1955,8 +1991,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -1970,10 +2006,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting 'Pump ID' from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -1984,8 +2020,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -1997,10 +2033,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting 'Pump ID' from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                         MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -2011,8 +2047,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -2024,10 +2060,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
                 {
                     var str = String.Format("Timeout requesting optional trips packet from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -2038,8 +2074,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -2051,10 +2087,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.OK;
 
-                if (!GetParameterPacket((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
+                if (!Comm.ParameterRequest((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
                 {
                     var str = string.Format("Timeout requesting PCP from device.");
-                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, RetrieveCaptionString,
+                    result = XtraMessageBox.Show(UserLookAndFeel.Default, str, Caption,
                                                  MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                     token.ThrowIfCancellationRequested();
                 }
@@ -2065,8 +2101,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
-            PacketsFinished += 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            packetCount += 1;
+            processPercentage = (short)(packetCount * 100 / TotalPackets);
             return true;
         }
 
@@ -2088,11 +2124,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     {
                         result = DialogResult.OK;
 
-                        if (!SendParameterPacket((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
+                        if (!SendToTarget((byte)ParameterPacket.AddressTrips, ch, 0x00, 0x00))
                         {
                             var str = String.Format("Timeout writing Trip#{0} packet to device failed.", ch + 1);
                             result = XtraMessageBox.Show(UserLookAndFeel.Default,
-                                                         str, LoadCaptionString,
+                                                         str, CommandCap,
                                                          MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                             token.ThrowIfCancellationRequested();
                         }
@@ -2104,8 +2140,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -2125,10 +2161,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendParameterPacket((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
+                    if (!SendToTarget((byte)ParameterPacket.AddressPumpId, 0x00, 0x00, 0x00))
                     {
                         var str = string.Format("Timeout writing 'Pump ID' packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2139,8 +2175,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -2156,10 +2192,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendParameterPacket((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
+                    if (!SendToTarget((byte)ParameterPacket.AddressPumpIdU, 0x00, 0x00, 0x00))
                     {
                         var str = string.Format("Timeout writing 'Pump ID' packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                             MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2170,8 +2206,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -2190,10 +2226,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendParameterPacket((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
+                    if (!SendToTarget((byte)ParameterPacket.AddressOpttriphabled, 0x00, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout writing Optional Trip packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2204,8 +2240,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -2225,10 +2261,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     result = DialogResult.OK;
 
-                    if (!SendParameterPacket((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
+                    if (!SendToTarget((byte)ParameterPacket.AddressPcp, 0x00, 0x00, 0x00))
                     {
                         var str = String.Format("Timeout writing PCP packet to device.");
-                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, LoadCaptionString,
+                        result = XtraMessageBox.Show(UserLookAndFeel.Default, str, CommandCap,
                                                      MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
                         token.ThrowIfCancellationRequested();
                     }
@@ -2239,8 +2275,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     return false;
                 }
 
-                PacketsFinished += 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                packetCount += 1;
+                processPercentage = (short)(packetCount * 100 / TotalPackets);
             }
 
             return true;
@@ -2252,7 +2288,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         {
             // Returns the byte count written into the shared buffer, which becomes the payload
             // length.
-            return SscpManager.GetBytes<PumpControlParameters>(pcp, this.DataBufffer);
+            return SscpManager.GetBytes<PumpControlParameters>(pcp, this.SharedBin_func);
         }
 
         /// <summary>
@@ -2261,7 +2297,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected virtual void UnloadPcpBuffer()
         {
-            this.pcp = SscpManager.FromBytes<PumpControlParameters>(DataBufffer, 0);
+            this.pcp = SscpManager.FromBytes<PumpControlParameters>(SharedBin_func, 0);
             PcpAvailable = true;
         }
 
@@ -2290,21 +2326,21 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
             {
                 case (byte)ParameterPacket.AddressShiftenabled:
-                    softShiftConfig = SscpManager.FromBytes<ShiftCfg>(DataBufffer, 0);
+                    softShiftConfig = SscpManager.FromBytes<ShiftCfg>(SharedBin_func, 0);
                     softShiftAvailable = true;
                     break;
 
                 case (byte)ParameterPacket.AddressSafetystartenabled:
-                    safetyStartConfig = SscpManager.FromBytes<SafetyStartCfg>(DataBufffer, 0);
+                    safetyStartConfig = SscpManager.FromBytes<SafetyStartCfg>(SharedBin_func, 0);
                     safetyStartAvailable = true;
                     break;
 
                 case (byte)ParameterPacket.AddressVersion:
-                    // Exactly length bytes of the version are copied, and FirmwareVer must be at
+                    // Exactly length bytes of the version are copied, and deviceVersion must be at
                     // least that long.
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        FirmwareVer[indb] = DataBufffer[indb];
+                        deviceVersion[indb] = SharedBin_func[indb];
                     }
                     break;
 
@@ -2313,57 +2349,57 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // its array. Such replies are dropped without setting a bitmap bit.
                     if (chnum < (byte) Ain.EAin_NA)
                     {
-                        AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                        ains[chnum] = SscpManager.FromBytes<Aio>(SharedBin_func, 0);
                         // The bit marks the channel as present, so it is saved to file and sent
                         // back later.
-                        this.BitmapAnalogIns |= 1ul << (chnum & 0x0f);
+                        this.bitmapAin |= 1ul << (chnum & 0x0f);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressAouts:
                     if (chnum < (byte) Aout.Eaout_NA)
                     {
-                        AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
-                        this.BitmapAnalogOuts |= (uint)(1 << (chnum & 0x1f));
+                        aouts[chnum] = SscpManager.FromBytes<Aio>(SharedBin_func, 0);
+                        this.bitmapAout |= (uint)(1 << (chnum & 0x1f));
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressFins:
                     if (chnum < (byte) Fin.EFin_NA)
                     {
-                        FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
-                        this.BitmapFrequencyIn |= (uint)(1 << (chnum & 0x1f));
+                        fins[chnum] = SscpManager.FromBytes<Fio>(SharedBin_func, 0);
+                        this.bitmapFin |= (uint)(1 << (chnum & 0x1f));
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressDins:
                     if (chnum < (byte)Din.EDin_NA)
                     {
-                        DigitalIns[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
-                        this.BitmapDigitalIns |= 1ul << (chnum & 0x3f);
+                        dins[chnum] = SscpManager.FromBytes<Dio>(SharedBin_func, 0);
+                        this.bitmapDin |= 1ul << (chnum & 0x3f);
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressDouts:
                     if (chnum < (byte)Dout.Edout_NA)
                     {
-                        DigitalOuts[chnum] = SscpManager.FromBytes<Dio>(DataBufffer, 0);
-                        this.BitmapDigitalOuts |= (uint)(1 << (chnum & 0x3f));
+                        douts[chnum] = SscpManager.FromBytes<Dio>(SharedBin_func, 0);
+                        this.bitmapDout |= (uint)(1 << (chnum & 0x3f));
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressPids:
                     if (chnum < (byte) Pid.EPid_NA)
                     {
-                        Pids[chnum] = SscpManager.FromBytes<Communications.Pid>(DataBufffer, 0);
-                        this.BitmapPids |= (uint)(1 << (chnum & 0x3f));
+                        pids[chnum] = SscpManager.FromBytes<Communications.Pid>(SharedBin_func, 0);
+                        this.bitmapPid |= (uint)(1 << (chnum & 0x3f));
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressPumpaddress:
                     // The device reports the pump address as four bytes, while a file load limits
                     // it to one byte.
-                    pumpAddress = SscpManager.FromBytes<UInt32>(DataBufffer, 0);
+                    pumpAddress = SscpManager.FromBytes<UInt32>(SharedBin_func, 0);
                     break;
 
                 case (byte) ParameterPacket.AddressPcp:
@@ -2383,7 +2419,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     Array.Resize(ref PumpIdU, PumpIdLen);
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        PumpIdU[indb] = DataBufffer[indb];
+                        PumpIdU[indb] = SharedBin_func[indb];
                     }
                     PumpIdUAvailable = true;
                     break;
@@ -2398,7 +2434,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     Array.Resize(ref PumpId, PumpIdLen);
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        PumpId[indb] = DataBufffer[indb];
+                        PumpId[indb] = SharedBin_func[indb];
                     }
                     PumpIdAvailable = true;
                     break;
@@ -2408,9 +2444,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         // Trace requests address entries as a packet number times 255 plus an
                         // element offset, so this rebuilds the flat index. For example, chnum 1
                         // and elenum 10 give 1 * 255 + 10 = 265. A reply that points past the end
-                        // of ControllerTaskSwitchTrace is dropped whole.
+                        // of tasksTrace is dropped whole.
                         var traceIndex = chnum * 255 + elenum;
-                        if (traceIndex >= ControllerTaskSwitchTrace.Length)
+                        if (traceIndex >= tasksTrace.Length)
                         {
                             break;
                         }
@@ -2418,11 +2454,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         var size = Marshal.SizeOf(typeof(TaskSwitchingData));
                         // One trace packet carries up to TaskTraceGap consecutive records, each
                         // Marshal.SizeOf bytes long. Record k is read at offset k * size, and the
-                        // second bound stops a packet that straddles the end of ControllerTaskSwitchTrace from
+                        // second bound stops a packet that straddles the end of tasksTrace from
                         // writing past it.
-                        for (var indb = 0; indb < TaskTraceGap && traceIndex + indb < ControllerTaskSwitchTrace.Length; indb += 1)
+                        for (var indb = 0; indb < TaskTraceGap && traceIndex + indb < tasksTrace.Length; indb += 1)
                         {
-                            ControllerTaskSwitchTrace[traceIndex + indb] = SscpManager.FromBytes<TaskSwitchingData>(DataBufffer, indb * size);
+                            tasksTrace[traceIndex + indb] = SscpManager.FromBytes<TaskSwitchingData>(SharedBin_func, indb * size);
                         }
                     }
                     break;
@@ -2435,9 +2471,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                                 var size = Marshal.SizeOf(typeof(TaskStatData));
                                 // The task statistics channel always fills every entry of ControllerTasksStat from
                                 // one reply, whatever its length.
-                                for (var indb = 0; indb < ControllerTasksStat.Length; indb += 1)
+                                for (var indb = 0; indb < taskStats.Length; indb += 1)
                                 {
-                                    ControllerTasksStat[indb] = SscpManager.FromBytes<TaskStatData>(DataBufffer, indb * size);
+                                    taskStats[indb] = SscpManager.FromBytes<TaskStatData>(SharedBin_func, indb * size);
                                 }
                             }
                             break;
@@ -2456,11 +2492,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
                                     var index = indb + slotsPerPacket * (chnum - SscpManager.UPROF_FETCH_SLOT_BOT);
                                     // This stops filling once the packet reaches beyond the slots
                                     // array, so the last packet may be partly used.
-                                    if (index >= ControllerSlotsStat.Length)
+                                    if (index >= slots.Length)
                                     {
                                         break;
                                     }
-                                    ControllerSlotsStat[index] = SscpManager.FromBytes<SlotStatData>(DataBufffer, indb * size);
+                                    slots[index] = SscpManager.FromBytes<SlotStatData>(SharedBin_func, indb * size);
                                 }
                             }
                             break;
@@ -2470,22 +2506,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte) ParameterPacket.AddressAlarms:
                     if (chnum < (byte)Alarm.Totalalarm)
                     {
-                        Alarms[chnum] = SscpManager.FromBytes<Communications.Alarm>(DataBufffer, 0);
-                        this.BitmapAlarms |= (uint)(1 << (chnum & 0x0f));
+                        alarms[chnum] = SscpManager.FromBytes<Communications.Alarm>(SharedBin_func, 0);
+                        this.bitmapAlarms |= (uint)(1 << (chnum & 0x0f));
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressOpttriphabled:
                     // A device reply makes the optional-trips word available for saving and
                     // sending, the same as finding it in a file.
-                    tripsOptional = SscpManager.FromBytes<UInt16>(DataBufffer, 0);
+                    tripsOptional = SscpManager.FromBytes<UInt16>(SharedBin_func, 0);
                     alarmOpsAvailable = true;
                     break;
 
                 case (byte) ParameterPacket.AddressTrips:
                     if (chnum < (byte)Trip.Totaltrip)
                     {
-                        tripThresholds[chnum] = SscpManager.FromBytes<Single>(DataBufffer, 0);
+                        tripThresholds[chnum] = SscpManager.FromBytes<Single>(SharedBin_func, 0);
                         bitmapTrips |= (uint)(1 << (chnum & 0x1f));
                     }
                     break;
@@ -2500,7 +2536,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     MainBoardPartId = new byte[length];
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        MainBoardPartId[indb] = DataBufffer[indb];
+                        MainBoardPartId[indb] = SharedBin_func[indb];
                     }
                     break;
 
@@ -2509,7 +2545,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
 
                 case (byte) ParameterPacket.AddressIphmiAddressInfo when chnum == SscpManager.UIPCONFIG:
-                    UnitIpConfig = SscpManager.FromBytes<StwIpConfig>(DataBufffer, 0);
+                    IpHmiAddressInfo = SscpManager.FromBytes<StwIpConfig>(SharedBin_func, 0);
                     break;
 
                 case (byte) ParameterPacket.AddressHmiIpAddresses when chnum == SscpManager.UHMIADDR:
@@ -2519,16 +2555,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
 
                 case (byte) ParameterPacket.AddressEb07Version when chnum == SscpManager.UPROGVER:
-                    // Copies length bytes into Eb07VersionBytes, which must be at least as long as any
+                    // Copies length bytes into Eb07Version, which must be at least as long as any
                     // reply.
                     for (var indb = 0; indb < length; indb += 1)
                     {
-                        Eb07VersionBytes[indb] = DataBufffer[indb];
+                        Eb07Version[indb] = SharedBin_func[indb];
                     }
                     break;
 
                 case (byte) ParameterPacket.AddressIppumpDisplayUnit:
-                    ipcDisplayUnit = SscpManager.FromBytes<Int16>(DataBufffer, 0);
+                    ipcDisplayUnit = SscpManager.FromBytes<Int16>(SharedBin_func, 0);
                     break;
 
                 case (byte) ParameterPacket.AddressControllerIpAddress when chnum == SscpManager.UIPADDR:
@@ -2551,7 +2587,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
             {
                 case (byte)ParameterPacket.AddressIphmiAddressInfo when chnum == SscpManager.UIPCONFIG:
-                    len = SscpManager.GetBytes<StwIpConfig>(this.UnitIpConfig, this.DataBufffer);
+                    len = SscpManager.GetBytes<StwIpConfig>(this.IpHmiAddressInfo, this.SharedBin_func);
                     break;
 
                 case (byte)ParameterPacket.AddressControllerIpAddress when chnum == SscpManager.UIPADDR:
@@ -2559,60 +2595,60 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     break;
 
                 case (byte)ParameterPacket.AddressIppumpDisplayUnit:
-                    len = SscpManager.GetBytes<Int16>(ipcDisplayUnit, this.DataBufffer);
+                    len = SscpManager.GetBytes<Int16>(ipcDisplayUnit, this.SharedBin_func);
                     break;
 
                 case (byte)ParameterPacket.AddressOpttriphabled:
-                    len = SscpManager.GetBytes<UInt16>(tripsOptional, this.DataBufffer);
+                    len = SscpManager.GetBytes<UInt16>(tripsOptional, this.SharedBin_func);
                     break;
 
                 case (byte)ParameterPacket.AddressShiftenabled:
-                    len = SscpManager.GetBytes(softShiftConfig, DataBufffer);
+                    len = SscpManager.GetBytes(softShiftConfig, SharedBin_func);
                     break;
 
                 case (byte)ParameterPacket.AddressSafetystartenabled:
-                    len = SscpManager.GetBytes(safetyStartConfig, DataBufffer);
+                    len = SscpManager.GetBytes(safetyStartConfig, SharedBin_func);
                     break;
 
                 case (byte)ParameterPacket.AddressAins:
                     if (chnum < (byte)Ain.EAin_NA)
                     {
-                        len = SscpManager.GetBytes<Aio>(AnalogIns[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Aio>(ains[chnum], this.SharedBin_func);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressAouts:
                     if (chnum < (byte)Aout.Eaout_NA)
                     {
-                        len = SscpManager.GetBytes<Aio>(AnalogOuts[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Aio>(aouts[chnum], this.SharedBin_func);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressFins:
                     if (chnum < (byte)Fin.EFin_NA)
                     {
-                        len = SscpManager.GetBytes<Fio>(FrequencyIns[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Fio>(fins[chnum], this.SharedBin_func);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressDins:
                     if (chnum < (byte)Din.EDin_NA)
                     {
-                        len = SscpManager.GetBytes<Dio>(DigitalIns[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Dio>(dins[chnum], this.SharedBin_func);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressDouts:
                     if (chnum < (byte)Dout.Edout_NA)
                     {
-                        len = SscpManager.GetBytes<Dio>(DigitalOuts[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Dio>(douts[chnum], this.SharedBin_func);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressPids:
                     if (chnum < (byte)Pid.EPid_NA)
                     {
-                        len = SscpManager.GetBytes<Communications.Pid>(Pids[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Communications.Pid>(pids[chnum], this.SharedBin_func);
                     }
                     break;
 
@@ -2626,12 +2662,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // 25-byte id is cut to 20.
                     for (byte indb = 0; indb < (len = PumpId.Length < PumpIdLen ? PumpId.Length : PumpIdLen); indb += 1)
                     {
-                        DataBufffer[indb] = PumpId[indb];
+                        SharedBin_func[indb] = PumpId[indb];
                     }
                     // The terminator goes right after the copied bytes, so a full 20-byte id sends
                     // 21 bytes. The shared buffer must therefore hold at least PumpIdLen + 1
                     // bytes.
-                    DataBufffer[len] = 0x00; // Make sure the string is NULL terminated
+                    SharedBin_func[len] = 0x00; // Make sure the string is NULL terminated
                     ++len;
                     break;
 
@@ -2639,7 +2675,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // The same cap of PumpIdLen and the same terminator apply as for Pump ID.
                     for (byte indb = 0; indb < (len = PumpIdU.Length < PumpIdLen ? PumpIdU.Length : PumpIdLen); indb += 1)
                     {
-                        DataBufffer[indb] = PumpIdU[indb];
+                        SharedBin_func[indb] = PumpIdU[indb];
                     }
                     DataBufffer[len] = 0x00;
                     ++len;
@@ -2654,7 +2690,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte)ParameterPacket.AddressAlarms:
                     if (chnum < (byte)Alarm.Totalalarm)
                     {
-                        len = SscpManager.GetBytes<Communications.Alarm>(Alarms[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Communications.Alarm>(alarms[chnum], this.SharedBin_func);
                     }
                     break;
 
@@ -2665,12 +2701,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 case (byte) ParameterPacket.AddressTrips:
                     if (chnum < (byte)Trip.Totaltrip)
                     {
-                        len = SscpManager.GetBytes<Single>(tripThresholds[chnum], this.DataBufffer);
+                        len = SscpManager.GetBytes<Single>(tripThresholds[chnum], this.SharedBin_func);
                     }
                     break;
 
                 case (byte)ParameterPacket.AddressPumpaddress:
-                    len = SscpManager.GetBytes<UInt32>(pumpAddress, this.DataBufffer);
+                    len = SscpManager.GetBytes<UInt32>(pumpAddress, this.SharedBin_func);
                     break;
             }
 
@@ -2731,7 +2767,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             try
             {
-                paraDoc.Load(XmlFileName);
+                paraDoc.Load(FileName);
             }
             catch (Exception exc)
             {
@@ -2790,9 +2826,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 NewLineHandling = NewLineHandling.Replace
             };
 
-            // XmlWriter.Create overwrites XmlFileName. An exception here or during writing propagates
+            // XmlWriter.Create overwrites FileName. An exception here or during writing propagates
             // to the caller.
-            using (var writer = XmlWriter.Create(XmlFileName, settings))
+            using (var writer = XmlWriter.Create(FileName, settings))
             {
                 writer.WriteStartDocument();
                 SavePartIdAndFirmware(writer);
@@ -2830,10 +2866,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool RequestStwParameters(CancellationToken token)
         {
-            PacketsFinished = 0;
-            // PacketsTotal comes from an overridable count. It must be nonzero for the percentage
+            packetCount = 0;
+            // TotalPackets comes from an overridable count. It must be nonzero for the percentage
             // sums.
-            PacketsTotal = GetTotalPacketsTobeRequested();
+            TotalPackets = GetTotalPacketsTobeRequested();
             ClearBitmapsAndFlags();
             SetShiftConfig(0);
             SetSafetyStartCfg(0);
@@ -2869,8 +2905,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         public override bool SetStwParameters(CancellationToken token)
         {
-            PacketsFinished = 0;
-            PacketsTotal = GetTotalPacketsTobeSent();
+            packetCount = 0;
+            TotalPackets = GetTotalPacketsTobeSent();
 
             if (!SendIpcHmiDisplayUnitPacket(token)) { return false; }
             if (!SendIpcPumpAddressPackets(token)) { return false; }
@@ -2935,7 +2971,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // channel byte not to wrap.
                 var posInList = (byte) (i/(255));
                 var index = (byte) (i%(255));
-                var result = GetParameterPacket((byte) ParameterPacket.AddressTasksTrace0, posInList,
+                var result = Comm.ParameterRequest((byte) ParameterPacket.AddressTasksTrace0, posInList,
                     index, 0x00
                     );
 
@@ -2947,9 +2983,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                // Progress counts records rather than packets, in hundredths of a percent. With
-                // TaskTraceGap 30 and TaskCount 570, the third packet shows 90 * 10000 / 570 = 1578.
-                ReportProgress((short) (cnt*10000/TaskCount));
+                // Progress counts records rather than packets. With TaskTraceGap 10 and TaskCount
+                // 200, the third packet shows 30 * 100 / 200 = 15 percent. TaskCount must not be
+                // zero.
+                processPercentage = (short) (cnt*100/TaskCount);
             }
 
             return true;
@@ -3064,19 +3101,19 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // 256 bytes.
             byte datalen = (byte) LoadBuffer(pknum, chnum);
 
-            return SscpManager.SendSscpCommand(pknum, chnum, elenum, addr, DataBufffer, datalen);
+            return Comm.ParameterSend(pknum, chnum, elenum, addr, SharedBin_func, datalen);
         }
 
         protected override bool GetParameterPacket(byte pknum, byte chnum, byte elnum, byte addr)
         {
-            if (!SscpManager.SendSscpQuery(pknum, chnum, elnum, addr))
+            if (!Comm.GetCommandPacket(pknum, chnum, elnum, addr))
                 return false;
 
             byte len;
 
-            // GetQueryReplyPacket overwrites pknum, chnum, elnum and addr with the values from the reply.
+            // UnpackPacket overwrites pknum, chnum, elnum and addr with the values from the reply.
             // Everything below acts on what the device answered, not on what was asked.
-            SscpManager.GetQueryReplyPacket(out pknum, out chnum, out elnum, out addr, DataBufffer, out len);
+            Comm.UnpackPacket(out pknum, out chnum, out elnum, out addr, SharedBin_func, out len);
 
             // An empty reply for these two packet types counts as a failed read, so the caller
             // sees false. Empty replies for any other packet return true and leave the fields

@@ -26,18 +26,22 @@ namespace ParameterLoadingUtility.BrivilixUnits
     protected int UnitFeatureSet { get; set; }
 
 
+    // This joins this file's name to Ipc's feature check.
+    private bool SupportsFeature(string feature) { return IsFeatureEnabled(feature); }
+
+
     public override bool ControllerIpAddressConfigEnabled() {
-      return IsFeatureEnabled("A");
+      return SupportsFeature("A");
     }
 
 
     public override bool HmiIpAddressesRetrievalEnabled() {
-      return IsFeatureEnabled("C");
+      return SupportsFeature("C");
     }
 
 
     public override bool Eb07VersionRetrievalEnabled() {
-      return IsFeatureEnabled("C");
+      return SupportsFeature("C");
     }
 
 
