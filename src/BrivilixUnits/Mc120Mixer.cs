@@ -72,6 +72,32 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private short mixPaddleSetpoint;
         private short fanSetpoint;
 
+        #region Joins
+        // These join this file's names to the base members in AbstractFracUnit.
+        private int Stage { get { return PacketsFinished; } set { PacketsFinished = value; } }
+        private int TotalStages { get { return PacketsTotal; } set { PacketsTotal = value; } }
+        private int ProgressPercentage { set { ReportProgress((short)(value * 100)); } }
+        private byte[] MsgBuffer { get { return DataBufffer; } set { DataBufffer = value; } }
+        private Aio[] MixerAinInfos { get { return AnalogIns; } set { AnalogIns = value; } }
+        private Aio[] MixerAoutInfos { get { return AnalogOuts; } set { AnalogOuts = value; } }
+        private Aio[] aoutputs_ { get { return AnalogOuts; } set { AnalogOuts = value; } }
+        private Fio[] MixerFinInfos { get { return FrequencyIns; } set { FrequencyIns = value; } }
+        private Alarm[] MixerAlarmLimits { get { return Alarms; } set { Alarms = value; } }
+        private byte[][] ChemicalNameBytes { get { return ChemicalNames; } set { ChemicalNames = value; } }
+        private ushort[] ChemicalFlows { get { return MaxChemicalCommand; } set { MaxChemicalCommand = value; } }
+        private uint AvailableChemicals { get { return BitmapChimicals; } set { BitmapChimicals = value; } }
+        private ulong MixerAinMap { get { return BitmapAnalogIns; } set { BitmapAnalogIns = value; } }
+        private ulong MixerDinMap { get { return BitmapDigitalIns; } set { BitmapDigitalIns = value; } }
+        private uint MixerAoutMap { get { return BitmapAnalogOuts; } set { BitmapAnalogOuts = value; } }
+        private uint MixerFinMap { get { return BitmapFrequencyIn; } set { BitmapFrequencyIn = value; } }
+        private uint MixerDoutMap { get { return BitmapDigitalOuts; } set { BitmapDigitalOuts = value; } }
+        private uint MixerPidMap { get { return BitmapPids; } set { BitmapPids = value; } }
+        private uint MixerAlarmMap { get { return BitmapAlarms; } set { BitmapAlarms = value; } }
+        private bool HmiDisplayUnitsAvailable { get { return DisplayUnitsAvailable; } set { DisplayUnitsAvailable = value; } }
+        private string parameterFilePath { get { return XmlFileName; } set { XmlFileName = value; } }
+        private bool RequestParameterPacket(byte pknum, byte chnum, byte elenum, byte addr) { return GetParameterPacket(pknum, chnum, elenum, addr); }
+        #endregion
+
         public Mc120Mixer(MainForm context, ushort unitType, SynchronizationContext uicontext)
             : base(context, uicontext)
         {
@@ -340,7 +366,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private void SaveMixerHmiDisplayUnits(XmlWriter writer)
         {
-            if (DisplayUnitsAvailable)
+            if (HmiDisplayUnitsAvailable)
             {
                 writer.WriteStartElement("hmiDisplayUnits");
                 writer.WriteStartElement("suctionDischarge");
@@ -375,7 +401,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Only channels whose bit is set in BitmapAnalogIns are saved. A channel never received from
+        /// Only channels whose bit is set in MixerAinMap are saved. A channel never received from
         /// the controller or the file leaves no element.
         /// </summary>
         private void SaveMixerAnalogInSetting(XmlWriter writer)
@@ -384,7 +410,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxMixerAins; ++i)
             {
                 // The bit index is masked to 0..63 so the shift stays within the ulong width.
-                if ((BitmapAnalogIns & ((ulong)1 << (i & 0x3F))) == 0) continue;
+                if ((MixerAinMap & ((ulong)1 << (i & 0x3F))) == 0) continue;
 
                 // Element names are "aininfo0" plus the 1-based index, so channel 9 gives
                 // "aininfo010". The reader builds the names the same way, so the two must change
@@ -392,17 +418,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteStartElement("aininfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", ainDescriptions[i]);
 
-                writer.WriteElementString("AioStatus", AnalogIns[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("AvgCounts", AnalogIns[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AioStatus", MixerAinInfos[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AvgCounts", MixerAinInfos[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
                 // "E16" writes a float with enough digits to parse back to the same value.
-                writer.WriteElementString("Coefficient0", AnalogIns[i].Coefficient0.ToString("E16"));
-                writer.WriteElementString("Coefficient1", AnalogIns[i].Coefficient1.ToString("E16"));
-                writer.WriteElementString("Coefficient2", AnalogIns[i].Coefficient2.ToString("E16"));
-                writer.WriteElementString("Coefficient3", AnalogIns[i].Coefficient3.ToString("E16"));
-                writer.WriteElementString("HighLimit", AnalogIns[i].HighLimit.ToString("E16"));
-                writer.WriteElementString("LowLimit", AnalogIns[i].LowLimit.ToString("E16"));
-                writer.WriteElementString("MaximumInEngUnit", AnalogIns[i].MaximumInEngUnit.ToString("E16"));
-                writer.WriteElementString("MinimumInEngUnit", AnalogIns[i].MinimumInEngUnit.ToString("E16"));
+                writer.WriteElementString("Coefficient0", MixerAinInfos[i].Coefficient0.ToString("E16"));
+                writer.WriteElementString("Coefficient1", MixerAinInfos[i].Coefficient1.ToString("E16"));
+                writer.WriteElementString("Coefficient2", MixerAinInfos[i].Coefficient2.ToString("E16"));
+                writer.WriteElementString("Coefficient3", MixerAinInfos[i].Coefficient3.ToString("E16"));
+                writer.WriteElementString("HighLimit", MixerAinInfos[i].HighLimit.ToString("E16"));
+                writer.WriteElementString("LowLimit", MixerAinInfos[i].LowLimit.ToString("E16"));
+                writer.WriteElementString("MaximumInEngUnit", MixerAinInfos[i].MaximumInEngUnit.ToString("E16"));
+                writer.WriteElementString("MinimumInEngUnit", MixerAinInfos[i].MinimumInEngUnit.ToString("E16"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -414,31 +440,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxMixerAouts; ++i)
             {
                 // The uint map uses a 0..31 mask, which is enough for 16 analog outputs.
-                if ((BitmapAnalogOuts & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((MixerAoutMap & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("aoutinfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", aoutDescriptions[i]);
 
-                writer.WriteElementString("AioStatus", AnalogOuts[i].AioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("AvgCounts", AnalogOuts[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("Coefficient0", AnalogOuts[i].Coefficient0.ToString("E16"));
+                writer.WriteElementString("AioStatus", MixerAoutInfos[i].AioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AvgCounts", MixerAoutInfos[i].AvgCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("Coefficient0", MixerAoutInfos[i].Coefficient0.ToString("E16"));
                 writer.WriteStartElement("Coefficient1");
-                writer.WriteString(AnalogOuts[i].Coefficient1.ToString("E16"));
+                writer.WriteString(MixerAoutInfos[i].Coefficient1.ToString("E16"));
                 writer.WriteEndElement();
                 writer.WriteStartElement("Coefficient2");
                 if (!aoutDescriptions[i].Contains("Unused"))
                     writer.WriteAttributeString("name", "Unused");
-                writer.WriteString(AnalogOuts[i].Coefficient2.ToString("E16"));
+                writer.WriteString(MixerAoutInfos[i].Coefficient2.ToString("E16"));
                 writer.WriteEndElement();
                 writer.WriteStartElement("Coefficient3");
                 if (!aoutDescriptions[i].Contains("Unused"))
                     writer.WriteAttributeString("name", "Unused");
-                writer.WriteString(AnalogOuts[i].Coefficient3.ToString("E16"));
+                writer.WriteString(MixerAoutInfos[i].Coefficient3.ToString("E16"));
                 writer.WriteEndElement();
-                writer.WriteElementString("HighLimit", AnalogOuts[i].HighLimit.ToString("E16"));
-                writer.WriteElementString("LowLimit", AnalogOuts[i].LowLimit.ToString("E16"));
-                writer.WriteElementString("MaximumInEngUnit", AnalogOuts[i].MaximumInEngUnit.ToString("E16"));
-                writer.WriteElementString("MinimumInEngUnit", AnalogOuts[i].MinimumInEngUnit.ToString("E16"));
+                writer.WriteElementString("HighLimit", MixerAoutInfos[i].HighLimit.ToString("E16"));
+                writer.WriteElementString("LowLimit", MixerAoutInfos[i].LowLimit.ToString("E16"));
+                writer.WriteElementString("MaximumInEngUnit", aoutputs_[i].MaximumInEngUnit.ToString("E16"));
+                writer.WriteElementString("MinimumInEngUnit", aoutputs_[i].MinimumInEngUnit.ToString("E16"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -450,16 +476,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 // Frequency inputs reuse the AioStatus/AvgCounts element names, and the reader
                 // expects those same names.
-                if ((BitmapFrequencyIn & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((MixerFinMap & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("fininfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", finDescriptions[i]);
 
-                writer.WriteElementString("AioStatus", FrequencyIns[i].FioStatus.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("AvgCounts", FrequencyIns[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
-                writer.WriteElementString("KFactor", FrequencyIns[i].KFactor.ToString("E16"));
-                writer.WriteElementString("HighLimit", FrequencyIns[i].HighLimit.ToString("E16"));
-                writer.WriteElementString("LowLimit", FrequencyIns[i].LowLimit.ToString("E16"));
+                writer.WriteElementString("AioStatus", MixerFinInfos[i].FioStatus.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("AvgCounts", MixerFinInfos[i].AverageCounts.ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("KFactor", MixerFinInfos[i].KFactor.ToString("E16"));
+                writer.WriteElementString("HighLimit", MixerFinInfos[i].HighLimit.ToString("E16"));
+                writer.WriteElementString("LowLimit", MixerFinInfos[i].LowLimit.ToString("E16"));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -471,7 +497,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (int i = 0; i < MaxMixerDins; ++i)
             {
                 // Digital inputs go past bit 31, so this map and shift are ulong.
-                if ((BitmapDigitalIns & ((ulong)1 << (i & 0x3F))) == 0) continue;
+                if ((MixerDinMap & ((ulong)1 << (i & 0x3F))) == 0) continue;
 
                 writer.WriteStartElement("dinfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", dinDescriptions[i]);
@@ -489,7 +515,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("digitaloutinfo");
             for (int i = 0; i < MaxMixerDouts; ++i)
             {
-                if ((BitmapDigitalOuts & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((MixerDoutMap & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 // The element prefix is "doutfo0" and must match ReadMixerDigitalOutSetting.
                 string name = "doutfo0" + (i + 1).ToString(CultureInfo.InvariantCulture);
@@ -507,8 +533,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("pidinfo");
             for (int i = 0; i < MaxMixerPids; ++i)
             {
-                // A PID is written only if its bit is set in BitmapPids.
-                if ((BitmapPids & ((uint)1 << (i & 0x1F))) == 0) continue;
+                // A PID is written only if its bit is set in MixerPidMap.
+                if ((MixerPidMap & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("pidinfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("name", pidDescriptions[i]);
@@ -536,14 +562,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
             writer.WriteStartElement("chemicalsettinginfo");
             for (int i = 0; i < MaxMixerChems; ++i)
             {
-                // A chemical is saved only when its bit is set in BitmapChimicals, which both
+                // A chemical is saved only when its bit is set in AvailableChemicals, which both
                 // the settings packet and the file read can set.
-                if ((BitmapChimicals & ((uint)1 << (i & 0x1F))) == 0) continue;
+                if ((AvailableChemicals & ((uint)1 << (i & 0x1F))) == 0) continue;
 
                 writer.WriteStartElement("chemicalsettinginfo0" + (i + 1).ToString(CultureInfo.InvariantCulture));
                 // The name buffer is UTF-16 and padded with NULs. Trimming them keeps the padding
                 // out of the XML text.
-                string name = Encoding.Unicode.GetString(ChemicalNames[i]).TrimEnd('\0');
+                string name = Encoding.Unicode.GetString(ChemicalNameBytes[i]).TrimEnd('\0');
                 writer.WriteElementString("Name", name);
                 writer.WriteStartElement("ChemicalType");
                 writer.WriteAttributeString("unit", "None");
@@ -553,7 +579,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 writer.WriteElementString("DeliverFactor", Chemicals[i].DeliverFactor.ToString("E16"));
                 writer.WriteElementString("LbsPerRevolution", Chemicals[i].LbsPerRevolution.ToString("E16"));
                 // The flow is a ushort and is written as a plain integer, not in "E16" form.
-                writer.WriteElementString("FlowRate", MaxChemicalCommand[i].ToString(CultureInfo.InvariantCulture));
+                writer.WriteElementString("FlowRate", ChemicalFlows[i].ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -611,11 +637,11 @@ namespace ParameterLoadingUtility.BrivilixUnits
         private void SaveMixerAlarmSetting(XmlWriter writer)
         {
             writer.WriteStartElement("mixerAlarmLimitSetup");
-            if ((BitmapAlarms & 0x01) != 0)
+            if ((MixerAlarmMap & 0x01) != 0)
             {
                 // "R" round-trips the float, like "E16" does elsewhere.
-                writer.WriteElementString("HighLimit", Alarms[0].HighLimit.ToString("R"));
-                writer.WriteElementString("LowLimit", Alarms[0].LowLimit.ToString("R"));
+                writer.WriteElementString("HighLimit", MixerAlarmLimits[0].HighLimit.ToString("R"));
+                writer.WriteElementString("LowLimit", MixerAlarmLimits[0].LowLimit.ToString("R"));
             }
             writer.WriteEndElement();
         }
@@ -658,7 +684,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Read Parameters
         /// <summary>
-        /// The node's presence alone sets DisplayUnitsAvailable. A missing child keeps its
+        /// The node's presence alone sets HmiDisplayUnitsAvailable. A missing child keeps its
         /// current value.
         /// </summary>
         private void ReadMixerHmiDisplayUnits(XmlDocument paraDoc)
@@ -666,7 +692,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits");
             if (serverNode != null)
             {
-                DisplayUnitsAvailable = true;
+                HmiDisplayUnitsAvailable = true;
                 XmlNode xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/suctionDischarge");
                 mixerDisplayUints.SuctionDischarge = (xmlNode != null) ? short.Parse(xmlNode.InnerText) : mixerDisplayUints.SuctionDischarge;
                 xmlNode = paraDoc.SelectSingleNode("/BriviLixParameters/hmiDisplayUnits/Mc120Mds");
@@ -697,44 +723,44 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    BitmapAnalogIns = BitmapAnalogIns | (ulong)((ulong)1 << (pos & 0x3f));
+                    MixerAinMap = MixerAinMap | (ulong)((ulong)1 << (pos & 0x3f));
 
                     string addNode = nodeStr + "/AioStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
                     // byte.Parse throws on values above 255 or on non-numeric text.
                     // ReadParameterFile catches that and returns false, and by then the earlier
                     // sections have already been applied.
-                    AnalogIns[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogIns[pos].AioStatus;
+                    MixerAinInfos[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAinInfos[pos].AioStatus;
                     addNode = nodeStr + "/AvgCounts";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogIns[pos].AvgCounts;
+                    MixerAinInfos[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAinInfos[pos].AvgCounts;
                     addNode = nodeStr + "/Coefficient0";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     // float.Parse uses the current culture, while the writer's "E16" output uses
                     // the current culture too. The two agree as long as the same locale saves and
                     // reads the file.
-                    AnalogIns[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient0;
+                    MixerAinInfos[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient0;
                     addNode = nodeStr + "/Coefficient1";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient1;
+                    MixerAinInfos[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient1;
                     addNode = nodeStr + "/Coefficient2";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient2;
+                    MixerAinInfos[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient2;
                     addNode = nodeStr + "/Coefficient3";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].Coefficient3;
+                    MixerAinInfos[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].Coefficient3;
                     addNode = nodeStr + "/HighLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].HighLimit;
+                    MixerAinInfos[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].HighLimit;
                     addNode = nodeStr + "/LowLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].LowLimit;
+                    MixerAinInfos[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].LowLimit;
                     addNode = nodeStr + "/MaximumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].MaximumInEngUnit;
+                    MixerAinInfos[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].MaximumInEngUnit;
                     addNode = nodeStr + "/MinimumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogIns[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogIns[pos].MinimumInEngUnit;
+                    MixerAinInfos[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAinInfos[pos].MinimumInEngUnit;
                 }
             }
         }
@@ -747,38 +773,38 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    BitmapAnalogOuts = BitmapAnalogOuts | (uint)((uint)1 << (pos & 0x1f));
+                    MixerAoutMap = MixerAoutMap | (uint)((uint)1 << (pos & 0x1f));
 
                     string addNode = nodeStr + "/AioStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogOuts[pos].AioStatus;
+                    MixerAoutInfos[pos].AioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].AioStatus;
                     addNode = nodeStr + "/AvgCounts";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : AnalogOuts[pos].AvgCounts;
+                    MixerAoutInfos[pos].AvgCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].AvgCounts;
                     addNode = nodeStr + "/Coefficient0";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient0;
+                    MixerAoutInfos[pos].Coefficient0 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient0;
                     addNode = nodeStr + "/Coefficient1";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient1;
+                    MixerAoutInfos[pos].Coefficient1 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient1;
                     addNode = nodeStr + "/Coefficient2";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient2;
+                    MixerAoutInfos[pos].Coefficient2 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient2;
                     addNode = nodeStr + "/Coefficient3";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].Coefficient3;
+                    MixerAoutInfos[pos].Coefficient3 = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].Coefficient3;
                     addNode = nodeStr + "/HighLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].HighLimit;
+                    MixerAoutInfos[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].HighLimit;
                     addNode = nodeStr + "/LowLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].LowLimit;
+                    MixerAoutInfos[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].LowLimit;
                     addNode = nodeStr + "/MaximumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].MaximumInEngUnit;
+                    MixerAoutInfos[pos].MaximumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].MaximumInEngUnit;
                     addNode = nodeStr + "/MinimumInEngUnit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    AnalogOuts[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : AnalogOuts[pos].MinimumInEngUnit;
+                    MixerAoutInfos[pos].MinimumInEngUnit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerAoutInfos[pos].MinimumInEngUnit;
                 }
             }
         }
@@ -791,25 +817,25 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    BitmapFrequencyIn = BitmapFrequencyIn | ((uint)((uint)1 << (pos & 0x1F)));
+                    MixerFinMap = MixerFinMap | ((uint)((uint)1 << (pos & 0x1F)));
 
                     string addNode = nodeStr + "/AioStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
-                    FrequencyIns[pos].FioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : FrequencyIns[pos].FioStatus;
+                    MixerFinInfos[pos].FioStatus = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerFinInfos[pos].FioStatus;
                     addNode = nodeStr + "/AvgCounts";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    FrequencyIns[pos].AverageCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : FrequencyIns[pos].AverageCounts;
+                    MixerFinInfos[pos].AverageCounts = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : MixerFinInfos[pos].AverageCounts;
                     addNode = nodeStr + "/KFactor";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     // KFactor falls back to 0 when the element is missing, while the other fields
                     // keep their earlier value.
-                    FrequencyIns[pos].KFactor = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
+                    MixerFinInfos[pos].KFactor = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
                     addNode = nodeStr + "/HighLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    FrequencyIns[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : FrequencyIns[pos].HighLimit;
+                    MixerFinInfos[pos].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerFinInfos[pos].HighLimit;
                     addNode = nodeStr + "/LowLimit";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
-                    FrequencyIns[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : FrequencyIns[pos].LowLimit;
+                    MixerFinInfos[pos].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : MixerFinInfos[pos].LowLimit;
                 }
             }
         }
@@ -822,7 +848,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    BitmapDigitalIns = BitmapDigitalIns | (ulong)((ulong)1 << (pos & 0x3f));
+                    MixerDinMap = MixerDinMap | (ulong)((ulong)1 << (pos & 0x3f));
 
                     string addNode = nodeStr + "/currentStatus";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
@@ -844,7 +870,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    BitmapDigitalOuts = BitmapDigitalOuts | (uint)((uint)1 << (pos & 0x1F));
+                    MixerDoutMap = MixerDoutMap | (uint)((uint)1 << (pos & 0x1F));
 
                     string addNode = nodeStr + "/AvgCounts";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
@@ -861,7 +887,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 XmlNode serverNode = paraDoc.SelectSingleNode(nodeStr);
                 if (serverNode != null)
                 {
-                    BitmapPids = BitmapPids | (uint)((uint)1 << (pos & 0x1F));
+                    MixerPidMap = MixerPidMap | (uint)((uint)1 << (pos & 0x1F));
 
                     string addNode = nodeStr + "/feedForward";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
@@ -896,14 +922,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 {
                     // The chemical is marked available as soon as its element exists, even if its
                     // fields are missing.
-                    BitmapChimicals = BitmapChimicals | (uint)((uint)1 << (pos & 0x1F));
+                    AvailableChemicals = AvailableChemicals | (uint)((uint)1 << (pos & 0x1F));
 
                     string addNode = nodeStr + "/Name";
                     XmlNode xmlNode = paraDoc.SelectSingleNode(addNode);
                     if(xmlNode != null)
-                        ChemicalNames[pos] = Encoding.Unicode.GetBytes(xmlNode.InnerText);
+                        ChemicalNameBytes[pos] = Encoding.Unicode.GetBytes(xmlNode.InnerText);
                     else
-                        ChemicalNames[pos] = Encoding.Unicode.GetBytes(string.Empty);
+                        ChemicalNameBytes[pos] = Encoding.Unicode.GetBytes(string.Empty);
                     addNode = nodeStr + "/ChemicalType";
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     Chemicals[pos].Type = (xmlNode != null) ? byte.Parse(xmlNode.InnerText) : Chemicals[pos].Type;
@@ -929,12 +955,12 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     xmlNode = paraDoc.SelectSingleNode(addNode);
                     if (xmlNode != null)
                     {
-                        MaxChemicalCommand[pos] = ushort.Parse(xmlNode.InnerText);
+                        ChemicalFlows[pos] = ushort.Parse(xmlNode.InnerText);
                     }
                     else
                     {
                         // The default flow when the element is missing is 0x4b0, which is 1200.
-                        MaxChemicalCommand[pos] = (ushort)0x4b0;
+                        ChemicalFlows[pos] = (ushort)0x4b0;
                     }
                 }
             }
@@ -983,23 +1009,23 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// The node's presence sets bit 0 of BitmapAlarms, which decides whether the alarm is
+        /// The node's presence sets bit 0 of MixerAlarmMap, which decides whether the alarm is
         /// saved and sent. Missing limits become 0.
         /// </summary>
         private void ReadMixerAlarmSetting(XmlDocument paraDoc)
         {
             XmlNode serverNode = paraDoc.SelectSingleNode("/BriviLixParameters/mixerAlarmLimitSetup");
             if (serverNode != null)
-                BitmapAlarms = 0x01;
+                MixerAlarmMap = 0x01;
             else
                 return;
 
             string nodeStr = "/BriviLixParameters/mixerAlarmLimitSetup/HighLimit";
             XmlNode xmlNode = paraDoc.SelectSingleNode(nodeStr);
-            Alarms[0].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
+            MixerAlarmLimits[0].HighLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
             nodeStr = "/BriviLixParameters/mixerAlarmLimitSetup/LowLimit";
             xmlNode = paraDoc.SelectSingleNode(nodeStr);
-            Alarms[0].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
+            MixerAlarmLimits[0].LowLimit = (xmlNode != null) ? float.Parse(xmlNode.InnerText) : 0;
         }
 
         /// <summary>
@@ -1044,7 +1070,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
         #region Unload/Load Data
         /// <summary>
-        /// Decodes one controller reply in DataBufffer into the field selected by packet number
+        /// Decodes one controller reply in MsgBuffer into the field selected by packet number
         /// (pknum) and channel (chnum), and sets that channel's map bit. A zero-length reply
         /// changes nothing.
         /// </summary>
@@ -1064,42 +1090,42 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     }
                     break;
                 case 0x01:  // Mixer HMI
-                    mixerDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(DataBufffer, 0);
-                    DisplayUnitsAvailable = true;
+                    mixerDisplayUints = SscpManager.FromBytes<HmiDisplayUnits>(MsgBuffer, 0);
+                    HmiDisplayUnitsAvailable = true;
                     break;
                 case 0x03:  // Mixer AnalogIn
                     // Out-of-range channels are dropped silently, so a bad chnum cannot index past
                     // the arrays.
                     if (chnum >= MaxMixerAins) break;
-                    AnalogIns[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
+                    MixerAinInfos[chnum] = SscpManager.FromBytes<Aio>(MsgBuffer, 0);
                     // Setting the bit here makes a channel received from the controller eligible
                     // for save and send.
-                    BitmapAnalogIns = BitmapAnalogIns | ((ulong)0x01 << (chnum & 0x3F));
+                    MixerAinMap = MixerAinMap | ((ulong)0x01 << (chnum & 0x3F));
                     break;
                 case 0x04:  // Mixer DigitalIn
                     if (chnum >= MaxMixerDins) break;
-                    mixerDins[chnum] = SscpManager.FromBytes<DioVersion2>(DataBufffer, 0);
-                    BitmapDigitalIns = BitmapDigitalIns | ((ulong)0x01 << (chnum & 0x3F));
+                    mixerDins[chnum] = SscpManager.FromBytes<DioVersion2>(MsgBuffer, 0);
+                    MixerDinMap = MixerDinMap | ((ulong)0x01 << (chnum & 0x3F));
                     break;
                 case 0x05:  // Mixer DigitalOut
                     if (chnum >= MaxMixerDouts) break;
-                    mixerDouts[chnum] = SscpManager.FromBytes<DioVersion2>(DataBufffer, 0);
-                    BitmapDigitalOuts = BitmapDigitalOuts | ((uint)0x01 << (chnum & 0x1F));
+                    mixerDouts[chnum] = SscpManager.FromBytes<DioVersion2>(MsgBuffer, 0);
+                    MixerDoutMap = MixerDoutMap | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 case 0x06:	// PID Parameters
                     if (chnum >= MaxMixerPids) break;
-                    mixerPids[chnum] = SscpManager.FromBytes<PidVersion3>(DataBufffer, 0);
-                    BitmapPids = BitmapPids | ((uint)0x01 << (chnum & 0x1F));
+                    mixerPids[chnum] = SscpManager.FromBytes<PidVersion3>(MsgBuffer, 0);
+                    MixerPidMap = MixerPidMap | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 case 0x07:	// MixerFrequencyIn
                     if (chnum >= MaxMixerFins) break;
-                    FrequencyIns[chnum] = SscpManager.FromBytes<Fio>(DataBufffer, 0);
-                    BitmapFrequencyIn = BitmapFrequencyIn | ((uint)0x01 << (chnum & 0x1F));
+                    MixerFinInfos[chnum] = SscpManager.FromBytes<Fio>(MsgBuffer, 0);
+                    MixerFinMap = MixerFinMap | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 case 0x08:  // Mixer AnalogOut
                     if (chnum >= MaxMixerAouts) break;
-                    AnalogOuts[chnum] = SscpManager.FromBytes<Aio>(DataBufffer, 0);
-                    BitmapAnalogOuts = BitmapAnalogOuts | ((uint)0x01 << (chnum & 0x1F));
+                    MixerAoutInfos[chnum] = SscpManager.FromBytes<Aio>(MsgBuffer, 0);
+                    MixerAoutMap = MixerAoutMap | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 // One chemical packet carries two consecutive job stages. They start after a
                 // 2-byte lead and ParConstVersion2.AccParaSize bytes. For example, chnum 2 fills
@@ -1113,7 +1139,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     // Stops at the last stage, so a packet starting at index 7 fills only stage 7.
                     for (i = 0; (i < 2) && (chnum < MaxMixerChems); ++i)
                     {
-                        jobStages[chnum] = SscpManager.FromBytes<AccStageVersion2>(DataBufffer, readIndex);
+                        jobStages[chnum] = SscpManager.FromBytes<AccStageVersion2>(MsgBuffer, readIndex);
                         readIndex += chemInfoSize;
                         chnum += 1;
                     }
@@ -1122,26 +1148,26 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
                     // A fresh 34-byte buffer is made per name, and up to length bytes, at most
                     // 34, are copied into it.
-                    ChemicalNames[chnum] = new byte[34];
+                    ChemicalNameBytes[chnum] = new byte[34];
                     for (i = 0; (i < length) && (i < 34); ++i)
                     {
-                        ChemicalNames[chnum][i] = DataBufffer[i];
+                        ChemicalNameBytes[chnum][i] = MsgBuffer[i];
                     }
                     break;
                 case 0x0E:  // Chemical Settings
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
-                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(DataBufffer, 0);
-                    BitmapChimicals = BitmapChimicals | ((uint)0x01 << (chnum & 0x1F));
+                    Chemicals[chnum] = SscpManager.FromBytes<Chemical>(MsgBuffer, 0);
+                    AvailableChemicals = AvailableChemicals | ((uint)0x01 << (chnum & 0x1F));
                     break;
                 // Flows are consecutive ushorts from offset 0. Reading stops once the index
                 // reaches the reply length or after one entry per chemical. An 8-flow reply of 16
                 // bytes stops after the eighth.
                 case 0x11:  // Chemical Flow
-                    int flowInfoSize = Marshal.SizeOf(MaxChemicalCommand[0]);
+                    int flowInfoSize = Marshal.SizeOf(ChemicalFlows[0]);
                     readIndex = 0;
                     for (i = 0; i < MaxMixerChems; ++i)
                     {
-                        MaxChemicalCommand[i] = SscpManager.FromBytes<ushort>(DataBufffer, readIndex);
+                        ChemicalFlows[i] = SscpManager.FromBytes<ushort>(MsgBuffer, readIndex);
                         readIndex += flowInfoSize;
                         if (readIndex >= length) break;
                     }
@@ -1159,17 +1185,17 @@ namespace ParameterLoadingUtility.BrivilixUnits
                             }
                             break;
                         case ProtBuffChem:
-                            maxCtrlCommands = SscpManager.FromBytes<MaxPlus1CtrlCmds>(DataBufffer, 0);
+                            maxCtrlCommands = SscpManager.FromBytes<MaxPlus1CtrlCmds>(MsgBuffer, 0);
                             // Set only from a reply, so commands are saved or sent only once they
                             // have been received or read from a file.
                             maxCtrlCmdsAvailable = true;
                             break;
                         case ProtBuffPaddleSetpoint:
-                            mixPaddleSetpoint = SscpManager.FromBytes<short>(DataBufffer, 0);
+                            mixPaddleSetpoint = SscpManager.FromBytes<short>(MsgBuffer, 0);
                             break;
                         case ProtBuffMixAlarm:
-                            Alarms[0] = SscpManager.FromBytes<Alarm>(DataBufffer, 0);
-                            BitmapAlarms = BitmapAlarms | 0x01;
+                            MixerAlarmLimits[0] = SscpManager.FromBytes<Alarm>(MsgBuffer, 0);
+                            MixerAlarmMap = MixerAlarmMap | 0x01;
                             break;
                     }
                     break;
@@ -1228,7 +1254,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         }
 
         /// <summary>
-        /// Fills DataBufffer for one outgoing packet and returns its length. It returns 0 for unknown
+        /// Fills MsgBuffer for one outgoing packet and returns its length. It returns 0 for unknown
         /// packets or out-of-range channels.
         /// </summary>
         private int LoadBuffer(byte pknum, byte chnum)
@@ -1240,31 +1266,31 @@ namespace ParameterLoadingUtility.BrivilixUnits
             switch (pknum)
             {
                 case 0x01:  // Mixer HMI
-                    nCnt = SscpManager.GetBytes(mixerDisplayUints, DataBufffer);
+                    nCnt = SscpManager.GetBytes(mixerDisplayUints, MsgBuffer);
                     break;
                 case 0x03:  // Mixer AnalogIn
                     if (chnum >= MaxMixerAins) break;
-                    nCnt = SscpManager.GetBytes(AnalogIns[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(MixerAinInfos[chnum], MsgBuffer);
                     break;
                 case 0x04:  // Mixer DigitalIn
                     if (chnum >= MaxMixerDins) break;
-                    nCnt = SscpManager.GetBytes(mixerDins[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(mixerDins[chnum], MsgBuffer);
                     break;
                 case 0x05:  // Mixer DigitalOut
                     if (chnum >= MaxMixerDouts) break;
-                    nCnt = SscpManager.GetBytes(mixerDouts[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(mixerDouts[chnum], MsgBuffer);
                     break;
                 case 0x06:	// PID Parameters
                     if (chnum >= MaxMixerPids) break;
-                    nCnt = SscpManager.GetBytes(mixerPids[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(mixerPids[chnum], MsgBuffer);
                     break;
                 case 0x07:	// MixerFrequencyIn
                     if (chnum >= MaxMixerFins) break;
-                    nCnt = SscpManager.GetBytes(FrequencyIns[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(MixerFinInfos[chnum], MsgBuffer);
                     break;
                 case 0x08:  // Mixer AnalogOut
                     if (chnum >= MaxMixerAouts) break;
-                    nCnt = SscpManager.GetBytes(AnalogOuts[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(MixerAoutInfos[chnum], MsgBuffer);
                     break;
                 case 0x0A:  // STW IP config
                     nCnt = SscpManager.GetBytes(UnitIpConfig, DataBufffer);
@@ -1284,7 +1310,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                         int tempLength = SscpManager.GetBytes(jobStages[chnum], tempByte);
                         for (int k = 0; k < tempLength; ++k)
                         {
-                            DataBufffer[writeIndex++] = tempByte[k];
+                            MsgBuffer[writeIndex++] = tempByte[k];
                         }
                         chnum += 1;
                     }
@@ -1293,29 +1319,29 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
                     // Names are capped at 31 bytes for the packet. A longer UTF-16 name is cut,
                     // which can split a character.
-                    nCnt = (ChemicalNames[chnum].Length > 31 ? 31 : ChemicalNames[chnum].Length);
+                    nCnt = (ChemicalNameBytes[chnum].Length > 31 ? 31 : ChemicalNameBytes[chnum].Length);
                     for (i = 0; i < nCnt; ++i)
                     {
-                        DataBufffer[i] = ChemicalNames[chnum][i];
+                        MsgBuffer[i] = ChemicalNameBytes[chnum][i];
                     }
                     break;
                 case 0x0E:	// Chemical Settings
                     if (chnum > (byte)(MaxMixerChems - 1)) break;
-                    nCnt = SscpManager.GetBytes(Chemicals[chnum], DataBufffer);
+                    nCnt = SscpManager.GetBytes(Chemicals[chnum], MsgBuffer);
                     break;
                 case 0x11:	// ChemicalFlow
                     tempByte = new byte[2048];
                     writeIndex = 0;
 
-                    int flowInfoSize = Marshal.SizeOf(MaxChemicalCommand[0]);
+                    int flowInfoSize = Marshal.SizeOf(ChemicalFlows[0]);
                     // Eight flows of 2 bytes each give a 16-byte packet.
                     nCnt = flowInfoSize * MaxMixerChems;
                     for (int j = 0; j < MaxMixerChems; ++j)
                     {
-                        int tempLength = SscpManager.GetBytes(MaxChemicalCommand[j], tempByte);
+                        int tempLength = SscpManager.GetBytes(ChemicalFlows[j], tempByte);
                         for (i = 0; i < tempLength; ++i)
                         {
-                            DataBufffer[writeIndex++] = tempByte[i];
+                            MsgBuffer[writeIndex++] = tempByte[i];
                         }
                     }
                     break;
@@ -1323,13 +1349,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
                     switch (chnum)
                     {
                         case ProtBuffChem:
-                            nCnt = SscpManager.GetBytes(maxCtrlCommands, DataBufffer);
+                            nCnt = SscpManager.GetBytes(maxCtrlCommands, MsgBuffer);
                             break;
                         case ProtBuffPaddleSetpoint:
-                            nCnt = SscpManager.GetBytes(mixPaddleSetpoint, DataBufffer);
+                            nCnt = SscpManager.GetBytes(mixPaddleSetpoint, MsgBuffer);
                             break;
                         case ProtBuffMixAlarm:
-                            nCnt = SscpManager.GetBytes(Alarms[0], DataBufffer);
+                            nCnt = SscpManager.GetBytes(MixerAlarmLimits[0], MsgBuffer);
                             break;
                     }
                     break;
@@ -1415,7 +1441,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             XmlDocument paraDoc = new XmlDocument();
             try
             {
-                paraDoc.Load(XmlFileName);
+                paraDoc.Load(parameterFilePath);
             }
             catch (Exception ex)
             {
@@ -1467,7 +1493,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             settings.NewLineChars = "\r\n";
             // Newlines inside values are normalised to CRLF.
             settings.NewLineHandling = NewLineHandling.Replace;
-            using (XmlWriter writer = XmlWriter.Create(XmlFileName, settings))
+            using (XmlWriter writer = XmlWriter.Create(parameterFilePath, settings))
             {
                 writer.WriteStartDocument();
                 SaveAuthorInfoAndDate(writer);
@@ -1506,7 +1532,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // ClearBitmapsAndFlags runs before requesting, so the maps reflect only what this pass
             // receives.
             PacketsTotal = 184;
-            PacketsFinished = 1;
+            Stage = 1;
             ClearBitmapsAndFlags();
             if (!RequestMixerFirmwareVersionPacket(token)) return false;
             if (!RequestMixerHmiDisplayUnitPacket(token)) return false;
@@ -1530,7 +1556,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         public override bool SetStwParameters(CancellationToken token)
         {
             PacketsTotal = 183;
-            PacketsFinished = 1;
+            Stage = 1;
             if (!SendMixerHmiDisplayUnitsPacket(token)) return false;
             if (!SendMixerAnalogInPackets(token)) return false;
             if (!SendMixerAnalogOutPackets(token)) return false;
@@ -1655,7 +1681,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
 
-                bool reslut1 = GetParameterPacket(0x00, 0x00, 0x00, 0x09);
+                bool reslut1 = RequestParameterPacket(0x00, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "firmware.");
@@ -1680,7 +1706,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
 
-                bool reslut1 = GetParameterPacket(0x01, 0x00, 0x00, 0x09);
+                bool reslut1 = RequestParameterPacket(0x01, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "HMI display units settings.");
@@ -1695,10 +1721,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // The cancellation check runs only after a packet has succeeded, so a cancel never
             // interrupts a packet mid-exchange.
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            // Progress is in hundredths of a percent, PacketsFinished*10000/PacketsTotal in
-            // integer division. For example, packet 5 of 184 gives 271.
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            // Progress is Stage*100/TotalStages in integer division. For example, stage 5 of 21
+            // gives 23.
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
         private bool RequestMixerFirmwareVersionPacket(CancellationToken token)
@@ -1708,7 +1734,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
 
-                bool reslut1 = GetParameterPacket(0x02, 0x00, 0x00, 0x09);
+                bool reslut1 = RequestParameterPacket(0x02, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "firmware.");
@@ -1721,13 +1747,13 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
         /// <summary>
-        /// One progress step per channel, so the 36 analog inputs alone move PacketsFinished by 36.
+        /// One stage step per channel, so the 36 analog inputs alone move Stage by 36.
         /// </summary>
         private bool RequestMixerAnalogInPackets(CancellationToken token)
         {
@@ -1737,7 +1763,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x03, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x03, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "analog in No. {0} settings.", pos + 1);
@@ -1750,8 +1776,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1764,7 +1790,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x08, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x08, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "analog out No. {0} settings.", pos + 1);
@@ -1777,8 +1803,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1791,7 +1817,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x07, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x07, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "frequency in No. {0} settings.", pos + 1);
@@ -1804,8 +1830,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1818,7 +1844,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x04, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x04, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "digital in No. {0} settings.", pos + 1);
@@ -1831,8 +1857,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1845,7 +1871,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x05, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x05, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "digital out No. {0} settings.", pos + 1);
@@ -1858,8 +1884,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1872,7 +1898,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x06, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x06, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "PID No. {0} settings.", pos + 1);
@@ -1885,8 +1911,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1899,7 +1925,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x0e, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x0e, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "mixer chemical No. {0} settings.", pos + 1);
@@ -1912,8 +1938,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1926,7 +1952,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x0d, pos, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x0d, pos, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "mixer chemical name No. {0} settings.", pos + 1);
@@ -1939,8 +1965,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1956,7 +1982,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 do
                 {
                     result = DialogResult.None;
-                    bool reslut1 = GetParameterPacket(0x0c, job, 0x00, 0x09);
+                    bool reslut1 = RequestParameterPacket(0x0c, job, 0x00, 0x09);
                     if (!reslut1)
                     {
                         string msg = string.Format(requestErrorMsgBase + "mixer job No. {0} and No. {1} settings.",
@@ -1970,8 +1996,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -1995,8 +2021,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2007,7 +2033,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             {
                 result = DialogResult.None;
                 // Packet 0x11 is unpacked as chemical flows, not as the reset flag.
-                bool reslut1 = GetParameterPacket(0x11, 0x00, 0x00, 0x09);
+                bool reslut1 = RequestParameterPacket(0x11, 0x00, 0x00, 0x09);
                 if (!reslut1)
                 {
                     string msg = string.Format(requestErrorMsgBase + "reset total flag.");
@@ -2019,8 +2045,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             // Progress is advanced before the Cancel result is checked, and false is returned on
             // Cancel.
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return result != DialogResult.Cancel;
         }
 
@@ -2040,8 +2066,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             while (result == DialogResult.Retry);
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return result != DialogResult.Cancel;
         }
 
@@ -2064,8 +2090,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2087,8 +2113,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2101,7 +2127,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         private bool SendMixerHmiDisplayUnitsPacket(CancellationToken token)
         {
-            if (DisplayUnitsAvailable)
+            if (HmiDisplayUnitsAvailable)
             {
                 DialogResult result;
                 do
@@ -2120,8 +2146,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
             }
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2136,7 +2162,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 // Only channels whose map bit is set are sent. Unknown channels leave the
                 // controller's values alone.
                 ulong ainMap = ((ulong)0x01 << (pos & 0x3F));
-                if ((BitmapAnalogIns & ainMap) != 0)
+                if ((MixerAinMap & ainMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2156,8 +2182,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2167,7 +2193,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerAouts; ++pos)
             {
                 uint aoutMap = ((uint)0x01 << (pos & 0x1F));
-                if ((BitmapAnalogOuts & aoutMap) != 0)
+                if ((MixerAoutMap & aoutMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2187,8 +2213,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2198,7 +2224,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerFins; ++pos)
             {
                 uint finMap = ((uint)0x01 << (pos & 0x1F));
-                if ((BitmapFrequencyIn & finMap) != 0)
+                if ((MixerFinMap & finMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2218,8 +2244,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2229,7 +2255,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerDins; ++pos)
             {
                 ulong dinMap = ((ulong)0x01 << (pos & 0x3F));
-                if ((BitmapDigitalIns & dinMap) != 0)
+                if ((MixerDinMap & dinMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2249,8 +2275,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2260,7 +2286,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerDouts; ++pos)
             {
                 ulong doutMap = ((ulong)0x01 << (pos & 0x3F));
-                if ((BitmapDigitalOuts & doutMap) != 0)
+                if ((MixerDoutMap & doutMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2280,8 +2306,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2291,7 +2317,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerPids; ++pos)
             {
                 uint pidMap = ((uint)0x01 << (pos & 0x1F));
-                if ((BitmapPids & pidMap) != 0)
+                if ((MixerPidMap & pidMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2311,8 +2337,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2325,7 +2351,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerChems; ++pos)
             {
                 uint chemMap = ((uint)0x01 << (pos & 0x1F));
-                if ((BitmapChimicals & chemMap) != 0)
+                if ((AvailableChemicals & chemMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2345,8 +2371,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2356,7 +2382,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             for (byte pos = 0; pos < MaxMixerChems; ++pos)
             {
                 uint chemMap = ((uint)0x01 << (pos & 0x1F));
-                if ((BitmapChimicals & chemMap) != 0)
+                if ((AvailableChemicals & chemMap) != 0)
                 {
                     DialogResult result;
                     do
@@ -2376,8 +2402,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 }
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2407,8 +2433,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 if (result == DialogResult.Cancel) return false;
 
                 token.ThrowIfCancellationRequested();
-                PacketsFinished = PacketsFinished + 1;
-                ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+                Stage = Stage + 1;
+                ProgressPercentage = (short)(Stage * 100 / TotalStages);
             }
             return true;
         }
@@ -2432,8 +2458,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2456,8 +2482,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2480,16 +2506,16 @@ namespace ParameterLoadingUtility.BrivilixUnits
             if (result == DialogResult.Cancel) return false;
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
         /// <summary>
-        /// The alarm is sent only when bit 0 of BitmapAlarms is set, from a reply or a file.
+        /// The alarm is sent only when bit 0 of MixerAlarmMap is set, from a reply or a file.
         /// </summary>
         private bool SendMixerAlarmPackets(CancellationToken token)
         {
-            if ((BitmapAlarms & 0x01) != 0)
+            if ((MixerAlarmMap & 0x01) != 0)
             {
                 DialogResult result;
                 do
@@ -2509,8 +2535,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
 
@@ -2539,8 +2565,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
             
             token.ThrowIfCancellationRequested();
-            PacketsFinished = PacketsFinished + 1;
-            ReportProgress((short)(PacketsFinished * 10000 / PacketsTotal));
+            Stage = Stage + 1;
+            ProgressPercentage = (short)(Stage * 100 / TotalStages);
             return true;
         }
         #endregion
