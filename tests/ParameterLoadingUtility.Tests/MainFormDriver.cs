@@ -167,7 +167,10 @@ namespace ParameterLoadingUtility.Tests
             }
             finally
             {
-                Ui(() => { });
+                // The progress the job posted runs before this marker, posted after it.
+                var taken = new ManualResetEventSlim();
+                Form.uiContext.Post(state => taken.Set(), null);
+                Assert.True(taken.Wait(20000), "the UI thread did not take the progress");
             }
         }
 
