@@ -962,8 +962,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 bool ispreqsuccs = GetParameterPacket(0x09, 0x00, 0x00, 0xf0);
                 if (!ispreqsuccs)
                 {
-                    // The packet number shown to the user is 6, even though packet 0x09 is the one
-                    // requested.
+                    // The packet number shown to the user is the one requested, 0x09.
                     var errorMsg = string.Format(requestErrorMsgBase + Resources.ERROR_RESTRY_CANCEL_MSG, 0x09);
                     isretry = XtraMessageBox.Show(UserLookAndFeel.Default, errorMsg, Resources.PACKET_NUM_TITLE,
                                                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
