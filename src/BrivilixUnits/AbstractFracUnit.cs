@@ -408,8 +408,9 @@ protected void ReportProgress(short percent)
         {
 
         // Handlers run on the UI thread through Post, so they never run on the communication
-        // thread. The event is read again when the delegate runs, not when the null check runs.
-        uiContext.Post(state => ProgressReportEvent(this, new ProgressEventArgs(percent)), null);
+        // thread. The event is read again when the delegate runs, and a handler detached by then
+        // is not called.
+        uiContext.Post(state => ProgressReportEvent?.Invoke(this, new ProgressEventArgs(percent)), null);
         }
     }
 

@@ -191,15 +191,15 @@ namespace ParameterLoadingUtility.Communications
 
             do
             {
+                if (byteCount > MaxRxBufSize - 8)
+                    // No more room for a whole message?  Stop reading, leaving it in the driver.
+                    break;
+
                 TPCANMsg msg;
                 TPCANTimestamp time;
                 status = PCANBasic.Read(pcanHandle, out msg, out time);
                 if ((status == TPCANStatus.PCAN_ERROR_OK) && (msg.ID == 0x600))
                 {
-                    if (byteCount >= MaxRxBufSize)
-                        // No more room?  Stop reading.
-                        break;
-
                     for (int i = 0; i < msg.LEN; i += 1)
                     {
                         rxBuffer[wrtIndex] = msg.DATA[i];

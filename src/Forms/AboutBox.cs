@@ -136,7 +136,7 @@ namespace ParameterLoadingUtility.Forms
             // Only the digit characters of the fourth segment are kept before it is parsed as a
             // number.
             var build = new string(split[3].Where(char.IsDigit).ToArray());
-            var buildnum = Convert.ToInt16(build);
+            var buildnum = Convert.ToInt32(build);
 
             if (buildnum != 0)
             {

@@ -113,6 +113,7 @@ namespace ParameterLoadingUtility.Forms
 
     private void RetrieveIpAddress() {
       DisableMouseClicks();
+      transSuccessful = false;
       myWorkerThread = new Thread(RetrieveIpAddrWork);
       myWorkerThread.Start();
       myWorkerThread.Join(5000);
