@@ -1112,8 +1112,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// <summary>
         /// Loads the XML file, resets the bitmasks and flags, then fills every section. A load
         /// failure shows the error and returns false before any state is touched. A parse failure
-        /// inside a section returns false after the bitmasks have been cleared and some sections
-        /// already filled.
+        /// inside a section shows the error too, and returns false after the bitmasks have been
+        /// cleared and some sections already filled.
         /// </summary>
         public override bool ReadParameterFile()
         {
@@ -1150,8 +1150,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 ReadDrygelVacuumAlarmSetting(paraDoc);
                 ReadEductorTargetWaterRate(paraDoc);
             }
-            catch
+            catch (Exception e)
             {
+                XtraMessageBox.Show(DevExpress.LookAndFeel.UserLookAndFeel.Default, e.Message, "File Error",
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
             return true;

@@ -174,8 +174,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
             this.PrepareLoadingFracunitParameter();
 
             // A malformed or out-of-range value throws from byte.Parse or Single.Parse and ends
-            // here with false and no message. Groups read before the failure keep their new values
-            // and bitmap bits.
+            // here with its message shown and false. Groups read before the failure keep their new
+            // values and bitmap bits.
             try
             {
                 this.ReadAinsSettings(paraDoc);
@@ -183,8 +183,14 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 this.ReadDasChannelSetting(paraDoc);
                 this.ReadAlarmSettings(paraDoc);
             }
-            catch
+            catch (Exception e)
             {
+                DevExpress.XtraEditors.XtraMessageBox.Show(
+                    DevExpress.LookAndFeel.UserLookAndFeel.Default,
+                    e.Message,
+                    "Read DAS Parameter File",
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Asterisk);
                 return false;
             }
 

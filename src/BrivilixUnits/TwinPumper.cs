@@ -714,8 +714,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 ReadTwinPumperPidParameters(paraDoc);
                 ReadTwinPumperDinParameters(paraDoc);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                XtraMessageBox.Show(UserLookAndFeel.Default, e.Message, Resources.ERROR_LOADING_TITLE_MSG,
+                                    MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 return false;
             }
 

@@ -164,7 +164,7 @@ namespace ParameterLoadingUtility.Tests
                 unit.XmlFileName = driver.TempFile(ParameterFile.Replace("<AIO_STATUS>2</AIO_STATUS>", "<AIO_STATUS>300</AIO_STATUS>"));
                 driver.Messages.Clear();
                 Assert.False(unit.ReadParameterFile());
-                Assert.Empty(driver.Messages);
+                Assert.Single(driver.Messages);
             }
         }
 
