@@ -833,11 +833,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
         /// </summary>
         protected virtual void ReadIpcExtraFeatures(XmlDocument paraDoc)
         {
-            if (ReadIpcShiftPacket(paraDoc))
-            {
-                if (ReadIpcSafetyStartPacket(paraDoc))
-                    return;
-            }
+            var shiftRead = ReadIpcShiftPacket(paraDoc);
+            if (ReadIpcSafetyStartPacket(paraDoc) && shiftRead)
+                return;
 
             XmlNode node = paraDoc.SelectSingleNode("//ipcparameters/extrafeatures");
             if (node != null)
@@ -3074,7 +3072,8 @@ namespace ParameterLoadingUtility.BrivilixUnits
         #endregion
 
         /// <summary>
-        /// PumpIdUAvailable is not reset here, unlike PumpIdAvailable.
+        /// Both pump id flags are reset, so an id that the next file or read lacks is neither saved
+        /// nor sent.
         /// </summary>
         protected override void ClearBitmapsAndFlags()
         {
@@ -3082,6 +3081,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
             bitmapTrips = 0x00;
             PumpIdAvailable = false;
+            PumpIdUAvailable = false;
 
             alarmOpsAvailable = false;
             PcpAvailable = false;

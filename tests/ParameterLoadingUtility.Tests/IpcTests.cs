@@ -78,6 +78,20 @@ namespace ParameterLoadingUtility.Tests
             }
         }
 
+        [Fact]
+        public void LoadSendsTheSafetyStartAndNoUtf8PumpIdOfAnEarlierFile()
+        {
+            using (var driver = new MainFormDriver("02 80 07 05: 01"))
+            {
+                Assert.ThrowsAny<OperationCanceledException>(() => driver.Load("<ipcparameters><pumpidutf8>Pumpe-ö</pumpidutf8></ipcparameters>", new CancellationToken(true)));
+
+                Assert.True(driver.Load("<ipcparameters><safetystartconfig><safetystartenabled>1</safetystartenabled></safetystartconfig></ipcparameters>", CancellationToken.None));
+
+                Assert.Equal(1, Stored(0x1D, 0)[0]);
+                Assert.Empty(Stored(0x21, 0));
+            }
+        }
+
         [Theory]
         [InlineData(1, "<pumpid>PUMP-07</pumpid>", "PUMP-07", "PUMP-09")]
         [InlineData(3, "<Stroke>8.00</Stroke>", "PUMP-07", "PUMP-09")]
