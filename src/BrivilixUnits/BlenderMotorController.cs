@@ -96,6 +96,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 return false;
             }
 
+            // Limits and pump data of an earlier file or read are dropped before this file is read.
+            ClearBitmapsAndFlags();
+
             // ** Initialize default PCP values **
             //
             // If a Parameter File is opened while the tool is still connected to a PCP,
@@ -114,7 +117,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 ReadIpcIpSettings(paraDoc);
 
                 // Order matters only for side effects: reading the limits ORs bits into the
-                // existing bitmap and does not clear it first.
+                // bitmap cleared above.
                 ReadIpcPcpParameters(paraDoc);
                 ReadIpcPidParameters(paraDoc);
                 ReadIpcAlarmShutdownSetting(paraDoc);

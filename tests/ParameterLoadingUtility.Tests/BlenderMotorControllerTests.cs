@@ -119,6 +119,19 @@ namespace ParameterLoadingUtility.Tests
         }
 
         [Fact]
+        public void LoadDropsTheLimitsOfTheFileReadBefore()
+        {
+            using (var driver = new MainFormDriver(Found))
+            {
+                var unit = driver.Form.State;
+                unit.XmlFileName = driver.TempFile("<CONFIG>" + Limits + "</CONFIG>");
+                Assert.True(driver.Ui(() => unit.ReadParameterFile()));
+                Assert.True(driver.Load("<CONFIG><AlarmAndShutdownLimits><ID20><Alarm_Limit>2.5</Alarm_Limit></ID20></AlarmAndShutdownLimits></CONFIG>", CancellationToken.None));
+                Assert.Empty(Stored(0x1E, 2, 1));
+            }
+        }
+
+        [Fact]
         public void ControllerItemsShowTheHmiAddressesAndTheEb07Version()
         {
             using (var driver = new MainFormDriver(Memory()))
