@@ -3821,9 +3821,10 @@ namespace ParameterLoadingUtility.BrivilixUnits
 		{
 			XmlNode paraNode = paraDoc.SelectSingleNode("/BlenderParameterFile/DispHmiDisplayUnit");
 
-            // The display-unit block is optional. When it is absent, blenderDisplayUints keeps its
-            // current values and calibrationPageCreated is left unchanged.
-            if (paraNode != null)
+            // The display-unit block is optional. When it is absent or empty, as the saver writes
+            // it without display units, blenderDisplayUints keeps its current values and
+            // calibrationPageCreated is left unchanged.
+            if (paraNode != null && paraNode.HasChildNodes)
             {
                 this.calibrationPageCreated = true;
 
