@@ -271,7 +271,7 @@ namespace ParameterLoadingUtility.BrivilixUnits
             }
 
             // Every validity mask and flag is cleared from here on. If a parse below throws, the
-            // method returns false with the set partly filled.
+            // message is shown and the method returns false with the set partly filled.
             this.ClearBitmapsAndFlags();
 
             // Each reader marks the channels it finds as valid. A channel absent from the file
@@ -305,8 +305,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
 
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                XtraMessageBox.Show(UserLookAndFeel.Default, e.Message, "XML Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
 

@@ -123,8 +123,9 @@ namespace ParameterLoadingUtility.BrivilixUnits
                 ReadIpcAlarmShutdownSetting(paraDoc);
                 ReadIpcSimulatedSettings(paraDoc);
             }
-            catch
+            catch (Exception e)
             {
+                XtraMessageBox.Show(UserLookAndFeel.Default, e.Message, sCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
             return Convert.ToBoolean(response);
