@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -74,6 +75,11 @@ namespace ParameterLoadingUtility.Tests
             });
             Assert.True(shown.Wait(20000), "the main window did not open");
             WaitFor(() => Messages.Count > 0);
+
+            // The first search's thread still clears the receive buffer after its message; a job
+            // starts once it has ended.
+            var search = (Thread)typeof(MainForm).GetField("workerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+            Assert.True(search == null || search.Join(20000), "the search did not end");
         }
 
         public string MemoryFile { get; }
